@@ -1,0 +1,3 @@
+namespace DranoDor.IoT.API.Exceptions
+{
+}

@@ -1,0 +1,12 @@
+namespace QuabeTro.Messages
+{
+    /// <summary>
+    /// Carries no data; receiving this type is the whole signal.
+    /// </summary>
+    public class LogoutMessage
+    {
+        public LogoutMessage()
+        {
+        }
+    }
+}

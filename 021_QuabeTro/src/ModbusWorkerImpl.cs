@@ -1,0 +1,219 @@
+using DranoDor.IoT.Gateway.Interfaces;
+using DranoDor.ModbusBase.Universal;
+using DranoDor.ModbusBase;
+using Splat;
+using System.Threading.Tasks;
+using DranoDor.Communication;
+using System;
+using System.Collections.Generic;
+using DranoDor.IoT.Gateway;
+using System.Collections.Concurrent;
+using QuabeTro.Models;
+
+/// <summary>
+/// Answers gateway requests from the device's cached register store rather than by sending them
+/// over the bus.
+/// </summary>
+public class ModbusWorkerImpl : IModbusWorker, IEnableLogger
+{
+
+    private IBelteMex _device;
+
+    /// <summary>
+    /// Always 0 here; the constructor ignores its publishInterval argument.
+    /// </summary>
+    private int _publishInterval;
+    /// <summary>
+    /// One flag shared by every polling loop this instance starts, so clearing stops all of them.
+    /// </summary>
+    private bool _polling;
+    private ModbusData _modbusData;
+
+    public ModbusWorkerImpl(int publishInterval, IBelteMex belteMex)
+    {
+        _device = belteMex;
+    }
+
+    public event ModbusConnectionStateHandler stateChanged;
+
+    public void clear(object sender)
+    {
+        this.Log().Debug("Clearing...");
+
+        _polling = false;
+
+    }
+
+    public void clear(object sender, System.Guid id)
+    {
+        this.Log().Debug("Clearing...");
+
+        // Throws if no request has completed yet, because _modbusData is still null until then.
+        if (_modbusData.ID == id)
+        {
+            _polling = false;
+        }
+    }
+
+    public Guid execute(object sender, ModbusData data, ModbusRespone response)
+    {
+        if (data.Polling)
+        {
+            // Set before the task starts, so an earlier clear call cannot stop this new loop.
+            _polling = true;
+            Task.Factory.StartNew(async () =>
+            {
+                /*  Poll till stop or handshake */
+                while (_polling)
+                {
+                    // Result is stored for clear(sender, id) to match against, but the loop
+                    // responds with the request object itself.
+                    _modbusData = await getModbusDataAsync(data);
+                    await response(this, data.ID, Errors.NONE, data);
+                    // File downloads are polled every 300000 ms (5 minutes); register reads every
+                    // 500 ms.
+                    if (data.FunctionCode == 5)
+                    {
+                        await Task.Delay(300000);
+
+                    }
+                    else
+                    {
+                        await Task.Delay(500);
+                    }
+                }
+            });
+        }
+        else
+        {
+            // Fire and forget: exceptions inside the task are not observed and the caller only
+            // gets the ID back.
+            Task.Run(async () =>
+            {
+                /* Response when.. */
+
+
+
+                _modbusData = await getModbusDataAsync(data);
+                /* ..there is something */
+                if (_modbusData != null)
+                {
+                    await response(this, data.ID, Errors.NONE, _modbusData);
+                }
+                else
+                {
+                    this.Log().Debug("Modbusdata NULL, response NOT invoked");
+                }
+
+            });
+        }
+
+        // Returned before any response is sent; callers correlate the response through this ID.
+        return data.ID;
+    }
+
+    async Task<ModbusData> getModbusDataAsync(ModbusData modbusData)
+    {
+        List<UInt16> values = new List<ushort>();
+        ConcurrentDictionary<int, int> requestData = new ConcurrentDictionary<int, int>();
+
+        // Code -1 passes the raw PDU through to the device and replaces it with the reply; a null
+        // reply drops the whole request.
+        if (modbusData.FunctionCode == -1)
+        {
+            var data = await _device.getDeviceService().GetPDUAsync(_device.ModbusAddress, modbusData.PDU);
+            if (data != null)
+            {
+                modbusData.PDU = (byte[])data;
+            }
+            else return null;
+        }
+
+
+        if (modbusData.FunctionCode == 3)
+        {
+            // read holding registers
+            requestData = _device.DataStore.HoldingRegisters;
+
+            // The bound is Count, not StartAdress + Count, so a start of 10 with count 5 returns
+            // no values. Missing registers read as 0.
+            for (int i = modbusData.StartAdress; i < modbusData.Count; i++)
+            {
+                requestData.TryGetValue(i, out int value);
+                // Stored ints are truncated to 16 bits.
+                values.Add((ushort)value);
+            }
+            modbusData.Values = values.ToArray();
+
+        }
+        else if (modbusData.FunctionCode == 4)
+        {
+            // read inputregisters
+            requestData = _device.DataStore.InputRegisters;
+
+            for (int i = modbusData.StartAdress; i < modbusData.Count; i++)
+            {
+                requestData.TryGetValue(i, out int value);
+                values.Add((ushort)value);
+            }
+            modbusData.Values = values.ToArray();
+        }
+
+        else if (modbusData.FunctionCode == 5)
+        {
+            // download file
+
+            // read Statistikdata file
+            if (modbusData.SubFunctionCode == 100)
+            {
+                byte[] statfile = new byte[0];
+                // The empty array is overwritten at once, so Data holds whatever the service
+                // returns.
+                statfile = await _device.getDeviceService().GetStatisticDataFile();
+
+                modbusData.Data = statfile;
+                return modbusData;
+            }
+            // Read protokolldata file
+            else if (modbusData.SubFunctionCode == 201)
+            {
+                byte[] protofile = new byte[0];
+                protofile = await _device.getDeviceService().GetProtocolFile();
+                modbusData.Data = protofile;
+
+                return modbusData;
+            }
+        }
+        // Unknown function codes come back unchanged, so the caller still gets a response.
+        return modbusData;
+    }
+
+
+    async Task<Result?> getModbusRequestfromModbusDataAsync(ModbusData modbusData)
+    {
+        Request request = new Request();
+
+        // Codes 1 to 4 read, above 4 write; 0 and below leave the default type.
+        if (modbusData.FunctionCode >= 1 && modbusData.FunctionCode <= 4)
+        {
+            request.Type = Request.RequestType.Read;
+        }
+        else if (modbusData.FunctionCode > 4)
+        {
+            request.Type = Request.RequestType.Write;
+        }
+        request.UnitId = modbusData.Address;
+        request.StartOrAddress = (ushort)modbusData.StartAdress;
+        request.CountOrValue = modbusData.Count;
+        if (modbusData.ReadDeviceIdCode != 0)
+        {
+            request.Function = Request.FunctionType.Read_Device_Identification;
+            request.DeviceIdCode = (ReadDeviceIdCode)modbusData.ReadDeviceIdCode;
+            request.ObjectId = modbusData.ObjectId;
+        }
+
+        return await _device.getDeviceService().modbusRequestAsync(request);
+    }
+
+
+}

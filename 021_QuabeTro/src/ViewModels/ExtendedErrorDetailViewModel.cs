@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using C1.Xamarin.Forms.Chart;
+using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
+using DranoDor.LorneNix.Standard.Protocol;
+using QuabeTro.Resources.Localization;
+
+namespace QuabeTro.ViewModels
+{
+    public class ExtendedErrorDetailViewModel : BaseViewModel
+    {
+        public List<ChartSeries> Series;
+        private clsProtocolDataEntry _protocolDataEntry;
+
+        [Reactive]
+        public ChartStyle SeriesStyle { get; set; }
+
+        [Reactive]
+        public FlexChart Chart { get; set; }
+
+        [Reactive]
+        public ChartStyle LegendTitleStyle { get; set; }
+
+        [Reactive]
+        public ChartStyle LegendStyle { get; set; }
+
+        [Reactive]
+        public ChartStyle ChartAxisStyle { get; set; }
+
+        [Reactive]
+        public string Header { get; set; }
+
+        [Reactive]
+        public double MaxYValue { get; set; }
+
+        /// <summary>
+        /// Only nonzero parts are written, so 0 seconds gives an empty string. For example, 90061
+        /// seconds gives "01d 01h ", a line break, then "01m 01s".
+        /// </summary>
+        private string secondsToHumanReadable(int seconds)
+        {
+            StringBuilder result = new StringBuilder();
+            var ts = TimeSpan.FromSeconds(seconds);
+
+            if (ts.Days != 0)
+            {
+                result.AppendFormat("{0:D2}d ", ts.Days);
+            }
+            if (ts.Hours != 0)
+            {
+                result.AppendFormat("{0:D2}h ", ts.Hours);
+            }
+            if (ts.Minutes != 0)
+            {
+                // The line break comes before minutes only when days are shown, keeping at most
+                // two parts per line.
+                if (ts.Days != 0)
+                    result.AppendLine();
+
+                result.AppendFormat("{0:D2}m ", ts.Minutes);
+                
+            }
+            
+            if (ts.Seconds != 0)
+            {
+                // The seconds part has no trailing space, but output ending at minutes or hours
+                // keeps one.
+                result.AppendFormat("{0:D2}s", ts.Seconds);
+                
+            }
+            return result.ToString();
+        }
+    }
+}

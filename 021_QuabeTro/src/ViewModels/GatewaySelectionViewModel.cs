@@ -1,0 +1,180 @@
+using System;
+
+using System.Collections.Generic;
+
+using System.IO;
+
+using System.Linq;
+
+using System.Reactive;
+
+using System.Reactive.Disposables;
+
+using System.Reactive.Linq;
+
+
+using System.Threading.Tasks;
+
+using System.Windows.Input;
+
+using Acr.UserDialogs;
+
+using ReactiveUI;
+
+using ReactiveUI.Fody.Helpers;
+
+using Rg.Plugins.Popup.Extensions;
+
+using Splat;
+
+using DranoDor.IoT.API.Models.ProductVariants.UserAdministration;
+
+using DranoDor.IoT.Models.GatewayConfiguration;
+
+using DranoDor.IoT.Models.ProductVariants.Devices;
+
+using QuabeTro.LanguageResources;
+
+using QuabeTro.BrateVik;
+
+
+
+using static DranoDor.IoT.API.Models.Role.RoleManager;
+
+
+
+namespace QuabeTro.ViewModels
+
+{
+    public class GatewaySelectionViewModel : BaseViewModel
+
+    {
+        private static IUserDialogs _userDialogs = UserDialogs.Instance;
+
+        internal Xamarin.Forms.INavigation _navigation;
+
+        private DeviceManagement _deviceManagement;
+
+        public ICommand CloseCommand => new Xamarin.Forms.Command(CloseButton_ClickedAsync);
+
+        [Reactive] public List<DeviceOverviewView> Devices { get; set; }
+
+        public List<DeviceOverviewView> DevicesCopy { get; set; }
+
+        [Reactive] public DeviceOverviewView SelectedDevice { get; set; }
+
+        public ReactiveCommand<string, Unit> Search { get; internal set; }
+
+
+
+        private IObservable<Unit> search(string searchText)
+
+        {
+            return Observable.Start(() =>
+
+            {
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+
+                {
+                    Devices = DevicesCopy.Where(x => x.DeviceId.Contains(searchText) || x.DeviceName?.Contains(searchText) == true).ToList();
+                });
+            });
+        }
+
+        private async Task gatewaySelectedAsync(DeviceOverviewView device)
+
+        {
+            if (device != null)
+
+            {
+                var result = await _userDialogs.PromptAsync(new PromptConfig()
+
+                {
+                    InputType = Acr.UserDialogs.InputType.Password,
+
+                    Title = AppResources.GatewayPassword,
+
+                    OkText = AppResources.OK,
+
+                    CancelText = AppResources.Cancel,
+                });
+
+
+                if (result.Ok)
+
+                {
+                    if (_deviceManagement == null)
+
+                    {
+                        _deviceManagement = new DeviceManagement();
+                    }
+
+                    var gateway = await _deviceManagement.getDeviceByDeviceIdAsync(device.DeviceId);
+
+                    if (gateway != null)
+
+                    {
+                        if (result.Text != null && result.Text == gateway.GatewayPassword)
+
+                        {
+                            GlobalSettings.Instance.GatewayId = device.DeviceId.ToString();
+
+                            await HostScreen.Router.Navigate.Execute(new IoTDeviceGeneralSettingsViewModel(isFromGatewaySelection: true)).ObserveOn(MainThreadScheduler);
+
+                            await _navigation.PopPopupAsync();
+
+                        }
+
+                        else
+
+                        {
+                            await _userDialogs.AlertAsync(
+
+                                AppResources.PasswordDidNotMatch,
+
+                                null,
+
+                                null);
+                        }
+                    }
+                }
+
+                SelectedDevice = null;
+            }
+        }
+
+        private async void CloseButton_ClickedAsync(object obj)
+
+        {
+            await _navigation.PopPopupAsync();
+        }
+
+        private IObservable<Unit> searchExecuted(string searchText)
+
+        {
+            return search(searchText);
+        }
+
+        private async void ViewModelActivated(CompositeDisposable disposables)
+
+        {
+            Devices = await (new DeviceManagement()).getDeviceOverview("");
+
+            DevicesCopy = new List<DeviceOverviewView>(Devices);
+
+            this.WhenAnyValue(x => x.SelectedDevice).Skip(1).Subscribe(async (gateway) =>
+
+            {
+                await gatewaySelectedAsync(gateway);
+
+            }).DisposeWith(disposables);
+
+            Disposable.Create(() =>
+
+            {
+                this.Log().Debug("Deactivation inititiated");
+
+            }).DisposeWith(disposables);
+        }
+    }
+}

@@ -1,0 +1,96 @@
+using System;
+
+
+using System.Collections.ObjectModel;
+
+
+using System.Reactive;
+
+using System.Reactive.Disposables;
+
+using System.Reactive.Linq;
+
+using System.Threading.Tasks;
+
+
+using MvvmHelpers;
+
+using NLog;
+
+using ReactiveUI;
+
+using ReactiveUI.Fody.Helpers;
+
+using DranoDor.DeviceMenu.Models;
+
+using QuabeTro.Converters;
+
+using QuabeTro.Models;
+
+using QuabeTro.Services;
+
+
+
+namespace QuabeTro.ViewModels
+
+{
+    public class GraphViewModel : BaseViewModel
+
+    {
+        private IDeviceService _deviceService;
+
+        public static bool IsGraphViewActive = false;
+
+        [Reactive] public IBelteMex CurrentDevice { get; private set; }
+
+        private GuidToStringConverter _guidConverter { get; set; }
+
+        public IDisposable DataStoreChanged { get; set; }
+
+        [Reactive] public ObservableCollection<DeviceParameterItem> GraphParameters { get; set; }
+
+        public ReactiveCommand<Unit, Unit> AddParameterCommand { get; }
+
+        public ReactiveCommand<Unit, Unit> StartPlotCommand { get; }
+
+        public ReactiveCommand<Unit, Unit> CenterGraphCommand { get; }
+
+        public ReactiveCommand<Unit, Unit> GraphParametersChanged { get; }
+
+        public ReactiveCommand<DeviceParameterItem, Unit> OnDeleteCommand { get; }
+
+        public bool IsPlotting { get; private set; }
+
+
+
+        private async Task addParameterClickedAsync()
+
+        {
+            IsGraphViewActive = true;
+
+            LoadedParameterMenuViewModel vm = new LoadedParameterMenuViewModel(_deviceService);
+
+            await HostScreen.Router.Navigate.Execute(vm);
+        }
+
+        private static Logger logger = LogManager.GetCurrentClassLogger();
+
+        private Task addParameterExecuted()
+
+        {
+            return addParameterClickedAsync();
+        }
+
+        private void ViewModelActivated(CompositeDisposable disposables)
+
+        {
+            IsPlotting = true;
+
+            Disposable.Create(() =>
+
+            {
+                DataStoreChanged.Dispose();
+            });
+        }
+    }
+}
