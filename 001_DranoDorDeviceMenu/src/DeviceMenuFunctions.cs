@@ -109,6 +109,7 @@ namespace DranoDor.DeviceMenu
                 if (startAdd == -1)
                 {
                     startAdd = i.RegisterAddress;
+                    lastAdd = startAdd;
                 }
 
                 if (i.RegisterAddress - startAdd > maxReadCount || i.RegisterAddress - lastAdd > maxGap)

@@ -23,9 +23,7 @@ namespace DranoDor.LorneNix.Standard.OperationData
 
             int startIndex = Header.getDataFromBytes(value, ref hasErros, ref errorList);
 
-            // The strict bound skips the final 64-byte block, so a file of 64 + 2*64 bytes yields
-            // only one record.
-            for (int i = startIndex; i < value.Count() - 64; i += 64)
+            for (int i = startIndex; i <= value.Count() - 64; i += 64)
             {
                 clsOperationDataEntry entry = new clsOperationDataEntry();
 

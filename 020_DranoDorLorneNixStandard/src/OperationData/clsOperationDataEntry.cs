@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using DranoDor.LorneNix.Standard.Protocol;
 
 namespace DranoDor.LorneNix.Standard.OperationData
 {

@@ -1,4 +1,5 @@
 using System;
+using DranoDor.LorneNix.Standard.Protocol;
 
 namespace DranoDor.LorneNix.Standard.OperationData
 {

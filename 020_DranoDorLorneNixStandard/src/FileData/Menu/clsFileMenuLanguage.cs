@@ -82,9 +82,8 @@ namespace DranoDor.LorneNix.Standard.FileData.Menu
             this.LanguageCode = getString(value, 10 + start, 4);
             this.CodePage = getString(value, 14 + start, 12);
             this.ItemCount = getUShort(value, 30 + start, ENDIAN.LITTLE);
-            // Item reading starts at absolute position 64 and ignores start, so start must be 0
-            // for items to be found.
-            int pos = 64;
+            // Items follow the count, at +32.
+            int pos = 32 + start;
             for (int i = 0; i < this.ItemCount; i++)
             {
                 clsFileMenuLanguageItem n = new clsFileMenuLanguageItem();
