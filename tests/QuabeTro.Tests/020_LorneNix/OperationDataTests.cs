@@ -41,6 +41,7 @@ namespace QuabeTro.Tests.LorneNix
             Assert.Equal("TemperatureInside", entry.IoTSensorName);
             clsOperationDataEntryItem item = entry.UserData[1];
             Assert.Equal((5, 42.0, "TempIn60_70", 60.0, 70.0), (item.ObjectID, item.Value, item.IoTSensorName, item.RangeOf, item.RangeUp));
+            Assert.Equal(("Temp In 60-70", "Internal temperature"), (item.Description, entry.Description));
         }
 
         [Fact]
