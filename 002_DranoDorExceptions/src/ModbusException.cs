@@ -31,7 +31,7 @@ namespace DranoDor.Exceptions
             ModbusMaster = modbusMaster;
             // The request and the error state are captured when the exception is built, so
             // ToString reports the request that failed rather than a later one.
-            Sendbuffer = modbusMaster.GetSendBuffer;
+            Sendbuffer = modbusMaster.GetSendPDU;
             ModbusError = modbusMaster.Error.ToString();
             TransactionId = modbusMaster.TransactionId;
             Encrypted = modbusMaster.Encrypted;

@@ -523,7 +523,7 @@ namespace DranoDor.IoT.Gateway {
 					req.Polling = true;
 					device.MbWorker.execute(this, req, async (IModbusWorker sender, Guid id, Errors error, ModbusData response_data) => {
 						device.Error = error;
-						if (error == Errors.NOERROR) {
+						if (error == Errors.OK) {
 							await workerItemResponse(device, response_data);
 						}
 					});
@@ -548,7 +548,7 @@ namespace DranoDor.IoT.Gateway {
 					req.Polling = true;
 					device.MbWorker.execute(this, req, async (IModbusWorker sender, Guid id, Errors error, ModbusData response_data) => {
 						device.Error = error;
-						if ((error == Errors.NOERROR) && (response_data != null) && (response_data.Data != null)) {
+						if ((error == Errors.OK) && (response_data != null) && (response_data.Data != null)) {
 							statisticFileDataResponse(device, response_data);
 						}
 					});

@@ -8,7 +8,7 @@ namespace DranoDor.ModbusWiFi
 	/// <summary>
 	/// Modbus TCP Master Device
 	/// </summary>
-	public sealed class ModbusMasterWiFi : ModbusMaster
+	public sealed class ModbusMasterWiFi : DranoDor.ModbusBase.ModbusMaster
 	{
 		#region Private Fields
 
@@ -42,7 +42,7 @@ namespace DranoDor.ModbusWiFi
 
 			Port = port;
 
-			connection_type = ConnectionType.WiFi;
+			connection_type = ConnectionType.TCP_IP;
 			
 			encrypted = isEncrypted;
 		}

@@ -69,7 +69,7 @@ public class ModbusWorkerImpl : IModbusWorker, IEnableLogger
                     // Result is stored for clear(sender, id) to match against, but the loop
                     // responds with the request object itself.
                     _modbusData = await getModbusDataAsync(data);
-                    await response(this, data.ID, Errors.NONE, data);
+                    await response(this, data.ID, Errors.OK, data);
                     // File downloads are polled every 300000 ms (5 minutes); register reads every
                     // 500 ms.
                     if (data.FunctionCode == 5)
@@ -98,7 +98,7 @@ public class ModbusWorkerImpl : IModbusWorker, IEnableLogger
                 /* ..there is something */
                 if (_modbusData != null)
                 {
-                    await response(this, data.ID, Errors.NONE, _modbusData);
+                    await response(this, data.ID, Errors.OK, _modbusData);
                 }
                 else
                 {

@@ -17,7 +17,7 @@ namespace DranoDor.MBDeviceSimulator
         #region Fields
         private double lastRandom;
         private double fixRandom;
-        private ElbeVex.ModbusConnection.Datastore _Store;
+        private DranoDor.ModbusBase.Datastore _Store;
 
         /// <summary>
         /// Per-instance generator seeded from the clock; devices built in quick succession can get
@@ -36,7 +36,7 @@ namespace DranoDor.MBDeviceSimulator
         public DeviceBase(byte mBid,string name, ushort[] InputRegisters, ushort[] HoldingRegisters)
         {
             id = mBid;
-            Store = new ElbeVex.ModbusConnection.Datastore(mBid, 0, 0, InputRegisters.Length, HoldingRegisters.Length);
+            Store = new DranoDor.ModbusBase.Datastore(mBid, 0, 0, InputRegisters.Length, HoldingRegisters.Length);
             Array.Copy(InputRegisters, Store.InputRegisters, InputRegisters.Length);
             Array.Copy(HoldingRegisters, Store.HoldingRegisters, HoldingRegisters.Length);
 
@@ -83,7 +83,7 @@ namespace DranoDor.MBDeviceSimulator
         /// Setting the store also hooks NewModBusValues into it, so a replaced store still reports
         /// to this device.
         /// </summary>
-        public ElbeVex.ModbusConnection.Datastore Store
+        public DranoDor.ModbusBase.Datastore Store
         {
             get => _Store;
             set
@@ -100,14 +100,14 @@ namespace DranoDor.MBDeviceSimulator
         {
           switch(type)
             {
-                case ElbeVex.ModbusConnection.ModbusDBTables.InputStatus:
+                case ElbeVex.ModbusConnection.ModbusDBTables.DISCRETE_INPUTS_REGISTERS:
 
                     break;
-                case ElbeVex.ModbusConnection.ModbusDBTables.CoilStatus:
+                case ElbeVex.ModbusConnection.ModbusDBTables.COIL_REGISTERS:
                     break;
-                case ElbeVex.ModbusConnection.ModbusDBTables.InputRegisters:
+                case ElbeVex.ModbusConnection.ModbusDBTables.INPUT_REGISTERS:
                     break;
-                case ElbeVex.ModbusConnection.ModbusDBTables.HoldingRegisters:
+                case ElbeVex.ModbusConnection.ModbusDBTables.HOLDING_REGISTERS:
                     break;
 
             }
@@ -121,10 +121,10 @@ namespace DranoDor.MBDeviceSimulator
         {
             switch(type)
             {
-                case ElbeVex.ModbusConnection.ModbusDBTables.InputRegisters:
+                case ElbeVex.ModbusConnection.ModbusDBTables.INPUT_REGISTERS:
                     Store.InputRegisters[(int)add] = val;
                     break;
-                case ElbeVex.ModbusConnection.ModbusDBTables.HoldingRegisters:
+                case ElbeVex.ModbusConnection.ModbusDBTables.HOLDING_REGISTERS:
                     Store.HoldingRegisters[(int)add] = val;
                     break;
                 default:

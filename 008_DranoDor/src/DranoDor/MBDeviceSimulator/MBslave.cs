@@ -9,6 +9,7 @@ namespace DranoDor.MBDeviceSimulator
     {
 
         private Thread threadSimulation;
+        private volatile bool simulating = true;
         public ModbusSlave Slave { get; set; }
         public Dictionary<byte, DeviceBase> Devices = new Dictionary<byte, DeviceBase>();
 
@@ -19,7 +20,7 @@ namespace DranoDor.MBDeviceSimulator
         /// </summary>
         public MBslave(byte startId, Int32 countId, clsComPortProperty settings)
         {
-            List<ElbeVex.ModbusConnection.Datastore> stores = new List<ElbeVex.ModbusConnection.Datastore>();
+            List<DranoDor.ModbusBase.Datastore> stores = new List<DranoDor.ModbusBase.Datastore>();
 
             DeviceBase dv;
             for(byte i = startId;i < startId + countId; i++)
@@ -50,11 +51,18 @@ namespace DranoDor.MBDeviceSimulator
 
 
 
+        /// <summary>
+        /// Serves the given stores with no simulation thread; their owner runs the simulation.
+        /// </summary>
+        public MBslave(DranoDor.ModbusBase.Datastore[] stores)
+        {
+            Slave = new ModbusSlaveTCP(stores);
+        }
+
         public void Stop()
         {
-            // Thread.Abort is not supported on .NET Core and throws PlatformNotSupportedException
-            // there.
-            threadSimulation.Abort();
+            // The simulation loop ends after its current pass.
+            simulating = false;
             Slave.StopListen();
         }
         public void DoWork()
@@ -64,7 +72,7 @@ namespace DranoDor.MBDeviceSimulator
 
             {
 
-                while (true)
+                while (simulating)
                 {
                     // Spreads about 500 ms over one pass through all devices, with at least 20 ms
                     // per device. With no devices, the division throws.

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 
@@ -8,7 +10,7 @@ namespace DranoDor.MBDeviceSimulator
     /// Master that loops requests back to an in-process simulated slave with id 1 and needs no
     /// socket.
     /// </summary>
-    public sealed class ModbusMasterSimulator : ElbeVex.ModbusConnection.ModbusMaster
+    public sealed class ModbusMasterSimulator : DranoDor.ModbusBase.ModbusMaster
     {
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
         private bool _isReceiving = false;
@@ -31,8 +33,17 @@ namespace DranoDor.MBDeviceSimulator
             // Serial settings are filled in only to encode register 3. The mode is TCP, so a slave
             // object exists.
             SimulatedSlaveDevice = new MBslave(1, 1, tmpSettings);
-            connection_type = ElbeVex.ModbusConnection.ConnectionType.ExternalDevices;
+            connection_type = ElbeVex.ModbusConnection.ConnectionType.TCP_IP;
         }
+        /// <summary>
+        /// Serves the given stores, keyed by unit id, in-process; their owner runs the simulation.
+        /// </summary>
+        public ModbusMasterSimulator(Dictionary<byte, DranoDor.ModbusBase.Datastore> stores)
+        {
+            SimulatedSlaveDevice = new MBslave(stores.Values.ToArray());
+            connection_type = ElbeVex.ModbusConnection.ConnectionType.TCP_IP;
+        }
+
         public override void Connect()
         {
             connected = true;

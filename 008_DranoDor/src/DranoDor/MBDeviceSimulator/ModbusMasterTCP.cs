@@ -14,7 +14,7 @@ namespace DranoDor.MBDeviceSimulator
 
         public ModbusMasterTCP(string remote_host, int port) : base()
         {
-            connection_type = ConnectionType.TCP;
+            connection_type = ElbeVex.ModbusConnection.ConnectionType.TCP_IP;
 
             _remote_host = remote_host;
             _port = port;

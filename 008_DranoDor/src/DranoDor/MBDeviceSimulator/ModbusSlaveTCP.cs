@@ -3,7 +3,7 @@ namespace DranoDor.MBDeviceSimulator
     using System;
     using System.Net.Sockets;
     using System.Threading;
-    using ElbeVex = ModBusBase;
+    using System.Net;
     using NLog;
     /// <summary>
     /// Serves one TCP client at a time; a connection waiting in the queue replaces the current one.
@@ -17,10 +17,18 @@ namespace DranoDor.MBDeviceSimulator
         private volatile Boolean _GestRequestsShouldStop;
         ManualResetEvent mre = new ManualResetEvent(false);
 
-        public ModbusSlaveTCP(ElbeVex.ModbusConnection.Datastore[] modbus_db) : base( modbus_db )
+        public ModbusSlaveTCP(DranoDor.ModbusBase.Datastore[] modbus_db) : base( modbus_db )
         {
-            connection_type = ElbeVex.ModbusConnection.ConnectionType.TCP;
+            connection_type = ElbeVex.ModbusConnection.ConnectionType.TCP_IP;
         }
+
+        /// <summary>Listens on address and port; port 0 takes a free one, which Port tells after StartListen.</summary>
+        public ModbusSlaveTCP(DranoDor.ModbusBase.Datastore[] modbus_db, string address, int port) : this(modbus_db)
+        {
+            tcpl = new TcpListener(IPAddress.Parse(address), port);
+        }
+
+        public int Port => ((IPEndPoint)tcpl.LocalEndpoint).Port;
 
         /// <summary>
         /// Callback for BeginAcceptTcpClient; the async state must be the TcpListener.
@@ -126,7 +134,7 @@ namespace DranoDor.MBDeviceSimulator
                 gest_request.Join(RxTimeout + 100);
                 gest_request = null;
             }
-            tcpl.Stop();
+            tcpl?.Stop();
         }
 
         public bool IsListening()

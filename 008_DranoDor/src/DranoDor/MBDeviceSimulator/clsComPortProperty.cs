@@ -22,7 +22,8 @@ namespace DranoDor.MBDeviceSimulator
             MODBUS_SERIAL = 10,
             MODBUS_TCP = 11,
             MODBUS_PPP_TCP = 12,
-            MODBUS_RTU_TCP = 13
+            MODBUS_RTU_TCP = 13,
+            RTU_485_MASTER = 14
         };
 
         /// <summary>

@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 
 using DranoDor;
 using DranoDor.ModBusBase;
-using QuabeTro.Encryption;
+using DranoDor.ModbusBase.Encryption;
 
 namespace ElbeVex.ModbusConnection
 {
@@ -118,6 +118,7 @@ namespace ElbeVex.ModbusConnection
         {
             // error is reset on every call, so callers must read it right after Query returns.
             error = Errors.NO_ERROR;
+            send_pdu_save = send_buffer.ToArray();
             long time;
 
             #region build message
@@ -150,7 +151,7 @@ namespace ElbeVex.ModbusConnection
                     send_buffer.Insert(0, unit_id);
                     // BitConverter writes host byte order. On little-endian hosts this puts the
                     // CRC low byte first, as RTU framing expects.
-                    send_buffer.AddRange(BitConverter.GetBytes(CRC16.CalcCRC16(send_buffer.ToArray(), 0, send_buffer.Count)));
+                    send_buffer.AddRange(BitConverter.GetBytes(DranoDor.ModbusBase.CRC16.calcCRC16(send_buffer.ToArray(), 0, send_buffer.Count)));
                     // Waits one interframe delay before sending, to keep the required silence
                     // between RTU frames.
                     Thread.Sleep(interframe_delay);
@@ -201,7 +202,7 @@ namespace ElbeVex.ModbusConnection
 
                 // The CRC covers only the unit id and the PDU, never the MBAP prefix. In the
                 // example above it is computed over 6 bytes and appended, giving 14 bytes.
-                send_buffer.AddRange(BitConverter.GetBytes(CRC16.CalcCRC16(send_buffer.GetRange(6, startindex).ToArray(), 0, startindex)));
+                send_buffer.AddRange(BitConverter.GetBytes(DranoDor.ModbusBase.CRC16.calcCRC16(send_buffer.GetRange(6, startindex).ToArray(), 0, startindex)));
 
                 // Layout before encryption, starting at index 7: a zero byte, a length byte, a
                 // copy of the unit id, the PDU, then the CRC. This line makes the copy of the unit
@@ -223,7 +224,7 @@ namespace ElbeVex.ModbusConnection
                 int encr_Length = send_buffer.Count - (6 + 1);
 
                 byte[] encrtmp = send_buffer.GetRange(6 + 1, encr_Length).ToArray();
-                byte[] encr_data = Encryption.Encrypt(encrtmp);
+                byte[] encr_data = Encryption.encrypt(encrtmp);
 
                 // The plain block is removed and the ciphertext appended, so the frame becomes the
                 // 7 clear bytes followed only by encrypted data.
@@ -496,7 +497,7 @@ namespace ElbeVex.ModbusConnection
                     case ConnectionType.SERIAL_RTU:
                     case ConnectionType.RTU_TCP_IP:
                         {
-                            ushort crcRx = CRC16.CalcCRC16(receive_buffer.ToArray(), 0, receive_buffer.Count - 2);
+                            ushort crcRx = DranoDor.ModbusBase.CRC16.calcCRC16(receive_buffer.ToArray(), 0, receive_buffer.Count - 2);
                             // The received CRC is read in host byte order, matching how it was
                             // appended on send.
                             ushort crc_Value = (ushort)(BitConverter.ToUInt16(receive_buffer.ToArray(), receive_buffer.Count - 2));
@@ -527,6 +528,7 @@ namespace ElbeVex.ModbusConnection
                         break;
                     case ConnectionType.UDP_IP:
                     case ConnectionType.BLE_TCP_IP:
+                    case ConnectionType.TCP_IP:
                         {
                             // Bytes 2 and 3 are the MBAP protocol id, which must be zero for
                             // Modbus.
@@ -567,7 +569,7 @@ namespace ElbeVex.ModbusConnection
 
                                 // A result under 3 bytes cannot hold the zero byte, the length
                                 // byte and the unit id copy that prefix every encrypted block.
-                                byte[] decr_data = Encryption.Decrypt(tmpdata.ToArray());
+                                byte[] decr_data = Encryption.decrypt(tmpdata.ToArray());
                                 if (decr_data == null || decr_data.Length < 3)
                                 {
                                     error = Errors.WRONG_MESSAGE_LEN;
@@ -617,31 +619,6 @@ namespace ElbeVex.ModbusConnection
                             }
                             // This drops the 6 MBAP bytes and the unit id, so index 0 is the
                             // function code.
-                            receive_buffer.RemoveRange(0, 6 + 1);
-                        }
-                        break;
-                    case ConnectionType.TCP_IP:
-                        {
-                            if (ToUInt16(receive_buffer.ToArray(), 2) != 0)
-                            {
-                                error = Errors.WRONG_PROTOCOL_ID;
-                                return;
-                            }
-                            else
-                            {
-                                if (receive_buffer.Count < 3)
-                                {
-                                    error = Errors.WRONG_MESSAGE_LEN;
-                                    return;
-                                }
-                            }
-
-                            byte unitId = receive_buffer[6];
-                            if ((unitId != send_buffer[6]) && (unitId != 0xff))
-                            {
-                                error = Errors.WRONG_RESPONSE_UNIT_ID;
-                                return;
-                            }
                             receive_buffer.RemoveRange(0, 6 + 1);
                         }
                         break;
@@ -735,7 +712,7 @@ namespace ElbeVex.ModbusConnection
 
             //building the sended message
             InitTCPUDPMasterMessage();
-            send_buffer.Add((byte)FunctionCode.ReadCoils);//add function code
+            send_buffer.Add((byte)ModbusCodes.READ_COILS);//add function code
             send_buffer.AddRange(GetBytes(start_address));
             send_buffer.AddRange(GetBytes(len));
 
@@ -744,7 +721,7 @@ namespace ElbeVex.ModbusConnection
                 return null;
 
             //check function code
-            if (receive_buffer[0] != (byte)FunctionCode.ReadCoils)
+            if (receive_buffer[0] != (byte)ModbusCodes.READ_COILS)
             {
                 error = Errors.WRONG_RESPONSE_FUNCTION_CODE;
                 return null;
@@ -786,7 +763,7 @@ namespace ElbeVex.ModbusConnection
 
             //building the sended message
             InitTCPUDPMasterMessage();
-            send_buffer.Add((byte)FunctionCode.ReadDiscreteInputs);//add function code
+            send_buffer.Add((byte)ModbusCodes.READ_DISCRETE_INPUTS);//add function code
             send_buffer.AddRange(GetBytes(start_address));
             send_buffer.AddRange(GetBytes(len));
 
@@ -795,7 +772,7 @@ namespace ElbeVex.ModbusConnection
                 return null;
 
             //check function code
-            if (receive_buffer[0] != (byte)FunctionCode.ReadDiscreteInputs)
+            if (receive_buffer[0] != (byte)ModbusCodes.READ_DISCRETE_INPUTS)
             {
                 error = Errors.WRONG_RESPONSE_FUNCTION_CODE;
                 return null;
@@ -837,7 +814,7 @@ namespace ElbeVex.ModbusConnection
             //building the sended message
             InitTCPUDPMasterMessage();
             send_buffer.Clear();
-            send_buffer.Add((byte)FunctionCode.ReadHoldingRegisters);//add function code
+            send_buffer.Add((byte)ModbusCodes.READ_HOLDING_REGISTERS);//add function code
             send_buffer.AddRange(GetBytes(start_address));
             send_buffer.AddRange(GetBytes(len));
 
@@ -848,7 +825,7 @@ namespace ElbeVex.ModbusConnection
                 return null;
 
             //check function code
-            if (receive_buffer[0] != (byte)FunctionCode.ReadHoldingRegisters)
+            if (receive_buffer[0] != (byte)ModbusCodes.READ_HOLDING_REGISTERS)
             {
                 error = Errors.WRONG_RESPONSE_FUNCTION_CODE;
                 return null;
@@ -904,7 +881,7 @@ namespace ElbeVex.ModbusConnection
             //building the sended message
             InitTCPUDPMasterMessage();
             send_buffer.Clear();
-            send_buffer.Add((byte)FunctionCode.ReadInputRegisters);//add function code
+            send_buffer.Add((byte)ModbusCodes.READ_INPUT_REGISTERS);//add function code
             send_buffer.AddRange(GetBytes(start_address));
             send_buffer.AddRange(GetBytes(len));
 
@@ -914,7 +891,7 @@ namespace ElbeVex.ModbusConnection
                 return null;
 
             //check function code
-            if (receive_buffer[0] != (byte)FunctionCode.ReadInputRegisters)
+            if (receive_buffer[0] != (byte)ModbusCodes.READ_INPUT_REGISTERS)
             {
                 error = Errors.WRONG_RESPONSE_FUNCTION_CODE;
                 return null;
@@ -953,7 +930,7 @@ namespace ElbeVex.ModbusConnection
 
             //building the sended message
             InitTCPUDPMasterMessage();
-            send_buffer.Add((byte)FunctionCode.WriteSingleCoil);//add function code
+            send_buffer.Add((byte)ModbusCodes.WRITE_SINGLE_COIL);//add function code
             send_buffer.AddRange(GetBytes(address));
             // Modbus uses 0xFF00 for ON and 0x0000 for OFF.
             send_buffer.AddRange(GetBytes((UInt16)(value ? 0xff00 : 0x0000)));
@@ -966,7 +943,7 @@ namespace ElbeVex.ModbusConnection
                 if (error == Errors.NO_ERROR)
                 {
                     //check function code
-                    if (receive_buffer[0] != (byte)FunctionCode.WriteSingleCoil)
+                    if (receive_buffer[0] != (byte)ModbusCodes.WRITE_SINGLE_COIL)
                     {
                         error = Errors.WRONG_RESPONSE_FUNCTION_CODE;
                     }
@@ -1006,7 +983,7 @@ namespace ElbeVex.ModbusConnection
 
             //building the sended message
             InitTCPUDPMasterMessage();
-            send_buffer.Add((byte)FunctionCode.WriteSingleRegister);//add function code
+            send_buffer.Add((byte)ModbusCodes.WRITE_SINGLE_REGISTER);//add function code
             send_buffer.AddRange(GetBytes(address));
             send_buffer.AddRange(GetBytes(value));
 
@@ -1017,7 +994,7 @@ namespace ElbeVex.ModbusConnection
                 if (error == Errors.NO_ERROR)
                 {
                     //check function code
-                    if (receive_buffer[0] != (byte)FunctionCode.WriteSingleRegister)
+                    if (receive_buffer[0] != (byte)ModbusCodes.WRITE_SINGLE_REGISTER)
                     {
                         error = Errors.WRONG_RESPONSE_FUNCTION_CODE;
                     }
@@ -1073,7 +1050,7 @@ namespace ElbeVex.ModbusConnection
 
             //building the sended message
             InitTCPUDPMasterMessage();
-            send_buffer.Add((byte)FunctionCode.WriteMultipleCoils);//add function code
+            send_buffer.Add((byte)ModbusCodes.WRITE_MULTIPLE_COILS);//add function code
             send_buffer.AddRange(GetBytes(start_address));
             send_buffer.AddRange(GetBytes((UInt16)values.Length));
             send_buffer.Add(temp);
@@ -1086,7 +1063,7 @@ namespace ElbeVex.ModbusConnection
                 if (error == Errors.NO_ERROR)
                 {
                     //check function code
-                    if (receive_buffer[0] != (byte)FunctionCode.WriteMultipleCoils)
+                    if (receive_buffer[0] != (byte)ModbusCodes.WRITE_MULTIPLE_COILS)
                     {
                         error = Errors.WRONG_RESPONSE_FUNCTION_CODE;
                     }
@@ -1147,7 +1124,7 @@ namespace ElbeVex.ModbusConnection
 
             //building the sended message
             InitTCPUDPMasterMessage();
-            send_buffer.Add((byte)FunctionCode.WriteMultipleRegisters);//add function code
+            send_buffer.Add((byte)ModbusCodes.WRITE_MULTIPLE_REGISTERS);//add function code
             send_buffer.AddRange(GetBytes(start_address));
             send_buffer.AddRange(GetBytes((UInt16)values.Length));
             send_buffer.Add((byte)((values.Length) * 2));
@@ -1164,7 +1141,7 @@ namespace ElbeVex.ModbusConnection
                 if (error == Errors.NO_ERROR)
                 {
                     //check function code
-                    if (receive_buffer[0] != (byte)FunctionCode.WriteMultipleRegisters)
+                    if (receive_buffer[0] != (byte)ModbusCodes.WRITE_MULTIPLE_REGISTERS)
                     {
                         error = Errors.WRONG_RESPONSE_FUNCTION_CODE;
                     }
@@ -1211,7 +1188,7 @@ namespace ElbeVex.ModbusConnection
 
             //building the sended message
             InitTCPUDPMasterMessage();
-            send_buffer.Add((byte)FunctionCode.MaskWriteRegister);//add function code
+            send_buffer.Add((byte)ModbusCodes.MASK_WRITE_REGISTER);//add function code
             send_buffer.AddRange(GetBytes(address));
             send_buffer.AddRange(GetBytes(and_mask));
             send_buffer.AddRange(GetBytes(or_mask));
@@ -1223,7 +1200,7 @@ namespace ElbeVex.ModbusConnection
                 if (error == Errors.NO_ERROR)
                 {
                     //check function code
-                    if (receive_buffer[0] != (byte)FunctionCode.MaskWriteRegister)
+                    if (receive_buffer[0] != (byte)ModbusCodes.MASK_WRITE_REGISTER)
                     {
                         error = Errors.WRONG_RESPONSE_FUNCTION_CODE;
                     }
@@ -1293,7 +1270,7 @@ namespace ElbeVex.ModbusConnection
 
             //building the sended message
             InitTCPUDPMasterMessage();
-            send_buffer.Add((byte)FunctionCode.ReadWriteMultipleRegisters);//add function code
+            send_buffer.Add((byte)ModbusCodes.READ_WRITE_MULTIPLE_REGISTERS);//add function code
             send_buffer.AddRange(GetBytes(read_start_address));
             send_buffer.AddRange(GetBytes(read_len));
             send_buffer.AddRange(GetBytes(write_start_address));
@@ -1310,7 +1287,7 @@ namespace ElbeVex.ModbusConnection
             if (error == Errors.NO_ERROR)
             {
                 //check function code
-                if (receive_buffer[0] != (byte)FunctionCode.ReadWriteMultipleRegisters)
+                if (receive_buffer[0] != (byte)ModbusCodes.READ_WRITE_MULTIPLE_REGISTERS)
                 {
                     error = Errors.WRONG_RESPONSE_FUNCTION_CODE;
                     return null;
@@ -1876,7 +1853,7 @@ namespace ElbeVex.ModbusConnection
             send_buffer.AddRange(GetBytes(0x0000));
             // Uses the same CRC16 as RTU framing, computed over the whole image in data. A null
             // data throws.
-            send_buffer.AddRange(GetBytes(CRC16.CalcCRC16(data, 0, data.Length)));
+            send_buffer.AddRange(GetBytes(DranoDor.ModbusBase.CRC16.calcCRC16(data, 0, data.Length)));
 
             Query(address, basicMsgLen, 256);
 

@@ -1,0 +1,43 @@
+namespace ElbeVex.ModbusConnection
+{
+    /// <summary>
+    /// Result of the last request of a master. The EXCEPTION_ members come from the exception code of a
+    /// device reply (Query), the others from the master's own checks.
+    /// </summary>
+    public enum Errors
+    {
+        NO_ERROR = 0,
+        WRONG_RESPONSE_FUNCTION_CODE,
+        WRONG_MESSAGE_LEN,
+        ZERO_REGISTERS_REQUESTED,
+        TOO_MANY_REGISTERS_REQUESTED,
+        WRONG_RESPONSE_REGISTERS,
+        WRONG_RESPONSE_ADDRESS,
+        WRONG_RESPONSE_VALUE,
+        WRONG_RESPONSE_UNIT_ID,
+        WRONG_RESPONSE_SUB_FUNCTION_CODE,
+        WRONG_RESPONSE_AND_MASK,
+        WRONG_RESPONSE_OR_MASK,
+        WRONG_PROTOCOL_ID,
+        WRONG_LRC,
+        WRONG_CRC,
+        START_CHAR_NOT_FOUND,
+        END_CHARS_NOT_FOUND,
+        RX_TIMEOUT,
+        WRONG_FORMAT_SERIAL_NUMBER,
+        AUTHENTICATION_FAILED,
+        EXCEPTION_ILLEGAL_FUNCTION,
+        EXCEPTION_ILLEGAL_DATA_ADDRESS,
+        EXCEPTION_ILLEGAL_DATA_VALUE,
+        EXCEPTION_SERVER_DEVICE_FAILURE,
+        EXCEPTION_ACKNOLEDGE,
+        EXCEPTION_SERVER_DEVICE_BUSY,
+        EXCEPTION_MEMORY_PARITY_ERROR,
+        EXCEPTION_GATEWAY_PATH_UNAVAILABLE,
+        EXCEPTION_GATEWAY_TARGET_DEVICE_FAILED_TO_RESPOND,
+        EXCEPTION_MODBUS_PROTOCOL_FORMAT_ERROR,
+        EXCEPTION_WRONG_DATA_LENGTH,
+        EXCEPTION_CRC_ERROR,
+        EXCEPTION_GATEWAY_TARGET_DATA_FAILED_TO_RESPOND
+    }
+}
