@@ -49,7 +49,7 @@ namespace DranoDor.Modbus.Worker.Extension
             WorkerItem item = new WorkerItem(caller);
             item.setExecuteHandler((master) =>
             {
-                UInt16 results = master.zaAutoadressingStart();
+                UInt16 results = master.zaAutoadressingStart(startAdd);
                 // As in the overload above, the error is captured before the handoff so it stays
                 // tied to this command.
                 var error = worker.getError();

@@ -35,7 +35,7 @@ namespace DranoDor.ModbusBase.Extension.Internal {
                     return 0;
                 } else {
                     master.clearSendBuffer();
-                return master.getReceiveBuffer[master.getReceiveBufferLength];
+                return master.getReceiveBuffer[master.getReceiveBufferLength - 1];
                 }
             } else {
                 return 0;

@@ -24,7 +24,9 @@ namespace DranoDor.ModbusBase.Menu
         MOChange_Prop = 0x04,
         MOChange_All = 0x08,
         MOChange_Reset = 10,
-        MOChange_RR = 20
+        MOChange_RR = 20,
+        // No change allowed: a parameter is read-only until its device says otherwise.
+        Readonly = MOChange_NO
     };
 
     public enum MOStats

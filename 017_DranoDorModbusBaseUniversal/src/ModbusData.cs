@@ -13,8 +13,7 @@ namespace DranoDor.ModbusBase.Universal
         public ModbusData()
         {
             ID = Guid.NewGuid();
-            // -1 marks an unset function code, so an unfilled object falls through to the throwing
-            // branch of query.
+            // -1 is ModbusCodes.PDU (WritePDU): an unfilled object sends its PDU as it is.
             FunctionCode = -1;
             // Empty arrays rather than null, so the dictionaries and write paths start from a
             // defined empty state.

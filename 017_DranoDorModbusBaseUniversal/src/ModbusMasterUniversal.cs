@@ -56,7 +56,7 @@ namespace DranoDor.ModbusBase.Universal
                     data.RDI = master.readDeviceIdentification(data.Address, code, data.ObjectId);
                     break;
                 // These named codes are listed only to show they are known; any code not handled
-                // above, including the default -1, throws.
+                // above throws.
                 case ModbusCodes.ReadFIFOQueue:
                 case ModbusCodes.MaskWriteRegister:
                 case ModbusCodes.ReadDeviceIdentification:

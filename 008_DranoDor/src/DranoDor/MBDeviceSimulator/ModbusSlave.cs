@@ -13,15 +13,21 @@ namespace DranoDor.MBDeviceSimulator
 {
     /// <summary>
     /// Modbus slave over the Datastore of each unit id. Answers MBAP frames, plain or encrypted as
-    /// ModbusMaster sends them, for FC 1-6, 15, 16 and 23; other functions get exception 01, addresses
-    /// outside a table 02, bad counts or lengths 03. Requests for a unit id it has no store for get no
-    /// reply.
+    /// ModbusMaster sends them, for FC 1-6, 15, 16 and 23; other functions go to OtherRequests or get
+    /// exception 01, addresses outside a table 02, bad counts or lengths 03. Requests for a unit id it
+    /// has no store for get no reply.
     /// </summary>
     public abstract class ModbusSlave : ElbeVex.ModbusConnection.ModbusBase
     {
         protected volatile bool run;
         protected Thread gest_request;
         private readonly Dictionary<byte, Datastore> stores;
+
+        /// <summary>
+        /// Answers the function codes this slave does not serve (a device's own requests): gets the
+        /// unit's store and the request PDU and returns the reply PDU, or null for exception 01.
+        /// </summary>
+        public Func<Datastore, byte[], byte[]> OtherRequests { get; set; }
 
         /// <summary>The reply to the last request handed over in-process, or null if none is sent.</summary>
         public byte[] SimulatedSendBuffer { get; private set; }
@@ -60,8 +66,9 @@ namespace DranoDor.MBDeviceSimulator
         {
             if (frame.Length < 8 || ToUInt16(frame, 2) != 0)
                 return null;
-            // An encrypted frame has the cipher length in byte 5 and the cipher after the clear unit id.
-            bool encrypted = frame.Length != 6 + ToUInt16(frame, 4) && frame.Length == 7 + frame[5];
+            // An encrypted frame has the cipher length (whole AES blocks) in byte 5 and the cipher after
+            // the clear unit id. The menu request (FC 0x6B) counts one byte less than it sends.
+            bool encrypted = frame.Length != 6 + ToUInt16(frame, 4) && frame.Length == 7 + frame[5] && frame[5] % 16 == 0;
             byte unit = frame[6];
             byte[] pdu = frame.Skip(7).ToArray();
             if (encrypted)
@@ -126,13 +133,13 @@ namespace DranoDor.MBDeviceSimulator
         private static readonly byte[] Served = { 1, 2, 3, 4, 5, 6, 15, 16, 23 };
 
         /// <summary>The reply PDU to a request PDU.</summary>
-        private static byte[] Answer(Datastore store, byte[] pdu)
+        private byte[] Answer(Datastore store, byte[] pdu)
         {
             byte fc = pdu[0];
             try
             {
                 if (Array.IndexOf(Served, fc) < 0)
-                    throw new Refused(1);
+                    return OtherRequests?.Invoke(store, pdu) ?? throw new Refused(1);
                 ushort address = ToUInt16(pdu, 1);
                 ushort count = ToUInt16(pdu, 3);
                 switch (fc)

@@ -33,7 +33,29 @@ namespace DranoDor.ModbusBase
         READ_DEVICE_IDENTIFICATION = 43,
         ZA_USER_CODES = 103,
         ZA_AUTHENTIFICATION = 104,
-        ZA_Menu_SYSTEM = 107
+        ZA_Menu_SYSTEM = 107,
+        // The names 017 uses. A raw PDU goes out as it is (PDU); ReadDeviceIdentification is the MEI
+        // type of FC 43 (sent as EncapsulatedInterfaceTransport); Undefined is no function.
+        WritePDU = PDU,
+        Undefined = 0,
+        ReadCoils = READ_COILS,
+        ReadDiscreteInputs = READ_DISCRETE_INPUTS,
+        ReadHoldingRegisters = READ_HOLDING_REGISTERS,
+        ReadInputRegisters = READ_INPUT_REGISTERS,
+        WriteSingleCoil = WRITE_SINGLE_COIL,
+        WriteSingleRegister = WRITE_SINGLE_REGISTER,
+        ReadExceptionStatus = READ_EXCEPTION_STATUS,
+        Diagnostic = DIAGNOSTIC,
+        GetCommEventCounter = GET_COM_EVENT_COUNTER,
+        GetCommEventLog = GET_COM_EVENT_LOG,
+        WriteMultipleCoils = WRITE_MULTIPLE_COILS,
+        WriteMultipleRegisters = WRITE_MULTIPLE_REGISTERS,
+        ReadFileRecord = READ_FILE_RECORD,
+        MaskWriteRegister = MASK_WRITE_REGISTER,
+        ReadWriteMultipleRegisters = READ_WRITE_MULTIPLE_REGISTERS,
+        ReadFIFOQueue = READ_FIFO_QUEUE,
+        EncapsulatedInterfaceTransport = READ_DEVICE_IDENTIFICATION,
+        ReadDeviceIdentification = 0x0E
     };
 
     public enum DiagnosticCodes
