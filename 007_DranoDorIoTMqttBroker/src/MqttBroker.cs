@@ -1,12 +1,10 @@
 using MQTTnet;
 using newNLog = NLog;
-using MQTTnet.Client;
-using MQTTnet.Client.Connecting;
-using MQTTnet.Client.Disconnecting;
+using MQTTnet.Diagnostics.Logger;
 using MQTTnet.Diagnostics;
 using System;
 using System.Threading.Tasks;
-using MQTTnet.Client.Options;
+using MQTTnet.Protocol;
 using System.Threading;
 using System.Collections.Generic;
 using DranoDor.IoT.Models.DirectMethods;
@@ -25,10 +23,11 @@ namespace DranoDor.IoT.MqttBroker
     {
         private IMqttClient mqttClient;
         private List<String> subscribedTopics = new List<string>();
-        private IMqttClientOptions Options { set; get; }
+        private MqttClientOptions Options { set; get; }
         private DirectMethodMqttBrokerPayload Setting = null;
-        private MqttFactory factory = new MqttFactory();
+        private MqttClientFactory factory = new MqttClientFactory();
 
+        private bool handlersRegistered;
         private CLIENT_STATE _state;
         /// <summary>
         /// A Mutex is held by a thread and must be released by that same thread, which holds here
@@ -104,10 +103,10 @@ namespace DranoDor.IoT.MqttBroker
         {
             // A new random client id per instance keeps two instances with the same credentials
             // from taking over each other's broker session.
-            Options = new MqttClientOptionsBuilder().WithClientId(Guid.NewGuid().ToString()).WithTcpServer(setting.ConnectionString, setting.Port).WithCredentials(setting.User, setting.Pwd).WithTls().WithCleanSession(true).Build();
+            Options = new MqttClientOptionsBuilder().WithClientId(Guid.NewGuid().ToString()).WithTcpServer(setting.ConnectionString, setting.Port).WithCredentials(setting.User, setting.Pwd).WithTlsOptions(o => o.UseTls()).WithCleanSession(true).Build();
             Setting = setting;
-            factory = new MqttFactory();
-            var logger = factory.DefaultLogger;
+            factory = new MqttClientFactory();
+            var logger = new MqttNetEventLogger();
             logger.LogMessagePublished += Logger_LogMessagePublished;
             mqttClient = factory.CreateMqttClient(logger);
         }
@@ -119,16 +118,16 @@ namespace DranoDor.IoT.MqttBroker
         {
             try
             {
-                switch (e.TraceMessage.Level)
+                switch (e.LogMessage.Level)
                 {
                     case MqttNetLogLevel.Info:
-                        _logger.Info(e.TraceMessage.Message);
+                        _logger.Info(e.LogMessage.Message);
                         break;
                     case MqttNetLogLevel.Warning:
-                        _logger.Warn(e.TraceMessage.Exception, e.TraceMessage.Message);
+                        _logger.Warn(e.LogMessage.Exception, e.LogMessage.Message);
                         break;
                     case MqttNetLogLevel.Error:
-                        _logger.Error(e.TraceMessage.Exception, e.TraceMessage.Message);
+                        _logger.Error(e.LogMessage.Exception, e.LogMessage.Message);
                         break;
                 }
             }
@@ -142,8 +141,14 @@ namespace DranoDor.IoT.MqttBroker
             ClientState = CLIENT_STATE.CONNECTING;
             _logger.Info("Connecting...");
 
-            // The handlers are registered again on every call, each replacing the one set before.
-            mqttClient.UseDisconnectedHandler(async e =>
+            if (handlersRegistered)
+            {
+                throwIfRefused(await mqttClient.ConnectAsync(Options, token).ConfigureAwait(true));
+                return;
+            }
+            handlersRegistered = true;
+            // The handlers are registered on the first call only; later calls just connect again.
+            mqttClient.DisconnectedAsync += async e =>
             {
                 if (e.Exception != null)
                 {
@@ -173,34 +178,44 @@ namespace DranoDor.IoT.MqttBroker
                     _logger.Info("Auto reconnect");
                     // Built without WithCleanSession, unlike Options; after a reconnect,
                     // subscriptions that were added are not subscribed again by this code.
-                    var _options = new MqttClientOptionsBuilder().WithClientId(Guid.NewGuid().ToString()).WithTcpServer(Setting.ConnectionString, Setting.Port).WithCredentials(Setting.User, Setting.Pwd).WithTls().Build();
-                    await mqttClient.ConnectAsync(_options, CancellationToken.None).ConfigureAwait(true);
+                    var _options = new MqttClientOptionsBuilder().WithClientId(Guid.NewGuid().ToString()).WithTcpServer(Setting.ConnectionString, Setting.Port).WithCredentials(Setting.User, Setting.Pwd).WithTlsOptions(o => o.UseTls()).Build();
+                    throwIfRefused(await mqttClient.ConnectAsync(_options, CancellationToken.None).ConfigureAwait(true));
                 }
                 catch (Exception exception)
                 {
                     _logger.Error(exception, "Auto reconnect failed");
                 }
-            });
+            };
 
-            mqttClient.UseApplicationMessageReceivedHandler(x =>
+            mqttClient.ApplicationMessageReceivedAsync += async x =>
             {
                 // The payload must be JSON for MqttBrokerMessage; a payload that cannot be parsed
                 // throws inside MQTTnet's receive handler.
                 var message = JsonConvert.DeserializeObject<MqttBrokerMessage>(x.ApplicationMessage.ConvertPayloadToString());
                 // Handlers get the base topic, so "pump1_SLAVE" arrives as "pump1".
                 receiveBrokerMessageInternal(Setting, removeTopicSuffix(x.ApplicationMessage.Topic), message);
-            });
+            };
 
-            mqttClient.UseConnectedHandler(e =>
+            mqttClient.ConnectedAsync += async e =>
             {
                 // Also runs after an automatic reconnect, taking RECONNECTING back to CONNECTED.
                 ClientState = CLIENT_STATE.CONNECTED;
                 _logger.Info("Connected");
                 connectedInternal(e, Setting);
                 BrokerConnected?.Invoke(this, Setting, e);
-            });
-            await mqttClient.ConnectAsync(Options, token).ConfigureAwait(true);
+            };
+            throwIfRefused(await mqttClient.ConnectAsync(Options, token).ConfigureAwait(true));
 
+        }
+        /// <summary>
+        /// MQTTnet 5 returns a refused connect as its result; it is thrown as MQTTnet 3 did.
+        /// </summary>
+        private static void throwIfRefused(MqttClientConnectResult result)
+        {
+            if (result.ResultCode != MqttClientConnectResultCode.Success)
+            {
+                throw new MQTTnet.Adapter.MqttConnectingFailedException($"Connecting with MQTT server failed ({result.ResultCode}).", null);
+            }
         }
         internal async Task disconnectBrokerInternalAsnyc()
         {
@@ -289,7 +304,7 @@ namespace DranoDor.IoT.MqttBroker
             var _message = new MqttApplicationMessageBuilder()
                 .WithTopic(topic)
                 .WithPayload(json)
-                .WithExactlyOnceQoS()
+                .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.ExactlyOnce)
                 .WithRetainFlag(true)
                 .Build();
             await mqttClient.PublishAsync(_message, token);

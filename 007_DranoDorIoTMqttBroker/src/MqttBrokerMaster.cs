@@ -1,10 +1,8 @@
 using MQTTnet;
 using newNLog = NLog;
-using MQTTnet.Client;
 using MQTTnet.Diagnostics;
 using System;
 using System.Threading.Tasks;
-using MQTTnet.Client.Options;
 using System.Threading;
 using DranoDor.IoT.Models.DirectMethods;
 using DranoDor.IoT.Models.MqttBroker;
@@ -59,15 +57,15 @@ namespace DranoDor.IoT.MqttBroker
             receiveBrokerMessageHandler_connection?.Invoke(this, setting, topic, message);
             receiveBrokerMessageHandler?.Invoke(this, setting, topic, message);
         }
-        internal override void disconnectedInternal(MQTTnet.Client.Disconnecting.MqttClientDisconnectedEventArgs message, DirectMethodMqttBrokerPayload setting)
+        internal override void disconnectedInternal(MqttClientDisconnectedEventArgs message, DirectMethodMqttBrokerPayload setting)
         {
             disconnectedHandler?.Invoke(this, setting, message);
         }
-        internal override void autoReconnectInternal(MQTTnet.Client.Disconnecting.MqttClientDisconnectedEventArgs message, DirectMethodMqttBrokerPayload setting)
+        internal override void autoReconnectInternal(MqttClientDisconnectedEventArgs message, DirectMethodMqttBrokerPayload setting)
         {
             autoReconnectHandler?.Invoke(this, setting, message);
         }
-        internal override void connectedInternal(MQTTnet.Client.Connecting.MqttClientConnectedEventArgs message, DirectMethodMqttBrokerPayload setting)
+        internal override void connectedInternal(MqttClientConnectedEventArgs message, DirectMethodMqttBrokerPayload setting)
         {
             connectedHandler?.Invoke(this, setting, message);
         }

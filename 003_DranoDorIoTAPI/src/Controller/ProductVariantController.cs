@@ -36,6 +36,11 @@ namespace DranoDor.IoT.API.Controller
 			"AccountKey=<storage-account-key>;" +
 			"EndpointSuffix=core.windows.net";
 
+		/// <summary>
+		/// The storage account that uploadToBlobAsync writes to.
+		/// </summary>
+		public string StorageConnectionString { get => storageConnectionString; set => storageConnectionString = value; }
+
 		public ProductVariantController(BaseController baseController)
 		{
 			_baseController = baseController;
@@ -135,6 +140,14 @@ namespace DranoDor.IoT.API.Controller
 				// before using the response.
 				return null;
 			}
+		}
+
+		/// <summary>
+		/// Active variants, filtered by the communication-endpoint flag only.
+		/// </summary>
+		public Task<HttpResponseMessage> getProductVariantOverviewAsync(bool isCommunicationEndpoint)
+		{
+			return getProductVariantOverviewAsync(isCommunicationEndpoint, true, "", "");
 		}
 
 		/// <summary>

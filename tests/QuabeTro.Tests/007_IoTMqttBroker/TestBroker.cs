@@ -1,0 +1,70 @@
+using System;
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
+using DranoDor.IoT.Models.DirectMethods;
+using MQTTnet.Protocol;
+using MQTTnet.Server;
+using QuabeTro.Tests.IoTAPI;
+
+namespace QuabeTro.Tests.IoTMqttBroker
+{
+    /// <summary>
+    /// An MQTTnet broker on 127.0.0.1 that speaks TLS only, with a self-signed certificate made
+    /// here and trusted by this user for the broker's lifetime, and one user name and password.
+    /// </summary>
+    internal sealed class TestBroker : IAsyncDisposable
+    {
+        private readonly X509Certificate2 _certificate;
+        private readonly MqttServer _server;
+        private readonly int _port = Cloud.FreePort();
+
+        private TestBroker()
+        {
+            using var key = RSA.Create(2048);
+            var request = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var names = new SubjectAlternativeNameBuilder();
+            names.AddIpAddress(IPAddress.Loopback);
+            request.CertificateExtensions.Add(names.Build());
+            _certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+            using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(X509CertificateLoader.LoadCertificate(_certificate.Export(X509ContentType.Cert)));
+            }
+            var options = new MqttServerOptionsBuilder().WithoutDefaultEndpoint().WithEncryptedEndpoint()
+                .WithEncryptedEndpointBoundIPAddress(IPAddress.Loopback).WithEncryptedEndpointPort(_port)
+                .WithEncryptionCertificate(X509CertificateLoader.LoadPkcs12(_certificate.Export(X509ContentType.Pfx), null)).Build();
+            _server = new MqttServerFactory().CreateMqttServer(options);
+            _server.ValidatingConnectionAsync += e =>
+            {
+                if (e.UserName != "gateway" || e.Password != "secret")
+                {
+                    e.ReasonCode = MqttConnectReasonCode.BadUserNameOrPassword;
+                }
+                return Task.CompletedTask;
+            };
+        }
+
+        public static async Task<TestBroker> StartAsync()
+        {
+            var broker = new TestBroker();
+            await broker._server.StartAsync();
+            return broker;
+        }
+
+        public DirectMethodMqttBrokerPayload Payload(string password = "secret")
+        {
+            return new DirectMethodMqttBrokerPayload { ConnectionString = "127.0.0.1", Port = _port, User = "gateway", Pwd = password, Topic = "pump1" };
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            await _server.StopAsync();
+            using var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Remove(_certificate);
+        }
+    }
+}
