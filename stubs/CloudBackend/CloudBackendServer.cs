@@ -1,6 +1,7 @@
 // Stand-in for the cloud device- and user-management service that the 003 controllers and the
 // app's BrateVik classes call (not rebuilt): an HTTP server on 127.0.0.1 that keeps what it is sent
-// in memory and answers their routes. Only requests whose Bearer token is in Tokens are served.
+// in memory and answers their routes. Only requests whose Bearer token is in Tokens are served,
+// but for a gateway's connection data, which its password guards.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +18,7 @@ namespace CloudBackend
     public partial class CloudBackendServer : IAsyncDisposable
     {
         private readonly object _lock = new object();
-        private readonly List<(string Method, string[] Pattern, Func<Call, object> Handler)> _routes = new();
+        private readonly List<(string Method, string[] Pattern, Func<Call, object> Handler, bool Anonymous)> _routes = new();
         private WebApplication _app;
 
         /// <summary>
@@ -97,21 +98,27 @@ namespace CloudBackend
 
         private sealed record Reply(int Status, JToken Body = null);
 
-        private void Map(string method, string pattern, Func<Call, object> handler)
+        /// <summary>
+        /// Adds a route; '*' stands for one path segment, handed to the handler in Args.
+        /// </summary>
+        private void Map(string method, string pattern, Func<Call, object> handler, bool anonymous = false)
         {
-            _routes.Add((method, pattern.Split('/'), handler));
+            _routes.Add((method, pattern.Split('/'), handler, anonymous));
         }
 
         private async Task HandleAsync(HttpContext ctx)
         {
             var request = ctx.Request;
             var call = new Call { Query = request.Query };
+            string[] path = request.Path.Value.Substring(1).Split('/');
+            var route = _routes.FirstOrDefault(r => r.Method == request.Method && r.Pattern.Length == path.Length
+                && !r.Pattern.Where((s, i) => s != "*" && s != path[i]).Any());
             string auth = request.Headers.Authorization.ToString();
             lock (_lock)
             {
                 call.User = auth.StartsWith("Bearer ") && Tokens.TryGetValue(auth.Substring(7), out var user) ? user : null;
             }
-            if (call.User == null)
+            if (call.User == null && !route.Anonymous)
             {
                 ctx.Response.StatusCode = 401;
                 return;
@@ -125,11 +132,8 @@ namespace CloudBackend
                 call.Body = await new StreamReader(request.Body).ReadToEndAsync();
             }
 
-            string[] path = request.Path.Value.Substring(1).Split('/');
             object result = null;
             string text = null;
-            var route = _routes.FirstOrDefault(r => r.Method == request.Method && r.Pattern.Length == path.Length
-                && !r.Pattern.Where((s, i) => s != "*" && s != path[i]).Any());
             if (route.Handler != null)
             {
                 call.Args = path.Where((s, i) => route.Pattern[i] == "*").ToArray();

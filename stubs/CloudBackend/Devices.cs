@@ -32,7 +32,7 @@ namespace CloudBackend
             Map("GET", "devices/byDeviceId/", c => ByDeviceId(c.Q("deviceId")));
             Map("GET", "devices/unassigned", c => _devices.FirstOrDefault(d => (string)d["deviceId"] == c.Q("deviceId") && !d["deviceOrgUnit"].HasValues));
             Map("GET", "devices/commendpoint/*/overview", c => Page(Filter(_devices.Where(d => (bool)d["commEndpoint"]), c)));
-            Map("POST", "devices/commendpoint/*/connectiondata", c => ConnectionData(ByDeviceId(c.Args[0]), c.Body));
+            Map("POST", "devices/commendpoint/*/connectiondata", c => ConnectionData(ByDeviceId(c.Args[0]), c.Body), anonymous: true);
             Map("POST", "devices/*/command/*", c => Command(c));
             Map("POST", "devices/*/notification/*", c => Notify(c));
 
@@ -92,6 +92,8 @@ namespace CloudBackend
             {
                 device[field] = body[field];
             }
+            var variant = _variants.FirstOrDefault(v => v["id"].Equals(body["productVariantId"]));
+            device["productVariant"] = variant == null ? null : VariantView(variant);
             var unit = body["deviceOrgUnit"] ?? body["deviceOrgUnitId"];
             SetOrgUnit(device, (int?)(unit is JObject ? unit["id"] : unit) ?? 0);
             device["deviceGroups"] = GroupsOf(body["groupIds"] ?? new JArray(body["deviceGroups"]?.Select(g => g["id"]) ?? new JToken[0]));

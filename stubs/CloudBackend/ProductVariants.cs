@@ -34,7 +34,7 @@ namespace CloudBackend
         private void MapProductVariants()
         {
             Map("GET", "products/variants/overview", c => Page(_variants.Where(v => Matches(v, "active", c.Q("isActive")) && Matches(v, "partNumber", c.Q("partNumber"))
-                && Matches(v, "name", c.Q("name")) && Matches(v, "isCommunicationEndpoint", c.Q("isCommunicationEndpoint")))));
+                && Matches(v, "name", c.Q("name")) && Matches(v, "isCommunicationEndpoint", c.Q("isCommunicationEndpoint"))).Select(VariantView)));
             Map("POST", "products/variants/jsondef", c => CreateVariant(c.Body));
             Map("GET", "products/variants/*", c => Variant(c.Args[0]));
             Map("DELETE", "products/variants/*", c => Variant(c.Args[0]) is JObject v && _variants.Remove(v) ? new JObject() : null);
@@ -100,6 +100,19 @@ namespace CloudBackend
             }
             variant[field] = field == "active" || field == "isCommunicationEndpoint" ? bool.Parse(c.Q(field)) : c.Q(field);
             return variant;
+        }
+
+        /// <summary>
+        /// A variant as listed, with its first display name as text.
+        /// </summary>
+        private static JObject VariantView(JObject variant)
+        {
+            var view = new JObject { ["displayName"] = variant["displayName"]?.FirstOrDefault()?["value"] };
+            foreach (var field in new[] { "id", "name", "partNumber", "active", "isCommunicationEndpoint" })
+            {
+                view[field] = variant[field];
+            }
+            return view;
         }
 
         private static JToken AddPart(JToken parts, JToken part)

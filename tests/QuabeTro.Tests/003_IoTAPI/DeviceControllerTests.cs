@@ -58,9 +58,10 @@ namespace QuabeTro.Tests.IoTAPI
             Assert.Equal(422, (int)nameless.StatusCode);
             Assert.Equal("deviceId must not be empty", JsonConvert.DeserializeObject<ResponseError>(await nameless.Content.ReadAsStringAsync()).Message);
 
-            var data = await Cloud.Read<BrateVikConnectionData>(await devices.getIoTConnectionDataAsync("gw1", "\"secret\""));
+            var gatewayOnly = new DeviceController(new BaseController(cloud.Backend.Url, new AuthResponseMessage()));
+            var data = await Cloud.Read<BrateVikConnectionData>(await gatewayOnly.getIoTConnectionDataAsync("gw1", "\"secret\""));
             Assert.StartsWith("HostName=127.0.0.1;DeviceId=gw1;SharedAccessKey=", data.primary);
-            var refused = await devices.getIoTConnectionDataAsync("gw1", "\"guess\"");
+            var refused = await gatewayOnly.getIoTConnectionDataAsync("gw1", "\"guess\"");
             Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);
         }
 

@@ -68,6 +68,12 @@ namespace DranoDor.IoT.Models.ProductVariants.Devices
         [JsonProperty("productVariantId")]
         public int ProductVariantId { get; set; }
 
+        [JsonProperty("productVariant")]
+        public DeviceDetailProductVariant ProductVariant { get; set; }
+
+        [JsonProperty("product")]
+        public DeviceDetailProduct DeviceDetailProduct { get; set; }
+
         [JsonProperty("registrationDate")]
         public string registrationDate { get; set; }
 

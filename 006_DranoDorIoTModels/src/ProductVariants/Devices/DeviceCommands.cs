@@ -64,5 +64,23 @@ namespace DranoDor.IoT.Models.ProductVariants.Devices
 
         [JsonProperty("partNumber")]
         public string PartNumber { get; set; }
+
+        [JsonProperty("displayName")]
+        public string DisplayName { get; set; }
+    }
+
+    /// <summary>
+    /// The product a device's variant belongs to, with names in the user's language.
+    /// </summary>
+    public class DeviceDetailProduct
+    {
+        [JsonProperty("displayName")]
+        public string DisplayName { get; set; }
+
+        [JsonProperty("productFieldDisplayName")]
+        public string ProductFieldDisplayName { get; set; }
+
+        [JsonProperty("productTypeDisplayName")]
+        public string ProductTypeDisplayName { get; set; }
     }
 }
