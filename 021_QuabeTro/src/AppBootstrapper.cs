@@ -3,7 +3,6 @@ using Splat;
 using Splat.NLog;
 using System.Linq.Expressions;
 using DranoDor.IoT.API;
-using DranoDor.IoT.Gateway.Configuration;
 using QuabeTro.Pages;
 using QuabeTro.Pages.Cells;
 using QuabeTro.Services;

@@ -6,7 +6,6 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using DranoDor.IoT.API;
-using QuabeTro.Exceptions;
 using QuabeTro.Services;
 using QuabeTro.Services.Database;
 using Splat;

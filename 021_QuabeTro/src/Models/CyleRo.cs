@@ -14,7 +14,6 @@ using Splat;
 using NLog;
 using System.Reactive;
 using DranoDor.IoT.Models;
-using DranoDor.IoT.Models.Device;
 using DranoDor.IoT.Models.ProductVariants.Devices;
 
 namespace QuabeTro.Models

@@ -1,4 +1,5 @@
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI;
+using ReactiveUI.SourceGenerators;
 using Xamarin.Forms;
 
 namespace QuabeTro.Models
@@ -6,19 +7,19 @@ namespace QuabeTro.Models
     /// <summary>
     /// State, colours and width of one segment of a segmented control.
     /// </summary>
-    public class SegementedStackItem
+    public partial class SegementedStackItem : ReactiveObject
     {
         [Reactive]
-        public bool IsActive { get; set; }
+        public partial bool IsActive { get; set; }
         [Reactive]
-        public Color FrameBackgroundColor { get; set; }
+        public partial Color FrameBackgroundColor { get; set; }
         [Reactive]
-        public Color LabelTextColor { get; set; }
+        public partial Color LabelTextColor { get; set; }
         [Reactive]
-        public Color FrameBorderColor { get; set; }
+        public partial Color FrameBorderColor { get; set; }
         [Reactive]
-        public float FrameWidth { get; set; }
+        public partial float FrameWidth { get; set; }
         [Reactive]
-        public string LabelText { get; set; }
+        public partial string LabelText { get; set; }
     }
 }

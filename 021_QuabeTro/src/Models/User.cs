@@ -2,8 +2,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using DranoDor.DeviceMenu.Models;
 using DranoDor.IoT.API;
-using DranoDor.IoT.Models.Device;
-using DranoDor.IoT.Models.Device.ModbusWiFi;
 using DranoDor.IoT.Models.ProductVariants.Devices;
 using DranoDor.IoT.Models.User;
 using QuabeTro.ViewModels;

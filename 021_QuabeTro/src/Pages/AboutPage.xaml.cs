@@ -3,7 +3,6 @@ using ReactiveUI.XamForms;
 using System.Reactive.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using QuabeTro.Model;
 using QuabeTro.ViewModels;
 
 namespace QuabeTro.Pages

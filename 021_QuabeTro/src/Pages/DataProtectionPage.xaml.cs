@@ -4,7 +4,6 @@ using ReactiveUI.XamForms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZAcommon;
 using QuabeTro.ViewModels;
 using Connectivity = Xamarin.Essentials.Connectivity;
 

@@ -12,10 +12,8 @@ using QuabeTro.Models;
 using QuabeTro.ViewModels;
 using QuabeTro.Effects;
 using QuabeTro.Behaviors;
-using QuabeTro.EventCommands;
 using QuabeTro.Converters;
 using Xamarin.Forms.PlatformConfiguration;
-using QuabeTro.LanguageResx;
 
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using NLog;

@@ -1,11 +1,8 @@
 using ReactiveUI;
 using Rg.Plugins.Popup.Pages;
-using QuabeTro.Languages;
 using QuabeTro.ViewModels;
-using QuabeTro.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Rg.Plugins.Popup.Events;
 
 namespace QuabeTro.Pages
 {

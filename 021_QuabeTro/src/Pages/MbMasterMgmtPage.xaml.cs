@@ -6,8 +6,6 @@ using ReactiveUI;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using QuabeTro.ViewModels;
-using QuabeTro.Themes;
-using QuabeTro.Resources;
 using QuabeTro.Models;
 
 namespace QuabeTro.Pages

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 
 using Rg.Plugins.Popup.Animations;
-using Rg.Plugins.Popup.Enums;
 using Rg.Plugins.Popup.Pages;
 
 using QuabeTro.ViewModels;

@@ -1,10 +1,8 @@
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
 using ReactiveUI.XamForms;
 using System.Reactive.Disposables;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using QuabeTro.Helpers;
 using QuabeTro.ViewModels;
 
 namespace QuabeTro.Pages

@@ -11,7 +11,6 @@ namespace QuabeTro.Pages
     using NLog;
     using QuabeTro.Controls;
     using QuabeTro.ViewModels;
-    using QuabeTro.Helpers;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ParameterChangePage : ReactiveContentPage<ParameterChangeViewModel>

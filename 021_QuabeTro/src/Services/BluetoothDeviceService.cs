@@ -8,7 +8,6 @@ using DranoDor.Communication;
 using DranoDor.ModBusBLE;
 using DranoDor.ModbusBase;
 using DranoDor.Exceptions;
-using DranoDor.ModbusBase.models;
 using Plugin.BluetoothLE;
 using QuabeTro.Services.Database;
 using QuabeTro.Models;

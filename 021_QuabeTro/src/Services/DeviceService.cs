@@ -23,7 +23,6 @@ using DranoDor.Exceptions;
 using DranoDor.IoT.Gateway;
 using DranoDor.IoT.Gateway.Interfaces;
 using DranoDor.IoT.Gateway.Models;
-using DranoDor.IoT.Models.Gateway;
 using DranoDor.IoT.Models.Settings;
 using DranoDor.IoT.Models.Shared;
 using DranoDor.ModbusBase;

@@ -8,9 +8,7 @@ using System.Security;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using DranoDor.ModbusBase.Models;
 using DranoDor.ModBusBLE;
-using QuabeTro.BaseClasses;
 using DranoDor.IoT.API.RequestMessages;
 using System.Diagnostics;
 using Newtonsoft.Json.Linq;
@@ -20,7 +18,6 @@ using Splat;
 using DranoDor.IoT.Models;
 using Newtonsoft.Json;
 using QuabeTro.Models;
-using DranoDor.IoT.API.Enums;
 
 namespace QuabeTro.Services
 {

@@ -3,15 +3,11 @@ using System;
 using QuabeTro.Models;
 using Newtonsoft.Json;
 using Xamarin.Forms;
-using DranoDor.IoT.Gateway.RequestMessages;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Diagnostics;
-using DranoDor.ModbusBase.Models;
 using DranoDor.ModbusBase;
 using DranoDor.IoT.Models;
-using DranoDor.LorneNix.Standard.Models;
-using DranoDor.IoT.Gateway.Helpers;
 using NLog;
 using Splat;
 

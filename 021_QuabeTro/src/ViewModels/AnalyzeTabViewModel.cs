@@ -14,8 +14,6 @@ using DranoDor.DeviceMenu.Models;
 using QuabeTro.Controls;
 using QuabeTro.Models;
 using QuabeTro.Services;
-using QuabeTro.Views;
-using DranoDor.LorneNix.Standard.UserData;
 using QuabeTro.LanguageResources;
 using DranoDor.LorneNix.Standard.OperationData;
 using QuabeTro.Helper;

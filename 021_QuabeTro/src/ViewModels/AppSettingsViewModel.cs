@@ -1,6 +1,6 @@
 using Plugin.SecureStorage;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Rg.Plugins.Popup.Services;
 using Splat;
 using System;

@@ -1,5 +1,5 @@
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
 using System;
 using System.Globalization;
@@ -14,7 +14,7 @@ namespace QuabeTro.ViewModels
     /// Base for routed, activatable view models. The scheduler and screen parameters are optional,
     /// and each falls back to the app-wide default.
     /// </summary>
-    public class BaseViewModel : ReactiveUI.ReactiveObject, IRoutableViewModel, IActivatableViewModel
+    public partial class BaseViewModel : ReactiveUI.ReactiveObject, IRoutableViewModel, IActivatableViewModel
     {
         public LocalizedResource Resources { get; private set; }
 
@@ -53,9 +53,9 @@ namespace QuabeTro.ViewModels
         }
 
         [Reactive]
-        public bool IsBusy { get; set; }
+        public partial bool IsBusy { get; set; }
 
         [Reactive]
-        public string Title { get; set; }
+        public partial string Title { get; set; }
     }
 }

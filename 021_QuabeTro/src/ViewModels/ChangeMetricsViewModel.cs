@@ -8,11 +8,11 @@ using System.Reactive.Concurrency;
 using Xamarin.Forms;
 namespace QuabeTro.ViewModels
 {
-    public class ChangeMetricsViewModel : BaseViewModel
+    public partial class ChangeMetricsViewModel : BaseViewModel
     {
         ListItemWithIcon _selectedMetricItem;
-        [ReactiveUI.Fody.Helpers.Reactive]
-        public ObservableCollection<ListItemWithIcon> Metrics { get; set; }
+        [ReactiveUI.SourceGenerators.Reactive]
+        public partial ObservableCollection<ListItemWithIcon> Metrics { get; set; }
 
         public ListItemWithIcon SelectedMetricItem
         {

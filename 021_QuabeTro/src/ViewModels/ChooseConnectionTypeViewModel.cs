@@ -12,7 +12,6 @@ using QuabeTro.LanguageResources;
 using NLog;
 using Splat;
 using QuabeTro.Services;
-using QuabeTro.Styles;
 using System.Windows.Input;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;

@@ -18,18 +18,11 @@ using Xamarin.Forms;
 using DranoDor.DeviceMenu;
 using DranoDor.DeviceMenu.Models;
 using DranoDor.Exceptions;
-using DranoDor.IoT.Gateway.API;
 using DranoDor.IoT.Gateway.Models;
-using DranoDor.ModBusBLE.BLE;
-using DranoDor.ModBusBLE.BLE.Models;
-using DranoDor.ModbusWiFi.WiFi.Helpers;
-using DranoDor.ModbusWiFi.WiFi.Models;
 using QuabeTro.Controls;
-using QuabeTro.Interfaces;
 using QuabeTro.LanguageResources;
 using QuabeTro.Models;
 using QuabeTro.Services;
-using QuabeTro.Views;
 
 namespace QuabeTro.ViewModels
 {

@@ -14,9 +14,8 @@ using Plugin.FilePicker.Abstractions;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
-using DranoDor.Communication.Request;
 
 using QuabeTro.Models;
 
@@ -24,7 +23,6 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using QuabeTro.Services;
 using QuabeTro.Services.Database;
-using QuabeTro.Views;
 using QuabeTro.Helper;
 using System.Collections.ObjectModel;
 using QuabeTro.LanguageResources;
@@ -44,7 +42,7 @@ namespace QuabeTro.ViewModels
     /// storage. Results are cached on CurrentDevice and upserted per user, so the screen can be
     /// refilled without contacting the device.
     /// </summary>
-    public class DeviceErrorLogViewModel : BaseViewModel
+    public partial class DeviceErrorLogViewModel : BaseViewModel
     {
         #region Services
         private IDeviceService _deviceService;
@@ -97,7 +95,7 @@ namespace QuabeTro.ViewModels
             });
         }
 
-        [Reactive] public ObservableCollection<SegementedStackItem> SegmentedStackChildren { get; set; }
+        [Reactive] public partial ObservableCollection<SegementedStackItem> SegmentedStackChildren { get; set; }
         /// <summary>
         /// Returns an empty string when there are no segments or the index is past the end.
         /// </summary>
@@ -113,42 +111,42 @@ namespace QuabeTro.ViewModels
         }
         public int SelectedSegmentIndex { get; set; }
         [Reactive]
-        public bool extendedErrorHistoryIsVisible { get; set; } = false;
+        public partial bool extendedErrorHistoryIsVisible { get; set; } = false;
 
         [Reactive]
-        public ObservableCollection<BelteMexError> DeviceErrorList { get; set; }
+        public partial ObservableCollection<BelteMexError> DeviceErrorList { get; set; }
         [Reactive]
-        public ObservableCollection<ExtendedErrorListItem> ExtendedErrorList { get; set; }
+        public partial ObservableCollection<ExtendedErrorListItem> ExtendedErrorList { get; set; }
         [Reactive]
-        public ObservableCollection<ExtendedErrorListItem> ErrorFileList { get; set; }
+        public partial ObservableCollection<ExtendedErrorListItem> ErrorFileList { get; set; }
 
         [Reactive]
-        public IBelteMex CurrentDevice { get; private set; }
+        public partial IBelteMex CurrentDevice { get; private set; }
 
         [Reactive]
-        public bool ErrorListIsVisible { get; set; }
+        public partial bool ErrorListIsVisible { get; set; }
         [Reactive]
-        public bool ExtendedErrorListIsVisible { get; set; }
+        public partial bool ExtendedErrorListIsVisible { get; set; }
         [Reactive]
-        public bool ErrorFileListIsVisible { get; set; }
+        public partial bool ErrorFileListIsVisible { get; set; }
 
         [Reactive]
-        public bool ErrorListIsRefreshing { get; set; }
+        public partial bool ErrorListIsRefreshing { get; set; }
         [Reactive]
-        public string AvailabilityErrorHistory { get; set; }
+        public partial string AvailabilityErrorHistory { get; set; }
         [Reactive]
-        public string ErrorRefreshDateTime { get; set; }
+        public partial string ErrorRefreshDateTime { get; set; }
         [Reactive]
-        public string ExtendedErrorRefreshDateTime { get; set; }
+        public partial string ExtendedErrorRefreshDateTime { get; set; }
         [Reactive]
-        public string ErrorFileRefreshDateTime { get; set; }
+        public partial string ErrorFileRefreshDateTime { get; set; }
 
         [Reactive]
-        public bool ProgressBarIsVisible { get; internal set; }
+        public partial bool ProgressBarIsVisible { get; internal set; }
         [Reactive]
-        public string ProgressBarText { get; internal set; }
+        public partial string ProgressBarText { get; internal set; }
         [Reactive]
-        public double CurrentProgress { get; internal set; }
+        public partial double CurrentProgress { get; internal set; }
 
 
         public Xamarin.Forms.Command SegmentFrameTapCommand

@@ -17,7 +17,7 @@ using NLog;
 using Plugin.FilePicker;
 using Plugin.FilePicker.Abstractions;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -28,12 +28,11 @@ using QuabeTro.Models;
 using QuabeTro.Extensions;
 using QuabeTro.Services;
 using QuabeTro.Services.Database;
-using QuabeTro.Views;
 using SecureStorage = Plugin.SecureStorage.CrossSecureStorage;
 
 namespace QuabeTro.ViewModels
 {
-    public class DeviceListViewModel : BaseViewModel
+    public partial class DeviceListViewModel : BaseViewModel
     {
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
@@ -43,31 +42,31 @@ namespace QuabeTro.ViewModels
         private BelteMexLoadMenuManager _menuManager;
 
         [Reactive]
-        public bool IsGroupingEnabled { get; set; } = false;
+        public partial bool IsGroupingEnabled { get; set; } = false;
 
         [Reactive]
-        public ObservableCollection<Grouping<string, BelteMex>> GroupedDevices { get; private set; }
+        public partial ObservableCollection<Grouping<string, BelteMex>> GroupedDevices { get; private set; }
 
         [Reactive]
-        public string LocationTurnOn { get; set; }
+        public partial string LocationTurnOn { get; set; }
 
         [Reactive]
-        public bool IsScanning { get; private set; } = false;
+        public partial bool IsScanning { get; private set; } = false;
 
         [Reactive]
-        public ConnectionTechnology ConnectionType { get; set; }
+        public partial ConnectionTechnology ConnectionType { get; set; }
 
         [Reactive]
-        public ObservableCollection<BelteMexCellViewModel> DeviceList { get; set; }
+        public partial ObservableCollection<BelteMexCellViewModel> DeviceList { get; set; }
 
         [Reactive]
-        public bool FilterIsVisible { get; set; }
+        public partial bool FilterIsVisible { get; set; }
 
         [Reactive]
-        public List<string> FilterOptions { get; set; }
+        public partial List<string> FilterOptions { get; set; }
 
         [Reactive]
-        public string CurrentFilterOption { get; set; }
+        public partial string CurrentFilterOption { get; set; }
 
         public ReactiveCommand<BelteMex, Unit> Item_SelectedCommand { get; }
 
@@ -113,16 +112,16 @@ namespace QuabeTro.ViewModels
         }
 
         [Reactive]
-        public string CurrentFilterValue { get; set; }
+        public partial string CurrentFilterValue { get; set; }
 
         [Reactive]
-        public int Height { get; set; }
+        public partial int Height { get; set; }
 
         [Reactive]
-        public int Width { get; set; }
+        public partial int Width { get; set; }
 
         [Reactive]
-        public string CurrentSortType { get; set; }
+        public partial string CurrentSortType { get; set; }
 
         public ICommand LoadDevicesCommand { get; set; }
 

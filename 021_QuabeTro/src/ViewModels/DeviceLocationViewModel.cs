@@ -8,12 +8,11 @@ using Xamarin.Essentials;
 using DranoDor.IoT.Models.ProductVariants.Devices;
 
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using NLog;
 using System.Threading.Tasks;
 using System.Reactive.Linq;
 using System.Collections.ObjectModel;
-using QuabeTro.ViewModels.BaseClasses;
 using System.Reactive.Concurrency;
 using Xamarin.Forms;
 using System.Reactive.Disposables;

@@ -14,7 +14,7 @@ using Acr.UserDialogs;
 using MvvmHelpers;
 using Plugin.FilePicker;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using DranoDor.Exceptions;
 using DranoDor.ModbusBase;
 using DranoDor.LorneNix.Standard.FileData;
@@ -30,12 +30,11 @@ using Splat;
 using QuabeTro.Messages;
 using Plugin.FilePicker.Abstractions;
 using System.Globalization;
-using DranoDor.Communication.Request;
 using NLog;
 
 namespace QuabeTro.ViewModels
 {
-    public class DeviceSettingsViewModel : BaseViewModel
+    public partial class DeviceSettingsViewModel : BaseViewModel
     {
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
@@ -53,15 +52,15 @@ namespace QuabeTro.ViewModels
         private double _currentProgress;
         private bool _progressBarIsVisible;
 
-        [Reactive] public ObservableRangeCollection<DeviceSettingsGrouping<DeviceSpecification.DeviceSpecificationType, DeviceSpecification>> GroupedDeviceProperties { get; set; }
+        [Reactive] public partial ObservableRangeCollection<DeviceSettingsGrouping<DeviceSpecification.DeviceSpecificationType, DeviceSpecification>> GroupedDeviceProperties { get; set; }
         
-        [Reactive] public ObservableCollection<string> ProductCodes { get; set; }
-        [Reactive] public bool IsNextButtonVisible { get; set; }
-        [Reactive] public DeviceSpecification SelectedItem { get; set; }
+        [Reactive] public partial ObservableCollection<string> ProductCodes { get; set; }
+        [Reactive] public partial bool IsNextButtonVisible { get; set; }
+        [Reactive] public partial DeviceSpecification SelectedItem { get; set; }
         
-        [Reactive] public double CurrentProgress { get; set; }
-        [Reactive] public string ProgressBarText { get; set; }
-        [Reactive] public bool ProgressBarIsVisible { get; set; }
+        [Reactive] public partial double CurrentProgress { get; set; }
+        [Reactive] public partial string ProgressBarText { get; set; }
+        [Reactive] public partial bool ProgressBarIsVisible { get; set; }
         private IProgressDialog _progressDialog;
         public Command ConfirmCommand => new Command(async () => await goToDevicePageAsync());
         public ReactiveCommand<DeviceSpecification, Unit> ListViewItemSelectedCommand { get; set; }

@@ -3,37 +3,36 @@ using System.Collections.Generic;
 using System.Text;
 using C1.Xamarin.Forms.Chart;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using DranoDor.LorneNix.Standard.Protocol;
-using QuabeTro.Resources.Localization;
 
 namespace QuabeTro.ViewModels
 {
-    public class ExtendedErrorDetailViewModel : BaseViewModel
+    public partial class ExtendedErrorDetailViewModel : BaseViewModel
     {
         public List<ChartSeries> Series;
         private clsProtocolDataEntry _protocolDataEntry;
 
         [Reactive]
-        public ChartStyle SeriesStyle { get; set; }
+        public partial ChartStyle SeriesStyle { get; set; }
 
         [Reactive]
-        public FlexChart Chart { get; set; }
+        public partial FlexChart Chart { get; set; }
 
         [Reactive]
-        public ChartStyle LegendTitleStyle { get; set; }
+        public partial ChartStyle LegendTitleStyle { get; set; }
 
         [Reactive]
-        public ChartStyle LegendStyle { get; set; }
+        public partial ChartStyle LegendStyle { get; set; }
 
         [Reactive]
-        public ChartStyle ChartAxisStyle { get; set; }
+        public partial ChartStyle ChartAxisStyle { get; set; }
 
         [Reactive]
-        public string Header { get; set; }
+        public partial string Header { get; set; }
 
         [Reactive]
-        public double MaxYValue { get; set; }
+        public partial double MaxYValue { get; set; }
 
         /// <summary>
         /// Only nonzero parts are written, so 0 seconds gives an empty string. For example, 90061

@@ -1,6 +1,5 @@
 using System;
 using DranoDor.LorneNix.Standard.Protocol;
-using QuabeTro.Resources.Localization;
 
 namespace QuabeTro.ViewModels
 {

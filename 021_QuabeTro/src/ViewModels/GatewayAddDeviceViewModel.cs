@@ -1,4 +1,3 @@
-using ReactiveUI.Fody.Helpers;
 using System;
 using System.Collections.ObjectModel;
 using System.Reactive.Concurrency;
@@ -9,18 +8,13 @@ using System.Reactive.Disposables;
 using System.Reactive;
 using System.Reactive.Linq;
 using QuabeTro.Models;
-using QuabeTro.Views;
 using System.Reactive.Subjects;
 using Splat;
-using QuabeTro.Helpers.GatewayHelpers;
 using QuabeTro.LanguageResources;
 using Plugin.Connectivity;
-using QuabeTro.Helpers;
 using Plugin.SecureStorage.Abstractions;
 using NLog;
-using DranoDor.MBDeviceSimulator.ViewModels;
 using DranoDor.LorneNix.Standard;
-using QuabeTro.Helpers.MessageHelpers;
 
 namespace QuabeTro.ViewModels
 {

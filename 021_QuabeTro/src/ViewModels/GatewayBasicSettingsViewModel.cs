@@ -1,4 +1,4 @@
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using System;
 using System.Collections.ObjectModel;
 using System.Reactive.Concurrency;
@@ -9,18 +9,13 @@ using System.Reactive.Disposables;
 using System.Reactive;
 using System.Reactive.Linq;
 using QuabeTro.Models;
-using QuabeTro.Views;
 using System.Reactive.Subjects;
 using Splat;
-using QuabeTro.Helpers.GatewayHelpers;
 using QuabeTro.LanguageResources;
 using Plugin.Connectivity;
-using QuabeTro.Helpers;
 using Plugin.SecureStorage.Abstractions;
 using NLog;
-using DranoDor.MBDeviceSimulator.ViewModels;
 using DranoDor.LorneNix.Standard;
-using QuabeTro.Helpers.MessageHelpers;
 
 namespace QuabeTro.ViewModels
 {
@@ -28,7 +23,7 @@ namespace QuabeTro.ViewModels
     /// View model for the gateway's basic settings: SIM, connection type, serial number,
     /// credentials and connection data.
     /// </summary>
-    public class GatewayBasicSettingsViewModel : BaseViewModel
+    public partial class GatewayBasicSettingsViewModel : BaseViewModel
     {
 
         public GatewayBasicSettingsViewModel(string serialNumber = null, IScheduler mainThreadScheduler = null, IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
@@ -63,7 +58,7 @@ namespace QuabeTro.ViewModels
         /// bindings and not only adding or removing rows.
         /// </summary>
         [Reactive]
-        public ObservableCollection<ListItemWithIcon> BasicConfigData { get; set; }
+        public partial ObservableCollection<ListItemWithIcon> BasicConfigData { get; set; }
 
 
         private async Task configDataItem_SelectedAsync(ListItemWithIcon sender)

@@ -1,5 +1,5 @@
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using System;
 using System.Collections.ObjectModel;
 using System.Reactive;
@@ -8,8 +8,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
-using QuabeTro.Helpers.DBHelpers;
-using QuabeTro.Helpers.MessageHelpers;
 using QuabeTro.Models;
 using static QuabeTro.Models.ListItemWithIcon;
 
@@ -19,7 +17,7 @@ namespace QuabeTro.ViewModels
     /// Gateway start screen. It lists connected devices and leads to the gateway's settings or to
     /// adding a device.
     /// </summary>
-    public class GatewayConnectedDevicesViewModel : BaseViewModel
+    public partial class GatewayConnectedDevicesViewModel : BaseViewModel
     {
         public GatewayConnectedDevicesViewModel(IScheduler mainThreadScheduler = null, IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
             : base("Gateway Alias", mainThreadScheduler, taskPoolScheduler, hostScreen)
@@ -59,7 +57,7 @@ namespace QuabeTro.ViewModels
         }
 
         [Reactive]
-        public ObservableCollection<ListItemWithIcon> DeviceList { get; set; }
+        public partial ObservableCollection<ListItemWithIcon> DeviceList { get; set; }
 
 
         private async Task configDataItem_SelectedAsync(ListItemWithIcon sender)

@@ -4,20 +4,12 @@ using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Threading.Tasks;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
-using QuabeTro.ViewModels.CellVM;
-using DranoDor.MVVMbase;
+using ReactiveUI.SourceGenerators;
 using System.Reactive.Disposables;
 using Acr.UserDialogs;
 using System.Collections.Concurrent;
-using ModbusBase;
-using QuabeTro.ViewModels.ModbusDevices;
-using ModbusBaseDE;
 using DranoDor.LorneNix;
-using DranoDor.SDMobileModels.Models;
-using QuabeTro.Views.Config;
 using Newtonsoft.Json;
-using AppCenterHelper;
 
 namespace QuabeTro.ViewModels
 {

@@ -21,15 +21,13 @@ using Acr.UserDialogs;
 
 using ReactiveUI;
 
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 
 using Rg.Plugins.Popup.Extensions;
 
 using Splat;
 
-using DranoDor.IoT.API.Models.ProductVariants.UserAdministration;
 
-using DranoDor.IoT.Models.GatewayConfiguration;
 
 using DranoDor.IoT.Models.ProductVariants.Devices;
 
@@ -39,14 +37,13 @@ using QuabeTro.BrateVik;
 
 
 
-using static DranoDor.IoT.API.Models.Role.RoleManager;
 
 
 
 namespace QuabeTro.ViewModels
 
 {
-    public class GatewaySelectionViewModel : BaseViewModel
+    public partial class GatewaySelectionViewModel : BaseViewModel
 
     {
         private static IUserDialogs _userDialogs = UserDialogs.Instance;
@@ -57,11 +54,11 @@ namespace QuabeTro.ViewModels
 
         public ICommand CloseCommand => new Xamarin.Forms.Command(CloseButton_ClickedAsync);
 
-        [Reactive] public List<DeviceOverviewView> Devices { get; set; }
+        [Reactive] public partial List<DeviceOverviewView> Devices { get; set; }
 
         public List<DeviceOverviewView> DevicesCopy { get; set; }
 
-        [Reactive] public DeviceOverviewView SelectedDevice { get; set; }
+        [Reactive] public partial DeviceOverviewView SelectedDevice { get; set; }
 
         public ReactiveCommand<string, Unit> Search { get; internal set; }
 

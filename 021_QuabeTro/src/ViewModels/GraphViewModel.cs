@@ -19,7 +19,7 @@ using NLog;
 
 using ReactiveUI;
 
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 
 using DranoDor.DeviceMenu.Models;
 
@@ -34,20 +34,20 @@ using QuabeTro.Services;
 namespace QuabeTro.ViewModels
 
 {
-    public class GraphViewModel : BaseViewModel
+    public partial class GraphViewModel : BaseViewModel
 
     {
         private IDeviceService _deviceService;
 
         public static bool IsGraphViewActive = false;
 
-        [Reactive] public IBelteMex CurrentDevice { get; private set; }
+        [Reactive] public partial IBelteMex CurrentDevice { get; private set; }
 
         private GuidToStringConverter _guidConverter { get; set; }
 
         public IDisposable DataStoreChanged { get; set; }
 
-        [Reactive] public ObservableCollection<DeviceParameterItem> GraphParameters { get; set; }
+        [Reactive] public partial ObservableCollection<DeviceParameterItem> GraphParameters { get; set; }
 
         public ReactiveCommand<Unit, Unit> AddParameterCommand { get; }
 

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using NLog;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using ReactiveUI.XamForms;
 using Rg.Plugins.Popup.Services;
 using Splat;
@@ -29,7 +29,7 @@ using DranoDor.IoT.Models.User;
 
 namespace QuabeTro.ViewModels
 {
-    public class HomeViewModel : BaseViewModel, IRoutableViewModel
+    public partial class HomeViewModel : BaseViewModel, IRoutableViewModel
     {
         private string _label;
         private bool isActivated;
@@ -49,7 +49,7 @@ namespace QuabeTro.ViewModels
         public ReactiveCommand<Unit, Unit> QuabeTroAsGatewayConfigurationButtonClickedCommand { get; }
         public ReactiveCommand<Unit, Unit> GatewayAlertButtonClickedCommand { get; }
         
-        [Reactive] public bool GatewayConfigButtonIsVisible { get; set; }
+        [Reactive] public partial bool GatewayConfigButtonIsVisible { get; set; }
 
         public string Label
         {

@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 using NLog;
 using Plugin.Connectivity;
 using Plugin.SecureStorage;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Xamarin.Forms;
 using DranoDor.DeviceMenu.Models;
 using DranoDor.IoT.ModelHandlers.DeviceMessages;
@@ -28,7 +28,7 @@ namespace QuabeTro.ViewModels
     /// View model that restores a Bluetooth connection to a drive and, while toggled on,
     /// periodically sends the drive's input-register readings to the IoT hub.
     /// </summary>
-    public class IoTgatewayViewModel : BaseViewModel
+    public partial class IoTgatewayViewModel : BaseViewModel
     {
         #region Private variables
         private IDeviceService _deviceService;
@@ -53,11 +53,11 @@ namespace QuabeTro.ViewModels
 
         #region Properties
         [Reactive]
-        public bool IsActivityIndicatorRunning { get; set; }
+        public partial bool IsActivityIndicatorRunning { get; set; }
         [Reactive]
-        public bool IsSendTelemetryDataButtonEnabled { get; set; }
+        public partial bool IsSendTelemetryDataButtonEnabled { get; set; }
         [Reactive]
-        public string SendTelemetryDataButtonText { get; set; }
+        public partial string SendTelemetryDataButtonText { get; set; }
 
         #endregion Properties
 

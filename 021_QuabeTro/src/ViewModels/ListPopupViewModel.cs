@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Rg.Plugins.Popup.Extensions;
 using QuabeTro.Messages;
 using QuabeTro.Models;
@@ -16,7 +16,7 @@ namespace QuabeTro.ViewModels
 	/// <summary>
 	/// Popup language picker that lists display names and maps each to a culture id.
 	/// </summary>
-	public class ListPopupViewModel: BaseViewModel
+	public partial class ListPopupViewModel: BaseViewModel
 	{
         internal INavigation _navigation;
 
@@ -27,7 +27,7 @@ namespace QuabeTro.ViewModels
         public ICommand CloseCommand { get { return new Command(CloseButton_ClickedAsync); } }
 
 
-        [Reactive] public List<string> Languages { get; set; }
+        [Reactive] public partial List<string> Languages { get; set; }
 
         /// <summary>
         /// Sends the culture message on every set, including re-selecting the current language.

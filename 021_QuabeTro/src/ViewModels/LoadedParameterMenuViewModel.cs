@@ -10,7 +10,7 @@ using QuabeTro.LanguageResources;
 using System.Reactive.Concurrency;
 using DranoDor.DeviceMenu.Models;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
 using QuabeTro.Converters;
@@ -21,7 +21,7 @@ namespace QuabeTro.ViewModels
     /// Lists the top-level parameter menus of the connected device that hold at least one entry
     /// visible at the current access level.
     /// </summary>
-    public class LoadedParameterMenuViewModel : BaseViewModel
+    public partial class LoadedParameterMenuViewModel : BaseViewModel
     {
         static Logger logger = LogManager.GetCurrentClassLogger();
 
@@ -30,7 +30,7 @@ namespace QuabeTro.ViewModels
         private IDeviceService _deviceService;
         private int _accessLevel;
 
-        [Reactive] public List<DeviceMenuItem> ParameterMenuList { get; set; }
+        [Reactive] public partial List<DeviceMenuItem> ParameterMenuList { get; set; }
 
         public ReactiveCommand<DeviceMenuItem, Unit> Item_SelectedCommand { get; set; }
 

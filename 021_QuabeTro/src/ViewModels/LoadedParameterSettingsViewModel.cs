@@ -8,16 +8,13 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Newtonsoft.Json;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using DranoDor.DeviceMenu.Models;
 using QuabeTro.Converters;
 using QuabeTro.LanguageResources;
-using QuabeTro.Managers;
 using QuabeTro.Models;
 using QuabeTro.Services;
-using QuabeTro.Services.Bluetooth;
 using QuabeTro.Services.Database;
-using QuabeTro.Views;
 using Command = Xamarin.Forms.Command;
 
 namespace QuabeTro.ViewModels
@@ -26,7 +23,7 @@ namespace QuabeTro.ViewModels
     /// Lists the submenus and access-permitted parameters of one device menu level, keeping a
     /// navigation stack whose first entry is the root menu passed to the constructor.
     /// </summary>
-    public class LoadedParameterSettingsViewModel : BaseViewModel
+    public partial class LoadedParameterSettingsViewModel : BaseViewModel
     {
         #region Private Fields
 
@@ -48,13 +45,13 @@ namespace QuabeTro.ViewModels
                 return;
             });
 
-        [Reactive] public ObservableCollection<ParameterAndSubmenuViewModel> ParameterAndSubmenus { get; set; }
+        [Reactive] public partial ObservableCollection<ParameterAndSubmenuViewModel> ParameterAndSubmenus { get; set; }
 
         #endregion
 
-        [Reactive] public bool BackNavigationButton { get; set; }
+        [Reactive] public partial bool BackNavigationButton { get; set; }
 
-        [Reactive] public string Breadcrumb { get; set; }
+        [Reactive] public partial string Breadcrumb { get; set; }
 
         public LoadedParameterSettingsViewModel(
             IDeviceService deviceService = null,

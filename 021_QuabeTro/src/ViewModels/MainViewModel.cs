@@ -10,23 +10,22 @@ using NLog;
 using ReactiveUI;
 using Splat;
 using Xamarin.Forms;
-using QuabeTro.Helpers;
 using QuabeTro.Messages;
 using QuabeTro.Models;
 using QuabeTro.Pages;
 using QuabeTro.Services;
 using QuabeTro.Services.Database;
 using QuabeTro.BrateVik;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using System.Reactive.Disposables;
 using QuabeTro.LanguageResources;
 using Xamarin.Essentials;
 using Rg.Plugins.Popup.Services;
 
 namespace QuabeTro.ViewModels {
-    public class MainViewModel : BaseViewModel, IScreen {
+    public partial class MainViewModel : BaseViewModel, IScreen {
         [Reactive]
-        public bool IsPresented { get; set; } = false;
+        public partial bool IsPresented { get; set; } = false;
         DeviceManagement _deviceManagement = null;
         public ReactiveCommand<MainMenuCellViewModel, Unit> MainMenuSelectedCommand { get; }
         public ReactiveCommand<MainMenuCellViewModel, Unit> MenuGoToHomeClickedCommand { get; }
@@ -40,10 +39,10 @@ namespace QuabeTro.ViewModels {
         IUserDialogs _userDialogs = UserDialogs.Instance;
 
         [Reactive]
-        public MainMenuCellViewModel SelectedMainMenuItem { get; set; }
+        public partial MainMenuCellViewModel SelectedMainMenuItem { get; set; }
 
         [Reactive]
-        public ObservableCollection<MainMenuCellViewModel> MainMenuItems { get; set; }
+        public partial ObservableCollection<MainMenuCellViewModel> MainMenuItems { get; set; }
         private string _message = AppResources.Language;
         public string Message {
             get { return _message;  }
@@ -64,7 +63,7 @@ namespace QuabeTro.ViewModels {
         public RoutingState Router { get; }
 
         [Reactive]
-        public bool IsLogoutVisible { get; set; } = false;
+        public partial bool IsLogoutVisible { get; set; } = false;
         public MainViewModel(IScheduler mainThreadScheduler = null,
                            IScheduler taskPoolScheduler = null,
                                IScreen hostScreen = null) :

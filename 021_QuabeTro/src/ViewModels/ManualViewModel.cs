@@ -4,7 +4,7 @@ using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Windows.Input;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
 using QuabeTro.Models;
@@ -14,20 +14,19 @@ using System.IO;
 using Acr.UserDialogs;
 using QuabeTro.LanguageResources;
 using System.Reactive.Linq;
-using QuabeTro.Mocks;
 using System.Threading.Tasks;
 using NLog;
 using System.Net.Mime;
 
 namespace QuabeTro.ViewModels
 {
-    public class ManualViewModel : BaseViewModel
+    public partial class ManualViewModel : BaseViewModel
     {
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
-        [Reactive] public ObservableCollection<ListItemWithIcon> ManualPages { get; set; }
+        [Reactive] public partial ObservableCollection<ListItemWithIcon> ManualPages { get; set; }
 
-        [Reactive] public bool IsSendButtonVisible { get; set;  }
+        [Reactive] public partial bool IsSendButtonVisible { get; set;  }
 
         public ReactiveCommand<ListItemWithIcon, Unit> ManualPage_SelectedCommand { get; set; }
 

@@ -6,16 +6,16 @@ using NLog;
 using System.Reflection;
 using System.IO;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using QuabeTro.Models;
 
 namespace QuabeTro.ViewModels
 {
-    public class ManualWebViewViewModel : BaseViewModel
+    public partial class ManualWebViewViewModel : BaseViewModel
     {
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
-        [Reactive] public HtmlWebViewSource WebViewSource { get; set; }
+        [Reactive] public partial HtmlWebViewSource WebViewSource { get; set; }
 
         /// <summary>
         /// Although the default is null, listItemWithIcon is dereferenced immediately, so callers

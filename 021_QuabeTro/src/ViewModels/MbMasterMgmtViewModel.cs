@@ -10,16 +10,15 @@ using Acr.UserDialogs;
 using NLog;
 using NLog.Fluent;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
 using QuabeTro.LanguageResources;
 using QuabeTro.Models;
-using QuabeTro.Mocks;
 using QuabeTro.Services;
 
 namespace QuabeTro.ViewModels
 {
-    public class MbMasterMgmtViewModel : BaseViewModel
+    public partial class MbMasterMgmtViewModel : BaseViewModel
     {
         private readonly IDeviceService _deviceService;
         private readonly IBelteMex _device;
@@ -208,7 +207,7 @@ namespace QuabeTro.ViewModels
         // ViewModel Properties
         public string HeaderLabelText { get; internal set; }
 
-        [Reactive] public ObservableCollection<BelteMexCellViewModel> DeviceList { get; set; }
+        [Reactive] public partial ObservableCollection<BelteMexCellViewModel> DeviceList { get; set; }
 
         public ReactiveCommand<Unit, Unit> StartAutoAddressingCommand { get; set; }
 

@@ -16,7 +16,7 @@ using Plugin.BluetoothLE;
 using Plugin.Media;
 using Plugin.SecureStorage;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
 using DranoDor.BluetoothLE;
 using DranoDor.DeviceMenu.Models;
@@ -34,13 +34,13 @@ using QuabeTro.Helper;
 
 namespace QuabeTro.ViewModels
 {
-    public class MyDevicesViewModel : BaseViewModel
+    public partial class MyDevicesViewModel : BaseViewModel
     {
 		/// <summary>
         /// Device List to bind GroupedDevices (SortedList) to as Itemsource
         /// </summary>
         [ReactiveAttribute]
-        public ObservableRangeCollection<DeviceGrouping<ConnectionTechnology, BelteMexCellViewModel>> GroupedDevices { get; set; }
+        public partial ObservableRangeCollection<DeviceGrouping<ConnectionTechnology, BelteMexCellViewModel>> GroupedDevices { get; set; }
         
         public enum MyDevicesListSorting
         {
@@ -59,19 +59,19 @@ namespace QuabeTro.ViewModels
         /// True, when Searchbar or Sorting stack is set to visible
         /// </summary>
         [ReactiveAttribute]
-        public bool SearchbarIsVisible { get; set; }
+        public partial bool SearchbarIsVisible { get; set; }
 
         [ReactiveAttribute]
-        public bool SortingIsVisible { get; set; }
+        public partial bool SortingIsVisible { get; set; }
 
 		[ReactiveAttribute]
-        public bool FilterIsVisible { get; set; }
+        public partial bool FilterIsVisible { get; set; }
 
         [ReactiveAttribute]
-        public bool IsScanning { get; private set; }
+        public partial bool IsScanning { get; private set; }
 
         [ReactiveAttribute]
-        public bool SearchBarFocused { get; set; }
+        public partial bool SearchBarFocused { get; set; }
 
 		private string _searchedText;
 
@@ -88,19 +88,19 @@ namespace QuabeTro.ViewModels
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
         [ReactiveAttribute]
-        public string CurrentSortTypeString { get; set; }
+        public partial string CurrentSortTypeString { get; set; }
 
         [ReactiveAttribute]
-        public string SortOrderButtonImage { get; private set; }
+        public partial string SortOrderButtonImage { get; private set; }
 
         [ReactiveAttribute]
-        public List<string> SortingOptions { get; set; }
+        public partial List<string> SortingOptions { get; set; }
 
         [ReactiveAttribute]
-        public List<string> FilterOptions { get; set; }
+        public partial List<string> FilterOptions { get; set; }
 
         [ReactiveAttribute]
-        public string CurrentFilterOption { get; set; }
+        public partial string CurrentFilterOption { get; set; }
 
         /// <summary>
         /// This list is computed on every read from the database or the current groups; assignments
@@ -172,13 +172,13 @@ namespace QuabeTro.ViewModels
         }
 
         [ReactiveAttribute]
-        public string CurrentFilterValue { get; set; }
+        public partial string CurrentFilterValue { get; set; }
 
         [ReactiveAttribute]
-        public int segementedStackWidth { get; set; }
+        public partial int segementedStackWidth { get; set; }
 
         [ReactiveAttribute]
-        public ObservableCollection<SegementedStackItem> SegmentedStackChildren { get; set; }
+        public partial ObservableCollection<SegementedStackItem> SegmentedStackChildren { get; set; }
 
         public string SelectedSegment
         {
@@ -200,10 +200,10 @@ namespace QuabeTro.ViewModels
         public int SelectedSegmentIndex { get; set; }
 
         [ReactiveAttribute]
-        public string SearchedText { get; set; }
+        public partial string SearchedText { get; set; }
 
         [ReactiveAttribute]
-        public bool DeviceListIsRefreshing { get; set; }
+        public partial bool DeviceListIsRefreshing { get; set; }
 
         public ReactiveCommand<Unit, Unit> ScanButtonClickedCommand { get; internal set; }
 
@@ -211,13 +211,13 @@ namespace QuabeTro.ViewModels
         /// Displays a label, when devicelist is empty
         /// </summary>
         [ReactiveAttribute]
-        public string DevicesListIsEmptyLabel { get; set; }
+        public partial string DevicesListIsEmptyLabel { get; set; }
 
         /// <summary>
         /// Displays if SegementedStack "Bluetooth" is selected
         /// </summary>
         [ReactiveAttribute]
-        public bool IsScanStackLayoutVisible { get; internal set; }
+        public partial bool IsScanStackLayoutVisible { get; internal set; }
 
         /// <summary>
         /// Each read of these command properties creates a new Command instance.

@@ -17,21 +17,21 @@ namespace QuabeTro.ViewModels
     using System.Threading.Tasks;
     using QuabeTro.BrateVik;
     using ReactiveUI;
-    using ReactiveUI.Fody.Helpers;
+    using ReactiveUI.SourceGenerators;
 
     /// <summary>
     /// Screen over the current user's stored notifications. Every database call uses
     /// GlobalSettings.Instance.CurrentUser.Id, so a current user must be set before construction.
     /// </summary>
-    public class NotificationHistoryViewModel : BaseViewModel
+    public partial class NotificationHistoryViewModel : BaseViewModel
     {
         private DeviceManagement _deviceManagement;
 
         [Reactive]
-        public bool DeleteButtonEnabled { get; set; }
+        public partial bool DeleteButtonEnabled { get; set; }
 
         [Reactive]
-        public string ListIsEmptyLabel { get; set; }
+        public partial string ListIsEmptyLabel { get; set; }
 
         IUserDialogs _userDialogs = Acr.UserDialogs.UserDialogs.Instance;
         UserLiteDBService _userDBService = (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
@@ -124,7 +124,7 @@ namespace QuabeTro.ViewModels
         }
 
         [Reactive]
-        public ObservableCollection<NotificationCellViewModel> Notifications { get; set; }
+        public partial ObservableCollection<NotificationCellViewModel> Notifications { get; set; }
         /// <summary>
         /// A new Command is built on every get, so each binding gets its own instance.
         /// </summary>

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Xamarin.Forms;
 using QuabeTro.Services;
 using System.Reactive.Concurrency;
@@ -19,23 +19,23 @@ namespace QuabeTro.ViewModels
     /// Settings page for choosing a notification hub preset and registering or unregistering this
     /// device with it.
     /// </summary>
-    public class NotificationHubSettingsViewModel : BaseViewModel
+    public partial class NotificationHubSettingsViewModel : BaseViewModel
     {
         new static Logger logger = LogManager.GetCurrentClassLogger();
 
         #region public properties
         [Reactive]
-        public string SelectedItem { get; set; }
+        public partial string SelectedItem { get; set; }
         [Reactive]
-        public string NotificationHubName { get; set; }
+        public partial string NotificationHubName { get; set; }
         [Reactive]
-        public string ConnectionString { get; set; }
+        public partial string ConnectionString { get; set; }
         [Reactive]
-        public bool IsEditorConnectionStringEnabled { get; internal set; }
+        public partial bool IsEditorConnectionStringEnabled { get; internal set; }
         [Reactive]
-        public bool IsEntryNotificationHubEnabled { get; set; }
+        public partial bool IsEntryNotificationHubEnabled { get; set; }
         [Reactive]
-        public ObservableCollection<string> HubPickerItems { get; set; }
+        public partial ObservableCollection<string> HubPickerItems { get; set; }
         #endregion public properties
 
         #region Commands

@@ -7,35 +7,34 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using DranoDor.IoT.API;
 using QuabeTro.LanguageResources;
-using QuabeTro.Tasks;
 using QuabeTro.BrateVik;
 
 namespace QuabeTro.ViewModels
 {
-    public class NotificationSettingsViewModel : BaseViewModel
+    public partial class NotificationSettingsViewModel : BaseViewModel
     {
         //My HttpClient
         private HttpClient _client;
 
         public ReactiveCommand<bool, Unit> NotificationSwitchToggledCommand { get; set; }
 
-        [Reactive] public string SelectedItem { get; set; }
-        [Reactive] public string NotificationHubName { get; set; }
-        [Reactive] public string ConnectionString { get; set; }
-        [Reactive] public bool IsEditorConnectionStringEnabled { get; internal set; }
-        [Reactive] public bool IsEntryNotificationHubEnabled { get; set; }
-        [Reactive] public System.Collections.ObjectModel.ObservableCollection<string> HubPickerItems { get; set; }
+        [Reactive] public partial string SelectedItem { get; set; }
+        [Reactive] public partial string NotificationHubName { get; set; }
+        [Reactive] public partial string ConnectionString { get; set; }
+        [Reactive] public partial bool IsEditorConnectionStringEnabled { get; internal set; }
+        [Reactive] public partial bool IsEntryNotificationHubEnabled { get; set; }
+        [Reactive] public partial System.Collections.ObjectModel.ObservableCollection<string> HubPickerItems { get; set; }
         public ReactiveCommand<Unit, Unit> RegisterForRemoteNotificationsCommand { get; set; }
         public ReactiveCommand<Unit, Unit> UnregisterRemoteNotificationsCommand { get; set; }
         public ReactiveCommand<EventArgs, Unit> SelectedIndexChangedCommand { get; set; }
-        [Reactive] public bool NotificationsEnabled { get; set; }
-        [Reactive] public bool ExtendedOptionsEnabled { get; internal set; }
+        [Reactive] public partial bool NotificationsEnabled { get; set; }
+        [Reactive] public partial bool ExtendedOptionsEnabled { get; internal set; }
 
         //Logger
         static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();

@@ -1,4 +1,4 @@
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using System;
 using System.Reactive;
 using System.Reactive.Concurrency;
@@ -17,11 +17,8 @@ using NLog;
 using ReactiveUI;
 using Splat;
 using DranoDor.LorneNix;
-using QuabeTro.Helpers;
 using DranoDor.DeviceMenu.Models;
-using DranoDor.DeviceMenu.Services;
 using System.Collections.ObjectModel;
-using QuabeTro.Views;
 using ReactiveUI.XamForms;
 using System.Reactive.Disposables;
 using Plugin.Media;
@@ -30,15 +27,15 @@ using System.Diagnostics;
 
 namespace QuabeTro.ViewModels
 {
-    public class PINentryViewModel : BaseViewModel
+    public partial class PINentryViewModel : BaseViewModel
     {
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
         private IDeviceService _deviceService;
 
-        [Reactive] public bool EntryFocused { get; set; }
-        [Reactive] public string AccessLevel { get; set; }
-        [Reactive] public string Pin { get; set; }
-        [Reactive] public BelteMex CurrentDevice { get; private set; }
+        [Reactive] public partial bool EntryFocused { get; set; }
+        [Reactive] public partial string AccessLevel { get; set; }
+        [Reactive] public partial string Pin { get; set; }
+        [Reactive] public partial BelteMex CurrentDevice { get; private set; }
 
         /// <summary>
         /// Each read of this property creates a new Command instance.

@@ -4,14 +4,12 @@ using System.Reactive.Linq;
 using ReactiveUI;
 using QuabeTro.Helper;
 using QuabeTro.Services;
-using DranoDor.IoT.Models.Model;
 using System.ComponentModel;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using QuabeTro.Models;
 using Plugin.Connectivity;
 using QuabeTro.LanguageResources;
 using Acr.UserDialogs;
-using DranoDor.Communication.IO;
 using DranoDor.Communication;
 using DranoDor.Exceptions;
 using DranoDor.IoT.Models;
@@ -20,11 +18,9 @@ using DranoDor.ModbusWiFi;
 using DranoDor.LorneNix.Standard;
 using DranoDor.ModbusBase;
 using Xamarin.Forms;
-using QuabeTro.Views;
 using QuabeTro.ViewModels;
 using Xamarin.Essentials;
 using DranoDor.IoT.API;
-using QuabeTro.Data;
 using QuabeTro;
 using LiteDB;
 using System.Globalization;
@@ -36,7 +32,7 @@ using NLog;
 
 namespace QuabeTro.ViewModels
 {
-    public class ParameterAndSubmenuViewModel : BaseViewModel
+    public partial class ParameterAndSubmenuViewModel : BaseViewModel
     {
         private IDeviceService _deviceService;
 
@@ -130,13 +126,13 @@ namespace QuabeTro.ViewModels
         public int PositionIndex { get; set; }
 
         [Reactive]
-        public bool RegisterItemValueIsVisible { get; set; }
+        public partial bool RegisterItemValueIsVisible { get; set; }
 
         [Reactive]
-        public bool HasThreshold { get; set; }
+        public partial bool HasThreshold { get; set; }
 
         [Reactive]
-        public bool AlwaysEditable { get; set; }
+        public partial bool AlwaysEditable { get; set; }
         /// <summary>
         /// AlwaysEditable overrides every other rule. Input registers are never editable. Otherwise
         /// the parameter's access level must not exceed the current one. Submenus are always
@@ -219,7 +215,7 @@ namespace QuabeTro.ViewModels
         }
 
         [Reactive]
-        public int CurrentAccessLevel { get; set; }
+        public partial int CurrentAccessLevel { get; set; }
         public IDeviceService DeviceService
         {
             get { return _deviceService; }
@@ -237,36 +233,36 @@ namespace QuabeTro.ViewModels
 
 
         [Reactive]
-        public string Name { get; set; }
+        public partial string Name { get; set; }
 
         [Reactive]
-        public string ListItemTemplate { get; set; }
+        public partial string ListItemTemplate { get; set; }
 
         [Reactive]
-        public bool IsParameter { get; set; }
+        public partial bool IsParameter { get; set; }
 
         [Reactive]
-        public bool ShowOnDashboardTabPage { get; set; }
+        public partial bool ShowOnDashboardTabPage { get; set; }
 
         [Reactive]
-        public bool ShowOnAnalysisTabPage { get; set; }
+        public partial bool ShowOnAnalysisTabPage { get; set; }
 
         [Reactive]
-        public bool ShowOnParameterTabPage { get; set; }
+        public partial bool ShowOnParameterTabPage { get; set; }
 
         [Reactive]
-        public DeviceMenuItem Submenu { get; set; }
-
-
-        [Reactive]
-        public DeviceParameterItem Parameter { get; set; }
-
-        [Reactive]
-        public Type Type { get; set; }
+        public partial DeviceMenuItem Submenu { get; set; }
 
 
         [Reactive]
-        public string RegisterItemValue { get; set; }
+        public partial DeviceParameterItem Parameter { get; set; }
+
+        [Reactive]
+        public partial Type Type { get; set; }
+
+
+        [Reactive]
+        public partial string RegisterItemValue { get; set; }
         private static Logger logger = LogManager.GetCurrentClassLogger();
     }
 }

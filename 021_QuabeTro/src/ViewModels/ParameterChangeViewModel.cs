@@ -11,7 +11,7 @@ using Acr.UserDialogs;
 using MvvmHelpers;
 using NLog;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -30,7 +30,7 @@ namespace QuabeTro.ViewModels
     /// Parameter Anzeige für Dashboard, Analyse und Parameter Tabs hinzufügen wird verwendet
     /// für das InputKit, Umkehrung hochzählen, Prozess ID ändern, Converter. 
     /// </summary>
-    public class ParameterChangeViewModel : BaseViewModel
+    public partial class ParameterChangeViewModel : BaseViewModel
     {
         private IDeviceService _deviceService;
         private ParameterChangeItem _parameterVisibilityItem;
@@ -44,16 +44,16 @@ namespace QuabeTro.ViewModels
 
         private ObservableAsPropertyHelper<bool> _validParameter;
 
-        [Reactive] public ObservableCollection<DeviceMenuItem> NavigationDeviceMenus { get; set; }
+        [Reactive] public partial ObservableCollection<DeviceMenuItem> NavigationDeviceMenus { get; set; }
 
-        [Reactive] public IBelteMex CurrentDevice { get; private set; }
+        [Reactive] public partial IBelteMex CurrentDevice { get; private set; }
 
-        [Reactive] public bool EntryFocused { get; set; } = false;
+        [Reactive] public partial bool EntryFocused { get; set; } = false;
 
         // ParameterChangeItem controller
-        [Reactive] public string MinValue { get; set; }
-        [Reactive] public string MaxValue { get; set; }
-        [Reactive] public string Unit { get; set; }
+        [Reactive] public partial string MinValue { get; set; }
+        [Reactive] public partial string MaxValue { get; set; }
+        [Reactive] public partial string Unit { get; set; }
 
         /// <summary>
         /// Gets a value indicating whether valid parameter.
@@ -69,21 +69,21 @@ namespace QuabeTro.ViewModels
         /// <value>
         /// The parameter value text.
         /// </value>
-        [Reactive] public string ParameterValueEntryText { get; set; }
-        [Reactive] public bool ParameterVisibilityListIsVisible { get; set; } = false;
-        [Reactive] public bool ParameterEnumListIsVisible { get; set; } = false;
-        [Reactive] public bool ParameterValueEntryIsVisible { get; set; } = false;
-        [Reactive] public string FormattedRegisterValue { get; set; }
-        [Reactive] public ObservableCollection<ParameterChangeItem> ParameterVisibilityList { get; set; }
-        [Reactive] public ObservableCollection<ParameterEnum> ParameterEnumList { get; set; }
-        [Reactive] public ParameterChangeItem ParameterVisibilityItem { get; set; }
+        [Reactive] public partial string ParameterValueEntryText { get; set; }
+        [Reactive] public partial bool ParameterVisibilityListIsVisible { get; set; } = false;
+        [Reactive] public partial bool ParameterEnumListIsVisible { get; set; } = false;
+        [Reactive] public partial bool ParameterValueEntryIsVisible { get; set; } = false;
+        [Reactive] public partial string FormattedRegisterValue { get; set; }
+        [Reactive] public partial ObservableCollection<ParameterChangeItem> ParameterVisibilityList { get; set; }
+        [Reactive] public partial ObservableCollection<ParameterEnum> ParameterEnumList { get; set; }
+        [Reactive] public partial ParameterChangeItem ParameterVisibilityItem { get; set; }
 
 
 
-        [Reactive] public string ExplSubmenuToSpecialTile { get; set; }
+        [Reactive] public partial string ExplSubmenuToSpecialTile { get; set; }
 
-        [Reactive] public bool ExplSubmenuToSpecialTileIsVisible { get; set; }
-        [Reactive] public ParameterEnum SelectedParameterEnumItem { get; set; }
+        [Reactive] public partial bool ExplSubmenuToSpecialTileIsVisible { get; set; }
+        [Reactive] public partial ParameterEnum SelectedParameterEnumItem { get; set; }
 
         public Command ListViewItemSelectedCommand => new Command((sender) => ListViewItem_Selected(sender));
         public Command EnumListViewItemSelectedCommand => new Command((sender) => EnumListViewItem_Selected(sender));

@@ -13,7 +13,7 @@ using System.Windows.Input;
 using Acr.UserDialogs;
 using NLog;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
 using Xamarin.Forms;
 using DranoDor.DeviceMenu.Models;
@@ -25,7 +25,7 @@ using QuabeTro.Services;
 
 namespace QuabeTro.ViewModels
 {
-    public class ParameterTabViewModel : BaseViewModel
+    public partial class ParameterTabViewModel : BaseViewModel
     {
 
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
@@ -44,20 +44,20 @@ namespace QuabeTro.ViewModels
         private ParameterAndSubmenuViewModel _selectedParameterOrSubmenu;
 
         [Reactive]
-        public bool ParameterAndSubMenusListIsRefreshing { get; set; } = false;
+        public partial bool ParameterAndSubMenusListIsRefreshing { get; set; } = false;
         [Reactive]
-        public IBelteMex CurrentDevice { get; private set; }
+        public partial IBelteMex CurrentDevice { get; private set; }
 
 
-        [Reactive] public ObservableCollection<DeviceMenuItem> NavigationDeviceMenus { get; set; }
-        [Reactive] public ObservableCollection<ParameterAndSubmenuViewModel> ParameterAndSubmenus { get; set; }
+        [Reactive] public partial ObservableCollection<DeviceMenuItem> NavigationDeviceMenus { get; set; }
+        [Reactive] public partial ObservableCollection<ParameterAndSubmenuViewModel> ParameterAndSubmenus { get; set; }
         public int AccessLevel { get; private set; }
-        [Reactive] public int SegmentedControlWidth { get; set; } = 0;
+        [Reactive] public partial int SegmentedControlWidth { get; set; } = 0;
         int _frameWidth;
         int selectedSegment;
         [Reactive]
-        public bool BackNavigationButton { get; set; }
-        [Reactive] public string Breadcrumb { get; set; }
+        public partial bool BackNavigationButton { get; set; }
+        [Reactive] public partial string Breadcrumb { get; set; }
         public int HeightList
         {
             get
@@ -102,7 +102,7 @@ namespace QuabeTro.ViewModels
         /// The current selected Submenu or Parameter
         /// </summary>
         [Reactive]
-        public ParameterAndSubmenuViewModel SelectedParameterOrSubmenu { get; set; }
+        public partial ParameterAndSubmenuViewModel SelectedParameterOrSubmenu { get; set; }
 
 
         /// <summary>

@@ -6,7 +6,7 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
 using DranoDor.IoT.Models.User;
 using QuabeTro.LanguageResources;
@@ -26,34 +26,34 @@ namespace QuabeTro.ViewModels
     /// salutation and country, and checks required fields, e-mail format and dialling prefixes
     /// before sending the change to the account service.
     /// </summary>
-    public class PersonalDataViewModel : BaseViewModel
+    public partial class PersonalDataViewModel : BaseViewModel
     {
         UserLiteDBService _userDBService;
         bool _salutationMale;
         bool _salutationFemale;
 
         [ReactiveAttribute]
-        public User CurrentUser { get; set; }
+        public partial User CurrentUser { get; set; }
 
         [ReactiveAttribute]
-        public UserDetails IoTuser { get; private set; }
+        public partial UserDetails IoTuser { get; private set; }
 
         [ReactiveAttribute]
-        public bool SalutationMale { get; set; }
+        public partial bool SalutationMale { get; set; }
         [ReactiveAttribute]
-        public bool SalutationFemale { get; set; }
+        public partial bool SalutationFemale { get; set; }
 
         [ReactiveAttribute]
-        public bool SaveButtonEnabled { get; set; }
+        public partial bool SaveButtonEnabled { get; set; }
         public ReactiveCommand<Unit, Task> SaveChanges { get; private set; }
         public ReactiveCommand<TextChangedEventArgs, Task> EntryTextChanged { get; private set; }
 
         #region Coutry Picker
         [ReactiveAttribute]
-        public ObservableCollection<string> Countries { get; set; }
+        public partial ObservableCollection<string> Countries { get; set; }
 
         [ReactiveAttribute]
-        public string SelectedCountry { get; set; }
+        public partial string SelectedCountry { get; set; }
         #endregion
 
         public bool IsValidEmail { get; set; } = false;

@@ -5,7 +5,7 @@ using Plugin.Media;
 using System;
 using Xamarin.Forms;
 using System.Reactive;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using ReactiveUI;
 using Splat;
 using System.Reactive.Disposables;
@@ -22,10 +22,10 @@ using System.Reactive.Concurrency;
 
 namespace QuabeTro.ViewModels
 {
-    public class ProfileViewModel : BaseViewModel
+    public partial class ProfileViewModel : BaseViewModel
     {
         [Reactive]
-        public ObservableCollection<ListItemWithIcon> ProfileData { get; set; }
+        public partial ObservableCollection<ListItemWithIcon> ProfileData { get; set; }
 
         public ReactiveCommand<ListItemWithIcon, Unit> ListItemSelectedCommand { get; set; }
 

@@ -5,12 +5,12 @@ namespace QuabeTro.ViewModels
     using System.Linq;
 
     using ReactiveUI;
-    using ReactiveUI.Fody.Helpers;
+    using ReactiveUI.SourceGenerators;
 
     /// <summary>
     /// Stored alert; its severity is not a stored field but parsed from Data.
     /// </summary>
-    public class RemoteNotification : ReactiveObject
+    public partial class RemoteNotification : ReactiveObject
     {
         public NotificationType NotificationType
         {
@@ -39,7 +39,7 @@ namespace QuabeTro.ViewModels
         public string Body { get; set; }
         public IDictionary<string, string> Data { get; set; }
         [Reactive]
-        public bool Read { get; set; }
+        public partial bool Read { get; set; }
         public bool Active { get; set; }
         public DateTime SentTime { get; set; }
         public int Priority { get; set; }

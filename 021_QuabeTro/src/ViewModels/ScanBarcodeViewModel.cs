@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
-using Rg.Plugins.Popup.Contracts;
+using ReactiveUI.SourceGenerators;
 using Rg.Plugins.Popup.Services;
 using Splat;
 using System;
@@ -16,13 +15,11 @@ using Xamarin.Forms;
 using QuabeTro.Helper;
 using QuabeTro.LanguageResources;
 using QuabeTro.Models;
-using QuabeTro.Views;
 using ZXing;
-using static QuabeTro.Models.EditorAddon;
 
 namespace QuabeTro.ViewModels
 {
-    public class ScanBarcodeViewModel : BaseViewModel
+    public partial class ScanBarcodeViewModel : BaseViewModel
     {
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
@@ -32,27 +29,27 @@ namespace QuabeTro.ViewModels
         private ObservableAsPropertyHelper<bool> _validSerialNumber;
 
         [Reactive]
-        public string ScanButtonText { get; set; }
+        public partial string ScanButtonText { get; set; }
         [Reactive]
-        public Color ScanButtonColor { get; set; }
+        public partial Color ScanButtonColor { get; set; }
         [Reactive]
-        public bool BarcodeEntryIsVisible { get; set; }
+        public partial bool BarcodeEntryIsVisible { get; set; }
         [Reactive]
-        public string BarcodeEntryText { get; set; }
+        public partial string BarcodeEntryText { get; set; }
         [Reactive]
-        public bool IsAnalyzing { get; set; }
+        public partial bool IsAnalyzing { get; set; }
         [Reactive]
-        public bool IsScanning { get; set; }
+        public partial bool IsScanning { get; set; }
         [Reactive]
-        public bool IsVisible { get; set; }
+        public partial bool IsVisible { get; set; }
         [Reactive]
-        public bool ShouldScan { get; private set; }
+        public partial bool ShouldScan { get; private set; }
         [Reactive]
-        public bool IsEnabled { get; set; }
+        public partial bool IsEnabled { get; set; }
         [Reactive]
-        public Result ScanResult { get; set; }
+        public partial Result ScanResult { get; set; }
         [Reactive]
-        public View ScanView { get; set; }
+        public partial View ScanView { get; set; }
 
         public bool EntryFocused { get; set; }
 
@@ -63,7 +60,7 @@ namespace QuabeTro.ViewModels
         public bool ValidSerialNumber => this._validSerialNumber?.Value ?? false;
 
         [Reactive]
-        public ZXing.Mobile.MobileBarcodeScanningOptions ScannerOptions { get; set; }
+        public partial ZXing.Mobile.MobileBarcodeScanningOptions ScannerOptions { get; set; }
 
         public ICommand ScanResultReceived_Command => new Command(async () => await this.ZXingScannerView_OnScanResultAsync());
 

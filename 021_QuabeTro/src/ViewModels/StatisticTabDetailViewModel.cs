@@ -6,11 +6,10 @@ using System.Linq;
 using System.Text;
 
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Xamarin.Forms;
 
 using QuabeTro.Models;
-using QuabeTro.Views;
 using QuabeTro.LanguageResources;
 using C1.Xamarin.Forms.Chart;
 using DranoDor.LorneNix.Standard.OperationData;
@@ -20,13 +19,13 @@ namespace QuabeTro.ViewModels
     /// <summary>
     /// Klasse für die Detailseite einer Statistik
     /// </summary>
-    public class StatisticTabDetailViewModel : BaseViewModel
+    public partial class StatisticTabDetailViewModel : BaseViewModel
     {
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
         // Anzuzeigende Liste
         [Reactive]
-        public ObservableCollection<clsOperationDataEntryItem> StatisticDetailList { get; set; }
+        public partial ObservableCollection<clsOperationDataEntryItem> StatisticDetailList { get; set; }
 
         /// <summary>
         /// Stellt Entry zur Anzeige bereit
@@ -35,23 +34,23 @@ namespace QuabeTro.ViewModels
         private List<string> _yValuesFormatted;
         private List<string> _xValuesFormatted;
         [Reactive]
-        public List<Values> Data { get; set; }
+        public partial List<Values> Data { get; set; }
         [Reactive]
-        public ChartStyle SeriesStyle { get; set; }
+        public partial ChartStyle SeriesStyle { get; set; }
 
         [Reactive]
-        public bool ChartViewIsVisible { get; set; }
+        public partial bool ChartViewIsVisible { get; set; }
         [Reactive]
-        public bool StatisticListVisible { get; set; }
+        public partial bool StatisticListVisible { get; set; }
 
         [Reactive]
-        public ChartStyle ChartSeriesStyle { get; set; }
+        public partial ChartStyle ChartSeriesStyle { get; set; }
 
         [Reactive]
-        public string Header { get; set; }
+        public partial string Header { get; set; }
 
         [Reactive]
-        public double MaxYValue { get; set; }
+        public partial double MaxYValue { get; set; }
 
 
         /// <summary>

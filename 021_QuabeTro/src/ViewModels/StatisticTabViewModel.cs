@@ -13,13 +13,11 @@ using Xamarin.Forms;
 using Acr.UserDialogs;
 using Newtonsoft.Json;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
 
 using QuabeTro.LanguageResources;
 using QuabeTro.Models;
-using QuabeTro.Resources;
-using QuabeTro.Views;
 using QuabeTro.Services;
 using QuabeTro.Services.Database;
 using DranoDor.LorneNix.Standard.OperationData;
@@ -29,7 +27,7 @@ using System.Collections.ObjectModel;
 
 namespace QuabeTro.ViewModels
 {
-    public class StatisticTabViewModel : BaseViewModel
+    public partial class StatisticTabViewModel : BaseViewModel
     {
         private static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
         IDeviceService _deviceService;
@@ -40,8 +38,8 @@ namespace QuabeTro.ViewModels
 
         public IBelteMex CurrentDevice { get; set; }
 
-        [ReactiveAttribute] public ObservableCollection<ChartListItem> ChartList { get; set; }
-        [ReactiveAttribute] public ObservableCollection<ChartListItem> ChartFileList { get; set; }
+        [ReactiveAttribute] public partial ObservableCollection<ChartListItem> ChartList { get; set; }
+        [ReactiveAttribute] public partial ObservableCollection<ChartListItem> ChartFileList { get; set; }
         public bool GetDataButtonIsVisible { get; set; }
 
         public Command RefreshStatisticListCommand
@@ -97,7 +95,7 @@ namespace QuabeTro.ViewModels
 
         public int segementedStackWidth { get; set; }
 
-        [ReactiveAttribute] public ObservableCollection<SegementedStackItem> SegmentedStackChildren { get; set; }
+        [ReactiveAttribute] public partial ObservableCollection<SegementedStackItem> SegmentedStackChildren { get; set; }
 
         /// <summary>
         /// Falls back to an empty string until the segments exist or when the index is out of
@@ -110,19 +108,19 @@ namespace QuabeTro.ViewModels
         }
         public int SelectedSegmentIndex { get; set; }
 
-        [ReactiveAttribute] public bool ChartListIsVisible { get; set; }
-        [ReactiveAttribute] public bool ChartListFileIsVisible { get; set; }
+        [ReactiveAttribute] public partial bool ChartListIsVisible { get; set; }
+        [ReactiveAttribute] public partial bool ChartListFileIsVisible { get; set; }
 
         /// <summary>
         /// LastUpdated Datetime to show in Footer
         /// </summary>
-        [ReactiveAttribute] public string StatisticRefreshDateTime { get; set; }
-        [ReactiveAttribute] public string StatisticFileRefreshDateTime { get; set; }
-        [ReactiveAttribute] public string AvailabilityStatistic { get; set; }
+        [ReactiveAttribute] public partial string StatisticRefreshDateTime { get; set; }
+        [ReactiveAttribute] public partial string StatisticFileRefreshDateTime { get; set; }
+        [ReactiveAttribute] public partial string AvailabilityStatistic { get; set; }
 
-        [ReactiveAttribute] public bool ProgressBarIsVisible { get; set; }
-        [ReactiveAttribute] public string ProgressBarText { get; set; }
-        [ReactiveAttribute] public double CurrentProgress { get; set; }
+        [ReactiveAttribute] public partial bool ProgressBarIsVisible { get; set; }
+        [ReactiveAttribute] public partial string ProgressBarText { get; set; }
+        [ReactiveAttribute] public partial double CurrentProgress { get; set; }
 
         internal void navigateToChartDetailPage(ChartListItem sender)
         {

@@ -1,5 +1,5 @@
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using System;
 using System.Reactive;
 using System.Threading.Tasks;
@@ -11,7 +11,6 @@ using Acr.UserDialogs;
 using QuabeTro.Models;
 using QuabeTro.Services;
 using ReactiveUI.XamForms;
-using QuabeTro.Exceptions;
 using QuabeTro.BrateVik;
 using Device = Xamarin.Forms.Device;
 using DranoDor.DeviceMenu.Models;
@@ -21,24 +20,20 @@ using System.Reactive.Subjects;
 using System.Reactive.Disposables;
 using QuabeTro.Pages;
 using System.Collections.ObjectModel;
-using QuabeTro.Models.DeviceConfig.Responses;
-using Rg.Plugins.Popup.Interfaces;
 using QuabeTro.Extensions;
 using DranoDor.IoT.Gateway;
 using static Acr.UserDialogs.UserDialogs;
 using NLog;
 using QuabeTro.Services.Database;
-using DranoDor.Communication.Devices.Device.AnalogDigitalConverter;
 using Newtonsoft.Json;
 using System.IO;
-using DranoDor.ModbusBase.Exceptions;
 using Rg.Plugins.Popup.Services;
 using System.Reactive.Concurrency;
 using QuabeTro.LanguageResources;
 
 namespace QuabeTro.ViewModels
 {
-    public class TabbedDeviceViewModel : BaseViewModel
+    public partial class TabbedDeviceViewModel : BaseViewModel
     {
         public static bool DisconnectAndExitTabbedDevice { get; set; } = true;
 
@@ -66,15 +61,15 @@ namespace QuabeTro.ViewModels
         public ReactiveCommand<Unit, Unit> NavigateToInfoPage { get; }
 
         [Reactive]
-        public string DisconnectIcon { get; set; } = "default_connection.png";
+        public partial string DisconnectIcon { get; set; } = "default_connection.png";
         [Reactive]
-        public string InfoIcon { get; set; } = "info.png";
+        public partial string InfoIcon { get; set; } = "info.png";
         [Reactive]
-        public ObservableCollection<Page> Tabs { get; set; }
+        public partial ObservableCollection<Page> Tabs { get; set; }
         [Reactive]
-        public Page CurrentPage { get; set; }
+        public partial Page CurrentPage { get; set; }
         [Reactive]
-        public string Subtitle { get; set; }
+        public partial string Subtitle { get; set; }
         public ReactiveCommand<Page, Unit> CurrentPageChangedCommand { get; }
 
         public bool DeviceDisconnectedSubscribed { get; private set; }
@@ -85,7 +80,7 @@ namespace QuabeTro.ViewModels
         public StatisticTabViewModel StatistiTabVM { get; set; }
         public ParameterTabViewModel ParameterTabVM { get; set; }
         public User CurrentUser { get; private set; }
-        [Reactive] public bool IsDataBeingTransferred { get; private set; }
+        [Reactive] public partial bool IsDataBeingTransferred { get; private set; }
 
 
         public TabbedDeviceViewModel(

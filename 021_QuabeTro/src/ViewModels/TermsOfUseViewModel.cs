@@ -4,7 +4,6 @@ using ReactiveUI;
 using System.Threading.Tasks;
 using QuabeTro.LanguageResources;
 using QuabeTro.Messages;
-using QuabeTro.Resources;
 using System.Reactive.Concurrency;
 
 

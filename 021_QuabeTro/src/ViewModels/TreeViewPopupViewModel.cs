@@ -1,7 +1,7 @@
 using Acr.UserDialogs;
 using Newtonsoft.Json;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Rg.Plugins.Popup.Extensions;
 using Splat;
 using System;
@@ -20,7 +20,7 @@ using QuabeTro.BrateVik;
 
 namespace QuabeTro.ViewModels
 {
-    public class TreeViewPopupViewModel : BaseViewModel
+    public partial class TreeViewPopupViewModel : BaseViewModel
     {
         internal INavigation _navigation;
         private DeviceManagement _deviceManagement;
@@ -32,21 +32,21 @@ namespace QuabeTro.ViewModels
 
         public Stack<DeviceOrganizationUnit> ParentItems { get; private set; }
 
-        [Reactive] public DeviceOrganizationUnit CurrentItem { get; set; }
+        [Reactive] public partial DeviceOrganizationUnit CurrentItem { get; set; }
 
-        [Reactive] public List<DeviceOrganizationUnit> ItemsSource { get; set; }
+        [Reactive] public partial List<DeviceOrganizationUnit> ItemsSource { get; set; }
         public List<DeviceOrganizationUnit> ItemsSourceCopy { get; set; }
 
-        [Reactive] public DeviceOrganizationUnit SelectedItem { get; set; }
+        [Reactive] public partial DeviceOrganizationUnit SelectedItem { get; set; }
 
         public Action<DeviceOrganizationUnit> orgUnitSelectedAction;
 
         public ReactiveCommand<string, Unit> Search { get; internal set; }
 
-        [Reactive] public string BreadcrumbText { get; internal set; }
+        [Reactive] public partial string BreadcrumbText { get; internal set; }
 
         public ReactiveCommand<Unit, Unit> BackButtonPressed { get; }
-        [Reactive] public bool BackButtonIsVisible { get; internal set; } = false;
+        [Reactive] public partial bool BackButtonIsVisible { get; internal set; } = false;
 
         public Command<DeviceOrganizationUnit> CellButtonClicked { get; internal set; }
 

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using System.Reactive.Disposables;
 using QuabeTro.ViewModels;
 using ReactiveUI.XamForms;
-using ReactiveUI.Fody.Helpers;
 
 namespace QuabeTro.Pages.Cells
 {
