@@ -9,9 +9,9 @@ using System.Threading.Tasks;
 
 namespace Acr.UserDialogs
 {
-    public enum MaskType { Black, Clear, Gradient, None }
+    public enum MaskType { Black, Gradient }
 
-    public enum InputType { Default, Email, Name, Number, DecimalNumber, Password, NumericPassword, Phone, Url }
+    public enum InputType { Default, Name, Number, Password }
 
     public class ConfirmConfig
     {

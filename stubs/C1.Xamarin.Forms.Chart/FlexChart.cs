@@ -9,7 +9,7 @@ using Xamarin.Forms;
 
 namespace C1.Xamarin.Forms.Core
 {
-    public enum C1Easing { Linear, EaseIn, EaseOut, EaseInOut }
+    public enum C1Easing { Linear }
 
     public class C1Animation
     {
@@ -22,11 +22,11 @@ namespace C1.Xamarin.Forms.Chart
 {
     using C1.Xamarin.Forms.Core;
 
-    public enum ChartType { Column, Bar, Line, Point, Area, Spline }
+    public enum ChartType { Column, Point }
     public enum ChartSelectionModeType { None, Series, Point }
-    public enum ChartPositionType { None, Left, Top, Right, Bottom, Auto }
-    public enum ChartLabelPosition { None, Left, Top, Right, Bottom, Center }
-    public enum AnimationMode { All, Point, Series }
+    public enum ChartPositionType { Right, Top }
+    public enum ChartLabelPosition { None, Bottom }
+    public enum AnimationMode { Series, Point }
 
     static class Bindables
     {
@@ -37,10 +37,8 @@ namespace C1.Xamarin.Forms.Chart
     public class ChartStyle : BindableObject
     {
         public static readonly BindableProperty FillProperty = Bindables.Create<ChartStyle, Color>(nameof(Fill), Color.Default);
-        public static readonly BindableProperty StrokeProperty = Bindables.Create<ChartStyle, Color>(nameof(Stroke), Color.Default);
         public static readonly BindableProperty StrokeThicknessProperty = Bindables.Create<ChartStyle, double>(nameof(StrokeThickness), 1.0);
         public Color Fill { get => (Color)GetValue(FillProperty); set => SetValue(FillProperty, value); }
-        public Color Stroke { get => (Color)GetValue(StrokeProperty); set => SetValue(StrokeProperty, value); }
         public double StrokeThickness { get => (double)GetValue(StrokeThicknessProperty); set => SetValue(StrokeThicknessProperty, value); }
     }
 
@@ -159,7 +157,7 @@ namespace C1.Xamarin.Forms.Chart
 
 namespace C1.Xamarin.Forms.Chart.Interaction
 {
-    public enum GestureMode { None, X, Y, Xy, Both }
+    public enum GestureMode { None, Xy, Both }
 
     public class ZoomBehavior : Behavior<FlexChart>
     {

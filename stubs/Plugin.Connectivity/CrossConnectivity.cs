@@ -8,11 +8,10 @@ using Plugin.Connectivity.Abstractions;
 
 namespace Plugin.Connectivity.Abstractions
 {
-    public enum ConnectionType { Cellular, WiFi, Desktop, Wimax, Other, Bluetooth }
+    public enum ConnectionType { Cellular, WiFi }
 
     public interface IConnectivity
     {
-        bool IsConnected { get; }
         IEnumerable<ConnectionType> ConnectionTypes { get; }
     }
 }
@@ -25,8 +24,6 @@ namespace Plugin.Connectivity
 
         sealed class MachineConnectivity : IConnectivity
         {
-            public bool IsConnected => ConnectionTypes.Any();
-
             public IEnumerable<ConnectionType> ConnectionTypes =>
                 NetworkInterface.GetAllNetworkInterfaces().Any(n => n.OperationalStatus == OperationalStatus.Up || n.NetworkInterfaceType == NetworkInterfaceType.Loopback)
                     ? new[] { ConnectionType.WiFi }

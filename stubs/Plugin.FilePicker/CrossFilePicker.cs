@@ -12,7 +12,6 @@ namespace Plugin.FilePicker.Abstractions
         public string FilePath { get; }
         public string FileName { get; }
         public byte[] DataArray { get; }
-        public Stream GetStream() => new MemoryStream(DataArray);
     }
 
     public interface IFilePicker

@@ -7,7 +7,7 @@ using Plugin.Media.Abstractions;
 
 namespace Plugin.Media.Abstractions
 {
-    public enum PhotoSize { Small, Medium, Large, Full, Custom, MaxWidthHeight }
+    public enum PhotoSize { Full, Medium }
 
     public class PickMediaOptions
     {
@@ -22,12 +22,11 @@ namespace Plugin.Media.Abstractions
         public MediaPermissionException(string message = null) : base(message) { }
     }
 
-    public class MediaFile : IDisposable
+    public class MediaFile
     {
         public MediaFile(string path) => Path = path;
         public string Path { get; }
         public Stream GetStream() => File.OpenRead(Path);
-        public void Dispose() { }
     }
 
     public interface IMedia

@@ -11,7 +11,7 @@ namespace Rg.Plugins.Popup.Animations
 {
     public interface IPopupAnimation { }
 
-    public enum MoveAnimationOptions { Center, Left, Right, Top, Bottom }
+    public enum MoveAnimationOptions { Center }
 
     public class ScaleAnimation : IPopupAnimation
     {

@@ -63,7 +63,7 @@ namespace Xamarin.Essentials
         }
     }
 
-    public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
+    public enum PermissionStatus { Unknown, Denied, Granted }
 
     public static class Permissions
     {
@@ -82,7 +82,7 @@ namespace Xamarin.Essentials
         public static Task<PermissionStatus> RequestAsync<T>() where T : BasePermission, new() => new T().RequestAsync();
     }
 
-    public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
+    public enum NetworkAccess { Unknown, None, Internet }
 
     public static class Connectivity
     {

@@ -19,8 +19,6 @@ namespace ZXing.Mobile
 
     public class MobileBarcodeScanningOptions
     {
-        public List<BarcodeFormat> PossibleFormats { get; set; } = new List<BarcodeFormat>();
-        public bool? TryHarder { get; set; }
         public CameraResolutionSelectorDelegate CameraResolutionSelector { get; set; }
     }
 }
