@@ -15,7 +15,7 @@ using System.Runtime.InteropServices;
 
 namespace DranoDor.ModBusBLE
 {
-    public sealed class ModbusMasterBLE : ElbeVex.ModbusConnection.ModbusMaster
+    public sealed class ModbusMasterBLE : DranoDor.ModbusBase.ModbusMaster
     {
         private static Logger logger = LogManager.GetCurrentClassLogger();
         private ConcurrentQueue<byte> _receivedData;
@@ -26,6 +26,9 @@ namespace DranoDor.ModBusBLE
         public static Guid CHARACTERISTIC_FLOW_CONTROL_ID = new Guid("0783b03e-8535-b5a0-7140-a304d2495cb9");
 
         public event EventHandler DeviceDisconnected;
+
+        /// <summary>The device id each time the link is found lost (see OnDisconnected).</summary>
+        public System.Reactive.Subjects.Subject<string> DisconnectSubject { get; } = new System.Reactive.Subjects.Subject<string>();
 
         private IDisposable _notifySub;
 
@@ -49,7 +52,7 @@ namespace DranoDor.ModBusBLE
 
             logger.Debug("NativeDevice Instantiated");
 
-            connection_type = ElbeVex.ModbusConnection.ConnectionType.BLE;
+            connection_type = ElbeVex.ModbusConnection.ConnectionType.BLE_TCP_IP;
             interframe_delay = 50;
             if (encrpytionActivated)
             {
@@ -69,7 +72,7 @@ namespace DranoDor.ModBusBLE
 
             logger.Debug("NativeDevice Instantiated");
 
-            connection_type = ElbeVex.ModbusConnection.ConnectionType.BLEWin;
+            connection_type = ElbeVex.ModbusConnection.ConnectionType.BLE_TCP_IP;
             if (encrpytionActivated)
             {
                 encrypted = true;
@@ -401,6 +404,7 @@ namespace DranoDor.ModBusBLE
         public void OnDisconnected(EventArgs e)
         {
             DeviceDisconnected?.Invoke(this, e);
+            DisconnectSubject.OnNext(DeviceID.ToString());
             connected = false;
         }
     }

@@ -67,6 +67,23 @@ namespace FanFirmware
 
         public void Stop() => slave?.StopListen();
 
+        /// <summary>
+        /// Answers one Modbus TCP frame in-process and gives the reply frame, or null when none is sent:
+        /// a BLE fan's answer to a GATT write (Plugin.BluetoothLE's SimulatedDevice).
+        /// </summary>
+        public Func<byte[], byte[]> FrameAnswer()
+        {
+            var frameSlave = new ModbusSlaveTCP(new[] { Fan.Store }) { OtherRequests = Answer };
+            return frame =>
+            {
+                lock (frameSlave)
+                {
+                    frameSlave.IncomingMessagePolling(frame);
+                    return frameSlave.SimulatedSendBuffer;
+                }
+            };
+        }
+
         /// <summary>The reply PDU to a vendor request, or null (exception 01) for one the fan does not know.</summary>
         private byte[] Answer(Datastore store, byte[] pdu)
         {

@@ -8,6 +8,8 @@ namespace DranoDor.DeviceMenu.Models
         UINT16,
         INT16,
         UINT32,
-        INT32
+        INT32,
+        // The app's name for a signed 16-bit value.
+        INT = INT16
     }
 }

@@ -91,6 +91,9 @@ namespace DranoDor.DeviceMenu.Models
         SLIDER_HORIZONTAL,
         SLIDER_VERTICAL,
         ROTARY_BUTTON,
-        SPECIAL_TILE
+        SPECIAL_TILE,
+        // The app's slider tiles.
+        TYPE_SLIDER,
+        TYPE_SLIDER_ANIMATED
     }
 }

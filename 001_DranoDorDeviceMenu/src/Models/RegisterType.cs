@@ -8,7 +8,14 @@ namespace DranoDor.DeviceMenu.Models
     {
         COIL = 1,
         HOLDING = 3,
-        INPUT = 4
+        INPUT = 4,
+        // The app's names; a value is the function code that reads the register (see ModbusFunction).
+        // The names above come first, so ToString (stored by LiteDBService) keeps giving them.
+        DiscreteInput = 2,
+        HoldingRegister = HOLDING,
+        HOLDING_REGISTERS = HOLDING,
+        InputRegister = INPUT,
+        INPUT_REGISTER = INPUT
     }
 
     public enum MENU_TYPE

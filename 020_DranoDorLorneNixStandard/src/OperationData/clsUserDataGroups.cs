@@ -43,6 +43,9 @@ namespace DranoDor.LorneNix.Standard.OperationData
             IGBT_TEMPERATURE_RANGE_80_90 = 24,
             IGBT_TEMPERATURE_RANGE_90_100 = 25,
             MOTOR_CURRENT = 26,
+            // The app's message groups, in the first values that had no name.
+            StatusMessages = 27,
+            ErrorMessages = 28,
             INVALID = 31
         }
 

@@ -239,6 +239,9 @@ namespace QuabeTro.Services
 
         public bool AddRequestToCOMServer(int priority, Request request)
         {
+            // A file transfer's progress goes to the screens that show it.
+            request.Progress = (text, value) => MessagingCenter.Send(new Messages.FtpTransferProgressMessage
+                { ProgressText = text, ProgressValue = value }, MessageKeys.FtpTransferProgressMessageKey);
             return _COMServer.AddRequest(priority, request);
         }
 

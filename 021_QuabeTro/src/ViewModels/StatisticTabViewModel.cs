@@ -439,7 +439,7 @@ namespace QuabeTro.ViewModels
 
             // Unsubscribing here and after the device load means later transfer messages no longer
             // touch a dialog that has already been disposed.
-            MessagingCenter.Unsubscribe<DranoDor.Communication.Request.FtpTransferProgressMessage>
+            MessagingCenter.Unsubscribe<Messages.FtpTransferProgressMessage>
                 (this, "FtpTransferProgressMessage");
         }
 
@@ -459,7 +459,7 @@ namespace QuabeTro.ViewModels
                     _deviceService.StopBackgroundParameterPolling();
                     await Task.Delay(500);
 
-                    MessagingCenter.Subscribe<DranoDor.Communication.Request.FtpTransferProgressMessage>(
+                    MessagingCenter.Subscribe<Messages.FtpTransferProgressMessage>(
                         this,
                         "FtpTransferProgressMessage",
                         (message) =>
@@ -508,13 +508,13 @@ namespace QuabeTro.ViewModels
 
             // Runs whether the load succeeded or threw, so the subscription never outlives this
             // call.
-            MessagingCenter.Unsubscribe<DranoDor.Communication.Request.FtpTransferProgressMessage>
+            MessagingCenter.Unsubscribe<Messages.FtpTransferProgressMessage>
                 (this, "FtpTransferProgressMessage");
         }
 
         void onCancel()
         {
-            MessagingCenter.Unsubscribe<DranoDor.Communication.Request.FtpTransferProgressMessage>
+            MessagingCenter.Unsubscribe<Messages.FtpTransferProgressMessage>
                 (this, "FtpTransferProgressMessage");
         }
 

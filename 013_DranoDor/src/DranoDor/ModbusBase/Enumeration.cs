@@ -79,6 +79,10 @@ namespace DranoDor.ModbusBase
 
     public enum ReadDeviceIdCode
     {
+        // The app's names of the same codes.
+        BasicDeviceIdentification = basicDevice,
+        RegularDeviceIdentification = regularDevice,
+        ExtendedDeviceIdentification = extendedDevice,
         basicDevice =1,
         regularDevice = 2,
         extendedDevice = 3,

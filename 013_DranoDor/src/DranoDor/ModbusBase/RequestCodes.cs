@@ -14,4 +14,10 @@ namespace DranoDor.ModbusBase
     public enum ZA_USER_CODES { ID_AND_INDEX = 0x01 }
 
     public enum SUBFUNCTIONS_FILE_TRANSFER { BEGIN_DOWNLOAD = 0x0A }
+
+    /// <summary>Commands of the bootloader command request (0x67 0x55 0xA0, zaBootloaderCommand).</summary>
+    public static class BootloaderCommands
+    {
+        public const ushort BL_CMD_START_BOOTLOADER = 1;
+    }
 }

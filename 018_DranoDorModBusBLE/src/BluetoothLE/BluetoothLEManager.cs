@@ -1,4 +1,3 @@
- using Acr.UserDialogs;
 using Plugin.BluetoothLE;
 using System;
 using NLog;
