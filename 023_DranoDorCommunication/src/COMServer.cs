@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
+using System.Threading.Tasks;
 using DranoDor.Exceptions;
 using DranoDor.ModbusBase;
 using DranoDor.ModbusBase.Extension;
@@ -14,8 +15,8 @@ using DranoDor.ModbusBase.Ftp;
 namespace DranoDor.Communication
 {
     /// <summary>
-    /// The request queue of one device connection. Requests run one at a time on the master, on the
-    /// server's own thread: the lowest priority number first, in the order added within a priority. Each
+    /// The request queue of one device connection. Requests run one at a time on the master, in the
+    /// background: the lowest priority number first, in the order added within a priority. Each
     /// result goes back on its request's ModbusResponse and on ResultsDataChanged. A request other than
     /// TryConnect/TryDisconnect fails with DeviceNotConnectedException while the master is not connected.
     /// Cancelling the token source, or Stop, ends the queue: requests still waiting and any added later
@@ -39,7 +40,7 @@ namespace DranoDor.Communication
         {
             this.master = master;
             this.cts = CancellationTokenSource.CreateLinkedTokenSource(cts.Token);
-            new Thread(Run) { IsBackground = true, Name = "COMServer" }.Start();
+            Task.Run(RunAsync);
         }
 
         /// <summary>Every result, as it is answered.</summary>
@@ -63,19 +64,20 @@ namespace DranoDor.Communication
 
         public void Stop() => cts.Cancel();
 
-        private void Run()
+        private async Task RunAsync()
         {
             try
             {
                 while (true)
                 {
-                    waiting.Wait(cts.Token);
+                    await waiting.WaitAsync(cts.Token);
                     Request request;
                     lock (queue)
                         request = queue.Dequeue();
                     Result result = Execute(request);
-                    request.Answer(result);
                     results.OnNext(result);
+                    // The caller goes on off this loop, so it can wait for its next request.
+                    _ = Task.Run(() => request.Answer(result));
                 }
             }
             catch (OperationCanceledException)
