@@ -337,7 +337,7 @@ namespace DranoDor.IoT.Gateway
                 Message message = getMessage(messgeHandler.getJson());
                 try
                 {
-                    this.enqueueMessage(message, DEVICE_MESSAGE_TYPES.STATUS, _devices);
+                    this.enqueueMessage(message, DEVICE_MESSAGE_TYPES.DEVICESTATUS, _devices);
                 }
                 catch (Exception ex)
                 {
@@ -424,7 +424,7 @@ namespace DranoDor.IoT.Gateway
             }
 
             Message msg = getMessage(messageHandler.getJson());
-            this.enqueueMessage(msg, DEVICE_MESSAGE_TYPES.INFO, _devices);
+            this.enqueueMessage(msg, DEVICE_MESSAGE_TYPES.DEVICEINFO, _devices);
         }
 
         #region private

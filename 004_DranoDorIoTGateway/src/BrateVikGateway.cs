@@ -7,7 +7,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using AutoMapper;
 using Microsoft.Azure.Devices.Client;
 using Microsoft.Azure.Devices.Client.Transport.Mqtt;
 using DranoDor.IoT.Gateway.Interfaces;
@@ -189,13 +188,7 @@ namespace DranoDor.IoT.Gateway {
 			try {
 				State = HANDLER_STATE.INIT;
 				Devices = new List<HandlerDevice>();
-				IMapper mapper = new MapperConfiguration(cfg => {
-					cfg.CreateMap<SettingPublishDevice, HandlerDevice>()
-					.ForMember(dest => dest.Publish, src => src.MapFrom(obj => obj.Publish))
-					.ForMember(dest => dest.Statistic, src => src.MapFrom(obj => obj.Statistics));
-					cfg.CreateMap<SettingPublishDevicePublish, HandlerTelemetry>();
-					cfg.CreateMap<SettingPublishDevicePublish, HandlerStatistic>();
-				}).CreateMapper();
+				var mapper = new GatewayMapper();
 				_SettingAzure = mapper.Map<GtwBaseSettingAzure>(azure);
 				PublishHandler = new AzurePublishHandler(azure.DeviceId, _logger);
 				mqttBroker = new MqttBrokerHandler(_logger, workers, setting.Ports);
@@ -669,9 +662,7 @@ namespace DranoDor.IoT.Gateway {
                 DeviceNotificationHandler notficationHandler = new DeviceNotificationHandler(notfication);
                 _logger.Info("C2D Handler - C2DNotificationRaised - " + notficationHandler.getNotificationType().ToString());
                 switch (notficationHandler.getNotificationType()) {
-                    case DEVICE_NOTIFICATION_TYPES.UNKNOWN:
-                        break;
-                    case DEVICE_NOTIFICATION_TYPES.NEW_CONFIGURATION:
+                    case DEVICE_NOTIFICATION_TYPES.NEW_CONFIGURATION_AVAILABLE:
                         if (GatewayNewConfiguration != null) {
                             GatewayNewConfiguration(this, notfication);
                         }
@@ -690,7 +681,7 @@ namespace DranoDor.IoT.Gateway {
                 DeviceCommandHandler commandHandler = new DeviceCommandHandler(command);
                 _logger.Info("C2D Handler - C2DCommandRaised - " + commandHandler.getCommandType().ToString());
                 switch (commandHandler.getCommandType()) {
-                    case DEVICE_COMMAND_TYPES.RESTART:
+                    case DEVICE_COMMAND_TYPES.DEVICE_RESTART:
                         // Only restarts when this gateway's own device id is listed.
                         if (command.DeviceCommand.DeviceIds.Contains(_SettingAzure.DeviceId)) {
                             if (GatewayRestartCommand != null) {
@@ -779,13 +770,13 @@ namespace DranoDor.IoT.Gateway {
             try {
                 _logger.Info("C2D Handler - C2DDirectMethodRaised - " + request.Name);
                 switch (directMethodHandler.getType(request.Name)) {
-                    case DIRECT_METHOD_TYPES.START_MQTT_BROKER:
-                    case DIRECT_METHOD_TYPES.STOP_MQTT_BROKER:
-                    case DIRECT_METHOD_TYPES.PUB_TO_MQTT_BROKER:
+                    case DIRECT_METHOD_TYPES.CONNECT_MQTT_BROKER:
+                    case DIRECT_METHOD_TYPES.DISCONNECT_MQTT_BROKER:
+                    case DIRECT_METHOD_TYPES.GET_MQTT_BROKER_CONNECTION_STATUS:
                             int retcode = 200;
                             DirectMethodMqttBrokerResponse response = new DirectMethodMqttBrokerResponse() { Status = 200, Topic = null };
                             DirectMethodMqttBrokerPayload MqttBrokerPayload = directMethodHandler.getMqttBrokerPayload(request.DataAsJson);
-                            if (directMethodHandler.getType(request.Name) == DIRECT_METHOD_TYPES.START_MQTT_BROKER) {
+                            if (directMethodHandler.getType(request.Name) == DIRECT_METHOD_TYPES.CONNECT_MQTT_BROKER) {
                                 mqttBroker.disconnectAll();
                                 try {
                                     // Waits up to 30 s; Task.Wait reports failures as
@@ -802,10 +793,10 @@ namespace DranoDor.IoT.Gateway {
                                     response.Status = 401;
                                 }
                             }
-                            if (directMethodHandler.getType(request.Name) == DIRECT_METHOD_TYPES.STOP_MQTT_BROKER) {
+                            if (directMethodHandler.getType(request.Name) == DIRECT_METHOD_TYPES.DISCONNECT_MQTT_BROKER) {
                                 mqttBroker.disconnectAll();
                             }
-                            if (directMethodHandler.getType(request.Name) == DIRECT_METHOD_TYPES.PUB_TO_MQTT_BROKER) {
+                            if (directMethodHandler.getType(request.Name) == DIRECT_METHOD_TYPES.GET_MQTT_BROKER_CONNECTION_STATUS) {
                                 response.Topic = mqttBroker.SubscribedTopics.FirstOrDefault();
                             }
                             // The response body carries the status, while the method result code
@@ -892,7 +883,7 @@ namespace DranoDor.IoT.Gateway {
 						StatisticHandlerBase logger = null;
 						HandlerStatisticSaveItem statisticSave = null;
 						if (device.StatisticSave != null) {
-							statisticSave = device.StatisticSave.Statistic.Where(i => i.Name.Equals(statisticItem.Name)).FirstOrDefault();
+							statisticSave = device.StatisticSave.Statistic.Where(i => i.Items.Any(x => x.Name == statisticItem.Name)).FirstOrDefault();
 						}
 						switch (statisticItem.Function) {
 							case "timerAbsolute":

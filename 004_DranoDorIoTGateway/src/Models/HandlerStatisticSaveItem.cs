@@ -33,6 +33,16 @@ namespace DranoDor.IoT.Gateway.Models
         #region Properties
 
         /// <summary>
+        /// Name of the statistic item
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Saved values of the item's sensors and categories
+        /// </summary>
+        public List<HandlerSensorValue> Sensors { get; set; } = new List<HandlerSensorValue>();
+
+        /// <summary>
         /// Statistic Time Stamp
         /// </summary>
         public DateTime TimeStamp { get; set; }

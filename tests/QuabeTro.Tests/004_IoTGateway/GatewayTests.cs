@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using DranoDor.IoT.API.Controller;
+using DranoDor.IoT.API.ResponseMessages;
+using DranoDor.IoT.Gateway.Models;
+using DranoDor.IoT.ModelHandlers.DeviceCommands;
+using DranoDor.IoT.Models.DeviceCommands;
+using DranoDor.IoT.Models.DeviceNotifications;
+using DranoDor.IoT.Models.DirectMethods;
+using DranoDor.IoT.Models.MqttBroker;
+using DranoDor.IoT.Models.Settings;
+using DranoDor.IoT.MqttBroker;
+using DranoDor.IoT.MqttBroker.Enums;
+using DranoDor.IoT.MqttBroker.Extensions;
+using Newtonsoft.Json;
+using QuabeTro.Tests.IoTAPI;
+using QuabeTro.Tests.IoTMqttBroker;
+using Xunit;
+
+namespace QuabeTro.Tests.IoTGateway
+{
+    public class GatewayRunTests
+    {
+        [Fact]
+        public async Task GatewayPublishesTheFansRegistersAndResumesSavedStatistics()
+        {
+            var starts = new SettingPublishStatisticItem { Name = "StartCount", Function = "bitCounter", Sensor = GatewayRig.Sensor("StartCount", 10, stopBit: 0) };
+            var temperature = new SettingPublishStatisticItem
+            {
+                Name = "TemperatureInside", Function = "timerAbsolute", Sensor = GatewayRig.Sensor("TemperatureInside", 23, 10),
+                Categories = new() { new SettingPublishStatisticCategory { Name = "TempIn60", Max = 60 }, new SettingPublishStatisticCategory { Name = "TempIn60_", Min = 60 } }
+            };
+            var saved = new HandlerStatisticSave { Name = "fan1" };
+            saved.Statistic.Add(new HandlerStatisticSaveItem { Name = "statistic", Items = { new HandlerStatisticSaveItemStatistic { Name = "StartCount", Sensors = { new HandlerSensorValue("StartCount") { Value = 5 } } } } });
+            await using var rig = await GatewayRig.InitAsync(GatewayRig.Setting(starts, temperature), save: saved);
+            rig.Fan.Fan.Store.InputRegisters[10] = 1;
+
+            await rig.Gateway.startAsync();
+            var telemetry = GatewayRig.Values(rig.Next("telemetry").Measurement.Sensors);
+            Assert.Equal((152.0, 400.0), (telemetry["Speed"], telemetry["MainsVoltage"]));
+            var statistic = rig.Next("statistic").Measurement;
+            Assert.Equal(6.0, GatewayRig.Values(statistic.Sensors)["StartCount"]);
+            Assert.Equal("TemperatureInside", Assert.Single(statistic.SensorGroups).Name);
+
+            await rig.Gateway.stopAsync();
+            Assert.Equal(HANDLER_STATE.DISCONNECTED, rig.Gateway.State);
+        }
+
+        [Fact]
+        public async Task WrongGatewayPasswordStopsTheStart()
+        {
+            await using var rig = await GatewayRig.InitAsync(GatewayRig.Setting(), password: "guess");
+            await Assert.ThrowsAnyAsync<Exception>(() => rig.Gateway.startAsync());
+            Assert.Equal(HANDLER_STATE.DISCONNECTED, rig.Gateway.State);
+        }
+    }
+
+    public class GatewayCloudToDeviceTests
+    {
+        [Fact]
+        public async Task CloudCommandsAndNotificationsReachTheGateway()
+        {
+            await using var rig = await GatewayRig.InitAsync(GatewayRig.Setting());
+            var restarts = new BlockingCollection<Command>();
+            var configurations = new BlockingCollection<Notification>();
+            rig.Gateway.GatewayRestartCommand += (sender, command) => restarts.Add(command);
+            rig.Gateway.GatewayNewConfiguration += (sender, notification) => configurations.Add(notification);
+            await rig.Gateway.startAsync();
+
+            var messages = new DeviceMessagesController(new BaseController(rig.Cloud.Backend.Url + "/devices/", new AuthResponseMessage { access_token = Cloud.Token }));
+            Assert.True((await messages.restartDeviceAsync("gw1")).IsSuccessStatusCode);
+            Assert.True((await messages.notifyGatewayNewConfigAsync("gw1")).IsSuccessStatusCode);
+            Assert.True(restarts.TryTake(out var restart, 10000));
+            Assert.Equal("gw1", Assert.Single(restart.DeviceCommand.DeviceIds));
+            Assert.True(configurations.TryTake(out var configuration, 10000));
+            Assert.Equal("new_configuration_available", configuration.DeviceNotification.Type);
+
+            // Live telemetry for 2 s, every second, ends with a message marked stopped.
+            var live = new DeviceCommandHandler(DEVICE_COMMAND_TYPES.REQUEST_TELEMETRY);
+            live.setDevice("fan1");
+            live.Value.DeviceCommand.Interval = 1;
+            live.Value.DeviceCommand.Duration = 2;
+            rig.Hub.CloudToDevice("gw1", live.getJson());
+            Assert.NotNull(rig.Hub.WaitForEvent("gw1", b => GatewayRig.Parse(b).LiveTelemetryOptions?.Stopped == true, TimeSpan.FromSeconds(20)));
+        }
+    }
+
+    public class GatewayMqttBrokerTests
+    {
+        [Fact]
+        public async Task ConnectMqttBrokerMethodTunnelsModbusToTheFan()
+        {
+            await using var broker = await TestBroker.StartAsync();
+            await using var rig = await GatewayRig.InitAsync(GatewayRig.Setting());
+            await rig.Gateway.startAsync();
+            var timeout = TimeSpan.FromSeconds(40);
+            async Task<DirectMethodMqttBrokerResponse> invoke(string method, int status = 200)
+            {
+                var reply = await rig.Hub.InvokeMethodAsync("gw1", method, JsonConvert.SerializeObject(broker.Payload()), timeout);
+                Assert.Equal(status, reply.Status);
+                return JsonConvert.DeserializeObject<DirectMethodMqttBrokerResponse>(reply.Payload);
+            }
+
+            Assert.Equal((200, "pump1"), ((await invoke("connectMqttBroker")).Status, (await invoke("getMqttBrokerConnectionStatus")).Topic));
+            var master = new MqttBrokerMaster(broker.Payload());
+            await master.connectBrokerAsync();
+            await master.connectDeviceAsync("pump1");
+            var replies = new BlockingCollection<MqttBrokerMessage>();
+            master.setReceiveMessageHandler((sender, setting, topic, message) => Task.Run(() => replies.Add(message)));
+            // Read input register 14 (speed 152).
+            await master.publishBrokerMessageAsync("pump1", MESSAGE_FUNCTIONS.MB, new MqttBrokerMessage { Content = new() { ["pdu"] = "04000E0001" } });
+            Assert.True(replies.TryTake(out var reply, 10000));
+            Assert.Equal("04020098", reply.Content["pdu"]);
+            await master.publishBrokerMessageAsync("pump1", MESSAGE_FUNCTIONS.MB, new MqttBrokerMessage { Content = new() { ["pdu"] = "04000E0001", ["port"] = "other" } });
+            Assert.True(replies.TryTake(out var error, 10000));
+            Assert.Equal(ERROR_CODES.ERROR_NO_ACTIVE_MB_CONNECTION, error.getErrorCode());
+
+            await invoke("disconnectMqttBroker");
+            Assert.Null((await invoke("getMqttBrokerConnectionStatus")).Topic);
+            Assert.Equal(500, (await rig.Hub.InvokeMethodAsync("gw1", "startPump", "{}", timeout)).Status);
+            await master.disconnectBrokerAsync();
+        }
+    }
+}
