@@ -26,8 +26,6 @@ namespace IoTHub
         private MqttServer _server;
         private int _lastRequestId;
 
-        public string HostName => "127.0.0.1";
-
         public int Port { get; private set; }
 
         /// <summary>

@@ -21,10 +21,7 @@ namespace Microsoft.Azure.Devices.Client
     {
         public AmqpTransportSettings(TransportType transportType)
         {
-            TransportType = transportType;
         }
-
-        public TransportType TransportType { get; }
     }
 
     public interface IAuthenticationMethod
@@ -56,10 +53,7 @@ namespace Microsoft.Azure.Devices.Client.Transport.Mqtt
     {
         public MqttTransportSettings(TransportType transportType)
         {
-            TransportType = transportType;
         }
-
-        public TransportType TransportType { get; }
 
         public TimeSpan DefaultReceiveTimeout { get; set; }
 

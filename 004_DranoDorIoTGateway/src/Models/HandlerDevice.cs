@@ -66,17 +66,13 @@ namespace DranoDor.IoT.Gateway.Models
         }
 
         /// <summary>
-        /// The sensor's last value; a sensor not read yet gets 0.
+        /// The sensor's last value; throws KeyNotFoundException for a sensor not read yet.
         /// </summary>
         public HandlerSensorValue getSensorValue(SettingPublishSensor sensor)
         {
             lock (SensorValues)
             {
-                if (!SensorValues.TryGetValue(sensor, out var value))
-                {
-                    value = SensorValues[sensor] = new HandlerSensorValue(sensor.Name);
-                }
-                return value;
+                return SensorValues[sensor];
             }
         }
 

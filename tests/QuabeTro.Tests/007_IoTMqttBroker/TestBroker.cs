@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using System.Threading.Tasks;
 using DranoDor.IoT.Models.DirectMethods;
 using MQTTnet.Protocol;
@@ -16,6 +17,10 @@ namespace QuabeTro.Tests.IoTMqttBroker
     /// </summary>
     internal sealed class TestBroker : IAsyncDisposable
     {
+        /// <summary>
+        /// Brokers run one at a time, so that each trusted certificate is the only one.
+        /// </summary>
+        private static readonly SemaphoreSlim OneAtATime = new SemaphoreSlim(1, 1);
         private readonly X509Certificate2 _certificate;
         private readonly MqttServer _server;
         private readonly int _port = Cloud.FreePort();
@@ -49,9 +54,18 @@ namespace QuabeTro.Tests.IoTMqttBroker
 
         public static async Task<TestBroker> StartAsync()
         {
-            var broker = new TestBroker();
-            await broker._server.StartAsync();
-            return broker;
+            await OneAtATime.WaitAsync();
+            try
+            {
+                var broker = new TestBroker();
+                await broker._server.StartAsync();
+                return broker;
+            }
+            catch
+            {
+                OneAtATime.Release();
+                throw;
+            }
         }
 
         public DirectMethodMqttBrokerPayload Payload(string password = "secret")
@@ -65,6 +79,7 @@ namespace QuabeTro.Tests.IoTMqttBroker
             using var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite);
             store.Remove(_certificate);
+            OneAtATime.Release();
         }
     }
 }

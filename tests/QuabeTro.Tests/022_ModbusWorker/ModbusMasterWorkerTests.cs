@@ -27,15 +27,18 @@ namespace QuabeTro.Tests.ModbusWorker
             var results = new BlockingCollection<(Guid, Errors, object)>();
             var order = new ConcurrentQueue<string>();
             var gate = new ManualResetEventSlim();
+            var running = new ManualResetEventSlim();
             WorkerItem Step(string name, WORKER_OPTIONS option)
             {
                 var item = new WorkerItem(this);
-                item.setExecuteHandler(master => { gate.Wait(); order.Enqueue(name); });
+                item.setExecuteHandler(master => { running.Set(); gate.Wait(); order.Enqueue(name); });
                 worker.setWorkerItem(item, option);
                 return item;
             }
 
             Step("first", WORKER_OPTIONS.NORMAL);
+            // The worker holds "first" before the others are queued.
+            Assert.True(running.Wait(5000));
             // Throws on the worker thread (unsupported function): no result, and the queue goes on.
             worker.query(this, new ModbusData { Address = 247, FunctionCode = 24 }, WORKER_OPTIONS.NORMAL, (s, id, e, data) => results.Add((id, e, data)));
             Guid test = worker.zaTestcontrol(this, new ushort[] { 0x0102, 0x0304 }, WORKER_OPTIONS.NORMAL, (s, id, e, sum) => results.Add((id, e, sum[0])));
