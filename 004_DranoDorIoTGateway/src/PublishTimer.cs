@@ -32,7 +32,7 @@ namespace DranoDor.IoT.Gateway
             {
                 telemetry.Stopped = item => _telemetryItemStopped?.Invoke(this, Setting, item);
             }
-            _timer = new Timer(_ => _timerRaised?.Invoke(this, Setting), null, intervalMs, Timeout.Infinite);
+            _timer = new Timer(_ => tick(), null, intervalMs, Timeout.Infinite);
             if (durationMs != null)
             {
                 _durationTimer = new Timer(_ =>
@@ -57,6 +57,16 @@ namespace DranoDor.IoT.Gateway
                     _timer.Change(_interval, Timeout.Infinite);
                 }
             }
+        }
+
+        private void tick()
+        {
+            if (_timerRaised == null)
+            {
+                submitWork();
+                return;
+            }
+            _timerRaised(this, Setting);
         }
 
         public void setTimerRaisedHandler(Action<PublishTimer, PublishTimerItem> handler)
