@@ -12,6 +12,7 @@ using DranoDor.IoT.Models.DeviceCommands;
 using DranoDor.IoT.Models.ProductVariants;
 using DranoDor.IoT.Models.ProductVariants.Devices;
 using DranoDor.IoT.Models.Shared;
+using Device = DranoDor.IoT.Models.ProductVariants.Devices.Device;
 using Exception = System.Exception;
 using File = System.IO.File;
 using QuabeTro.Services.Database;

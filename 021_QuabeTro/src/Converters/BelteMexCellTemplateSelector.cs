@@ -1,4 +1,5 @@
 using System;
+using Splat;
 using Xamarin.Forms;
 using QuabeTro.Models;
 using QuabeTro.ViewModels;

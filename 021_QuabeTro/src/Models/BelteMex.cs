@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using QuabeTro.Services;
-using DranoDor.Communication.Exceptions;
 using DranoDor.IoT.Models.ProductVariants.Devices;
 using NLog;
 using Device = DranoDor.IoT.Models.ProductVariants.Devices.Device;

@@ -36,7 +36,7 @@ namespace QuabeTro.ViewModels
 
             // The list is rebuilt on every activation, so titles and icons reflect the language
             // and theme current at that moment.
-            this.WhenActivated(disposables =>
+            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable disposables) =>
             {
                 InfoCollection = getSettingsList();
                 Title = QuabeTro.LanguageResources.AppResources.Settings;

@@ -43,7 +43,7 @@ namespace QuabeTro.ViewModels
             _selectedMetricItem = Metrics.Where(item => item.Id == GlobalSettings.Instance.MeasurementSystem).First();
 
 
-            this.WhenActivated(compDisp =>
+            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable compDisp) =>
             {
                 // Each activation re-arms init so the preselection below cannot raise a toast.
                 init = true;

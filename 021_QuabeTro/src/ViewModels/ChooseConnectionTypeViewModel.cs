@@ -1,4 +1,5 @@
 using System;
+using InputType = Acr.UserDialogs.InputType;
 using System.Linq;
 using System.Threading.Tasks;
 using Plugin.Connectivity;

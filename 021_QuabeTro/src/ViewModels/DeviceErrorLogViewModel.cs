@@ -1,4 +1,6 @@
 using System;
+using QuabeTro.Messages;
+using InputType = Acr.UserDialogs.InputType;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -156,6 +158,23 @@ namespace QuabeTro.ViewModels
                 selectedSegment_Clicked(sender);
             });
         }
+        public DeviceErrorLogViewModel(IDeviceService deviceService, System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+            : base(AppResources.Error, mainThreadScheduler, taskPoolScheduler, hostScreen)
+        {
+            Title = AppResources.Error;
+            _deviceService = deviceService;
+            _dialogs = UserDialogs.Instance;
+            CurrentDevice = deviceService?.GetDevice();
+            DeviceErrorList = new ObservableCollection<BelteMexError>();
+            ExtendedErrorList = new ObservableCollection<ExtendedErrorListItem>();
+            ErrorFileList = new ObservableCollection<ExtendedErrorListItem>();
+            SegmentedStackChildren = new ObservableCollection<SegementedStackItem>();
+            ExtendedErrorListViewItemSelectedCommand = ReactiveCommand.CreateFromTask<ExtendedErrorListItem>(EExtendedErrorListViewItem_SelectedAsync);
+            ErrorFileListViewItemSelectedCommand = ReactiveCommand.CreateFromTask<ExtendedErrorListItem>(EErrorFileListViewItem_SelectedAsync);
+            setupSegmentedControl();
+            this.WhenActivated(onViewActivated);
+        }
+
         #region COMMAND Methods
 
         private async Task refreshErrorListAsync(object sender)
@@ -265,7 +284,7 @@ namespace QuabeTro.ViewModels
                     if (protocolFileData != null && !success)
                     {
                         // Take data from file
-                        protocolData.getDataFromBytes(protocolFileData, out success, out errorMessages, out Warnings);
+                        protocolData.getDataFromBytes(protocolFileData, ref success, ref errorMessages, ref Warnings);
 
                         this.Log().Debug("protocolData Data has arrived");
 
@@ -425,7 +444,7 @@ namespace QuabeTro.ViewModels
                     if (protocolFileData != null && !success)
                     {
                         // Take data from file
-                        protocolData.getDataFromBytes(protocolFileData, out success, out errorMessages, out Warnings);
+                        protocolData.getDataFromBytes(protocolFileData, ref success, ref errorMessages, ref Warnings);
 
                         this.Log().Debug("protocolData Data has arrived");
 

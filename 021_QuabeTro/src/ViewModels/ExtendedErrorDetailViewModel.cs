@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using C1.Xamarin.Forms.Chart;
 using ReactiveUI;
@@ -33,6 +34,34 @@ namespace QuabeTro.ViewModels
 
         [Reactive]
         public partial double MaxYValue { get; set; }
+
+        /// <summary>
+        /// One point series per logged quantity of the entry, over the seconds of its samples;
+        /// the page shows five series, so missing ones stay empty.
+        /// </summary>
+        public ExtendedErrorDetailViewModel(clsProtocolDataEntry protocolDataEntry, System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+            : base("ExtendedErrorDetail", mainThreadScheduler, taskPoolScheduler, hostScreen)
+        {
+            _protocolDataEntry = protocolDataEntry;
+            Header = protocolDataEntry?.Name;
+            var items = protocolDataEntry?.Entrys ?? new List<clsProtocolEntryItem>();
+            Series = new List<ChartSeries>();
+            for (int i = 0; i < 5; i++)
+            {
+                var item = i < items.Count ? items[i] : null;
+                Series.Add(new ChartSeries
+                {
+                    SeriesName = item?.Name,
+                    Binding = nameof(Values.YValues),
+                    ItemsSource = item?.Values?.Select((value, index) => new Values
+                    {
+                        XValues = index,
+                        YValues = value,
+                        XValuesFormatted = secondsToHumanReadable(index * item.SampleTime)
+                    }).ToList()
+                });
+            }
+        }
 
         /// <summary>
         /// Only nonzero parts are written, so 0 seconds gives an empty string. For example, 90061

@@ -39,7 +39,7 @@ namespace QuabeTro.ViewModels
 
             // Runs on each activation, so every return to the screen replaces DeviceList with a
             // fresh list and resets the title.
-            this.WhenActivated(async (disposables) => {
+            this.WhenActivated(async (System.Reactive.Disposables.CompositeDisposable disposables) => {
                 DeviceList = getDeviceList();
                 Title = QuabeTro.LanguageResources.AppResources.Config;
             });

@@ -64,6 +64,13 @@ namespace QuabeTro.ViewModels
 
 
 
+        public GatewaySelectionViewModel(System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+            : base(AppResources.Gateway, mainThreadScheduler, taskPoolScheduler, hostScreen)
+        {
+            Search = ReactiveCommand.CreateFromObservable<string, Unit>(searchExecuted);
+            this.WhenActivated(ViewModelActivated);
+        }
+
         private IObservable<Unit> search(string searchText)
 
         {

@@ -63,6 +63,18 @@ namespace QuabeTro.ViewModels
 
 
 
+        public GraphViewModel(IDeviceService deviceService = null, System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+            : base("Graph", mainThreadScheduler, taskPoolScheduler, hostScreen)
+        {
+            _deviceService = deviceService;
+            CurrentDevice = deviceService?.GetDevice();
+            _guidConverter = new GuidToStringConverter();
+            GraphParameters = new ObservableCollection<DeviceParameterItem>();
+            AddParameterCommand = ReactiveCommand.CreateFromTask(addParameterExecuted);
+            OnDeleteCommand = ReactiveCommand.Create<DeviceParameterItem>(parameter => { GraphParameters.Remove(parameter); });
+            this.WhenActivated(ViewModelActivated);
+        }
+
         private async Task addParameterClickedAsync()
 
         {

@@ -60,7 +60,7 @@ namespace QuabeTro.ViewModels
             _selectedLanguage = LanguagesToCulture.Where(item => item.Id == GlobalSettings.Instance.CurrentLanguage).First();
             // Re-selects the stored language on each activation with init raised, then lowers it
             // on the main thread so later picks by the user take effect.
-            this.WhenActivated(compDisp =>
+            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable compDisp) =>
             {
                 init = true;
                 Device.BeginInvokeOnMainThread(() =>

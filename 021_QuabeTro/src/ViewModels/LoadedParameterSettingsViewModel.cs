@@ -1,4 +1,5 @@
 using System;
+using Splat;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive;

@@ -42,19 +42,6 @@ namespace QuabeTro.ViewModels
         [ReactiveAttribute]
         public partial ObservableRangeCollection<DeviceGrouping<ConnectionTechnology, BelteMexCellViewModel>> GroupedDevices { get; set; }
         
-        public enum MyDevicesListSorting
-        {
-            Default,
-            TitleAscending,
-            TitleDescending,
-            CreationDateAscending,
-            CreationDateDescending,
-            ConnectionTypeAscending,
-            ConnectionTypeDescending,
-            SignalStrengthAscending,
-            SignalStrengthDescending
-        }
-
         /// <summary>
         /// True, when Searchbar or Sorting stack is set to visible
         /// </summary>
@@ -257,6 +244,33 @@ namespace QuabeTro.ViewModels
         public IUserDialogs _userDialogs;
 
         private ObservableRangeCollection<DeviceGrouping<ConnectionTechnology, BelteMexCellViewModel>> _groupedDevicesCopy;
+
+        /// <summary>
+        /// The list opens on the segment last chosen (application property
+        /// "MyDevicesSelectedSegment"); a device just added is offered a new alias.
+        /// </summary>
+        public MyDevicesViewModel(IBelteMex addedDevice = null, IScheduler mainThreadScheduler = null, IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+            : base(AppResources.MyDevices, mainThreadScheduler, taskPoolScheduler, hostScreen)
+        {
+            Title = AppResources.MyDevices;
+            _userDBService = (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
+            _userDialogs = UserDialogs.Instance;
+            GroupedDevices = new ObservableRangeCollection<DeviceGrouping<ConnectionTechnology, BelteMexCellViewModel>>();
+            _groupedDevicesCopy = new ObservableRangeCollection<DeviceGrouping<ConnectionTechnology, BelteMexCellViewModel>>();
+            SegmentedStackChildren = getSegmentedStackChildren();
+            Item_SelectedCommand = ReactiveCommand.CreateFromTask<BelteMexCellViewModel>(Item_Selected);
+            ScanButtonClickedCommand = ReactiveCommand.CreateFromTask(ScanButtonClickedAsync);
+            StartBackgroundScanCommand = ReactiveCommand.CreateFromTask(StartBackgroundScanAsync);
+            StopBackgroundScanCommand = ReactiveCommand.Create(StopScan);
+            this.WhenActivated(async (CompositeDisposable disposables) =>
+            {
+                SubscribeToMenuButtonPressed();
+                var segment = Application.Current.Properties.TryGetValue("MyDevicesSelectedSegment", out var value) ? int.Parse((string)value) : 0;
+                await selectedSegment_ClickedAsync(SegmentedStackChildren[Math.Min(segment, SegmentedStackChildren.Count - 1)].LabelText);
+                await deviceAdded(addedDevice);
+                addedDevice = null;
+            });
+        }
 
         /// <summary>
         /// Subscribing to messages from SideMenu Navigation, scanning again

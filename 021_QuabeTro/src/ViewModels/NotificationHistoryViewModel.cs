@@ -1,6 +1,7 @@
 namespace QuabeTro.ViewModels
 {
     using Acr.Collections;
+    using System.Reactive.Linq;
     using Acr.UserDialogs;
     using Xamarin.Essentials;
     using Xamarin.Forms;
@@ -43,7 +44,7 @@ namespace QuabeTro.ViewModels
             // opening; upsert keeps ids "1" and "2" from piling up.
             notificationsMockup();
             NotificationItemSelectedCommand = ReactiveCommand.Create<RemoteNotification>(async (remoteNotification) => await notificationItemSelectedAsync(remoteNotification));
-            this.WhenActivated(async (disposables) =>
+            this.WhenActivated(async (System.Reactive.Disposables.CompositeDisposable disposables) =>
             {
                 // Reloads from the database on each activation, so changes made elsewhere show on
                 // return.

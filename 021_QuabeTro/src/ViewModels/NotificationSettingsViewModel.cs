@@ -239,7 +239,7 @@ namespace QuabeTro.ViewModels
             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
         }
 
-        public NotificationSettingsViewModel()
+        public NotificationSettingsViewModel(System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null) : base(AppResources.Notifications, mainThreadScheduler, taskPoolScheduler, hostScreen)
         {
             RegisterForRemoteNotificationsCommand = ReactiveCommand.CreateFromTask<Unit>(UnregisterRemoteNotificationsClicked);
             UnregisterRemoteNotificationsCommand = ReactiveCommand.CreateFromTask<Unit>(UnregisterRemoteNotificationsClicked);

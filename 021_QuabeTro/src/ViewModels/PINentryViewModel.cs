@@ -51,7 +51,7 @@ namespace QuabeTro.ViewModels
             AccessLevel = _deviceService.GetDevice().AccessLevel.ToString();
             CurrentDevice = _deviceService.GetDevice() as BelteMex;
 
-            this.WhenActivated(disposable =>
+            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable disposable) =>
             {
                 // Focus is requested on every activation, so the PIN field takes input as soon as
                 // the screen shows.
@@ -85,7 +85,7 @@ namespace QuabeTro.ViewModels
             }
         }
 
-        private bool isValidPIN(string pin)
+        protected bool isValidPIN(string pin)
         {
             UInt16 result;
             if (UInt16.TryParse(pin, out result))

@@ -1,4 +1,5 @@
 using System;
+using InputType = Acr.UserDialogs.InputType;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -109,6 +110,18 @@ namespace QuabeTro.ViewModels
         }
 
         #endregion
+
+        public ParameterSaveAndLoadViewModel(IDeviceService deviceService = null, System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+            : base(AppResources.LoadParameter, mainThreadScheduler, taskPoolScheduler, hostScreen)
+        {
+            Title = AppResources.LoadParameter;
+            _deviceService = deviceService;
+            CurrentDevice = deviceService?.GetDevice();
+            _dialogs = UserDialogs.Instance;
+            ParameterFiles = new ObservableCollection<ParameterFile>();
+            ParamFile_SelectedCommand = ReactiveCommand.CreateFromTask<ParameterFile>(OnParamFileSelectedAsync);
+            this.WhenActivated(OnActivated);
+        }
 
         public override async Task InitializeAsync(object navigationData)
         {

@@ -295,14 +295,15 @@ namespace QuabeTro.ViewModels
             }
         }
 
-        public ScanBarcodeViewModel() : base()
+        public ScanBarcodeViewModel(IBelteMex belteMex = null, System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null) : base(AppResources.Scan, mainThreadScheduler, taskPoolScheduler, hostScreen)
         {
+            this._currentBelteMex = belteMex as BelteMex;
             this.StartScanning_ClickedCommand = new Command(() => startScanning_Clicked());
             this.ManualInput_ClickedCommand = new Command(async (object sender) => await manualInput_ClickedAsync(sender));
             this.BarcodeEntry_CompletedCommand = new Command(async (object sender) => await barcodeEntry_CompletedAsync(sender));
             this.BarcodeEntry_TextChangedCommand = new Command((sender) => barcodeEntry_TextChanged(sender));
 
-            this.WhenActivated(disposable =>
+            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable disposable) =>
             {
                 ShouldScan = true;
 

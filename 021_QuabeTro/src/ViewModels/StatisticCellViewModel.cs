@@ -20,7 +20,7 @@ namespace QuabeTro.ViewModels
         public clsOperationDataEntry SelectedChartEntry { get; set; }
 
 
-        public StatisticCellViewModel() : base()
+        public StatisticCellViewModel() : base("")
         {
 
         }

@@ -54,6 +54,25 @@ namespace QuabeTro.ViewModels
 
 
         /// <summary>
+        /// Shows the entry's items as a chart when they hold value ranges, else as a list.
+        /// </summary>
+        public StatisticTabDetailViewModel(clsOperationDataEntry entry, System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+            : base(AppResources.StatisticDetails, mainThreadScheduler, taskPoolScheduler, hostScreen)
+        {
+            Entry = entry;
+            Data = new List<Values>();
+            if (entry == null)
+            {
+                return;
+            }
+            Header = entry.Description;
+            StatisticDetailList = getOperationDataListView(entry.UserData);
+            getOperationDataChartView(entry.UserData);
+            ChartViewIsVisible = entry.UserData.Any(item => item.RangeOf != 0 || item.RangeUp != 0);
+            StatisticListVisible = !ChartViewIsVisible;
+        }
+
+        /// <summary>
         /// Erstellt eine neue ObservableCollection,
         /// die clsOperationDataEntryItems sind,
         /// welche gültige Statistiken enthalten,

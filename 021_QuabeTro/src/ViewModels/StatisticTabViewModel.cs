@@ -1,4 +1,6 @@
 using System;
+using QuabeTro.Messages;
+using InputType = Acr.UserDialogs.InputType;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -121,6 +123,21 @@ namespace QuabeTro.ViewModels
         [ReactiveAttribute] public partial bool ProgressBarIsVisible { get; set; }
         [ReactiveAttribute] public partial string ProgressBarText { get; set; }
         [ReactiveAttribute] public partial double CurrentProgress { get; set; }
+
+        public StatisticTabViewModel(IDeviceService deviceService, System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+            : base(AppResources.Statistic, mainThreadScheduler, taskPoolScheduler, hostScreen)
+        {
+            Title = AppResources.Statistic;
+            _deviceService = deviceService;
+            _dialogs = UserDialogs.Instance;
+            CurrentDevice = deviceService?.GetDevice();
+            ChartList = new ObservableCollection<ChartListItem>();
+            ChartFileList = new ObservableCollection<ChartListItem>();
+            SegmentedStackChildren = new ObservableCollection<SegementedStackItem>();
+            NavigateToDetailCommand = ReactiveCommand.Create<ChartListItem>(navigateToDetail);
+            setupSegmentedControl();
+            this.WhenActivated(loadDBstatisticDataOnActivated);
+        }
 
         internal void navigateToChartDetailPage(ChartListItem sender)
         {
@@ -439,7 +456,7 @@ namespace QuabeTro.ViewModels
 
             // Unsubscribing here and after the device load means later transfer messages no longer
             // touch a dialog that has already been disposed.
-            MessagingCenter.Unsubscribe<DranoDor.Communication.Request.FtpTransferProgressMessage>
+            MessagingCenter.Unsubscribe<FtpTransferProgressMessage>
                 (this, "FtpTransferProgressMessage");
         }
 
@@ -459,7 +476,7 @@ namespace QuabeTro.ViewModels
                     _deviceService.StopBackgroundParameterPolling();
                     await Task.Delay(500);
 
-                    MessagingCenter.Subscribe<DranoDor.Communication.Request.FtpTransferProgressMessage>(
+                    MessagingCenter.Subscribe<FtpTransferProgressMessage>(
                         this,
                         "FtpTransferProgressMessage",
                         (message) =>
@@ -508,13 +525,13 @@ namespace QuabeTro.ViewModels
 
             // Runs whether the load succeeded or threw, so the subscription never outlives this
             // call.
-            MessagingCenter.Unsubscribe<DranoDor.Communication.Request.FtpTransferProgressMessage>
+            MessagingCenter.Unsubscribe<FtpTransferProgressMessage>
                 (this, "FtpTransferProgressMessage");
         }
 
         void onCancel()
         {
-            MessagingCenter.Unsubscribe<DranoDor.Communication.Request.FtpTransferProgressMessage>
+            MessagingCenter.Unsubscribe<FtpTransferProgressMessage>
                 (this, "FtpTransferProgressMessage");
         }
 

@@ -17,6 +17,7 @@ using DranoDor.IoT.Models.ProductVariants.Devices;
 using QuabeTro.Extensions;
 using QuabeTro.Messages;
 using QuabeTro.BrateVik;
+using Device = Xamarin.Forms.Device;
 
 namespace QuabeTro.ViewModels
 {
@@ -49,6 +50,35 @@ namespace QuabeTro.ViewModels
         [Reactive] public partial bool BackButtonIsVisible { get; internal set; } = false;
 
         public Command<DeviceOrganizationUnit> CellButtonClicked { get; internal set; }
+
+        /// <summary>
+        /// Opens at the given organisation unit (its ID) with its next branch listed.
+        /// </summary>
+        public TreeViewPopupViewModel(string orgUnit, IScheduler mainThreadScheduler = null, IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+            : base(LanguageResources.AppResources.SelectOrgUnit, mainThreadScheduler, taskPoolScheduler, hostScreen)
+        {
+            _deviceManagement = new DeviceManagement();
+            ParentItems = new Stack<DeviceOrganizationUnit>();
+            ItemsSource = new List<DeviceOrganizationUnit>();
+            BackButtonPressed = ReactiveCommand.CreateFromTask(async () =>
+            {
+                await navigateBackAsync(null);
+                BackButtonIsVisible = ParentItems.Count > 0;
+            });
+            CellButtonClicked = new Command<DeviceOrganizationUnit>(async unit => await selectButtonClickedAsync(unit));
+            this.WhenActivated(async (CompositeDisposable disposables) =>
+            {
+                CurrentItem = await _deviceManagement.getOrganizationUnit(orgUnit);
+                BreadcrumbText = CurrentItem?.Name;
+                ItemsSource = await _deviceManagement.getOrganizationUnitNextBranch(orgUnit) ?? new List<DeviceOrganizationUnit>();
+                ItemsSourceCopy = ItemsSource;
+                this.WhenAnyValue(x => x.SelectedItem).Where(unit => unit != null).Subscribe(async unit =>
+                {
+                    await orgUnitSelected(unit);
+                    BackButtonIsVisible = ParentItems.Count > 0;
+                }).DisposeWith(disposables);
+            });
+        }
 
         private async Task selectButtonClickedAsync(DeviceOrganizationUnit orgUnit)
         {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using QuabeTro.Models;
+using QuabeTro.ViewModels;
 using Xunit;
 
 namespace QuabeTro.Tests.App
@@ -9,16 +9,16 @@ namespace QuabeTro.Tests.App
         [Fact]
         public void ReactivePropertyRaisesPropertyChangedOncePerChange()
         {
-            var segment = new SegementedStackItem();
+            var viewModel = new LicensesViewModel();
             var changed = new List<string>();
-            segment.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            viewModel.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 
-            segment.IsActive = true;
-            segment.IsActive = true;
-            segment.LabelText = "Bluetooth";
+            viewModel.IsBusy = true;
+            viewModel.IsBusy = true;
+            viewModel.Title = "Third-party licenses";
 
-            Assert.Equal(new[] { nameof(SegementedStackItem.IsActive), nameof(SegementedStackItem.LabelText) }, changed);
-            Assert.True(segment.IsActive);
+            Assert.Equal(new[] { nameof(LicensesViewModel.IsBusy), nameof(LicensesViewModel.Title) }, changed);
+            Assert.True(viewModel.IsBusy);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace QuabeTro.Services.Database
         }
         private static Logger logger = LogManager.GetCurrentClassLogger();
 
-        public override DeviceParameterItem CreateItem(DeviceParameterItem item)
+        public override int CreateItem(DeviceParameterItem item)
         {
             return base.CreateItem(item);
         }
@@ -28,9 +28,9 @@ namespace QuabeTro.Services.Database
         /// Matches on ID alone. Returns the item given when at least one record was removed, and
         /// null when none matched.
         /// </summary>
-        public override DeviceParameterItem DeleteItemAsync(DeviceParameterItem item)
+        public DeviceParameterItem DeleteItemAsync(DeviceParameterItem item)
         {
-            if (_collection.Delete(i => i.ID == item.ID) != 0)
+            if (_collection.DeleteMany(i => i.ID == item.ID) != 0)
             {
                 return item;
             }

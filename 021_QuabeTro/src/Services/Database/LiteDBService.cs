@@ -17,7 +17,7 @@ namespace QuabeTro.Services.Database
     {
         private static Logger logger = LogManager.GetCurrentClassLogger();
 
-        protected LiteCollection<T> _collection;
+        protected ILiteCollection<T> _collection;
 
         private LiteDatabase _database;
 

@@ -1,0 +1,12 @@
+namespace QuabeTro.Models
+{
+    /// <summary>
+    /// A device's ListStatus: to add, added, or its stored data needs an update.
+    /// </summary>
+    public enum DevicelistUpdateStatus
+    {
+        add,
+        added,
+        update
+    }
+}
