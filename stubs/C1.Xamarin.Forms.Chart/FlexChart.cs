@@ -130,6 +130,7 @@ namespace C1.Xamarin.Forms.Chart
         public static readonly BindableProperty PlotStyleProperty = Bindables.Create<FlexChart, ChartStyle>(nameof(PlotStyle));
 
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public bool IsClippedToBounds { get; set; }
         public string BindingX { get => (string)GetValue(BindingXProperty); set => SetValue(BindingXProperty, value); }
         public string Header { get => (string)GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public LayoutAlignment HeaderAlignment { get => (LayoutAlignment)GetValue(HeaderAlignmentProperty); set => SetValue(HeaderAlignmentProperty, value); }

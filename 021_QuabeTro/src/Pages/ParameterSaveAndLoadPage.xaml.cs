@@ -1,4 +1,5 @@
 using Plugin.Media;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 using Plugin.Media.Abstractions;
 using ReactiveUI;
 using System;

@@ -1,4 +1,5 @@
 using System;
+using Application = Xamarin.Forms.Application;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;

@@ -180,5 +180,13 @@ namespace QuabeTro.ViewModels
             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
                 return Unit.Default;
         }
+
+        /// <summary>
+        /// Closes the popup with animation.
+        /// </summary>
+        public async Task OnBackButtonPressedAsync()
+        {
+            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
+        }
     }
 }

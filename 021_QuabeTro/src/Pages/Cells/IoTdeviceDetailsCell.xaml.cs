@@ -1,4 +1,5 @@
 using System;
+using Device = Xamarin.Forms.Device;
 using System.Linq;
 using Xamarin.Forms;
 using ReactiveUI;
