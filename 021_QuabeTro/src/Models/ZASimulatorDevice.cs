@@ -10,7 +10,6 @@ using System.IO.Ports;
 using DranoDor.ModbusBase;
 using DranoDor.DeviceMenu.Models;
 using DranoDor.DeviceMenu;
-using DranoDor.Communication.Classes;
 using LiteDB;
 using QuabeTro.Services.BelteMex;
 

@@ -1095,7 +1095,7 @@ namespace QuabeTro.Services
             var settingPublishPort = new SettingPublishPort
             {
                 Protocol = SettingPort.PROTOCOL.MODBUS,
-                TransportMode = SettingPort.TRANSPORT_MODE.BLUETOOTH,
+                TransportMode = SettingPort.TRANSPORT_MODE.BLE,
             };
             // A BLE device uses its ID as both Bluetooth address and alias. A Wi-Fi device uses
             // the ID as alias plus its IPv4 host and port. Any other device type gets neither.

@@ -90,7 +90,7 @@ namespace QuabeTro.ViewModels
         {
             // Each visit pushes a new settings view model with isGateway set, so no state carries
             // over from an earlier visit.
-            await this.HostScreen.Router.Navigate.Execute(new IoTDeviceGeneralSettingsViewModel(isGateway: true))
+            await this.HostScreen.Router.Navigate.Execute(new IoTDeviceGeneralSettingsViewModel(isCommEndpoint: true))
                                                   .ObserveOn(this.MainThreadScheduler);
         }
 

@@ -123,7 +123,7 @@ namespace QuabeTro.ViewModels
                         {
                             GlobalSettings.Instance.GatewayId = device.DeviceId.ToString();
 
-                            await HostScreen.Router.Navigate.Execute(new IoTDeviceGeneralSettingsViewModel(isFromGatewaySelection: true)).ObserveOn(MainThreadScheduler);
+                            await HostScreen.Router.Navigate.Execute(new IoTDeviceGeneralSettingsViewModel(isCommEndpoint: true)).ObserveOn(MainThreadScheduler);
 
                             await _navigation.PopPopupAsync();
 

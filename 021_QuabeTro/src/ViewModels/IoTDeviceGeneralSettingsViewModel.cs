@@ -771,7 +771,7 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
                 MobileCommEndpoint = true
             };
             Device.Description = "QuabeTroGtw";
-            Device.DeviceName = DeviceInfo.Name;
+            Device.DeviceName = Xamarin.Essentials.DeviceInfo.Name;
             if (GlobalSettings.Instance.CurrentUser != null && GlobalSettings.Instance.CurrentUser.IoTuser != null)
             {
                 // Assumes Organization is set whenever IoTuser is set. A missing Organization

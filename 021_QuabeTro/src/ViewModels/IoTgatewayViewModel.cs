@@ -209,7 +209,7 @@ namespace QuabeTro.ViewModels
         /// For example, reg3 = 0x1A and reg4 = 0x203 give "1A203", because X2 is a minimum width,
         /// not a fixed width. An empty dictionary yields "".
         /// </summary>
-        public static string getDeviceSignature(ConcurrentDictionary<ushort, ushort> InputRegister)
+        public static string getDeviceSignature(ConcurrentDictionary<int, int> InputRegister)
         {
             string deviceInputRegisterSingature = "";
             for (ushort i = 3; i <= 8; i++)
@@ -237,7 +237,7 @@ namespace QuabeTro.ViewModels
                                                 .FirstOrDefault();
             if (parameterItem != null)
             {
-                parameterItem.Unit = Guid.Empty;
+                parameterItem.Unit = Guid.Empty.ToString();
                 double rundeWall;
                 // InputRegisters[address] throws if the parameter exists but that register has no
                 // value stored yet. The TryParse result is ignored, so a parse failure leaves
@@ -247,7 +247,7 @@ namespace QuabeTro.ViewModels
                        _currentBelteMex.DataStore.InputRegisters[address],
                        null,
                        parameterItem,
-                       new System.Globalization.CultureInfo(App.CurrentLanguage)), out rundeWall);
+                       new System.Globalization.CultureInfo(GlobalSettings.Instance.CurrentLanguage)), out rundeWall);
                 return rundeWall;
             }
             else

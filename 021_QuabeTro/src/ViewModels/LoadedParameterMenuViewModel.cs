@@ -1,4 +1,5 @@
 using Acr.UserDialogs;
+using System.Reactive.Linq;
 using System.Collections.Generic;
 using System;
 using System.Reactive;
@@ -201,7 +202,7 @@ namespace QuabeTro.ViewModels
             {
                     ParameterMenu_Selected = sender as DeviceMenuItem;
                     await HostScreen.Router.Navigate.Execute(
-                        new LoadedParameterSettingsViewModel(_deviceService, menu: ParameterMenu_Selected)
+                        new LoadedParameterSettingsViewModel(_deviceService, deviceMenuItem: ParameterMenu_Selected)
                         );
                     ParameterMenu_Selected = null;
                 

@@ -112,7 +112,7 @@ namespace QuabeTro.ViewModels
         {
             this.parameterValueEntry_CompletedCommand = ReactiveCommand.Create<EventArgs>((entry) => this.parameterValueEntry_Completed());
 
-            this.WhenActivated(async (disposable) =>
+            this.WhenActivated(async (System.Reactive.Disposables.CompositeDisposable disposable) =>
             {
                 this.Log().Debug($"{nameof(ParameterChangeViewModel)} instatiatited");
 

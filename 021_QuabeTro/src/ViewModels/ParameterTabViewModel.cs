@@ -1,4 +1,5 @@
 using System;
+using InputType = Acr.UserDialogs.InputType;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
