@@ -117,6 +117,8 @@ namespace QuabeTro
             {
                 Locator.CurrentMutable.RegisterLazySingleton(() => new UserLiteDBService(), typeof(LiteDBService<QuabeTro.Models.User>));
             }
+            // The devices database of earlier versions, read once by the start's migration.
+            Locator.CurrentMutable.RegisterLazySingleton(() => new BelteMexLiteDBService(), typeof(LiteDBService<QuabeTro.Models.IBelteMex>));
             // Resolved by interface, so callers depend on IIdentityService; one shared instance is
             // created on first use.
             Locator.CurrentMutable.RegisterLazySingleton(() => new IdentityService(), typeof(IIdentityService));

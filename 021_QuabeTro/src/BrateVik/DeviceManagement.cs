@@ -311,7 +311,7 @@ namespace QuabeTro.BrateVik
         /// failure other than 400 it is the status code name, so callers must check the flag before
         /// casting.
         /// </summary>
-        public async Task<ValueTuple<bool, object>> uploadDevicePhoto(string id, Stream file)
+        public async Task<(bool Result, object Response)> uploadDevicePhoto(string id, Stream file)
         {
             HttpResponseMessage response = await _deviceController.uploadDevicePhoto(id, file);
             if (response.StatusCode == HttpStatusCode.BadRequest)

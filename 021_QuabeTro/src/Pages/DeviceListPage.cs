@@ -1,4 +1,5 @@
 using System;
+using PlatformConfiguration = Xamarin.Forms.PlatformConfiguration;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
@@ -42,7 +43,7 @@ namespace QuabeTro.Pages {
             InitializeComponent();
             // Keeps the content inside the safe area on iOS devices with a notch or home
             // indicator.
-            On<PlatformConfiguration.iOS>().UseSafeArea();
+            On<PlatformConfiguration.iOS>().SetUseSafeArea(true);
 
             this.WhenActivated(
                 disposables => {

@@ -1,4 +1,7 @@
 using Acr.UserDialogs;
+using InputType = QuabeTro.Models.InputType;
+using Device = Xamarin.Forms.Device;
+using ReactiveUI.XamForms;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
