@@ -12,6 +12,7 @@ using DranoDor.IoT.Models.DeviceCommands;
 using DranoDor.IoT.Models.ProductVariants;
 using DranoDor.IoT.Models.ProductVariants.Devices;
 using DranoDor.IoT.Models.Shared;
+using Device = DranoDor.IoT.Models.ProductVariants.Devices.Device;
 using Exception = System.Exception;
 using File = System.IO.File;
 using QuabeTro.Services.Database;
@@ -310,7 +311,7 @@ namespace QuabeTro.BrateVik
         /// failure other than 400 it is the status code name, so callers must check the flag before
         /// casting.
         /// </summary>
-        public async Task<ValueTuple<bool, object>> uploadDevicePhoto(string id, Stream file)
+        public async Task<(bool Result, object Response)> uploadDevicePhoto(string id, Stream file)
         {
             HttpResponseMessage response = await _deviceController.uploadDevicePhoto(id, file);
             if (response.StatusCode == HttpStatusCode.BadRequest)

@@ -1,4 +1,5 @@
 using System;
+using InputType = Acr.UserDialogs.InputType;
 using System.Linq;
 using System.Threading.Tasks;
 using Plugin.Connectivity;
@@ -328,6 +329,14 @@ namespace QuabeTro.ViewModels
                     deviceLoadMenuManager = null;
                 }
             }
+        }
+
+        /// <summary>
+        /// Closes the popup with animation.
+        /// </summary>
+        public async Task onBackButtonPressedAsync()
+        {
+            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
         }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using DranoDor.Communication;
+using InputType = Acr.UserDialogs.InputType;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;

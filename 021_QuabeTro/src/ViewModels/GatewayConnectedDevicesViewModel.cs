@@ -45,7 +45,7 @@ namespace QuabeTro.ViewModels
 
             // Load data when page has been Activated.
             // The Disposables will only be recycled when the view gets Deactivated.
-            this.WhenActivated(async disposables =>
+            this.WhenActivated(async (System.Reactive.Disposables.CompositeDisposable disposables) =>
             {
 
                 // A new, empty collection on every activation. The [Reactive] setter notifies the
@@ -90,7 +90,7 @@ namespace QuabeTro.ViewModels
         {
             // Each visit pushes a new settings view model with isGateway set, so no state carries
             // over from an earlier visit.
-            await this.HostScreen.Router.Navigate.Execute(new IoTDeviceGeneralSettingsViewModel(isGateway: true))
+            await this.HostScreen.Router.Navigate.Execute(new IoTDeviceGeneralSettingsViewModel(isCommEndpoint: true))
                                                   .ObserveOn(this.MainThreadScheduler);
         }
 

@@ -64,6 +64,13 @@ namespace QuabeTro.ViewModels
 
 
 
+        public GatewaySelectionViewModel(System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+            : base(AppResources.Gateway, mainThreadScheduler, taskPoolScheduler, hostScreen)
+        {
+            Search = ReactiveCommand.CreateFromObservable<string, Unit>(searchExecuted);
+            this.WhenActivated(ViewModelActivated);
+        }
+
         private IObservable<Unit> search(string searchText)
 
         {
@@ -116,7 +123,7 @@ namespace QuabeTro.ViewModels
                         {
                             GlobalSettings.Instance.GatewayId = device.DeviceId.ToString();
 
-                            await HostScreen.Router.Navigate.Execute(new IoTDeviceGeneralSettingsViewModel(isFromGatewaySelection: true)).ObserveOn(MainThreadScheduler);
+                            await HostScreen.Router.Navigate.Execute(new IoTDeviceGeneralSettingsViewModel(isCommEndpoint: true)).ObserveOn(MainThreadScheduler);
 
                             await _navigation.PopPopupAsync();
 
