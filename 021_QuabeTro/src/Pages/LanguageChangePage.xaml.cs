@@ -1,0 +1,18 @@
+using ReactiveUI.XamForms;
+using Xamarin.Forms.Xaml;
+using QuabeTro.ViewModels;
+
+namespace QuabeTro.Pages
+{
+    /// <summary>
+    /// The language list of the settings; choosing an entry sets the language through the view model.
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class LanguageChangePage : ReactiveContentPage<LanguageChangeViewModel>
+    {
+        public LanguageChangePage()
+        {
+            InitializeComponent();
+        }
+    }
+}

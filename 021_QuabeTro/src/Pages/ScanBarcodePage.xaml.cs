@@ -1,0 +1,30 @@
+using ReactiveUI.XamForms;
+using Xamarin.Forms.Xaml;
+using QuabeTro.ViewModels;
+
+namespace QuabeTro.Pages
+{
+    /// <summary>
+    /// Reads a device's serial number from its barcode, or by hand, before the PIN is asked for.
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ScanBarcodePage : ReactiveContentPage<ScanBarcodeViewModel>
+    {
+        public ScanBarcodePage()
+        {
+            InitializeComponent();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            ViewModel?.OnAppearing();
+        }
+
+        protected override void OnDisappearing()
+        {
+            ViewModel?.OnDisappearing();
+            base.OnDisappearing();
+        }
+    }
+}
