@@ -88,6 +88,7 @@ namespace CloudBackend
                 ["registrationDate"] = DateTime.UtcNow.ToString("o"),
                 ["accessKey"] = Convert.ToBase64String(Guid.NewGuid().ToByteArray())
             };
+            device["idCommEndpoint"] = commEndpoint ? device["id"] : 0;
             foreach (var field in DeviceFields.Where(f => body[f] != null))
             {
                 device[field] = body[field];

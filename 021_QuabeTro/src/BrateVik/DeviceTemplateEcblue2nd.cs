@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DranoDor.IoT.Gateway.Models;
-using DranoDor.IoT.Models.InDat;
 using DranoDor.IoT.Models.Settings;
 
 namespace QuabeTro.BrateVik

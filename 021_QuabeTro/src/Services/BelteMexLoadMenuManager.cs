@@ -32,7 +32,7 @@ namespace QuabeTro.Services
         /// </summary>
         public List<DeviceMenuText> GetDeviceMenuTexts(Guid menuId)
         {
-            var assembly = typeof(MainPage).GetTypeInfo().Assembly;
+            var assembly = typeof(BelteMexLoadMenuManager).GetTypeInfo().Assembly;
             var specCultureMenuText = new List<DeviceMenuText>();
 
             foreach(var res in GetType().GetTypeInfo().Assembly.GetManifestResourceNames())
@@ -65,7 +65,7 @@ namespace QuabeTro.Services
         /// </summary>
         public DeviceMenuMainItem GetDeviceMainMenuItem(string productCode)
         {
-            var assembly = typeof(MainPage).GetTypeInfo().Assembly;
+            var assembly = typeof(BelteMexLoadMenuManager).GetTypeInfo().Assembly;
             var stream = assembly.GetManifestResourceStream("QuabeTro.DeviceMenu.MENU_" + productCode + ".json");
             if (stream == null)
             {
@@ -170,7 +170,7 @@ namespace QuabeTro.Services
        /// </summary>
        public async Task SetTileIconSettingsDataAsync()
         {
-            var assembly = typeof(MainPage).GetTypeInfo().Assembly;
+            var assembly = typeof(BelteMexLoadMenuManager).GetTypeInfo().Assembly;
             var streamTile = assembly.GetManifestResourceStream("QuabeTro.DeviceMenu.TileIconSettings.json");
 
             using (var readerTile = new System.IO.StreamReader(streamTile))

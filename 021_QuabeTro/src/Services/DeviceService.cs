@@ -25,6 +25,7 @@ using DranoDor.IoT.Gateway.Interfaces;
 using DranoDor.IoT.Gateway.Models;
 using DranoDor.IoT.Models.Settings;
 using DranoDor.IoT.Models.Shared;
+using DranoDor.IoT.Models.Gateway;
 using DranoDor.ModbusBase;
 using DranoDor.LorneNix.Standard.FileData;
 using QuabeTro.LanguageResources;

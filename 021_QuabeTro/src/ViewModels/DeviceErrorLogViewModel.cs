@@ -331,16 +331,16 @@ namespace QuabeTro.ViewModels
                         // shows no icon.
                         switch (protocolDataEvent.FaultState)
                         {
-                            case PROTOCOL_FAULT_STATE.PROTOCOL_FAULT_STATE_INFO:
+                            case PROTOCOL_FAULT_STATE.MCAPP_FAULT_STATE_INFO:
                                 errorImage = "info.png";
                                 break;
-                            case PROTOCOL_FAULT_STATE.PROTOCOL_FAULT_STATE_WARNING:
+                            case PROTOCOL_FAULT_STATE.MCAPP_FAULT_STATE_WARNING:
                                 errorImage = "warning.png";
                                 break;
-                            case PROTOCOL_FAULT_STATE.PROTOCOL_FAULT_STATE_ERROR:
+                            case PROTOCOL_FAULT_STATE.MCAPP_FAULT_STATE_ERROR:
                                 errorImage = "error.png";
                                 break;
-                            case PROTOCOL_FAULT_STATE.PROTOCOL_FAULT_STATE_NOTAVAILABLE:
+                            case PROTOCOL_FAULT_STATE.MCAPP_FAULT_STATE_SILENT:
                                 break;
                             default:
                                 break;
@@ -480,7 +480,7 @@ namespace QuabeTro.ViewModels
                         string errorImage = string.Empty;
                         // ERROR and ERROR2 both count as errors. Every other entry type is shown
                         // as a warning.
-                        if (protocolData.Entries[i].Type == PROTOCOL_ENTRY_TYPE.PROTOCOL_ENTRY_TYPE_ERROR || protocolData.Entries[i].Type == PROTOCOL_ENTRY_TYPE.PROTOCOL_ENTRY_TYPE_ERROR2)
+                        if (protocolData.Entries[i].Type == PROTOCOL_ENTRY_TYPE.ERROR_COMING || protocolData.Entries[i].Type == PROTOCOL_ENTRY_TYPE.ERROR_GOING)
                         {
                             faultState = AppResources.Error;
                             errorImage = "error.png";
@@ -507,7 +507,7 @@ namespace QuabeTro.ViewModels
 
                         // ERROR and WARNING entries get the IN arrow. ERROR2 and WARNING2 get the
                         // OUT arrow.
-                        if (protocolData.Entries[i].Type == PROTOCOL_ENTRY_TYPE.PROTOCOL_ENTRY_TYPE_ERROR || protocolData.Entries[i].Type == PROTOCOL_ENTRY_TYPE.PROTOCOL_ENTRY_TYPE_WARNING)
+                        if (protocolData.Entries[i].Type == PROTOCOL_ENTRY_TYPE.ERROR_COMING || protocolData.Entries[i].Type == PROTOCOL_ENTRY_TYPE.WARNING_COMING)
                         {
                             inOrOut = "IN" + theme + ".png";
                         }

@@ -180,7 +180,7 @@ namespace QuabeTro.ViewModels
         /// </summary>
         private Message constructIoTMessage()
         {
-            var deviceMessageHandler = new DeviceMessageHandler(default(DEVICE_MESSAGE_TYPES));
+            var deviceMessageHandler = new DeviceMessageMeasurementHandler(default(DEVICE_MESSAGE_TYPES));
             deviceMessageHandler.setCommunicationEndPoint(new CommunicationEndPoint("QuabeTro"));
             var deviceMenu = _currentBelteMex.DeviceMenu;
             // _parameterItems is refreshed here on every message, and convertRegisterItem depends

@@ -65,6 +65,12 @@ namespace DranoDor.IoT.Models.ProductVariants.Devices
         [JsonProperty("mobileCommEndpoint")]
         public bool MobileCommEndpoint { get; set; }
 
+        /// <summary>
+        /// Id of the gateway (communication endpoint) the device reports through; a gateway's is its own Id.
+        /// </summary>
+        [JsonProperty("idCommEndpoint")]
+        public int IdCommEndpoint { get; set; }
+
         [JsonProperty("productVariantId")]
         public int ProductVariantId { get; set; }
 
