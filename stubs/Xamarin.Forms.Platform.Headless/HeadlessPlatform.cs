@@ -33,6 +33,7 @@ namespace Xamarin.Forms.Platform.Headless
             mainThreadId = Environment.CurrentManagedThreadId;
             Device.PlatformServices = new PlatformServices(runtimePlatform);
             Device.Info = new HeadlessDeviceInfo();
+            Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             DependencyService.Register<IDeserializer, PropertiesStore>();
         }
