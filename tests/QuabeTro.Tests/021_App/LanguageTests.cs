@@ -6,6 +6,7 @@ using Xunit;
 
 namespace QuabeTro.Tests.App
 {
+    [Collection("App")]
     public class LanguageTests
     {
         [Fact]

@@ -12,6 +12,7 @@ using Xunit;
 
 namespace QuabeTro.Tests.App
 {
+    [Collection("App")]
     public class UserDatabaseTests
     {
         [Fact]
