@@ -46,8 +46,7 @@ namespace QuabeTro.Behaviors
         {
             base.OnAttachedTo(visualElement);
 
-            _eventInfo = visualElement.GetType().GetRuntimeEvent(EventName)
-                ?? throw new ArgumentException($"EventToCommandBehavior: {visualElement.GetType().Name} has no event {EventName}");
+            _eventInfo = visualElement.GetType().GetRuntimeEvent(EventName);
             var invoke = typeof(EventToCommandBehavior).GetTypeInfo().GetDeclaredMethod(nameof(OnEvent));
             _handler = invoke.CreateDelegate(_eventInfo.EventHandlerType, this);
             _eventInfo.AddEventHandler(visualElement, _handler);
