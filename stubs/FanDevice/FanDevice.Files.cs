@@ -64,6 +64,13 @@ namespace FanFirmware
                     }
                     else if (pdu[3] != 2)
                         return null;
+                    else if (InBootloader)
+                    {
+                        // The bootloader starts the new firmware: the application runs again.
+                        Firmware = content;
+                        InBootloader = false;
+                        Fan.Store.InputRegisters[ProductCodeRegister] = productCode;
+                    }
                     return pdu.Take(4).ToArray();
                 case 0x10:
                     string text;

@@ -31,7 +31,19 @@ namespace FanFirmware
         {
             Settings = settings;
             Fan = new DeviceFan(settings.UnitId, 19200, Parity.Even, StopBits.One, 8);
+            var written = Fan.Store.NewModBusValues;
+            Fan.Store.NewModBusValues = (unit, table, address) =>
+            {
+                written?.Invoke(unit, table, address);
+                // A PIN entered in the PIN input: the master PIN (when set) gives access level 3.
+                if (table == ElbeVex.ModbusConnection.ModbusDBTables.HOLDING_REGISTERS && (ushort)address == PinInputRegister
+                    && Settings.MasterPin != 0 && Fan.Store.HoldingRegisters[PinInputRegister] == Settings.MasterPin)
+                    Fan.Store.InputRegisters[AccessLevelRegister] = 3;
+            };
         }
+
+        /// <summary>The holding register a PIN is entered in, and the input register of the access level (as product 0100's menu names them).</summary>
+        public const int PinInputRegister = 0, AccessLevelRegister = 49;
 
         public FanSettings Settings { get; }
 
@@ -45,8 +57,13 @@ namespace FanFirmware
         public ushort ParameterSetIndex { get; private set; }
         public ushort BootloaderCommand { get; private set; }
 
-        /// <summary>The last firmware download whose CRC matched.</summary>
+        /// <summary>The last firmware download whose CRC matched, or the file the bootloader last started.</summary>
         public byte[] Firmware { get; private set; }
+
+        /// <summary>From the start-bootloader command until the bootloader starts a file (0x67 0x14 0x08 2).</summary>
+        public bool InBootloader { get; private set; }
+
+        private ushort productCode;
 
         /// <summary>A connected master that reaches this fan in-process.</summary>
         public ModbusMasterSimulator InProcessMaster()
@@ -147,6 +164,13 @@ namespace FanFirmware
                     return pdu.Take(7).ToArray();
                 case 0xA0:
                     BootloaderCommand = Word(pdu, 3);
+                    if (BootloaderCommand == BootloaderCommands.BL_CMD_START_BOOTLOADER && !InBootloader)
+                    {
+                        // The bootloader runs instead of the application and reports no product code.
+                        InBootloader = true;
+                        productCode = Fan.Store.InputRegisters[ProductCodeRegister];
+                        Fan.Store.InputRegisters[ProductCodeRegister] = 0;
+                    }
                     return pdu.Take(5).ToArray();
                 case 0xAA:
                     // The 16-bit sum of the payload bytes, for the master to check the line.

@@ -12,7 +12,7 @@ namespace FanFirmware
         /// <summary>Checked by the PIN unlock (0x68 0x7A 0x01).</summary>
         public ushort Pin { get; set; }
 
-        /// <summary>Checked by the master PIN unlock (0x68 0x7A 0x04).</summary>
+        /// <summary>Checked by the master PIN unlock (0x68 0x7A 0x04); entered in the PIN input register, it raises the access level to 3.</summary>
         public ushort MasterPin { get; set; }
 
         /// <summary>Checked with SerialNumber by the network key unlock (0x68 0x7A 0x03).</summary>
