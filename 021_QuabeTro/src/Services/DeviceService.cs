@@ -203,7 +203,7 @@ namespace QuabeTro.Services
 
                 Request getAccessLevelReq = new Request(Convert.ToByte(CurrentDevice.ModbusAddress),
                     Request.RequestType.ModbusRead,
-                    Request.FunctionType.ReadHoldingRegisters, (ushort)accessLevelLocation.RegisterAddress,
+                    (Request.FunctionType)accessLevelLocation.RegisterType, (ushort)accessLevelLocation.RegisterAddress,
                     (ushort)accessLevelLocation.RegisterLength);
                 // Priority 0 here. Writes and authentication use 1 and background reads use 2.
                 AddRequestToCOMServer(0, getAccessLevelReq);

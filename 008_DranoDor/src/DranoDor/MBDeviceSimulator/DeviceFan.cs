@@ -108,9 +108,17 @@ namespace DranoDor.MBDeviceSimulator
                 case ElbeVex.ModbusConnection.ModbusDBTables.INPUT_REGISTERS:
                     break;
                 case ElbeVex.ModbusConnection.ModbusDBTables.HOLDING_REGISTERS:
+                    HoldingRegistersWritten((ushort)obj);
                     break;
 
             }
+        }
+
+        /// <summary>
+        /// Called after a master wrote holding registers, with the first address written.
+        /// </summary>
+        protected virtual void HoldingRegistersWritten(ushort address)
+        {
         }
 
         /// <summary>
@@ -517,6 +525,19 @@ namespace DranoDor.MBDeviceSimulator
 
 
         public bool ExternControl { get; set; } = false;
+
+        /// <summary>
+        /// A speed setpoint written by a master (register 2) hands the fan over to that master, so the
+        /// setpoint holds instead of being replaced by the next random one.
+        /// </summary>
+        protected override void HoldingRegistersWritten(ushort address)
+        {
+            if (address == 2)
+            {
+                ExternControl = true;
+                Enable = true;
+            }
+        }
 
 
     }
