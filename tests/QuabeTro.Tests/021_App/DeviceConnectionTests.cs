@@ -16,6 +16,7 @@ using Xunit;
 
 namespace QuabeTro.Tests.App
 {
+    [Collection("App")]
     public class DeviceConnectionTests
     {
         [Fact]
