@@ -1,5 +1,6 @@
 // Stand-in for ReactiveUI.XamForms.RoutedViewHost: a NavigationPage whose pages follow the router of the IScreen
 // registered in Splat's locator (views found through ViewLocator); a page popped by the user is popped from the router.
+// While the host shows, the page that leaves the top disappears and the new top page appears, as a phone's renderer does.
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -21,8 +22,12 @@ namespace ReactiveUI.XamForms
                 if (stack.Count > 0 && (e.Page as IViewFor)?.ViewModel == stack[stack.Count - 1])
                     stack.RemoveAt(stack.Count - 1);
             };
+            Appearing += (s, e) => shown = true;
+            Disappearing += (s, e) => shown = false;
             Sync();
         }
+
+        bool shown;
 
         public RoutingState Router { get; }
 
@@ -32,6 +37,7 @@ namespace ReactiveUI.XamForms
         {
             var viewModels = Router.NavigationStack.ToList();
             var pages = Navigation.NavigationStack.ToList();
+            var top = CurrentPage;
             int common = 0;
             while (common < viewModels.Count && common < pages.Count && (pages[common] as IViewFor)?.ViewModel == viewModels[common])
                 common++;
@@ -46,6 +52,11 @@ namespace ReactiveUI.XamForms
                 if (Navigation.NavigationStack.Count <= 1) break;
                 if (CurrentPage == stale) await PopAsync(false);
                 else Navigation.RemovePage(stale);
+            }
+            if (shown && CurrentPage != top)
+            {
+                top?.SendDisappearing();
+                CurrentPage?.SendAppearing();
             }
         }
     }
