@@ -28,10 +28,6 @@ namespace QuabeTro.Host
             Locator.SetLocator(new ModernDependencyResolver());
             HeadlessPlatform.Init(dataFolder);
             XamFormsRegistrations.Register();
-            // Nobody is signed in and no gateway is chosen yet, as in a new process.
-            GlobalSettings.Instance.CurrentUser = null;
-            GlobalSettings.Instance.AuthResponseMsg = null;
-            GlobalSettings.Instance.GatewayId = null;
 
             DependencyService.RegisterSingleton<IDirectory>(new HostDirectory(HeadlessPlatform.DataDirectory));
             DependencyService.RegisterSingleton<ILocalize>(new HostLocalize());

@@ -60,11 +60,11 @@ namespace QuabeTro
             // Environment settings are filled before the main page and its view model are built.
             MainPage mainpage = new MainPage(bootstrapper.CreateMainMenuViewModel());
 
-            // Only whether an id was passed matters. Its value is not forwarded, an empty
-            // RemoteNotification is delivered, and an empty string still counts as passed.
+            // The notification that started the app is received under its id; an empty string
+            // still counts as passed.
             if (notificationId != null)
             {
-                mainpage.RemoteMessageRecieved(new RemoteNotification());
+                mainpage.RemoteMessageRecieved(new RemoteNotification { NotificationId = notificationId, Data = new Dictionary<string, string>() });
             }
            
             MainPage = mainpage;

@@ -21,7 +21,7 @@ namespace Microsoft.Identity.Client
         public static string NextInteractiveUser { get; set; }
 
         /// <summary>The signed-in accounts (MSAL's token cache), kept for the life of the process.</summary>
-        internal static List<IAccount> Accounts { get; } = new List<IAccount>();
+        public static List<IAccount> Accounts { get; } = new List<IAccount>();
 
         internal static AuthenticationResult SignIn(string username, Func<SignInUser, bool> check)
         {

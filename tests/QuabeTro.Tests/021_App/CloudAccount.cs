@@ -1,16 +1,24 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using CloudBackend;
+using DranoDor.IoT.API;
+using DranoDor.IoT.API.ResponseMessages;
+using DranoDor.IoT.Models.ProductVariants.Devices;
+using DranoDor.IoT.Models.Shared;
 using Microsoft.Identity.Client;
 using Newtonsoft.Json.Linq;
 using QuabeTro.LanguageResources;
 using QuabeTro.Messages;
 using QuabeTro.Pages;
 using QuabeTro.Services;
+using QuabeTro.Tests.IoTAPI;
 using Xamarin.Forms;
+using Xunit;
+using Device = DranoDor.IoT.Models.ProductVariants.Devices.Device;
 
 namespace QuabeTro.Tests.App
 {
@@ -40,6 +48,8 @@ namespace QuabeTro.Tests.App
                 profile = new { preferredLanguage = "de", measurementSystem = "imperial", country = "DE" },
             });
             SignInStandIn.Users[Name] = new SignInUser { Password = "secret", AccessToken = Token };
+            lock (SignInStandIn.Accounts)
+                SignInStandIn.Accounts.Clear();
             await cloud.Backend.StartAsync();
             Environment.SetEnvironmentVariable("QUABETRO_BACKEND_URL", cloud.Backend.Url);
             UserDialogs.Answers.Clear();
@@ -59,6 +69,17 @@ namespace QuabeTro.Tests.App
             App.PumpUntil(() => UserDialogs.Shown.Any(shown => shown.StartsWith("Toast") || shown.StartsWith("Alert")));
         }
 
+        /// <summary>Registers a gateway or a device at the backend, as the user's web portal does.</summary>
+        public async Task RegisterAsync(Device device, bool gateway = false)
+        {
+            var client = new ZaCloudClient();
+            client.initClient(new AuthResponseMessage { access_token = Token }, Backend.Url);
+            var devices = client.deviceController.Value;
+            var created = gateway ? await devices.createCommEndpointAsync(Cloud.Json(new GatewayCreateCommand(device)))
+                : await devices.createDeviceAsync(Cloud.Json(new DeviceCreateCommand(device)));
+            Assert.Equal(HttpStatusCode.Created, created.StatusCode);
+        }
+
         /// <summary>Opens "Profile data" from the side menu and taps the row of that title; gives the page that opens.</summary>
         public T OpenProfile<T>(string row) where T : Page
         {
@@ -70,10 +91,10 @@ namespace QuabeTro.Tests.App
             return (T)App.Shown;
         }
 
-        /// <summary>Stops the app and starts it again in the same data folder.</summary>
-        public void Restart()
+        /// <summary>Stops the app and starts it again in the same data folder (by a tap on that notification).</summary>
+        public void Restart(string notificationId = null)
         {
-            App = App.Restart();
+            App = App.Restart(notificationId);
             App.PumpUntil(() => App.MenuTitles != null);
         }
 
@@ -82,6 +103,10 @@ namespace QuabeTro.Tests.App
         public async ValueTask DisposeAsync()
         {
             App.Dispose();
+            // The next test's app starts as in a new process: nobody signed in, no gateway chosen, in English.
+            GlobalSettings.Instance.CurrentUser = null;
+            GlobalSettings.Instance.AuthResponseMsg = null;
+            GlobalSettings.Instance.GatewayId = null;
             DependencyService.Get<ILocalize>().SetLocale(new CultureInfo("en-US"));
             MessagingCenter.Send<object, CultureChangedMessage>(this, "CultureChangedMessage", new CultureChangedMessage("en-US"));
             SignInStandIn.Users.Remove(Name);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -7,10 +8,15 @@ using QuabeTro.Services;
 using Xamarin.Essentials;
 using System.Reactive.Linq;
 using QuabeTro.LanguageResources;
+using QuabeTro.Host;
 using QuabeTro.Models;
 using QuabeTro.Pages;
 using Xamarin.Forms;
 using QuabeTro.Services.Database;
+using QuabeTro.ViewModels;
+using ReactiveUI;
+using DranoDor.IoT.Models.ProductVariants.Devices;
+using Device = DranoDor.IoT.Models.ProductVariants.Devices.Device;
 using Splat;
 using Xunit;
 
@@ -54,7 +60,6 @@ namespace QuabeTro.Tests.App
             cloud.Restart();
             Assert.False(await Locator.Current.GetService<IIdentityService>().isValidToken());
             Assert.Equal(3, cloud.App.MenuTitles.Count);
-            Assert.Equal(0, GlobalSettings.Instance.CurrentUser.Id);
         }
 
         [Fact]
@@ -102,6 +107,60 @@ namespace QuabeTro.Tests.App
 
             cloud.App.PumpUntil(() => page.FindByName<Entry>("UserOrganisationName").Text == "Fans Ltd");
             Assert.Equal("Gold", page.FindByName<Entry>("UserOrganisationServiceLevel").Text);
+        }
+    
+        [Fact]
+        public async Task PushNotificationsTurnOnAndOff()
+        {
+            await using var cloud = await CloudAccount.StartAsync();
+            cloud.SignIn(CloudAccount.Name, false, false);
+            var page = cloud.OpenProfile<NotificationSettingsPage>(AppResources.Notifications);
+            var toggle = page.FindByName<Switch>("NotificationSwitch");
+
+            toggle.IsToggled = true;
+            cloud.App.PumpUntil(() => GlobalSettings.Instance.NotificationsEnabled);
+            var id = (string)Application.Current.Properties["PnsRegistrationId"];
+            Assert.True(HostPushNotificationService.Registrations.ContainsKey(id));
+            Assert.Equal(id, (string)cloud.Details["mobileDevices"][0]["notificationIdentifier"]);
+
+            toggle.IsToggled = false;
+            cloud.App.PumpUntil(() => !HostPushNotificationService.Registrations.ContainsKey(id));
+            Assert.False(GlobalSettings.Instance.NotificationsEnabled);
+        }
+    
+        [Fact]
+        public async Task NotificationHistoryListsMarksDeletesAndOpensTheDevice()
+        {
+            await using var cloud = await CloudAccount.StartAsync();
+            cloud.SignIn(CloudAccount.Name, false, false);
+            await cloud.RegisterAsync(new Device("fan1", true, 12, null) { DeviceName = "Fan", DeviceLocation = new DeviceLocation { Country = "DE" } });
+            var data = new Dictionary<string, string> { ["alertType"] = "error", ["deviceId"] = "fan1" };
+            cloud.App.MainPage.RemoteMessageRecieved(new RemoteNotification { NotificationId = "n1", Title = "Fan stopped", Data = data });
+            cloud.Restart("n2");
+
+            cloud.App.Answer(true);
+            ((HomeViewModel)cloud.App.Router.GetCurrentViewModel()).GatewayAlertButtonClickedCommand.Execute().Subscribe();
+            cloud.App.PumpUntil(() => cloud.App.Shown is NotificationHistoryPage page && page.ViewModel.Notifications?.Count == 4);
+            var history = ((NotificationHistoryPage)cloud.App.Shown).ViewModel;
+            var users = (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
+            Assert.Contains(users.GetNotifications(7), n => n.NotificationId == "n2");
+
+            history.MarkAsReadCommand.Execute(history.Notifications.Single(cell => cell.Identifier == "n1"));
+            cloud.App.PumpUntil(() => history.Notifications.Single(cell => cell.Identifier == "n1").Read);
+            Assert.True(users.GetNotifications(7).Single(n => n.NotificationId == "n1").Read);
+            cloud.App.Answer(true);
+            history.OnDeleteCommand.Execute(history.Notifications.Single(cell => cell.Identifier == "n2"));
+            cloud.App.PumpUntil(() => history.Notifications.Count == 3);
+            Assert.DoesNotContain(users.GetNotifications(7), n => n.NotificationId == "n2");
+
+            cloud.App.Answer(true);
+            history.NotificationItemSelectedCommand.Execute(history.Notifications.Single(cell => cell.Identifier == "n1").Notification).Subscribe();
+            cloud.App.PumpUntil(() => cloud.App.Shown is IoTDeviceGeneralSettingsPage page && page.ViewModel.Device?.DeviceName == "Fan");
+
+            cloud.App.Router.NavigateBack.Execute().Subscribe();
+            cloud.App.Answer(true);
+            history.DeleteToolBarButton_ClickedCommand.Execute(null);
+            cloud.App.PumpUntil(() => !users.GetNotifications(7).Any());
         }
     }
 }

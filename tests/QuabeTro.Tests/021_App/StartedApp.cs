@@ -26,10 +26,10 @@ namespace QuabeTro.Tests.App
     /// </summary>
     public sealed class StartedApp : IDisposable
     {
-        private StartedApp(string dataFolder)
+        private StartedApp(string dataFolder, string notificationId = null)
         {
             DataFolder = dataFolder;
-            App = PhoneHost.Start(dataFolder);
+            App = PhoneHost.Start(dataFolder, notificationId);
         }
 
         public string DataFolder { get; }
@@ -49,11 +49,12 @@ namespace QuabeTro.Tests.App
 
         public static StartedApp Start() => new StartedApp(Directory.CreateTempSubdirectory("quabetro").FullName);
 
-        /// <summary>Stops this app and starts it again in the same data folder, as after a restart of the phone app.</summary>
-        public StartedApp Restart()
+        /// <summary>Stops this app and starts it again in the same data folder, as after a restart of the phone app
+        /// (by a tap on the notification of that id, if one is given).</summary>
+        public StartedApp Restart(string notificationId = null)
         {
             Dispose();
-            return new StartedApp(DataFolder);
+            return new StartedApp(DataFolder, notificationId);
         }
 
         public void Answer(params object[] answers)
