@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net;
@@ -35,6 +36,9 @@ namespace QuabeTro.Tests.App
 
         public StartedApp App { get; private set; }
 
+        /// <summary>The cloud client of the user's web portal, signed in as the user.</summary>
+        public ZaCloudClient Client { get; } = new ZaCloudClient();
+
         /// <summary>The user's details at the backend.</summary>
         public JObject Details => Backend.Tokens[Token];
 
@@ -44,13 +48,18 @@ namespace QuabeTro.Tests.App
             cloud.Backend.Tokens[Token] = JObject.FromObject(new
             {
                 id = 7, email = "Anna@example.org", givenName = "Anna", surname = "Berg", salutation = "Ms",
-                organization = new { name = "Fans Ltd", organizationType = "Customer", country = "DE", serviceLevel = "Gold" },
+                organization = new { id = 1, name = "Fans Ltd", organizationType = "Customer", country = "DE", serviceLevel = "Gold" },
                 profile = new { preferredLanguage = "de", measurementSystem = "imperial", country = "DE" },
             });
+            cloud.Backend.OrgUnits.Add(JObject.FromObject(new { id = 1, name = "Fans Ltd", orgUnitType = "Organization", parentId = 0 }));
+            cloud.Backend.OrgUnits.Add(JObject.FromObject(new { id = 2, name = "Plant", orgUnitType = "Subunit", parentId = 1 }));
+            cloud.Backend.Groups.Add(JObject.FromObject(new { id = 1, name = "Fans" }));
+            cloud.Backend.Groups.Add(JObject.FromObject(new { id = 2, name = "Pumps" }));
             SignInStandIn.Users[Name] = new SignInUser { Password = "secret", AccessToken = Token };
             lock (SignInStandIn.Accounts)
                 SignInStandIn.Accounts.Clear();
             await cloud.Backend.StartAsync();
+            cloud.Client.initClient(new AuthResponseMessage { access_token = Token }, cloud.Backend.Url);
             Environment.SetEnvironmentVariable("QUABETRO_BACKEND_URL", cloud.Backend.Url);
             UserDialogs.Answers.Clear();
             cloud.App = StartedApp.Start();
@@ -72,13 +81,26 @@ namespace QuabeTro.Tests.App
         /// <summary>Registers a gateway or a device at the backend, as the user's web portal does.</summary>
         public async Task RegisterAsync(Device device, bool gateway = false)
         {
-            var client = new ZaCloudClient();
-            client.initClient(new AuthResponseMessage { access_token = Token }, Backend.Url);
-            var devices = client.deviceController.Value;
+            var devices = Client.deviceController.Value;
             var created = gateway ? await devices.createCommEndpointAsync(Cloud.Json(new GatewayCreateCommand(device)))
                 : await devices.createDeviceAsync(Cloud.Json(new DeviceCreateCommand(device)));
             Assert.Equal(HttpStatusCode.Created, created.StatusCode);
         }
+
+        /// <summary>A device as the backend holds it.</summary>
+        public async Task<JObject> DeviceAsync(string deviceId) =>
+            JObject.Parse(await (await Client.deviceController.Value.getDeviceByDeviceIdAsync(deviceId)).Content.ReadAsStringAsync());
+
+        /// <summary>The input below the title of a detail on the IoT device settings page, once it shows.</summary>
+        public T Input<T>(string title) where T : View
+        {
+            StackLayout Row() => Tree(App.Shown).OfType<StackLayout>().FirstOrDefault(row => row.Children.FirstOrDefault() is Label label && label.Text?.TrimEnd(' ', '*') == title);
+            App.PumpUntil(() => Row() != null && Tree(Row()).OfType<T>().Any());
+            return Tree(Row()).OfType<T>().First();
+        }
+
+        private static IEnumerable<Element> Tree(Element element) =>
+            ((IElementController)element).LogicalChildren.SelectMany(Tree).Prepend(element);
 
         /// <summary>Opens "Profile data" from the side menu and taps the row of that title; gives the page that opens.</summary>
         public T OpenProfile<T>(string row) where T : Page

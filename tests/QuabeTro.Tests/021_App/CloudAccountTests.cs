@@ -14,6 +14,7 @@ using QuabeTro.Pages;
 using Xamarin.Forms;
 using QuabeTro.Services.Database;
 using QuabeTro.ViewModels;
+using Rg.Plugins.Popup.Services;
 using ReactiveUI;
 using DranoDor.IoT.Models.ProductVariants.Devices;
 using Device = DranoDor.IoT.Models.ProductVariants.Devices.Device;
@@ -161,6 +162,54 @@ namespace QuabeTro.Tests.App
             cloud.App.Answer(true);
             history.DeleteToolBarButton_ClickedCommand.Execute(null);
             cloud.App.PumpUntil(() => !users.GetNotifications(7).Any());
+        }
+    
+        [Fact]
+        public async Task AGatewayOfTheUserIsPickedWithItsPassword()
+        {
+            await using var cloud = await CloudAccount.StartAsync();
+            cloud.SignIn(CloudAccount.Name, false, false);
+            await cloud.RegisterAsync(new Device("gw1", true, 11, "secret") { DeviceName = "Gateway 1", DeviceLocation = new DeviceLocation { Country = "DE" } }, gateway: true);
+
+            cloud.App.Answer(true);
+            ((HomeViewModel)cloud.App.Router.GetCurrentViewModel()).QuabeTroAsGatewayConfigurationButtonClickedCommand.Execute().Subscribe();
+            cloud.App.PumpUntil(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is GatewaySelectionPage page && page.ViewModel.Devices != null);
+            var selection = ((GatewaySelectionPage)PopupNavigation.Instance.PopupStack.Last()).ViewModel;
+            cloud.App.Answer("guess");
+            selection.SelectedDevice = selection.Devices.Single(gateway => gateway.DeviceId == "gw1");
+            cloud.App.PumpUntil(() => cloud.Shown(AppResources.PasswordDidNotMatch));
+            Assert.Null(GlobalSettings.Instance.GatewayId);
+
+            cloud.App.Answer("secret");
+            selection.SelectedDevice = selection.Devices.Single(gateway => gateway.DeviceId == "gw1");
+            cloud.App.PumpUntil(() => cloud.App.Shown is IoTDeviceGeneralSettingsPage page && page.ViewModel.Device?.DeviceName == "Gateway 1"
+                && !PopupNavigation.Instance.PopupStack.OfType<GatewaySelectionPage>().Any());
+            Assert.Equal("gw1", GlobalSettings.Instance.GatewayId);
+            Assert.True(((IoTDeviceGeneralSettingsPage)cloud.App.Shown).ViewModel.IsEditing);
+        }
+
+        [Fact]
+        public async Task ANewMobileGatewayIsCreatedWithVariantOrganisationAndGroup()
+        {
+            await using var cloud = await CloudAccount.StartAsync();
+            cloud.SignIn(CloudAccount.Name, false, false);
+            cloud.Backend.ReadBlob = name => "{'ProductVariant':{'name':'QuabeTro','partNumber':'QuabeTro','isCommunicationEndpoint':true,'sensoric':[]}}";
+            await cloud.Client.productVariantController.Value.createProductVariantByJsonDefAsync("quabetro.json");
+
+            cloud.App.Answer(false);
+            ((HomeViewModel)cloud.App.Router.GetCurrentViewModel()).QuabeTroAsGatewayConfigurationButtonClickedCommand.Execute().Subscribe();
+            cloud.App.PumpUntil(() => cloud.App.Shown is IoTDeviceGeneralSettingsPage);
+            cloud.Input<Entry>(AppResources.GatewayPassword).Text = "secret";
+            cloud.Input<Picker>(AppResources.Organisation).SelectedItem = "Fans Ltd";
+            cloud.Input<Picker>(AppResources.Groups).SelectedItem = "Pumps";
+            var settings = ((IoTDeviceGeneralSettingsPage)cloud.App.Shown).ViewModel;
+            cloud.App.PumpUntil(() => settings.IsSafeButtonEnabled && settings.Device.DeviceGroups?.Count == 1);
+            settings.SaveCommand.Execute().Subscribe();
+
+            cloud.App.PumpUntil(() => settings.IsEditing);
+            var gateway = await cloud.DeviceAsync(GlobalSettings.Instance.GatewayId);
+            Assert.Equal(("secret", "QuabeTro", "Fans Ltd", "Pumps"), ((string)gateway["gatewayPassword"], (string)gateway["productVariant"]["name"], (string)gateway["deviceOrgUnit"]["name"], (string)gateway["deviceGroups"][0]["name"]));
+            Assert.Equal(GlobalSettings.Instance.GatewayId, GlobalSettings.Instance.CurrentUser.MobileGateway.DeviceId);
         }
     }
 }
