@@ -239,7 +239,7 @@ namespace CloudBackend
             c.File.CopyTo(bytes);
             _photos[(int)device["id"]] = bytes.ToArray();
             device["devicePhotoUrl"] = $"{Url}/devices/{device["id"]}/photo";
-            return new JObject { ["devicePhotoUrl"] = device["devicePhotoUrl"] };
+            return new JObject { ["url"] = device["devicePhotoUrl"] };
         }
     }
 }

@@ -518,7 +518,7 @@ namespace QuabeTro.BrateVik
         public async Task<bool> assignToOrgUnit(Device device)
         {
             var assignOrgUnitToDeviceCommand = new AssignOrgUnitToDeviceCommand()
-            { InheritSubunitFromGateway = true, ToOrgUnit = device.DeviceOrgUnitId };
+            { InheritSubunitFromGateway = true, ToOrgUnit = device.DeviceOrgUnit?.Id ?? device.DeviceOrgUnitId };
             string json = JsonConvert.SerializeObject(assignOrgUnitToDeviceCommand, Formatting.None, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
             using (Stream stream = GenerateStreamFromString(json))

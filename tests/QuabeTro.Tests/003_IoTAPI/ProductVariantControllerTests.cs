@@ -65,7 +65,7 @@ namespace QuabeTro.Tests.IoTAPI
 
             var devices = cloud.Client.deviceController.Value;
             var upload = await devices.uploadDevicePhoto(fan.Id.ToString(), File.OpenRead(Path.Combine(folder, "fan.png")));
-            string url = (await Cloud.Read<Dictionary<string, string>>(upload))["devicePhotoUrl"];
+            string url = (await Cloud.Read<Dictionary<string, string>>(upload))["url"];
             var refused = await devices.uploadDevicePhoto(fan.Id.ToString(), File.OpenRead(Path.Combine(folder, "fan.txt")));
             Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
             Directory.Delete(folder, true);

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Microsoft.Identity.Client;
+using Plugin.Media;
 using QuabeTro.Services;
 using Xamarin.Essentials;
 using System.Reactive.Linq;
@@ -210,6 +212,46 @@ namespace QuabeTro.Tests.App
             var gateway = await cloud.DeviceAsync(GlobalSettings.Instance.GatewayId);
             Assert.Equal(("secret", "QuabeTro", "Fans Ltd", "Pumps"), ((string)gateway["gatewayPassword"], (string)gateway["productVariant"]["name"], (string)gateway["deviceOrgUnit"]["name"], (string)gateway["deviceGroups"][0]["name"]));
             Assert.Equal(GlobalSettings.Instance.GatewayId, GlobalSettings.Instance.CurrentUser.MobileGateway.DeviceId);
+        }
+    
+        [Fact]
+        public async Task TheGatewaysDetailsLocationOrgUnitGroupsAndPhotoAreSaved()
+        {
+            await using var cloud = await CloudAccount.StartAsync();
+            cloud.SignIn(CloudAccount.Name, false, false);
+            var location = new DeviceLocation { Country = "DE", City = "Berlin" };
+            await cloud.RegisterAsync(new Device("gw1", true, 11, "secret") { DeviceName = "Gateway 1", DeviceOrgUnitId = 1, DeviceLocation = location }, gateway: true);
+            GlobalSettings.Instance.GatewayId = "gw1";
+            ((HomeViewModel)cloud.App.Router.GetCurrentViewModel()).QuabeTroAsGatewayConfigurationButtonClickedCommand.Execute().Subscribe();
+            cloud.App.PumpUntil(() => cloud.App.Shown is IoTDeviceGeneralSettingsPage page && page.ViewModel.IsEditing);
+            var settings = ((IoTDeviceGeneralSettingsPage)cloud.App.Shown).ViewModel;
+
+            cloud.Input<Entry>(AppResources.Name).Text = "Hall gateway";
+            cloud.Input<Entry>(AppResources.City).Text = "Ulm";
+            cloud.Input<Picker>(AppResources.Groups).SelectedItem = "Fans";
+            var branch = (View)cloud.Input<Entry>(AppResources.OrganisationUnit).Parent;
+            ((TapGestureRecognizer)branch.GestureRecognizers[0]).SendTapped(branch);
+            cloud.App.PumpUntil(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is TreeViewPopupPage tree && tree.ViewModel.ItemsSource.Count == 1);
+            var units = ((TreeViewPopupPage)PopupNavigation.Instance.PopupStack.Last()).ViewModel;
+            units.CellButtonClicked.Execute(units.ItemsSource.Single());
+            cloud.App.PumpUntil(() => settings.IsSafeButtonEnabled && settings.Device.DeviceOrgUnit?.Name == "Plant");
+            settings.SaveCommand.Execute().Subscribe();
+            cloud.App.PumpUntil(() => cloud.Shown(AppResources.DeviceGroupsUpdated));
+
+            var photo = Path.Combine(cloud.App.DataFolder, "hall.png");
+            File.WriteAllBytes(photo, new byte[] { 137, 80, 78, 71 });
+            CrossMedia.NextPhoto = photo;
+            cloud.App.Answer(true);
+            ((TapGestureRecognizer)cloud.Input<Image>(AppResources.DeviceDetails).GestureRecognizers[0]).Command.Execute(null);
+            cloud.App.PumpUntil(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is ImagePopupPage);
+            var image = (ImagePopupPage)PopupNavigation.Instance.PopupStack.Last();
+            await image.EditButton_ClickedAsync();
+            image.OkButton_ClickedCommand.Execute(null);
+            cloud.App.PumpUntil(() => cloud.Shown(AppResources.ImageUploadSuccess));
+
+            var gateway = await cloud.DeviceAsync("gw1");
+            Assert.Equal(("Hall gateway", "Ulm", "Plant", "Fans"), ((string)gateway["deviceName"], (string)gateway["deviceLocation"]["city"], (string)gateway["deviceOrgUnit"]["name"], (string)gateway["deviceGroups"][0]["name"]));
+            Assert.Equal(settings.Device.DevicePhotoUrl, (string)gateway["devicePhotoUrl"]);
         }
     }
 }
