@@ -20,7 +20,7 @@ namespace Microsoft.Identity.Client
         /// <summary>The user who completes the next interactive sign-in; null cancels it.</summary>
         public static string NextInteractiveUser { get; set; }
 
-        /// <summary>The signed-in accounts (MSAL's token cache), kept for the life of the process.</summary>
+        /// <summary>The signed-in accounts (MSAL's token cache), kept for the life of the process; a test empties it for a new phone.</summary>
         public static List<IAccount> Accounts { get; } = new List<IAccount>();
 
         internal static AuthenticationResult SignIn(string username, Func<SignInUser, bool> check)

@@ -1110,6 +1110,7 @@ namespace QuabeTro.Services
             }
             else if(device is ZAWiFiDevice)
             {
+                settingPublishPort.TransportMode = SettingPort.TRANSPORT_MODE.TCP_IP;
                 settingPublishPort.Alias = device.ID.ToString();
                 settingPublishPort.Host = (device as ZAWiFiDevice).IPv4Address;
                 settingPublishPort.Port = (device as ZAWiFiDevice).Port;

@@ -2,26 +2,28 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using DranoDor.IoT.Models.ProductVariants.Devices;
+using FanFirmware;
+using IoTHub;
 using Microsoft.Identity.Client;
 using Plugin.Media;
-using QuabeTro.Services;
-using Xamarin.Essentials;
-using System.Reactive.Linq;
-using QuabeTro.LanguageResources;
 using QuabeTro.Host;
+using QuabeTro.LanguageResources;
 using QuabeTro.Models;
 using QuabeTro.Pages;
-using Xamarin.Forms;
+using QuabeTro.Services;
 using QuabeTro.Services.Database;
 using QuabeTro.ViewModels;
-using Rg.Plugins.Popup.Services;
 using ReactiveUI;
-using DranoDor.IoT.Models.ProductVariants.Devices;
-using Device = DranoDor.IoT.Models.ProductVariants.Devices.Device;
+using Rg.Plugins.Popup.Services;
 using Splat;
+using Xamarin.Essentials;
+using Xamarin.Forms;
 using Xunit;
+using Device = DranoDor.IoT.Models.ProductVariants.Devices.Device;
 
 namespace QuabeTro.Tests.App
 {
@@ -48,7 +50,7 @@ namespace QuabeTro.Tests.App
             Assert.Empty(users.GetDevices(0));
             cloud.App.PumpUntil(() => cloud.App.MenuTitles.Count == 5);
         }
-    
+
         [Fact]
         public async Task StartKeepsAValidSessionAndDropsAnExpiredOne()
         {
@@ -73,7 +75,7 @@ namespace QuabeTro.Tests.App
             cloud.App.PumpUntil(() => cloud.App.MenuTitles.Count == 5);
 
             cloud.App.Answer(true);
-            cloud.App.TapMenu("Log out");
+            cloud.App.TapMenu(AppResources.Logout);
             cloud.App.PumpUntil(() => cloud.App.MenuTitles.Count == 3);
             Assert.Equal(0, GlobalSettings.Instance.CurrentUser.Id);
             Assert.Null(await SecureStorage.GetAsync("AccessToken"));
@@ -81,7 +83,7 @@ namespace QuabeTro.Tests.App
             cloud.Restart();
             Assert.False(await Locator.Current.GetService<IIdentityService>().isValidToken());
         }
-    
+
         [Fact]
         public async Task PersonalDataIsSavedButNotWithARequiredFieldEmpty()
         {
@@ -111,7 +113,7 @@ namespace QuabeTro.Tests.App
             cloud.App.PumpUntil(() => page.FindByName<Entry>("UserOrganisationName").Text == "Fans Ltd");
             Assert.Equal("Gold", page.FindByName<Entry>("UserOrganisationServiceLevel").Text);
         }
-    
+
         [Fact]
         public async Task PushNotificationsTurnOnAndOff()
         {
@@ -130,7 +132,7 @@ namespace QuabeTro.Tests.App
             cloud.App.PumpUntil(() => !HostPushNotificationService.Registrations.ContainsKey(id));
             Assert.False(GlobalSettings.Instance.NotificationsEnabled);
         }
-    
+
         [Fact]
         public async Task NotificationHistoryListsMarksDeletesAndOpensTheDevice()
         {
@@ -165,7 +167,7 @@ namespace QuabeTro.Tests.App
             history.DeleteToolBarButton_ClickedCommand.Execute(null);
             cloud.App.PumpUntil(() => !users.GetNotifications(7).Any());
         }
-    
+
         [Fact]
         public async Task AGatewayOfTheUserIsPickedWithItsPassword()
         {
@@ -213,7 +215,7 @@ namespace QuabeTro.Tests.App
             Assert.Equal(("secret", "QuabeTro", "Fans Ltd", "Pumps"), ((string)gateway["gatewayPassword"], (string)gateway["productVariant"]["name"], (string)gateway["deviceOrgUnit"]["name"], (string)gateway["deviceGroups"][0]["name"]));
             Assert.Equal(GlobalSettings.Instance.GatewayId, GlobalSettings.Instance.CurrentUser.MobileGateway.DeviceId);
         }
-    
+
         [Fact]
         public async Task TheGatewaysDetailsLocationOrgUnitGroupsAndPhotoAreSaved()
         {
@@ -252,6 +254,36 @@ namespace QuabeTro.Tests.App
             var gateway = await cloud.DeviceAsync("gw1");
             Assert.Equal(("Hall gateway", "Ulm", "Plant", "Fans"), ((string)gateway["deviceName"], (string)gateway["deviceLocation"]["city"], (string)gateway["deviceOrgUnit"]["name"], (string)gateway["deviceGroups"][0]["name"]));
             Assert.Equal(settings.Device.DevicePhotoUrl, (string)gateway["devicePhotoUrl"]);
+        }
+
+        [Fact]
+        public async Task LiveDataOfAConnectedFanGoesToTheHubUntilStopped()
+        {
+            await using var cloud = await CloudAccount.StartAsync();
+            await using var hub = new IoTHubServer();
+            await hub.StartAsync();
+            cloud.Backend.HubPort = hub.Port;
+            cloud.SignIn(CloudAccount.Name, false, false);
+            var gateway = new Device("gw1", true, 11, "secret") { DeviceName = "Phone" };
+            await cloud.RegisterAsync(gateway, gateway: true);
+            GlobalSettings.Instance.GatewayId = "gw1";
+            GlobalSettings.Instance.CurrentUser.MobileGateway = gateway;
+            var fan = new FanDevice(new FanSettings { UnitId = 247 });
+            var device = new ZAWiFiDevice(new BelteMexLoadMenuManager().GetDeviceMainMenuItem("0100"))
+                { Title = "Fan", IPv4Address = "127.0.0.1", Port = fan.StartTcp("127.0.0.1"), ProductCode = "0100", ModbusAddress = 247, ConnectionType = ConnectionTechnology.WiFi };
+            var service = device.getDeviceService();
+            Assert.True(await service.ConnectAsync());
+            var tabs = new TabbedDeviceViewModel(service);
+
+            cloud.App.Answer(true);
+            tabs.uploadDeviceData_ClickedCommand.Execute().Subscribe();
+            cloud.App.PumpUntil(() => tabs.IsDataBeingTransferred);
+            Assert.NotNull(hub.WaitForEvent("gw1", body => body.Contains("telemetry"), TimeSpan.FromSeconds(20)));
+
+            cloud.App.Answer(true);
+            tabs.uploadDeviceData_ClickedCommand.Execute().Subscribe();
+            cloud.App.PumpUntil(() => !tabs.IsDataBeingTransferred);
+            fan.Stop();
         }
     }
 }
