@@ -49,7 +49,6 @@ namespace QuabeTro.Host
             ApplySettings();
             app.SendStart();
             app.MainPage.SendAppearing();
-            (app.MainPage as MasterDetailPage)?.Detail.SendAppearing();
             HeadlessPlatform.RunPending();
             return app;
         }

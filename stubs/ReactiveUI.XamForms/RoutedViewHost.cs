@@ -1,6 +1,7 @@
 // Stand-in for ReactiveUI.XamForms.RoutedViewHost: a NavigationPage whose pages follow the router of the IScreen
 // registered in Splat's locator (views found through ViewLocator); a page popped by the user is popped from the router.
-// While the host shows, the page that leaves the top disappears and the new top page appears, as a phone's renderer does.
+// As a phone's renderer does, it appears and disappears with the page that holds it, and while it shows, the page that
+// leaves the top disappears and the new top page appears.
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -28,6 +29,16 @@ namespace ReactiveUI.XamForms
         }
 
         bool shown;
+
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            if (Parent is Page parent)
+            {
+                parent.Appearing += (s, e) => SendAppearing();
+                parent.Disappearing += (s, e) => SendDisappearing();
+            }
+        }
 
         public RoutingState Router { get; }
 
