@@ -1,6 +1,6 @@
 // Stand-in for the phone platform under Xamarin.Forms (what Forms.Init does on Android/iOS), with no renderer:
 // Device.PlatformServices, Device.Info, ISystemResourcesProvider, the Application.Properties store in a file,
-// and a main-thread queue that the host runs.
+// and a main-thread queue that the host runs, with the main thread's synchronization context.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -46,8 +46,17 @@ namespace Xamarin.Forms.Platform.Headless
         public static int RunPending()
         {
             mainThreadId = Environment.CurrentManagedThreadId;
+            var caller = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(MainThreadContext.Instance);
             int n = 0;
-            while (queue.TryTake(out var action)) { action(); n++; }
+            try
+            {
+                while (queue.TryTake(out var action)) { action(); n++; }
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(caller);
+            }
             return n;
         }
 
@@ -55,12 +64,23 @@ namespace Xamarin.Forms.Platform.Headless
         public static void Run(CancellationToken token)
         {
             mainThreadId = Environment.CurrentManagedThreadId;
+            SynchronizationContext.SetSynchronizationContext(MainThreadContext.Instance);
             try
             {
                 foreach (var action in queue.GetConsumingEnumerable(token))
                     action();
             }
             catch (OperationCanceledException) { }
+        }
+
+        /// <summary>The main thread's context, as on a phone: an await in main-thread code goes on on the main thread.</summary>
+        sealed class MainThreadContext : SynchronizationContext
+        {
+            internal static readonly MainThreadContext Instance = new MainThreadContext();
+
+            public override void Post(SendOrPostCallback callback, object state) => HeadlessPlatform.Post(() => callback(state));
+
+            public override SynchronizationContext CreateCopy() => this;
         }
 
         sealed class PlatformServices : IPlatformServices
