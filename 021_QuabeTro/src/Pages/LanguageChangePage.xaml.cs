@@ -1,3 +1,4 @@
+using ReactiveUI;
 using ReactiveUI.XamForms;
 using Xamarin.Forms.Xaml;
 using QuabeTro.ViewModels;
@@ -13,6 +14,8 @@ namespace QuabeTro.Pages
         public LanguageChangePage()
         {
             InitializeComponent();
+            // Activates the view model with the page: it preselects the stored language, then takes the user's pick.
+            this.WhenActivated(disposables => { });
         }
     }
 }
