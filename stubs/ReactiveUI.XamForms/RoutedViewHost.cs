@@ -1,7 +1,6 @@
 // Stand-in for ReactiveUI.XamForms.RoutedViewHost: a NavigationPage whose pages follow the router of the IScreen
 // registered in Splat's locator (views found through ViewLocator); a page popped by the user is popped from the router.
-// As a phone's renderer does, it appears and disappears with the page that holds it, and while it shows, the page that
-// leaves the top disappears and the new top page appears.
+// As a phone's renderer does, the page that comes to the top appears and the one it covers or replaces disappears.
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -23,24 +22,28 @@ namespace ReactiveUI.XamForms
                 if (stack.Count > 0 && (e.Page as IViewFor)?.ViewModel == stack[stack.Count - 1])
                     stack.RemoveAt(stack.Count - 1);
             };
-            Appearing += (s, e) => shown = true;
-            Disappearing += (s, e) => shown = false;
             Sync();
         }
 
+        public RoutingState Router { get; }
+
         bool shown;
 
-        protected override void OnParentSet()
+        protected override void OnAppearing() { shown = true; base.OnAppearing(); }
+
+        protected override void OnDisappearing() { shown = false; base.OnDisappearing(); }
+
+        protected override void OnPropertyChanging(string propertyName = null)
         {
-            base.OnParentSet();
-            if (Parent is Page parent)
-            {
-                parent.Appearing += (s, e) => SendAppearing();
-                parent.Disappearing += (s, e) => SendDisappearing();
-            }
+            if (shown && propertyName == nameof(CurrentPage)) ((IPageController)CurrentPage)?.SendDisappearing();
+            base.OnPropertyChanging(propertyName);
         }
 
-        public RoutingState Router { get; }
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (shown && propertyName == nameof(CurrentPage)) ((IPageController)CurrentPage)?.SendAppearing();
+        }
 
         void Sync() => SyncAsync().ContinueWith(t => RxApp.DefaultExceptionHandler.OnNext(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
 
@@ -48,7 +51,6 @@ namespace ReactiveUI.XamForms
         {
             var viewModels = Router.NavigationStack.ToList();
             var pages = Navigation.NavigationStack.ToList();
-            var top = CurrentPage;
             int common = 0;
             while (common < viewModels.Count && common < pages.Count && (pages[common] as IViewFor)?.ViewModel == viewModels[common])
                 common++;
@@ -63,11 +65,6 @@ namespace ReactiveUI.XamForms
                 if (Navigation.NavigationStack.Count <= 1) break;
                 if (CurrentPage == stale) await PopAsync(false);
                 else Navigation.RemovePage(stale);
-            }
-            if (shown && CurrentPage != top)
-            {
-                top?.SendDisappearing();
-                CurrentPage?.SendAppearing();
             }
         }
     }
