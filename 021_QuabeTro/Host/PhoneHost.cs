@@ -28,6 +28,9 @@ namespace QuabeTro.Host
             Locator.SetLocator(new ModernDependencyResolver());
             HeadlessPlatform.Init(dataFolder);
             XamFormsRegistrations.Register();
+            // The phone's screen in device-independent units, which a phone head hands to the app.
+            App.ScreenWidth = 360;
+            App.ScreenHeight = 640;
 
             DependencyService.RegisterSingleton<IDirectory>(new HostDirectory(HeadlessPlatform.DataDirectory));
             DependencyService.RegisterSingleton<ILocalize>(new HostLocalize());

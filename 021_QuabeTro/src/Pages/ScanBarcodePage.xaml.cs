@@ -1,3 +1,4 @@
+using ReactiveUI;
 using ReactiveUI.XamForms;
 using Xamarin.Forms.Xaml;
 using QuabeTro.ViewModels;
@@ -13,6 +14,8 @@ namespace QuabeTro.Pages
         public ScanBarcodePage()
         {
             InitializeComponent();
+            // The view model's activation (its serial number check) follows the page's.
+            this.WhenActivated(disposables => { });
         }
 
         protected override void OnAppearing()
