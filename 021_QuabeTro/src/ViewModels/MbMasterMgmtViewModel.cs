@@ -93,6 +93,7 @@ namespace QuabeTro.ViewModels
                         var cellDevice = new ZAWiFiDevice(mainMenu)
                         {
                             ModbusAddress = (byte)mbAddress,
+                            ProductCode = productCodeHex,
                             Title = "Device " + mbAddress,
                             IPv4Address = ((ZAWiFiDevice)_device).IPv4Address,
                             Port = ((ZAWiFiDevice)_device).Port
@@ -110,6 +111,8 @@ namespace QuabeTro.ViewModels
 
         private async Task GoToDevicePage(IBelteMex device)
         {
+            // The slave's own connection through the gateway is opened first, as for every device the tabs show.
+            await device.getDeviceService().ConnectAsync();
             var tabbedDeviceViewModel = new TabbedDeviceViewModel(device.getDeviceService());
             // NavigateAndReset clears the navigation stack, so Back does not return to this list
             // afterwards.
@@ -146,6 +149,7 @@ namespace QuabeTro.ViewModels
                         var cellDevice = new ZAWiFiDevice(mainMenu)
                         {
                             ModbusAddress = (byte)i,
+                            ProductCode = productCodeHex,
                             Title = "Device " + i,
                             IPv4Address = ((ZAWiFiDevice)_device).IPv4Address,
                             Port = ((ZAWiFiDevice)_device).Port
