@@ -15,7 +15,14 @@ namespace ReactiveUI.XamForms
         {
             XamFormsRegistrations.EnsureActivation();
             Router = (Locator.Current.GetService<IScreen>() ?? throw new InvalidOperationException("No IScreen is registered")).Router;
-            Router.NavigationStack.CollectionChanged += (s, e) => Sync();
+            // Routing takes care of its own thread: a change made off the main thread is shown from the main thread.
+            Router.NavigationStack.CollectionChanged += (s, e) =>
+            {
+                if (Device.IsInvokeRequired)
+                    Device.BeginInvokeOnMainThread(Sync);
+                else
+                    Sync();
+            };
             Popped += (s, e) =>
             {
                 var stack = Router.NavigationStack;

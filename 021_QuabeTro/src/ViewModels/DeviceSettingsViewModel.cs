@@ -254,12 +254,12 @@ namespace QuabeTro.ViewModels
                         // are rewritten so they stay equal.
                         if (((CyleRo)_belteMex).AdvertisedTitle == ((CyleRo)_belteMex).Alias)
                         {
-                            ((CyleRo)_belteMex).AdvertisedTitle = ((CyleRo)_belteMex).AdvertisedTitle.Remove(10,4).Insert(10, firmwareString);
-                            ((CyleRo)_belteMex).Alias = ((CyleRo)_belteMex).AdvertisedTitle.Remove(10, 4).Insert(10, firmwareString);
+                            ((CyleRo)_belteMex).AdvertisedTitle = ((CyleRo)_belteMex).AdvertisedTitle.Remove(10,4).Insert(10, firmwareString.Replace(".", ""));
+                            ((CyleRo)_belteMex).Alias = ((CyleRo)_belteMex).AdvertisedTitle.Remove(10, 4).Insert(10, firmwareString.Replace(".", ""));
                         }
                         else
                         {
-                            ((CyleRo)_belteMex).AdvertisedTitle = ((CyleRo)_belteMex).AdvertisedTitle.Remove(10, 4).Insert(10, firmwareString);
+                            ((CyleRo)_belteMex).AdvertisedTitle = ((CyleRo)_belteMex).AdvertisedTitle.Remove(10, 4).Insert(10, firmwareString.Replace(".", ""));
                         }
 
                         ((QuabeTro.Services.Database.UserLiteDBService)Splat.Locator.Current.GetService<QuabeTro.Services.Database.LiteDBService<QuabeTro.Models.User>>()).upsert(GlobalSettings.Instance.CurrentUser.Id, _belteMex);

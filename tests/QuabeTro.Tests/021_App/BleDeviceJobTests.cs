@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Acr.UserDialogs;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Threading;
 using FanFirmware;
 using Plugin.BluetoothLE;
+using Plugin.FilePicker;
 using QuabeTro.LanguageResources;
 using QuabeTro.Models;
 using QuabeTro.Pages;
@@ -15,6 +19,7 @@ using ReactiveUI;
 using Rg.Plugins.Popup.Services;
 using Splat;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Headless;
 using Xunit;
 
 namespace QuabeTro.Tests.App
@@ -77,10 +82,54 @@ namespace QuabeTro.Tests.App
 
         private static UserLiteDBService Users => (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
 
-        /// <summary>The fan saved for user 0 as the app saves a BLE device, with its PIN.</summary>
-        private void SaveFan()
+        /// <summary>The fan saved for user 0 as the app saves a BLE device.</summary>
+        private void SaveFan(SimulatedDevice device, string serialNumber = null)
         {
-            Users.upsert(0, new CyleRo(radio.Name, radio.Uuid, new BelteMexLoadMenuManager().GetDeviceMainMenuItem("0100")));
+            Users.upsert(0, new CyleRo(device.Name, device.Uuid, new BelteMexLoadMenuManager().GetDeviceMainMenuItem(device.Name.Substring(6, 4))) { SerialNumber = serialNumber });
+        }
+
+        /// <summary>
+        /// A second-generation fan (product 0101, unit 2), with its own files: it checks the serial number with the
+        /// PIN as its network key.
+        /// </summary>
+        private (FanDevice Fan, SimulatedDevice Radio) SecondGeneration()
+        {
+            var second = new FanDevice(new FanSettings { UnitId = 2, NetworkKey = 4711, SerialNumber = "12345678/001" });
+            second.Fan.Store.InputRegisters[FanDevice.ProductCodeRegister] = 0x0101;
+            second.AddDefaultFiles();
+            return (second, Advertise("ZA1402010113400002", second));
+        }
+
+        /// <summary>The fan, saved with its PIN, chosen in My devices: its tabs show.</summary>
+        private TabbedDeviceViewModel ConnectSaved(SimulatedDevice device, string serialNumber = null)
+        {
+            SaveFan(device, serialNumber);
+            Plugin.SecureStorage.CrossSecureStorage.Current.SetValue(device.Uuid.ToString(), "4711");
+            var list = OpenMyDevices();
+            list.Item_SelectedCommand.Execute(list.GroupedDevices.Single().Single()).Subscribe();
+            app.PumpUntil(() => app.Shown is TabbedDevicePage);
+            return ((TabbedDevicePage)app.Shown).ViewModel;
+        }
+
+        /// <summary>The device settings page of the connected fan, opened from its title.</summary>
+        private DeviceSettingsViewModel OpenInfo(TabbedDeviceViewModel tabs)
+        {
+            tabs.openInfoDevicePage_ClickedCommand.Execute().Subscribe();
+            app.PumpUntil(() => app.Shown is DeviceSettingsPage);
+            return ((DeviceSettingsPage)app.Shown).ViewModel;
+        }
+
+        /// <summary>Runs a command to its end while the main thread runs.</summary>
+        public static void Run(IObservable<System.Reactive.Unit> command)
+        {
+            var done = command.ToTask();
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!done.IsCompleted && clock.Elapsed < TimeSpan.FromSeconds(60))
+            {
+                HeadlessPlatform.RunPending();
+                Thread.Sleep(10);
+            }
+            Assert.True(done.Wait(0), "the command did not end in time");
         }
 
         private MyDevicesViewModel OpenMyDevices()
@@ -93,7 +142,7 @@ namespace QuabeTro.Tests.App
         [Fact]
         public void MyDevicesScansInTheBackgroundAndShowsTheSignalOfASavedFan()
         {
-            SaveFan();
+            SaveFan(radio);
             var list = OpenMyDevices();
 
             var cell = list.GroupedDevices.Single().Single();
@@ -106,8 +155,8 @@ namespace QuabeTro.Tests.App
         [Fact]
         public void ANewFanIsAddedWithItsSerialNumberTypedInAndItsPin()
         {
-            // A second-generation fan (product 0101) asks for its serial number; its PIN goes with it as its network key.
-            var second = Advertise("ZA1402010113400002", new FanDevice(new FanSettings { UnitId = 2, NetworkKey = 4711, SerialNumber = "12345678/001" }));
+            // A second-generation fan asks for its serial number.
+            var second = SecondGeneration().Radio;
             ChooseConnectionType(app, "Bluetooth");
             app.PumpUntil(() => app.Shown is DeviceListPage page && page.ViewModel.DeviceList.Any(cell => cell.ID == second.Uuid));
             var found = ((DeviceListPage)app.Shown).ViewModel.DeviceList.Single(cell => cell.ID == second.Uuid);
@@ -142,17 +191,58 @@ namespace QuabeTro.Tests.App
         [Fact]
         public void ASavedFanConnectsWithItsSavedPinAndItsDashboardReadsTheFan()
         {
-            SaveFan();
-            Plugin.SecureStorage.CrossSecureStorage.Current.SetValue(radio.Uuid.ToString(), "4711");
-            var list = OpenMyDevices();
-
-            list.Item_SelectedCommand.Execute(list.GroupedDevices.Single().Single()).Subscribe();
-            app.PumpUntil(() => app.Shown is TabbedDevicePage);
-            var device = ((TabbedDevicePage)app.Shown).ViewModel.CurrentDevice;
+            var device = ConnectSaved(radio).CurrentDevice;
             Assert.True(fan.Unlocked && device.Authenticated);
             var fanRegisters = fan.Fan.Store;
             app.PumpUntil(() => new[] { 14, 27, 33 }.All(i => device.DataStore.InputRegisters.TryGetValue(i, out int value) && value == fanRegisters.InputRegisters[i])
                 && device.DataStore.HoldingRegisters.TryGetValue(2, out int speed) && speed == fanRegisters.HoldingRegisters[2]);
+        }
+    
+        private static DeviceSettingsGrouping<DeviceSpecification.DeviceSpecificationType, DeviceSpecification> Group(
+            DeviceSettingsViewModel info, DeviceSpecification.DeviceSpecificationType key) => info.GroupedDeviceProperties.Single(group => group.Key == key);
+
+        [Fact]
+        public void DeviceInfoReadsTheFansIdentificationAndProductionDataAndSavesAnEditedAlias()
+        {
+            var (second, secondRadio) = SecondGeneration();
+            foreach (var (id, text) in new[] { (0, "Fan maker"), (1, "0101"), (2, "13.40") })
+                second.Settings.Identification[(byte)id] = text;
+            var info = OpenInfo(ConnectSaved(secondRadio, "12345678/001"));
+
+            info.RefreshCommand.Execute(DeviceSpecification.DeviceSpecificationType.DeviceIdentification);
+            app.PumpUntil(() => Group(info, DeviceSpecification.DeviceSpecificationType.DeviceIdentification).Count == 1);
+            info.RefreshCommand.Execute(DeviceSpecification.DeviceSpecificationType.ProductionData);
+            app.PumpUntil(() => Group(info, DeviceSpecification.DeviceSpecificationType.ProductionData).Count == 1);
+            Assert.Contains(AppResources.VendorName + ": Fan maker", Group(info, DeviceSpecification.DeviceSpecificationType.DeviceIdentification).Single().Description);
+            Assert.Contains("12345678/001", Group(info, DeviceSpecification.DeviceSpecificationType.ProductionData).Single().Description);
+
+            app.Answer("Office fan");
+            info.ListViewItemSelectedCommand.Execute(Group(info, DeviceSpecification.DeviceSpecificationType.General)
+                .Single(row => row.SpecificationType == DeviceSpecification.DeviceSpecificationType.Title)).Subscribe();
+            app.PumpUntil(() => Users.GetDevice(0, secondRadio.Uuid).Title == "Office fan");
+            Assert.Equal(2, Users.GetDevice(0, secondRadio.Uuid).DeviceSpecifications.Count);
+        }
+
+        [Fact]
+        public void FirmwareIsUpdatedThroughTheBootloaderOnlyAtAccessLevelThree()
+        {
+            var (second, secondRadio) = SecondGeneration();
+            var info = OpenInfo(ConnectSaved(secondRadio, "12345678/001"));
+            var file = Path.Combine(app.DataFolder, "FW01011350.dfw");
+            File.WriteAllBytes(file, Enumerable.Range(0, 1000).Select(i => (byte)i).ToArray());
+
+            Run(info.Update_ClickedCommand.Execute());
+            Assert.Contains(AppResources.AccessLevelNotSufficient, LastDialog);
+            Assert.Equal(0, second.BootloaderCommand);
+
+            second.Fan.Store.InputRegisters[FanDevice.AccessLevelRegister] = 3;
+            CrossFilePicker.NextFile = file;
+            app.Answer(true);
+            Run(info.Update_ClickedCommand.Execute());
+            Assert.Equal(File.ReadAllBytes(file), second.Firmware);
+            Assert.False(second.InBootloader);
+            var saved = (CyleRo)Users.GetDevice(0, secondRadio.Uuid);
+            Assert.Equal(("13.50", "ZA1402010113500002"), (saved.Firmware, saved.AdvertisedTitle));
         }
     }
 }

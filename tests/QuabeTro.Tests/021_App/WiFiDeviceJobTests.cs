@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reactive.Linq;
-using System.Reactive.Threading.Tasks;
 using FanFirmware;
 using QuabeTro.LanguageResources;
 using QuabeTro.Models;
@@ -118,18 +117,18 @@ namespace QuabeTro.Tests.App
             app.PumpUntil(() => app.Shown is MbMasterMgmtPage);
             var slaves = ((MbMasterMgmtPage)app.Shown).ViewModel;
 
-            Run(slaves.DeviceScanCommand.Execute());
+            BleDeviceJobTests.Run(slaves.DeviceScanCommand.Execute());
             Assert.Equal(new[] { "Device 1", "Device 2" }, slaves.DeviceList.Select(cell => cell.Title));
 
             app.Answer("10");
-            Run(slaves.StartAutoAddressingCommand.Execute());
+            BleDeviceJobTests.Run(slaves.StartAutoAddressingCommand.Execute());
             Assert.Equal((10, 11, 10), (gateway.AddressOf(first), gateway.AddressOf(second), first.Fan.Store.HoldingRegisters[0]));
 
             app.Answer("12");
-            Run(slaves.AddDeviceCommand.Execute());
+            BleDeviceJobTests.Run(slaves.AddDeviceCommand.Execute());
             Assert.Contains(AppResources.DeviceNotFound, Acr.UserDialogs.UserDialogs.Shown.Last());
             app.Answer("11");
-            Run(slaves.AddDeviceCommand.Execute());
+            BleDeviceJobTests.Run(slaves.AddDeviceCommand.Execute());
             var added = slaves.DeviceList.Last().Device;
             Assert.Equal(("Device 11", "0100"), (added.Title, added.ProductCode));
 
@@ -138,19 +137,6 @@ namespace QuabeTro.Tests.App
             second.Fan.Store.InputRegisters[14] = 1234;
             app.PumpUntil(() => added.DataStore.InputRegisters.TryGetValue(14, out int speed) && speed == 1234);
             gateway.Stop();
-        }
-
-        /// <summary>Runs a command to its end while the main thread runs (a scan of all 247 units takes some 16 s).</summary>
-        private static void Run(IObservable<System.Reactive.Unit> command)
-        {
-            var done = command.ToTask();
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!done.IsCompleted && clock.Elapsed < TimeSpan.FromSeconds(60))
-            {
-                Xamarin.Forms.Platform.Headless.HeadlessPlatform.RunPending();
-                System.Threading.Thread.Sleep(10);
-            }
-            Assert.True(done.Wait(0), "the command did not end in time");
         }
     }
 }
