@@ -10,6 +10,7 @@ using FanFirmware;
 using Plugin.BluetoothLE;
 using Plugin.FilePicker;
 using QuabeTro.LanguageResources;
+using QuabeTro.Messages;
 using QuabeTro.Models;
 using QuabeTro.Pages;
 using QuabeTro.Services;
@@ -243,6 +244,93 @@ namespace QuabeTro.Tests.App
             Assert.False(second.InBootloader);
             var saved = (CyleRo)Users.GetDevice(0, secondRadio.Uuid);
             Assert.Equal(("13.50", "ZA1402010113500002"), (saved.Firmware, saved.AdvertisedTitle));
+        }
+    
+        [Fact]
+        public void TheMasterPinEnteredOnTheParameterTabRaisesTheAccessLevel()
+        {
+            fan.Settings.MasterPin = 1234;
+            var tabs = ConnectSaved(radio);
+            Assert.Equal(2, tabs.CurrentDevice.AccessLevel);
+
+            tabs.ParameterTabVM.PINentry_ClickedCommand.Execute().Subscribe();
+            app.PumpUntil(() => app.Shown is PINentryPage);
+            var entry = ((PINentryPage)app.Shown).ViewModel;
+            entry.Pin = "1234";
+            app.Answer(true);
+            entry.pinEntry_CompletedCommand.Execute(null);
+            app.PumpUntil(() => entry.AccessLevel == "3");
+            app.PumpUntil(() => app.Shown is TabbedDevicePage);
+            Assert.Equal(3, tabs.CurrentDevice.AccessLevel);
+        }
+    
+        /// <summary>Where the file picker stand-in finds the file the user picks.</summary>
+        private string Picked(string name, byte[] content)
+        {
+            var path = Path.Combine(app.DataFolder, name);
+            File.WriteAllBytes(path, content);
+            return CrossFilePicker.NextFile = path;
+        }
+
+        [Fact]
+        public void TheExtendedErrorHistoryIsReadFromTheFansProtocolFileAndSavedAndOpenedAsAFile()
+        {
+            var (second, secondRadio) = SecondGeneration();
+            var errors = ConnectSaved(secondRadio, "12345678/001").DeviceErrorLogTabVM;
+            Assert.True(errors.extendedErrorHistoryIsVisible);
+
+            errors.RefreshExtendedErrorListCommand.Execute(null);
+            app.PumpUntil(() => errors.ExtendedErrorList.Count == 2);
+            Assert.Equal(new[] { "File: IN.png", "File: OUT.png" }, errors.ExtendedErrorList.Select(item => item.InOrOut.ToString()));
+            errors.ExtendedErrorListViewItemSelectedCommand.Execute(errors.ExtendedErrorList[0]).Subscribe();
+            app.PumpUntil(() => app.Shown is ExtendedErrorDetailPage);
+            var record = ((ExtendedErrorDetailPage)app.Shown).ViewModel.Series[0].ItemsSource.Cast<Values>();
+            Assert.Equal(new[] { 12.5, 13 }, record.Select(point => point.YValues));
+
+            app.Answer(true, "hall");
+            errors.SaveErrorFileListCommand.Execute(null);
+            var saved = Path.Combine(DependencyService.Get<IDirectory>().getProtocolDir(), "hall.300");
+            app.PumpUntil(() => File.Exists(saved));
+            CrossFilePicker.NextFile = saved;
+            errors.LoadErrorFileListCommand.Execute(null);
+            app.PumpUntil(() => errors.ErrorFileList.Count == 2);
+            Picked("events.301", second.Settings.Files["EVENTS.301"]);
+            errors.LoadErrorFileListCommand.Execute(null);
+            app.PumpUntil(() => errors.ErrorFileList.Count == 2 && errors.ErrorFileList.All(item => item.ProtocolDataEvent != null));
+            Picked("events.txt", second.Settings.Files["EVENTS.301"]);
+            errors.LoadErrorFileListCommand.Execute(null);
+            app.PumpUntil(() => LastDialog.Contains(AppResources.InvalidFileExtensionTitle));
+        }
+
+        [Fact]
+        public void StatisticsAreReadFromTheFansStatisticsFileWithProgressSavedOpenedAndCharted()
+        {
+            var (second, secondRadio) = SecondGeneration();
+            var statistics = ConnectSaved(secondRadio, "12345678/001").StatistiTabVM;
+            var progress = new List<double>();
+            MessagingCenter.Subscribe<FtpTransferProgressMessage>(this, "FtpTransferProgressMessage", message => progress.Add(message.ProgressValue));
+
+            statistics.RefreshStatisticListCommand.Execute(null);
+            app.PumpUntil(() => statistics.ChartList.Count == 1);
+            MessagingCenter.Unsubscribe<FtpTransferProgressMessage>(this, "FtpTransferProgressMessage");
+            Assert.Equal(1, progress.Last());
+
+            app.Answer(true, "hall");
+            statistics.SaveStatisticFileListCommand.Execute(null);
+            var saved = Path.Combine(DependencyService.Get<IDirectory>().getStatisticDir(), "hall.100");
+            app.PumpUntil(() => File.Exists(saved));
+            Picked("hall.txt", File.ReadAllBytes(saved));
+            statistics.LoadStatisticFileListCommand.Execute(null);
+            app.PumpUntil(() => LastDialog.Contains(AppResources.InvalidStatistcFileExtensionMsg));
+            CrossFilePicker.NextFile = saved;
+            statistics.LoadStatisticFileListCommand.Execute(null);
+            app.PumpUntil(() => statistics.ChartFileList.Count == 1);
+
+            statistics.NavigateToDetailCommand.Execute(statistics.ChartList[0]).Subscribe();
+            app.PumpUntil(() => app.Shown is StatisticTabDetailPage);
+            var chart = ((StatisticTabDetailPage)app.Shown).ViewModel;
+            Assert.True(chart.ChartViewIsVisible);
+            Assert.Equal(new double[] { 0, 100, 400, 500, 150, 50, 0, 0, 0 }, chart.Data.Select(point => point.YValues));
         }
     }
 }
