@@ -20,9 +20,9 @@ namespace QuabeTro.Pages
             On<iOS>().SetUseSafeArea(true);
             this.WhenActivated(disposable =>
             {
-                // Two-way binding of the chart instance lets the view model reach the FlexChart
+                // Binding the chart instance to the view model lets the view model reach the FlexChart
                 // created by the XAML.
-                this.Bind(ViewModel, x => x.Chart, x => x.chart).DisposeWith(disposable);
+                this.WhenAnyValue(x => x.chart).BindTo(ViewModel, x => x.Chart).DisposeWith(disposable);
 
                 // Series[0]..Series[4] map one-to-one onto chartSeries1..chartSeries5, so the view
                 // model's Series collection must hold at least five entries when the page

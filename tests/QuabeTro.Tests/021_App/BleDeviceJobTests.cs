@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Acr.UserDialogs;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading;
+using Acr.UserDialogs;
 using FanFirmware;
 using Plugin.BluetoothLE;
 using Plugin.FilePicker;
@@ -25,7 +25,10 @@ using Xunit;
 
 namespace QuabeTro.Tests.App
 {
-    /// <summary>BLE fans on the simulated radio: My devices' scan, adding and connecting (J20-J22).</summary>
+    /// <summary>
+    /// BLE fans on the simulated radio: My devices' scan, adding and connecting (J20-J22), device info and firmware
+    /// (J28, J29), the PIN for the access level (J36), the fan's error log and statistics files (J40-J43).
+    /// </summary>
     [Collection("App")]
     public sealed class BleDeviceJobTests : IDisposable
     {
@@ -67,7 +70,7 @@ namespace QuabeTro.Tests.App
         public void Dispose()
         {
             // A connected fan is let go of as the app does it, before the next test's app starts.
-            if (app.Router.GetCurrentViewModel() is TabbedDeviceViewModel tabbed)
+            if (app.Router.NavigationStack.OfType<TabbedDeviceViewModel>().FirstOrDefault() is TabbedDeviceViewModel tabbed)
             {
                 var disconnected = tabbed.DisconnectAsync();
                 app.PumpUntil(() => disconnected.IsCompleted);
@@ -147,12 +150,11 @@ namespace QuabeTro.Tests.App
             var list = OpenMyDevices();
 
             var cell = list.GroupedDevices.Single().Single();
-            app.PumpUntil(() => cell.Rssi == -58);
+            app.PumpUntil(() => cell.Rssi == -58 && cell.ImageSignalStrength?.ToString() == "File: signal_4.png");
             Assert.True(list.IsScanning);
-            Assert.Equal("File: signal_4.png", cell.ImageSignalStrength.ToString());
             list.StopScan();
         }
-    
+
         [Fact]
         public void ANewFanIsAddedWithItsSerialNumberTypedInAndItsPin()
         {
@@ -188,7 +190,7 @@ namespace QuabeTro.Tests.App
             Assert.Equal(("12345678/001", "0101"), (saved.SerialNumber, saved.ProductCode));
             Assert.Equal("4711", Plugin.SecureStorage.CrossSecureStorage.Current.GetValue(second.Uuid.ToString()));
         }
-    
+
         [Fact]
         public void ASavedFanConnectsWithItsSavedPinAndItsDashboardReadsTheFan()
         {
@@ -198,7 +200,7 @@ namespace QuabeTro.Tests.App
             app.PumpUntil(() => new[] { 14, 27, 33 }.All(i => device.DataStore.InputRegisters.TryGetValue(i, out int value) && value == fanRegisters.InputRegisters[i])
                 && device.DataStore.HoldingRegisters.TryGetValue(2, out int speed) && speed == fanRegisters.HoldingRegisters[2]);
         }
-    
+
         private static DeviceSettingsGrouping<DeviceSpecification.DeviceSpecificationType, DeviceSpecification> Group(
             DeviceSettingsViewModel info, DeviceSpecification.DeviceSpecificationType key) => info.GroupedDeviceProperties.Single(group => group.Key == key);
 
@@ -229,23 +231,22 @@ namespace QuabeTro.Tests.App
         {
             var (second, secondRadio) = SecondGeneration();
             var info = OpenInfo(ConnectSaved(secondRadio, "12345678/001"));
-            var file = Path.Combine(app.DataFolder, "FW01011350.dfw");
-            File.WriteAllBytes(file, Enumerable.Range(0, 1000).Select(i => (byte)i).ToArray());
+            var image = Enumerable.Range(0, 1000).Select(i => (byte)i).ToArray();
 
             Run(info.Update_ClickedCommand.Execute());
             Assert.Contains(AppResources.AccessLevelNotSufficient, LastDialog);
             Assert.Equal(0, second.BootloaderCommand);
 
             second.Fan.Store.InputRegisters[FanDevice.AccessLevelRegister] = 3;
-            CrossFilePicker.NextFile = file;
+            Picked("FW01011350.dfw", image);
             app.Answer(true);
             Run(info.Update_ClickedCommand.Execute());
-            Assert.Equal(File.ReadAllBytes(file), second.Firmware);
+            Assert.Equal(image, second.Firmware);
             Assert.False(second.InBootloader);
             var saved = (CyleRo)Users.GetDevice(0, secondRadio.Uuid);
             Assert.Equal(("13.50", "ZA1402010113500002"), (saved.Firmware, saved.AdvertisedTitle));
         }
-    
+
         [Fact]
         public void TheMasterPinEnteredOnTheParameterTabRaisesTheAccessLevel()
         {
@@ -263,7 +264,7 @@ namespace QuabeTro.Tests.App
             app.PumpUntil(() => app.Shown is TabbedDevicePage);
             Assert.Equal(3, tabs.CurrentDevice.AccessLevel);
         }
-    
+
         /// <summary>Where the file picker stand-in finds the file the user picks.</summary>
         private string Picked(string name, byte[] content)
         {
@@ -284,8 +285,9 @@ namespace QuabeTro.Tests.App
             Assert.Equal(new[] { "File: IN.png", "File: OUT.png" }, errors.ExtendedErrorList.Select(item => item.InOrOut.ToString()));
             errors.ExtendedErrorListViewItemSelectedCommand.Execute(errors.ExtendedErrorList[0]).Subscribe();
             app.PumpUntil(() => app.Shown is ExtendedErrorDetailPage);
-            var record = ((ExtendedErrorDetailPage)app.Shown).ViewModel.Series[0].ItemsSource.Cast<Values>();
-            Assert.Equal(new[] { 12.5, 13 }, record.Select(point => point.YValues));
+            var detail = ((ExtendedErrorDetailPage)app.Shown).ViewModel;
+            Assert.NotNull(detail.Chart);
+            Assert.Equal(new[] { 12.5, 13 }, detail.Series[0].ItemsSource.Cast<Values>().Select(point => point.YValues));
 
             app.Answer(true, "hall");
             errors.SaveErrorFileListCommand.Execute(null);

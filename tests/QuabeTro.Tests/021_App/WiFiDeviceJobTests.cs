@@ -24,7 +24,7 @@ namespace QuabeTro.Tests.App
 
         public void Dispose()
         {
-            if (app.Router.GetCurrentViewModel() is TabbedDeviceViewModel tabbed)
+            if (app.Router.NavigationStack.OfType<TabbedDeviceViewModel>().FirstOrDefault() is TabbedDeviceViewModel tabbed)
             {
                 var disconnected = tabbed.DisconnectAsync();
                 app.PumpUntil(() => disconnected.IsCompleted);
@@ -56,7 +56,6 @@ namespace QuabeTro.Tests.App
             var spec = form.GroupedDeviceProperties.SelectMany(group => group).First(item => item.SpecificationType == row);
             form.ListViewItemSelectedCommand.Execute(spec).Subscribe();
             app.PumpUntil(() => !Acr.UserDialogs.UserDialogs.Answers.Any());
-            app.PumpUntil(() => true);
         }
 
         [Fact]
