@@ -1331,11 +1331,12 @@ namespace QuabeTro.Controls
                             if (CurrentDevice.DataStore.HoldingRegisters.ContainsKey(4)) {
                                 // The speed control mode comes from the cached holding register 4
                                 // when it is present. Otherwise it is read from the device, and
-                                // Wait makes that read synchronous.
+                                // Wait makes that read synchronous: the read runs off the main thread,
+                                // so its await does not wait for the main thread that Wait blocks.
                                 _speedControlMode = Tools.getBitRangeValue(CurrentDevice.DataStore.HoldingRegisters[4], 0, 3);
                             }
                             else {
-                                var u = CurrentDevice.getDeviceService().GetSingleHoldingRegisterAsync(4);
+                                var u = Task.Run(() => CurrentDevice.getDeviceService().GetSingleHoldingRegisterAsync(4));
                                 u.Wait();
                                 _speedControlMode = u.Result.Value;
                             }
