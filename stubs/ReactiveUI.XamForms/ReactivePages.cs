@@ -1,5 +1,6 @@
 // Stand-in for ReactiveUI.XamForms: the page and cell base classes with a bindable ViewModel that follows
-// BindingContext (and back), as the app's XAML and code-behind use them.
+// BindingContext (and back), as the app's XAML and code-behind use them. As on a phone, the tab chosen appears and the
+// one left disappears; the detail of the master-detail page appears and disappears with it.
 using Xamarin.Forms;
 
 namespace ReactiveUI.XamForms
@@ -36,6 +37,19 @@ namespace ReactiveUI.XamForms
         public TViewModel ViewModel { get => (TViewModel)GetValue(ViewModelProperty); set => SetValue(ViewModelProperty, value); }
         object IViewFor.ViewModel { get => ViewModel; set => ViewModel = (TViewModel)value; }
         protected override void OnBindingContextChanged() { base.OnBindingContextChanged(); ViewModel = BindingContext as TViewModel; }
+        bool shown;
+        protected override void OnAppearing() { shown = true; base.OnAppearing(); }
+        protected override void OnDisappearing() { shown = false; base.OnDisappearing(); }
+        protected override void OnPropertyChanging(string propertyName = null)
+        {
+            if (shown && propertyName == nameof(CurrentPage)) ((IPageController)CurrentPage)?.SendDisappearing();
+            base.OnPropertyChanging(propertyName);
+        }
+        protected override void OnCurrentPageChanged()
+        {
+            base.OnCurrentPageChanged();
+            if (shown) ((IPageController)CurrentPage)?.SendAppearing();
+        }
     }
 
 #pragma warning disable CS0618 // MasterDetailPage is what the app's MainPage derives from
@@ -46,6 +60,8 @@ namespace ReactiveUI.XamForms
         public TViewModel ViewModel { get => (TViewModel)GetValue(ViewModelProperty); set => SetValue(ViewModelProperty, value); }
         object IViewFor.ViewModel { get => ViewModel; set => ViewModel = (TViewModel)value; }
         protected override void OnBindingContextChanged() { base.OnBindingContextChanged(); ViewModel = BindingContext as TViewModel; }
+        protected override void OnAppearing() { base.OnAppearing(); ((IPageController)Detail)?.SendAppearing(); }
+        protected override void OnDisappearing() { ((IPageController)Detail)?.SendDisappearing(); base.OnDisappearing(); }
     }
 #pragma warning restore CS0618
 }

@@ -1,5 +1,6 @@
 // Stand-in for ReactiveUI.XamForms.RoutedViewHost: a NavigationPage whose pages follow the router of the IScreen
 // registered in Splat's locator (views found through ViewLocator); a page popped by the user is popped from the router.
+// As a phone's renderer does, the page that comes to the top appears and the one it covers or replaces disappears.
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -25,6 +26,24 @@ namespace ReactiveUI.XamForms
         }
 
         public RoutingState Router { get; }
+
+        bool shown;
+
+        protected override void OnAppearing() { shown = true; base.OnAppearing(); }
+
+        protected override void OnDisappearing() { shown = false; base.OnDisappearing(); }
+
+        protected override void OnPropertyChanging(string propertyName = null)
+        {
+            if (shown && propertyName == nameof(CurrentPage)) ((IPageController)CurrentPage)?.SendDisappearing();
+            base.OnPropertyChanging(propertyName);
+        }
+
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (shown && propertyName == nameof(CurrentPage)) ((IPageController)CurrentPage)?.SendAppearing();
+        }
 
         void Sync() => SyncAsync().ContinueWith(t => RxApp.DefaultExceptionHandler.OnNext(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
 

@@ -258,6 +258,8 @@ namespace QuabeTro.ViewModels
             GroupedDevices = new ObservableRangeCollection<DeviceGrouping<ConnectionTechnology, BelteMexCellViewModel>>();
             _groupedDevicesCopy = new ObservableRangeCollection<DeviceGrouping<ConnectionTechnology, BelteMexCellViewModel>>();
             SegmentedStackChildren = getSegmentedStackChildren();
+            SortingOptions = new List<string> { AppResources.Title, AppResources.Date, AppResources.SignalStrength, AppResources.ConnectionType };
+            FilterOptions = new List<string> { AppResources.All, AppResources.ProductCode, AppResources.ConnectionType, AppResources.Firmware };
             Item_SelectedCommand = ReactiveCommand.CreateFromTask<BelteMexCellViewModel>(Item_Selected);
             ScanButtonClickedCommand = ReactiveCommand.CreateFromTask(ScanButtonClickedAsync);
             StartBackgroundScanCommand = ReactiveCommand.CreateFromTask(StartBackgroundScanAsync);
@@ -835,19 +837,18 @@ namespace QuabeTro.ViewModels
             else
             {
                 Device.BeginInvokeOnMainThread(() => DevicesListIsEmptyLabel = "");
-                // Even enum values (Default and every ...Descending member) take OrderBy here, and
-                // odd values (every ...Ascending member) take OrderByDescending. For example,
-                // TitleDescending is 2, so it takes the OrderBy branch.
-                var sel = (int)sortType % 2 == 0;
+                // Default and the odd values (every ...Ascending member) take OrderBy here, and the
+                // even ...Descending members take OrderByDescending.
+                var sel = sortType == MyDevicesListSorting.Default || (int)sortType % 2 == 1;
 
                 if (sel)
                 {
-                    groupedData = viewModels.OrderBy(device => sorting).GroupBy(device => device.Device.ConnectionType)
+                    groupedData = viewModels.OrderBy(device => sorting((BelteMex)device.Device)).GroupBy(device => device.Device.ConnectionType)
 					.Select(deviceGroup => new DeviceGrouping<ConnectionTechnology, BelteMexCellViewModel>(deviceGroup.Key, deviceGroup));
                 }
                 else
                 {
-                    groupedData = viewModels.OrderByDescending(device => sorting).GroupBy(device => device.Device.ConnectionType)
+                    groupedData = viewModels.OrderByDescending(device => sorting((BelteMex)device.Device)).GroupBy(device => device.Device.ConnectionType)
 					.Select(deviceGroup => new DeviceGrouping<ConnectionTechnology, BelteMexCellViewModel>(deviceGroup.Key, deviceGroup));
                 }
                 Device.BeginInvokeOnMainThread(() =>
@@ -955,6 +956,7 @@ namespace QuabeTro.ViewModels
                 UpdateDeviceList();
 
             }
+            this.RaisePropertyChanged(nameof(FilterValues));
         }
 
         private void FilterValuePickedAsync()
