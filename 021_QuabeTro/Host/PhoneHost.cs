@@ -45,6 +45,9 @@ namespace QuabeTro.Host
         public static App Start(string dataFolder, string notificationId = null)
         {
             Install(dataFolder);
+            // The screen in device-independent units, as the phone's head hands it to the app.
+            App.ScreenWidth = 411;
+            App.ScreenHeight = 731;
             var app = new App(notificationId);
             ApplySettings();
             app.SendStart();

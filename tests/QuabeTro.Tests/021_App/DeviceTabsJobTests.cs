@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DranoDor.DeviceMenu.Models;
+using QuabeTro.Controls;
+using QuabeTro.Converters;
+using QuabeTro.Models;
+using QuabeTro.Pages;
+using ReactiveUI;
+using Xamarin.Forms;
+using Xunit;
+
+namespace QuabeTro.Tests.App
+{
+    /// <summary>Connected to a simulator device: its tabs, dashboard, analysis, error history, disconnect (J26, J30-J32, J39, J44).</summary>
+    [Collection("App")]
+    public class DeviceTabsJobTests
+    {
+        /// <summary>A simulator device added and tapped in My devices: the device's tabs show.</summary>
+        public static TabbedDevicePage Connect(StartedApp app)
+        {
+            var list = MyDevicesJobTests.AddSimulator(app, "Fan");
+            ((MyDevicesPage)app.Shown).FindByName<ListView>("DevicesListView").NotifyRowTapped(0, 0, null);
+            app.PumpUntil(() => app.Shown is TabbedDevicePage);
+            return (TabbedDevicePage)app.Shown;
+        }
+
+        [Fact]
+        public void TappingTheSimulatorConnectsAndOpensTheDeviceTabs()
+        {
+            using var app = StartedApp.Start();
+            var tabs = Connect(app);
+
+            var device = (ZASimulatorDevice)tabs.ViewModel.CurrentDevice;
+            Assert.True(device.Connected);
+            Assert.Single(app.Router.NavigationStack);
+            Assert.Equal(new[] { typeof(DashboardTabPage), typeof(AnalyzeTabPage), typeof(DeviceErrorLogTabPage), typeof(ParameterTabPage) },
+                tabs.Children.Select(tab => tab.GetType()));
+            Assert.Equal("Fan", tabs.ViewModel.Title);
+            Assert.Equal("Dashboard", tabs.ViewModel.Subtitle);
+            Assert.Equal(2, device.AccessLevel);
+            Assert.Equal(device.SimulatorDataStore.HoldingRegisters[4], device.DataStore.HoldingRegisters[4]);
+        }
+    
+        /// <summary>The texts the grid of a tab shows, and those its tiles would show for the fan's own values.</summary>
+        public static (List<string> Shown, List<string> Fans) TileTexts(ContentPage tab, ZASimulatorDevice device, Func<DeviceParameterItem, bool> onTab)
+        {
+            var grid = tab.FindByName<CustomGrid>("GrdView");
+            var shown = grid.Children.OfType<Grid>().SelectMany(tile => tile.Children).OfType<Label>().Select(label => label.Text).ToList();
+            var fans = device.DeviceMenu.Menus.SelectMany(menu => menu.Parameters.Concat(menu.SubMenus.SelectMany(sub => sub.Parameters)))
+                .Where(parameter => onTab(parameter) && parameter.ModbusRegisterItem.RegisterType == REGISTER_TYPE.INPUT)
+                .Select(parameter => (string)new RegisterItemConverter().Convert(device.SimulatorDataStore.InputRegisters[parameter.ModbusRegisterItem.RegisterAddress], null, parameter, null))
+                .ToList();
+            return (shown, fans);
+        }
+
+        [Fact]
+        public void TheDashboardShowsTheFansValuesAndItsSliderSetsTheSpeed()
+        {
+            using var app = StartedApp.Start();
+            var tabs = Connect(app);
+            var device = (ZASimulatorDevice)tabs.ViewModel.CurrentDevice;
+            var dashboard = (DashboardTabPage)tabs.CurrentPage;
+
+            app.PumpUntil(() => dashboard.FindByName<CustomGrid>("GrdView").Children.Count > 0);
+            var slider = dashboard.FindByName<CustomGrid>("GrdView").Children.OfType<Grid>().SelectMany(tile => tile.Children).OfType<ExtendedSlider>().Single();
+            int speed = (int)(slider.Minimum + slider.Maximum) / 2;
+            slider.OnTouchDown(EventArgs.Empty);
+            slider.Value = speed;
+            slider.OnTouchUpInside(EventArgs.Empty);
+            app.PumpUntil(() => device.SimulatorDataStore.HoldingRegisters[2] == speed && slider.Value == speed);
+
+            // With the simulation held, the tiles come to show the fan's values.
+            device.Stop();
+            app.PumpUntil(() => TileTexts(dashboard, device, parameter => parameter.ShowOnDashboardTabPage) is var texts && texts.Fans.All(texts.Shown.Contains));
+           
+            Assert.Equal(3, TileTexts(dashboard, device, parameter => parameter.ShowOnDashboardTabPage).Fans.Count);
+        }
+    }
+}
