@@ -6,6 +6,10 @@ using QuabeTro.Controls;
 using QuabeTro.Converters;
 using QuabeTro.Models;
 using QuabeTro.Pages;
+using QuabeTro.ViewModels;
+using System.Reactive.Linq;
+using Splat;
+using QuabeTro.Services.Database;
 using ReactiveUI;
 using Xamarin.Forms;
 using Xunit;
@@ -21,7 +25,7 @@ namespace QuabeTro.Tests.App
         {
             var list = MyDevicesJobTests.AddSimulator(app, "Fan");
             ((MyDevicesPage)app.Shown).FindByName<ListView>("DevicesListView").NotifyRowTapped(0, 0, null);
-            app.PumpUntil(() => app.Shown is TabbedDevicePage);
+            app.PumpUntil(() => app.Shown is TabbedDevicePage tabs && tabs.Children.Count == 4 && tabs.ViewModel.Subtitle != null);
             return (TabbedDevicePage)app.Shown;
         }
 
@@ -75,6 +79,35 @@ namespace QuabeTro.Tests.App
             app.PumpUntil(() => TileTexts(dashboard, device, parameter => parameter.ShowOnDashboardTabPage) is var texts && texts.Fans.All(texts.Shown.Contains));
            
             Assert.Equal(3, TileTexts(dashboard, device, parameter => parameter.ShowOnDashboardTabPage).Fans.Count);
+        }
+    
+        [Fact]
+        public void TheAnalysisTabShowsTheFansValuesAndTheGraphTakesChosenParameters()
+        {
+            using var app = StartedApp.Start();
+            var tabs = Connect(app);
+            var device = (ZASimulatorDevice)tabs.ViewModel.CurrentDevice;
+            device.Stop();
+            var analysis = (AnalyzeTabPage)tabs.Children[1];
+            tabs.CurrentPage = analysis;
+            app.PumpUntil(() => TileTexts(analysis, device, parameter => parameter.ShowOnAnalysisTabPage) is var texts && texts.Fans.All(texts.Shown.Contains));
+            Assert.Equal(4, TileTexts(analysis, device, parameter => parameter.ShowOnAnalysisTabPage).Fans.Count);
+            Assert.Equal("Analyze", tabs.ViewModel.Subtitle);
+
+            // The graph's "Add Parameter" lists the menus; a parameter chosen there is kept for the user.
+            tabs.ViewModel.AnalyzeTabVM.GoToGraphCommand.Execute().Subscribe();
+            app.PumpUntil(() => app.Shown is GraphPage);
+            app.Shown.FindByName<Button>("AddParameterButton").SendClicked();
+            app.PumpUntil(() => app.Shown is LoadedParameterMenuPage);
+            var menus = ((LoadedParameterMenuPage)app.Shown).ViewModel;
+            menus.Item_SelectedCommand.Execute(menus.ParameterMenuList[0]).Subscribe();
+            app.PumpUntil(() => app.Shown is LoadedParameterSettingsPage page && page.ViewModel.ParameterAndSubmenus.Count > 0);
+            var chosen = ((LoadedParameterSettingsPage)app.Shown).ViewModel.ParameterAndSubmenus.First(item => item.ListItemTemplate == "Parameter");
+            ((LoadedParameterSettingsPage)app.Shown).ViewModel.SelectedParameterOrSubmenu = chosen;
+            var users = (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
+            app.PumpUntil(() => users.GetParameterItem(0, chosen.Parameter.ID) != null);
+            Assert.IsType<LoadedParameterSettingsPage>(app.Shown);
+            GraphViewModel.IsGraphViewActive = false;
         }
     }
 }
