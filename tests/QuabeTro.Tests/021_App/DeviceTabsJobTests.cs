@@ -109,5 +109,46 @@ namespace QuabeTro.Tests.App
             Assert.IsType<LoadedParameterSettingsPage>(app.Shown);
             GraphViewModel.IsGraphViewActive = false;
         }
+    
+        [Fact]
+        public void TheErrorHistoryShowsTheFansEventAndKeepsItWithTheDevice()
+        {
+            using var app = StartedApp.Start();
+            var tabs = Connect(app);
+            var device = (ZASimulatorDevice)tabs.ViewModel.CurrentDevice;
+            device.SimulatorDataStore.InputRegisters[31] = 42;
+            var errors = (DeviceErrorLogTabPage)tabs.Children[2];
+            tabs.CurrentPage = errors;
+
+            ((IListViewController)errors.FindByName<ListView>("ErrorListView")).SendRefreshing();
+            // The app reads up to ten events off the main thread, a few hundred milliseconds each.
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (errors.ViewModel.DeviceErrorList.Count == 0 && clock.Elapsed < TimeSpan.FromSeconds(30))
+                System.Threading.Thread.Sleep(50);
+            app.PumpUntil(() => !errors.ViewModel.ErrorListIsRefreshing);
+            Assert.Equal("(#042)", Assert.Single(errors.ViewModel.DeviceErrorList).Number);
+            var users = (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
+            Assert.Equal("(#042)", Assert.Single(users.GetDevice(0, device.ID).ErrorLog).Number);
+        }
+
+        [Fact]
+        public void DisconnectingStopsTheDeviceAndReturnsToMyDevices()
+        {
+            using var app = StartedApp.Start();
+            var tabs = Connect(app);
+            var service = tabs.ViewModel.CurrentDevice.getDeviceService();
+            Assert.True(service.IsBackgroundPollingEnabled());
+
+            app.Answer(false);
+            tabs.ViewModel.disconnectDevice_ClickedCommand.Execute().Subscribe();
+            app.PumpUntil(() => Acr.UserDialogs.UserDialogs.Answers.IsEmpty);
+            Assert.Same(tabs, app.Shown);
+
+            app.Answer(true);
+            tabs.ViewModel.disconnectDevice_ClickedCommand.Execute().Subscribe();
+            app.PumpUntil(() => app.Shown is MyDevicesPage page && page.ViewModel.GroupedDevices.Count > 0);
+            Assert.False(service.IsBackgroundPollingEnabled());
+            Assert.Single(app.Router.NavigationStack);
+        }
     }
 }
