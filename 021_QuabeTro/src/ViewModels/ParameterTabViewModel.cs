@@ -571,10 +571,10 @@ namespace QuabeTro.ViewModels
             if (parameter == null)
                 return;
 
-            // Only input-register parameters open the change page, and only when the parameter's
+            // Only holding-register parameters open the change page, and only when the parameter's
             // access level does not exceed the device's current one. Tapping any other parameter
             // does nothing but clear the selection.
-            if (parameter.ModbusRegisterItem.RegisterType == REGISTER_TYPE.INPUT_REGISTER)
+            if (parameter.ModbusRegisterItem.RegisterType == REGISTER_TYPE.HOLDING)
             {
                 int showParameterOnAccessLevel = parameter.AccessLevel;
                 int currentAccessLevel = await _deviceService.GetAccessLevelAsync();
