@@ -31,6 +31,9 @@ namespace Xamarin.Forms.Platform.Headless
             DataDirectory = dataDirectory ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "QuabeTro");
             Directory.CreateDirectory(DataDirectory);
             mainThreadId = Environment.CurrentManagedThreadId;
+            // Loaded before DependencyService first looks for [Dependency] types (the XAML resource loader that style
+            // sheets are read with), as Forms.Init makes sure on a phone.
+            _ = typeof(Xamarin.Forms.Xaml.Extensions).Assembly;
             Device.PlatformServices = new PlatformServices(runtimePlatform);
             Device.Info = new HeadlessDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using QuabeTro.LanguageResources;
 using QuabeTro.Models;
 using QuabeTro.Pages;
 using QuabeTro.ViewModels;
@@ -14,6 +15,9 @@ namespace QuabeTro.Tests.App
     {
         public static ParameterTabPage ParameterTab(StartedApp app, TabbedDevicePage tabs)
         {
+            // The tab's place is kept in the app's statics until a disconnect; a new process starts at the first segment.
+            QuabeTro.App.currentParameterSegment = 0;
+            QuabeTro.App.currentParameterTabNavigationDeviceMenus = new System.Collections.ObjectModel.ObservableCollection<DranoDor.DeviceMenu.Models.DeviceMenuItem>();
             var tab = (ParameterTabPage)tabs.Children[3];
             tabs.CurrentPage = tab;
             app.PumpUntil(() => tab.ViewModel.ParameterAndSubmenus.Count > 0);
@@ -53,6 +57,60 @@ namespace QuabeTro.Tests.App
             app.PumpUntil(() => tabs.ViewModel.CurrentDevice.AccessLevel == 3);
             TapSegment(tab, "Settings");
             Assert.Equal(new[] { "Speed limits", "Ramps", "Communication", "Speed setpoint", "Setpoint source" }, Rows(menu));
+        }
+    
+        /// <summary>Settings, then the row named (in a submenu when given): the change page shows.</summary>
+        public static ParameterChangeViewModel OpenParameter(StartedApp app, ParameterTabPage tab, string submenu, string parameter)
+        {
+            TapSegment(tab, "Settings");
+            if (submenu != null)
+                tab.ViewModel.SelectedParameterOrSubmenu = tab.ViewModel.ParameterAndSubmenus.Single(row => row.Name == submenu);
+            tab.ViewModel.SelectedParameterOrSubmenu = tab.ViewModel.ParameterAndSubmenus.Single(row => row.Name == parameter);
+            app.PumpUntil(() => app.Shown is ParameterChangePage page && page.ViewModel.MaxValue != null || app.Shown is ParameterChangePage { ViewModel.ParameterEnumList.Count: > 0 });
+            return ((ParameterChangePage)app.Shown).ViewModel;
+        }
+
+        [Fact]
+        public void ANumberOutsideItsRangeIsRefusedAndOneInsideIsWrittenAndReadBack()
+        {
+            using var app = StartedApp.Start();
+            var tabs = DeviceTabsJobTests.Connect(app);
+            var fan = ((ZASimulatorDevice)tabs.ViewModel.CurrentDevice).SimulatorDataStore;
+            var change = OpenParameter(app, ParameterTab(app, tabs), "Speed limits", "Minimum speed");
+            Assert.Equal(("0", "1100"), (change.MinValue, change.MaxValue));
+            int before = fan.HoldingRegisters[7];
+
+            change.ParameterValueEntryText = "5000";
+            app.PumpUntil(() => !change.ValidParameter);
+            app.Shown.FindByName<Button>("OkButton").SendClicked();
+            app.PumpUntil(() => Acr.UserDialogs.UserDialogs.Shown.Any(shown => shown.Contains("Alert: " + AppResources.InvalidParameter)));
+            Assert.Equal(before, fan.HoldingRegisters[7]);
+
+            int value = before == 500 ? 600 : 500;
+            change.ParameterValueEntryText = value.ToString();
+            app.PumpUntil(() => change.ValidParameter);
+            app.Answer(true);
+            app.Shown.FindByName<Button>("OkButton").SendClicked();
+            app.PumpUntil(() => app.Shown is TabbedDevicePage);
+            Assert.Equal(value, fan.HoldingRegisters[7]);
+            Assert.Equal(value, tabs.ViewModel.CurrentDevice.DataStore.HoldingRegisters[7]);
+        }
+
+        [Fact]
+        public void AnEnumParameterIsChosenFromItsListAndWritten()
+        {
+            using var app = StartedApp.Start();
+            var tabs = DeviceTabsJobTests.Connect(app);
+            var fan = ((ZASimulatorDevice)tabs.ViewModel.CurrentDevice).SimulatorDataStore;
+            var change = OpenParameter(app, ParameterTab(app, tabs), null, "Setpoint source");
+            Assert.Equal(4, change.ParameterEnumList.Count);
+            int before = fan.HoldingRegisters[4];
+            var other = change.ParameterEnumList.First(item => item.Value != (before & 0x0F));
+
+            app.Answer(true);
+            app.Shown.FindByName<ListView>("parameterEnumListView").SelectedItem = other;
+            app.PumpUntil(() => app.Shown is TabbedDevicePage);
+            Assert.Equal((before & 0xFFF0) | other.Value, fan.HoldingRegisters[4]);
         }
     }
 }
