@@ -4,6 +4,7 @@ using QuabeTro.LanguageResources;
 using QuabeTro.Models;
 using QuabeTro.Pages;
 using QuabeTro.ViewModels;
+using System.Reactive.Linq;
 using Xamarin.Forms;
 using Xunit;
 
@@ -111,6 +112,43 @@ namespace QuabeTro.Tests.App
             app.Shown.FindByName<ListView>("parameterEnumListView").SelectedItem = other;
             app.PumpUntil(() => app.Shown is TabbedDevicePage);
             Assert.Equal((before & 0xFFF0) | other.Value, fan.HoldingRegisters[4]);
+        }
+    
+        [Fact]
+        public void TheTabsAParameterShowsOnAreChosenAndKeptWithTheDevice()
+        {
+            GraphViewModel.IsGraphViewActive = false;
+            var app = StartedApp.Start();
+            var tabs = DeviceTabsJobTests.Connect(app);
+            var tab = ParameterTab(app, tabs);
+            tab.ToolbarItems.Single(item => item.Text == AppResources.ParameterVisibilitySettings).Command.Execute(null);
+            app.PumpUntil(() => app.Shown is LoadedParameterMenuPage);
+            var menus = ((LoadedParameterMenuPage)app.Shown).ViewModel;
+            menus.Item_SelectedCommand.Execute(menus.ParameterMenuList[0]).Subscribe();
+            app.PumpUntil(() => app.Shown is LoadedParameterSettingsPage page && page.ViewModel.ParameterAndSubmenus.Count > 0);
+            var settings = ((LoadedParameterSettingsPage)app.Shown).ViewModel;
+            settings.SelectedParameterOrSubmenu = settings.ParameterAndSubmenus.Single(row => row.Name == "Mains voltage");
+            app.PumpUntil(() => app.Shown is ParameterChangePage page && page.ViewModel.ParameterVisibilityList?.Count == 3);
+
+            var list = app.Shown.FindByName<ListView>("parameterVisibilityListView");
+            list.SelectedItem = ((ParameterChangePage)app.Shown).ViewModel.ParameterVisibilityList.Single(item => item.Title == "Dashboard");
+            Assert.True(((ParameterChangePage)app.Shown).ViewModel.ParameterVisibilityList.Single(item => item.Title == "Dashboard").Visibility);
+
+            // After a restart, the device from My devices shows the parameter on its dashboard.
+            app = app.Restart();
+            using (app)
+            {
+                app.PumpUntil(() => app.MenuTitles != null);
+                app.TapMenu("My devices");
+                app.PumpUntil(() => app.Shown is MyDevicesPage page && page.ViewModel.GroupedDevices.Count > 0);
+                ((MyDevicesPage)app.Shown).FindByName<ListView>("DevicesListView").NotifyRowTapped(0, 0, null);
+                app.PumpUntil(() => app.Shown is TabbedDevicePage { Children.Count: 4 } page && page.ViewModel.Subtitle != null);
+                var device = (ZASimulatorDevice)((TabbedDevicePage)app.Shown).ViewModel.CurrentDevice;
+                device.Stop();
+                var dashboard = (DashboardTabPage)((TabbedDevicePage)app.Shown).CurrentPage;
+                app.PumpUntil(() => DeviceTabsJobTests.TileTexts(dashboard, device, parameter => parameter.ShowOnDashboardTabPage) is var texts && texts.Fans.All(texts.Shown.Contains));
+                Assert.Equal(4, DeviceTabsJobTests.TileTexts(dashboard, device, parameter => parameter.ShowOnDashboardTabPage).Fans.Count);
+            }
         }
     }
 }

@@ -131,7 +131,7 @@ namespace QuabeTro.Services.Database
                     ["ShowOnDashboardTabPage"] = x.ShowOnDashboardTabPage,
                     ["Description"] = x.Description,
                     ["Name"] = x.Name,
-                    ["ID"] = x.ID,
+                    ["_id"] = x.ID,
                     ["PositionIndex"] = x.PositionIndex,
 
 
@@ -143,7 +143,7 @@ namespace QuabeTro.Services.Database
                 // records from parsing.
                 BsonDocument modbusRegister = new BsonDocument
                 {
-                    ["ID"] = x.ModbusRegisterItem.ID,
+                    ["_id"] = x.ModbusRegisterItem.ID,
                     ["DataType"] = x.ModbusRegisterItem.DataType.ToString(),
                     ["RegisterType"] = x.ModbusRegisterItem.RegisterType.ToString(),
                     ["RegisterAddress"] = x.ModbusRegisterItem.RegisterAddress,
