@@ -150,5 +150,29 @@ namespace QuabeTro.Tests.App
                 Assert.Equal(4, DeviceTabsJobTests.TileTexts(dashboard, device, parameter => parameter.ShowOnDashboardTabPage).Fans.Count);
             }
         }
+    
+        [Fact]
+        public void TheParameterSetIsSavedToACsvFileAndLoadedBackIntoTheDevice()
+        {
+            using var app = StartedApp.Start();
+            var tabs = DeviceTabsJobTests.Connect(app);
+            var fan = ((ZASimulatorDevice)tabs.ViewModel.CurrentDevice).SimulatorDataStore;
+            var tab = ParameterTab(app, tabs);
+            int saved = fan.HoldingRegisters[7];
+            app.PumpUntil(() => tabs.ViewModel.CurrentDevice.DataStore.HoldingRegisters.Count == 50);
+
+            app.Answer(true, "fanset");
+            tab.ToolbarItems.Single(item => item.Text == AppResources.SaveParameter).Command.Execute(null);
+            var file = System.IO.Path.Combine(app.DataFolder, "params", "fanset.csv");
+            app.PumpUntil(() => System.IO.File.Exists(file) && System.IO.File.ReadAllLines(file).Length == 50);
+            Assert.Contains("7;" + saved, System.IO.File.ReadAllLines(file));
+
+            fan.HoldingRegisters[7] = (ushort)(saved + 1);
+            tab.ToolbarItems.Single(item => item.Text == AppResources.LoadParameter).Command.Execute(null);
+            app.PumpUntil(() => app.Shown is ParameterSaveAndLoadPage page && page.ViewModel.ParameterFiles.Count == 1);
+            app.Answer(true);
+            app.Shown.FindByName<ListView>("ListView").NotifyRowTapped(0, null);
+            app.PumpUntil(() => fan.HoldingRegisters[7] == saved);
+        }
     }
 }
