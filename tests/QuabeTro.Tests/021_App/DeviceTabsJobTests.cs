@@ -137,7 +137,7 @@ namespace QuabeTro.Tests.App
             using var app = StartedApp.Start();
             var tabs = Connect(app);
             var service = tabs.ViewModel.CurrentDevice.getDeviceService();
-            Assert.True(service.IsBackgroundPollingEnabled());
+            app.PumpUntil(() => service.IsBackgroundPollingEnabled());
 
             app.Answer(false);
             tabs.ViewModel.disconnectDevice_ClickedCommand.Execute().Subscribe();

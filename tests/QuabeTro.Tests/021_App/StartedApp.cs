@@ -28,6 +28,8 @@ namespace QuabeTro.Tests.App
     {
         private StartedApp(string dataFolder)
         {
+            // The app's async void handlers run on the app's own queue, as on a phone; the test runner does not wait for them.
+            SynchronizationContext.SetSynchronizationContext(null);
             DataFolder = dataFolder;
             App = PhoneHost.Start(dataFolder);
         }
