@@ -29,8 +29,8 @@ namespace QuabeTro.Host
             HeadlessPlatform.Init(dataFolder);
             XamFormsRegistrations.Register();
             // The phone's screen in device-independent units, which a phone head hands to the app.
-            App.ScreenWidth = 360;
-            App.ScreenHeight = 640;
+            App.ScreenWidth = 411;
+            App.ScreenHeight = 731;
 
             DependencyService.RegisterSingleton<IDirectory>(new HostDirectory(HeadlessPlatform.DataDirectory));
             DependencyService.RegisterSingleton<ILocalize>(new HostLocalize());
@@ -48,9 +48,6 @@ namespace QuabeTro.Host
         public static App Start(string dataFolder, string notificationId = null)
         {
             Install(dataFolder);
-            // The screen in device-independent units, as the phone's head hands it to the app.
-            App.ScreenWidth = 411;
-            App.ScreenHeight = 731;
             var app = new App(notificationId);
             ApplySettings();
             app.SendStart();
