@@ -36,6 +36,8 @@ namespace QuabeTro.Tests.IoTMqttBroker
             using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
             {
                 store.Open(OpenFlags.ReadWrite);
+                // A test broker's certificate left by a run that was stopped would be taken for this one's.
+                store.RemoveRange(store.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, "CN=127.0.0.1", false));
                 store.Add(X509CertificateLoader.LoadCertificate(_certificate.Export(X509ContentType.Cert)));
             }
             var options = new MqttServerOptionsBuilder().WithoutDefaultEndpoint().WithEncryptedEndpoint()

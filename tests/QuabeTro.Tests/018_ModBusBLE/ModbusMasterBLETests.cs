@@ -12,6 +12,8 @@ using Xunit;
 
 namespace QuabeTro.Tests.ModBusBLE
 {
+    /// <summary>The simulated radio is the process's, as the app's BLE tests use it: one at a time with them.</summary>
+    [Collection("App")]
     public class ModbusMasterBLETests
     {
         /// <summary>A fan on the simulated radio, answering its GATT writes with the fan device stand-in.</summary>
