@@ -19,15 +19,19 @@ namespace Xamarin.Forms.Platform.Headless
 {
     public static class HeadlessPlatform
     {
-        static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        static BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        static MainThreadContext context = new MainThreadContext(queue);
         static int mainThreadId = -1;
 
         /// <summary>Folder that holds the app's data (Application.Properties, secure storage, files).</summary>
         public static string DataDirectory { get; private set; }
 
-        /// <summary>Installs the platform. The calling thread becomes the main thread until <see cref="Run"/> runs elsewhere.</summary>
+        /// <summary>Installs the platform. The calling thread becomes the main thread until <see cref="Run"/> runs elsewhere.
+        /// The main thread's queue is a new one, as in a new process: what an app before it still posts is not run.</summary>
         public static void Init(string dataDirectory = null, string runtimePlatform = Device.Android)
         {
+            queue = new BlockingCollection<Action>();
+            context = new MainThreadContext(queue);
             DataDirectory = dataDirectory ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "QuabeTro");
             Directory.CreateDirectory(DataDirectory);
             mainThreadId = Environment.CurrentManagedThreadId;
@@ -50,7 +54,7 @@ namespace Xamarin.Forms.Platform.Headless
         {
             mainThreadId = Environment.CurrentManagedThreadId;
             var caller = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(MainThreadContext.Instance);
+            SynchronizationContext.SetSynchronizationContext(context);
             int n = 0;
             try
             {
@@ -67,7 +71,7 @@ namespace Xamarin.Forms.Platform.Headless
         public static void Run(CancellationToken token)
         {
             mainThreadId = Environment.CurrentManagedThreadId;
-            SynchronizationContext.SetSynchronizationContext(MainThreadContext.Instance);
+            SynchronizationContext.SetSynchronizationContext(context);
             try
             {
                 foreach (var action in queue.GetConsumingEnumerable(token))
@@ -79,9 +83,11 @@ namespace Xamarin.Forms.Platform.Headless
         /// <summary>The main thread's context, as on a phone: an await in main-thread code goes on on the main thread.</summary>
         sealed class MainThreadContext : SynchronizationContext
         {
-            internal static readonly MainThreadContext Instance = new MainThreadContext();
+            readonly BlockingCollection<Action> actions;
 
-            public override void Post(SendOrPostCallback callback, object state) => HeadlessPlatform.Post(() => callback(state));
+            internal MainThreadContext(BlockingCollection<Action> actions) => this.actions = actions;
+
+            public override void Post(SendOrPostCallback callback, object state) => actions.Add(() => callback(state));
 
             public override SynchronizationContext CreateCopy() => this;
         }
@@ -124,7 +130,8 @@ namespace Xamarin.Forms.Platform.Headless
             public void StartTimer(TimeSpan interval, Func<bool> callback)
             {
                 Timer timer = null;
-                timer = new Timer(_ => Post(() =>
+                var actions = queue;
+                timer = new Timer(_ => actions.Add(() =>
                 {
                     if (!callback()) timer.Dispose();
                 }), null, interval, interval);

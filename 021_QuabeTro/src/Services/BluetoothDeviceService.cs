@@ -99,12 +99,12 @@ namespace QuabeTro.Services
                     }
                     (await _modbusMaster.GetStatusChangedAsync()).Subscribe((connectionStatus) =>
                     {
-                        //On disconnected, mark the master as not connected
+                        //On disconnected, mark the master as not connected and tell its subscribers once
                         if (connectionStatus == ConnectionStatus.Disconnected || connectionStatus == ConnectionStatus.Disconnecting)
                         {
                             // Disconnecting counts as down too, so the master is flagged as soon
                             // as teardown begins.
-                            _modbusMaster.Connected = false;
+                            if (_modbusMaster.Connected) _modbusMaster.OnDisconnected(EventArgs.Empty);
                         }
                     });
                     // True needs both a successful device connect and a setup that did not throw.

@@ -201,6 +201,15 @@ namespace QuabeTro.Tests.App
                 && device.DataStore.HoldingRegisters.TryGetValue(2, out int speed) && speed == fanRegisters.HoldingRegisters[2]);
         }
 
+        [Fact]
+        public void WhenTheLinkIsLostTheAppSaysSoAndReturnsToMyDevices()
+        {
+            ConnectSaved(radio);
+            radio.CancelConnection();
+            app.PumpUntil(() => app.Shown is MyDevicesPage);
+            Assert.Contains(AppResources.ConnectionLost, UserDialogs.Shown.Last(shown => shown.StartsWith("Alert")));
+        }
+
         private static DeviceSettingsGrouping<DeviceSpecification.DeviceSpecificationType, DeviceSpecification> Group(
             DeviceSettingsViewModel info, DeviceSpecification.DeviceSpecificationType key) => info.GroupedDeviceProperties.Single(group => group.Key == key);
 

@@ -94,7 +94,8 @@ namespace QuabeTro.Tests.App
             app.Shown.FindByName<Button>("OkButton").SendClicked();
             app.PumpUntil(() => app.Shown is TabbedDevicePage);
             Assert.Equal(value, fan.HoldingRegisters[7]);
-            Assert.Equal(value, tabs.ViewModel.CurrentDevice.DataStore.HoldingRegisters[7]);
+            // A background read begun before the write may store the old value first; the next one reads the new.
+            app.PumpUntil(() => tabs.ViewModel.CurrentDevice.DataStore.HoldingRegisters[7] == value);
         }
 
         [Fact]
