@@ -108,7 +108,8 @@ namespace QuabeTro.Tests.App
             App.TapMenu(AppResources.ProfileData);
             App.PumpUntil(() => App.Shown is ProfilePage page && page.ViewModel.ProfileData?.Count == 4);
             var profile = (ProfilePage)App.Shown;
-            profile.FindByName<ListView>("ListViewProfile").NotifyRowTapped(profile.ViewModel.ProfileData.ToList().FindIndex(item => item.Title == row), null);
+            // Tapped on the main thread, where the page's loading goes on after it awaits, as on a phone.
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => profile.FindByName<ListView>("ListViewProfile").NotifyRowTapped(profile.ViewModel.ProfileData.ToList().FindIndex(item => item.Title == row), null));
             App.PumpUntil(() => App.Shown is T);
             return (T)App.Shown;
         }

@@ -90,7 +90,7 @@ namespace QuabeTro.Tests.App
             await using var cloud = await CloudAccount.StartAsync();
             cloud.SignIn(CloudAccount.Name, false, false);
             var page = cloud.OpenProfile<PersonalDataPage>(AppResources.PersonalData);
-            cloud.App.PumpUntil(() => page.FindByName<Entry>("UserFirstName").Text == "Anna");
+            cloud.App.PumpUntil(() => page.FindByName<Entry>("UserFirstName").Text == "Anna" && !UserDialogs.IsLoading);
 
             page.FindByName<Entry>("UserFirstName").Text = "Anne";
             page.ViewModel.SaveChanges.Execute().Subscribe();
@@ -122,8 +122,11 @@ namespace QuabeTro.Tests.App
             var page = cloud.OpenProfile<NotificationSettingsPage>(AppResources.Notifications);
             var toggle = page.FindByName<Switch>("NotificationSwitch");
 
+            // A tap while the switch's command still runs is not taken, as on a phone.
+            bool idle = false;
+            using var _ = page.ViewModel.NotificationSwitchToggledCommand.CanExecute.Subscribe(canExecute => idle = canExecute);
             toggle.IsToggled = true;
-            cloud.App.PumpUntil(() => GlobalSettings.Instance.NotificationsEnabled);
+            cloud.App.PumpUntil(() => GlobalSettings.Instance.NotificationsEnabled && idle);
             var id = (string)Application.Current.Properties["PnsRegistrationId"];
             Assert.True(HostPushNotificationService.Registrations.ContainsKey(id));
             Assert.Equal(id, (string)cloud.Details["mobileDevices"][0]["notificationIdentifier"]);
@@ -180,12 +183,13 @@ namespace QuabeTro.Tests.App
             cloud.App.PumpUntil(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is GatewaySelectionPage page && page.ViewModel.Devices != null);
             var selection = ((GatewaySelectionPage)PopupNavigation.Instance.PopupStack.Last()).ViewModel;
             cloud.App.Answer("guess");
-            selection.SelectedDevice = selection.Devices.Single(gateway => gateway.DeviceId == "gw1");
+            // Picked on the main thread, where the check goes on after it awaits, as on a phone.
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => selection.SelectedDevice = selection.Devices.Single(gateway => gateway.DeviceId == "gw1"));
             cloud.App.PumpUntil(() => cloud.Shown(AppResources.PasswordDidNotMatch));
             Assert.Null(GlobalSettings.Instance.GatewayId);
 
             cloud.App.Answer("secret");
-            selection.SelectedDevice = selection.Devices.Single(gateway => gateway.DeviceId == "gw1");
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => selection.SelectedDevice = selection.Devices.Single(gateway => gateway.DeviceId == "gw1"));
             cloud.App.PumpUntil(() => cloud.App.Shown is IoTDeviceGeneralSettingsPage page && page.ViewModel.Device?.DeviceName == "Gateway 1"
                 && !PopupNavigation.Instance.PopupStack.OfType<GatewaySelectionPage>().Any());
             Assert.Equal("gw1", GlobalSettings.Instance.GatewayId);

@@ -71,7 +71,7 @@ namespace QuabeTro.Tests.App
             var clock = Stopwatch.StartNew();
             while (HeadlessPlatform.RunPending() > 0 || !condition())
             {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "the app did not get there in time");
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "the app did not get there in time; dialogs shown: " + string.Join(" // ", UserDialogs.Shown));
                 Thread.Sleep(10);
             }
         }
