@@ -42,7 +42,18 @@ namespace QuabeTro
 {
     public partial class App : Application, IEnableLogger
     {
+        public static int currentStatisticSegment = 0;
+        public static int currentErrorSegment = 0;
+        public static int currentParameterSegment = 0;
+        public static ObservableCollection<DeviceMenuItem> currentParameterTabNavigationDeviceMenus = new ObservableCollection<DeviceMenuItem>();
+        public static string BelteMexMenuId = "BelteMexMainMenuTranslations";
+        public static string ParameterTilesSettings = "ParameterTilesSettings";
+        public static string ParameterVibilitySettings = "ParameterVisibilitySettings";
+
+        public static Dictionary<string, Dictionary<Guid, string>> Translations = new Dictionary<string, Dictionary<Guid, string>>();
         private static readonly NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
+        public static int ScreenHeight { get; set; }
+        public static int ScreenWidth { get; set; }
 
         public App(string notificationId = null)
         {

@@ -11,6 +11,7 @@ using DranoDor.ModbusBase;
 using DranoDor.ModbusBase.Extension;
 using DranoDor.ModbusBase.Extension.Internal;
 using DranoDor.ModbusBase.Ftp;
+using DranoDor.ModbusBase.Universal;
 
 namespace DranoDor.Communication
 {
@@ -125,31 +126,26 @@ namespace DranoDor.Communication
             byte unit = request.UnitId;
             switch (request.Type)
             {
-                case Request.RequestType.ModbusRead when request.Function != Request.FunctionType.Read_Device_Identification:
-                    ushort start = request.StartOrAddress, count = request.CountOrValue;
-                    ushort[] values = request.Function switch
-                    {
-                        Request.FunctionType.ReadHoldingRegisters => master.readHoldingRegisters(unit, start, count),
-                        Request.FunctionType.ReadInputRegisters => master.readInputRegisters(unit, start, count),
-                        Request.FunctionType.ReadDiscreteInputs => master.readDiscreteInputs(unit, start, count)?.Select(on => (ushort)(on ? 1 : 0)).ToArray(),
-                        _ => throw new NotSupportedException("Cannot read with " + request.Function)
-                    };
+                case Request.RequestType.ModbusRead:
+                    ModbusData read = master.query(new ModbusData { Address = unit, FunctionCode = (int)request.Function, StartAdress = request.StartOrAddress,
+                        Count = request.CountOrValue, ReadDeviceIdCode = (int)request.DeviceIdCode, ObjectId = request.ObjectId });
+                    ushort[] values = request.Function == Request.FunctionType.ReadDiscreteInputs ? read.Coils?.Select(on => (ushort)(on ? 1 : 0)).ToArray() : read.Values;
                     result.Data = values?.ToList();
                     result.Value = values?.FirstOrDefault() ?? 0;
+                    result.DataDict = read.RDI;
                     break;
-                case Request.RequestType.ModbusRead:
                 case Request.RequestType.ReadDeviceIdentification:
-                    result.DataDict = master.readDeviceIdentification(unit, request.DeviceIdCode, request.ObjectId);
+                    result.DataDict = master.query(new ModbusData { Address = unit, FunctionCode = (int)ModbusCodes.EncapsulatedInterfaceTransport,
+                        ReadDeviceIdCode = (int)request.DeviceIdCode, ObjectId = request.ObjectId }).RDI;
                     break;
                 case Request.RequestType.ModbusWrite:
-                    master.writeMultipleRegisters(unit, request.StartOrAddress, request.Values ?? new[] { request.CountOrValue });
+                    master.query(new ModbusData { Address = unit, FunctionCode = (int)ModbusCodes.WriteMultipleRegisters, StartAdress = request.StartOrAddress,
+                        Values = request.Values ?? new[] { request.CountOrValue } });
                     break;
                 case Request.RequestType.AddDevice:
                     result.Value = request.Name == null
                         ? master.zaAuthenticationUnlockWithPin(unit, request.CountOrValue)
                         : master.zaAuthenticationUnlockWithNetworkKeySerialNumber(unit, request.CountOrValue, request.Name);
-                    if (result.Value == 0 && master.Error == Errors.OK)
-                        master.Error = Errors.DATA_IS_ZERO;
                     break;
                 case Request.RequestType.StartAutoAddressing:
                     result.Value = master.zaAutoadressingStart((byte)request.CountOrValue);

@@ -61,7 +61,6 @@ namespace DranoDor.Communication
 
         public Request(byte unitId, RequestType type, COMServer.ConnectionTechnology technology) : this(unitId, type)
         {
-            Technology = technology;
         }
 
         public Request(byte unitId, RequestType type, COMServer.ConnectionTechnology technology, byte startAddress) : this(unitId, type, technology)
@@ -129,7 +128,6 @@ namespace DranoDor.Communication
 
         public RequestType Type { get; set; }
         public FunctionType Function { get; set; }
-        public COMServer.ConnectionTechnology Technology { get; set; }
         public byte UnitId { get; set; }
         public ushort StartOrAddress { get; set; }
         /// <summary>Register count, value, PIN, command or start address, by type.</summary>

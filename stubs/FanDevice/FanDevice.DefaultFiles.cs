@@ -3,7 +3,7 @@
 // those are laid out here (gaps/lornenix-menu.md §5), little-endian, each block closed by its CRC16.
 using System;
 using DranoDor.LorneNix.Standard.FileData;
-using DranoDor.ModbusBase;
+using DranoDor.LorneNix.Standard.Functions;
 
 namespace FanFirmware
 {
@@ -85,14 +85,13 @@ namespace FanFirmware
             Settings.Files["EVENTS.301"] = events;
         }
 
-        private static void Put(byte[] block, int index, uint value, int length)
-        {
-            for (int i = 0; i < length; i++)
-                block[index + i] = (byte)(value >> 8 * i);
-        }
+        private static readonly clsByteConverter Converter = new clsByteConverter();
+
+        private static void Put(byte[] block, int index, uint value, int length) =>
+            (length == 2 ? Converter.getBytes((ushort)value, clsByteConverter.ENDIAN.LITTLE) : Converter.getBytes(value, clsByteConverter.ENDIAN.LITTLE)).CopyTo(block, index);
 
         /// <summary>Closes block[offset .. offset+length) with the CRC16 of all bytes before its last two.</summary>
         private static void Seal(byte[] block, int offset, int length) =>
-            Put(block, offset + length - 2, CRC16.calcCRC16(block, offset, length - 2), 2);
+            Put(block, offset + length - 2, CRC16.Calc(block, offset, length - 2, 0xFFFF), 2);
     }
 }

@@ -66,13 +66,17 @@ namespace DranoDor.IoT.Gateway.Models
         }
 
         /// <summary>
-        /// The sensor's last value; throws KeyNotFoundException for a sensor not read yet.
+        /// The sensor's last value; a sensor not read yet gets 0.
         /// </summary>
         public HandlerSensorValue getSensorValue(SettingPublishSensor sensor)
         {
             lock (SensorValues)
             {
-                return SensorValues[sensor];
+                if (!SensorValues.TryGetValue(sensor, out var value))
+                {
+                    value = SensorValues[sensor] = new HandlerSensorValue(sensor.Name);
+                }
+                return value;
             }
         }
 

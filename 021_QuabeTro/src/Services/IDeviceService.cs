@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using DranoDor.Communication;
 using DranoDor.DeviceMenu.Models;
 using DranoDor.LorneNix.Standard.FileData;
 using DranoDor.ModbusBase;
@@ -11,7 +12,7 @@ namespace QuabeTro.Services
     /// <summary>
     /// One connected device, as DeviceService and its BLE, WiFi and simulator forms serve it.
     /// </summary>
-    public partial interface IDeviceService
+    public interface IDeviceService
     {
         IObservable<string> DisconnectObservable { get; }
         Task<bool> IsConnected();
@@ -44,5 +45,7 @@ namespace QuabeTro.Services
         Task<Dictionary<byte, string>> ReadDeviceIdentificationAsync(ReadDeviceIdCode deviceIdCode, byte objectId);
         Task startBrateVikGatewayAsync();
         Task stopBrateVikGatewayAsync();
+        /// <summary>The raw request, which the gateway's Modbus worker sends through.</summary>
+        Task<Result?> modbusRequestAsync(Request request);
     }
 }

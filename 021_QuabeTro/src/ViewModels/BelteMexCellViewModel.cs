@@ -48,14 +48,17 @@ namespace QuabeTro.ViewModels
             Device = device;
             Rssi = device.Rssi;
             ProductImage = device.DeviceMenu?.ProductImage + ".png";
-            FromDevice(device);
+            // Fields only some kinds of device have.
+            if (device is ZAWiFiDevice wifiDevice)
+            {
+                IPandPort = wifiDevice.IPv4Address + ":" + wifiDevice.Port;
+            }
+            else if (device is CyleRo cyleRo)
+            {
+                AdvertisedTitle = cyleRo.AdvertisedTitle;
+            }
             this.WhenAnyValue(x => x.Rssi).Subscribe(rssi => ImageSignalStrength = SignalImage(rssi));
         }
-
-        /// <summary>
-        /// Fills the fields only some kinds of device have.
-        /// </summary>
-        partial void FromDevice(IBelteMex device);
 
         /// <summary>
         /// No image until a signal was received (0), then one to four bars.

@@ -334,9 +334,6 @@ namespace QuabeTro.ViewModels
         /// <summary>
         /// Closes the popup with animation.
         /// </summary>
-        public async Task onBackButtonPressedAsync()
-        {
-            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
-        }
+        public Task onBackButtonPressedAsync() => closePopUpAsync();
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using DranoDor.Communication;
 using InputType = Acr.UserDialogs.InputType;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -68,7 +68,6 @@ namespace QuabeTro.ViewModels
         {
             _deviceService = deviceService;
             CurrentDevice = deviceService?.GetDevice();
-            _guidConverter = new GuidToStringConverter();
             GraphParameters = new ObservableCollection<DeviceParameterItem>();
             AddParameterCommand = ReactiveCommand.CreateFromTask(addParameterExecuted);
             OnDeleteCommand = ReactiveCommand.Create<DeviceParameterItem>(parameter => { GraphParameters.Remove(parameter); });

@@ -42,6 +42,19 @@ namespace QuabeTro.ViewModels
         [ReactiveAttribute]
         public partial ObservableRangeCollection<DeviceGrouping<ConnectionTechnology, BelteMexCellViewModel>> GroupedDevices { get; set; }
         
+        public enum MyDevicesListSorting
+        {
+            Default,
+            TitleAscending,
+            TitleDescending,
+            CreationDateAscending,
+            CreationDateDescending,
+            ConnectionTypeAscending,
+            ConnectionTypeDescending,
+            SignalStrengthAscending,
+            SignalStrengthDescending
+        }
+
         /// <summary>
         /// True, when Searchbar or Sorting stack is set to visible
         /// </summary>

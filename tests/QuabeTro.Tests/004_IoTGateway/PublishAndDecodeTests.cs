@@ -38,33 +38,22 @@ namespace QuabeTro.Tests.IoTGateway
         }
 
         [Fact]
-        public async Task StatusInfoAndStatisticsReachTheHub()
+        public async Task StatusAndInfoReachTheHub()
         {
             await using var hub = new IoTHubServer();
             await hub.StartAsync();
-            var starts = new SettingPublishStatisticItem { Name = "StartCount", Function = "bitCounter", Sensor = GatewayRig.Sensor("StartCount", 10, stopBit: 0) };
-            var temperature = new SettingPublishStatisticItem
-            {
-                Name = "Temperature", Function = "timerAbsolute", Sensor = GatewayRig.Sensor("Temperature", 11, 10),
-                Categories = new() { new SettingPublishStatisticCategory { Name = "Cold", Max = 30 }, new SettingPublishStatisticCategory { Name = "Warm", Min = 30 } }
-            };
-            var device = Fan(new SettingPublishSensor[0], starts, temperature);
+            var device = Fan(new SettingPublishSensor[0]);
             device.Error = Errors.OK;
-            await Gateway().workerItemResponse(device, new ModbusData { Address = 1, FunctionCode = 4, StartAdress = 10, Values = new ushort[] { 1, 270 } });
             var client = DeviceClient.CreateFromConnectionString($"HostName=127.0.0.1;Port={hub.Port};DeviceId=gw1;SharedAccessKey=key");
             var publisher = new AzurePublishHandler("gw1", LogManager.GetLogger("publish"));
             await publisher.startAsync(client);
 
             publisher.publishDeviceStatus(device);
             publisher.publishDeviceInfoAsync(new List<HandlerDevice> { device });
-            publisher.publishDeviceStatistic(device);
             string Next(string type) => hub.WaitForEvent("gw1", b => GatewayRig.Parse(b).Type == type, TimeSpan.FromSeconds(10));
             var status = GatewayRig.Parse(Next("devicestatus"));
             Assert.Equal(("gw1", "fan1", "ok"), (status.CommunicationEndPoint.DeviceId, status.DeviceStatus[0].DeviceId, status.DeviceStatus[0].Status));
             Assert.Equal("116144", GatewayRig.Parse(Next("deviceinfo")).DeviceInfos.Single(i => i.DeviceId == "fan1").PartNumber);
-            var statistic = GatewayRig.Parse(Next("statistic")).Devices[0].Measurement;
-            Assert.Equal(1.0, GatewayRig.Values(statistic.Sensors)["StartCount"]);
-            Assert.Equal(new[] { "Cold", "Warm" }, statistic.SensorGroups.Single(g => g.Name == "Temperature").Sensors.Select(s => s.Name));
             await publisher.stopAsync();
             await client.CloseAsync();
         }

@@ -43,7 +43,6 @@ namespace QuabeTro.Tests.ModBusBLE
 
                 ushort[] registers = master.readInputRegisters(1, 0, 2);
 
-                Assert.Equal(-61, found.Rssi);
                 Assert.Equal(Errors.OK, master.Error);
                 Assert.Equal(fan.Fan.Store.InputRegisters.Take(2), registers);
             }

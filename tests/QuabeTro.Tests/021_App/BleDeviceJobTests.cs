@@ -275,11 +275,11 @@ namespace QuabeTro.Tests.App
         }
 
         /// <summary>Where the file picker stand-in finds the file the user picks.</summary>
-        private string Picked(string name, byte[] content)
+        private void Picked(string name, byte[] content)
         {
             var path = Path.Combine(app.DataFolder, name);
             File.WriteAllBytes(path, content);
-            return CrossFilePicker.NextFile = path;
+            CrossFilePicker.NextFile = path;
         }
 
         [Fact]

@@ -23,12 +23,8 @@ namespace QuabeTro.Tests.App
             app.PumpUntil(() => app.MenuTitles != null);
             app.TapMenu("Home");
             app.PumpUntil(() => app.Shown is HomePage);
-            ((HomeViewModel)app.Router.GetCurrentViewModel()).AddDeviceButtonClickedCommand.Execute().Subscribe();
-            app.PumpUntil(() => PopupNavigation.Instance.PopupStack.OfType<ChooseConnectionTypePopupPage>().Any());
-            var popup = PopupNavigation.Instance.PopupStack.OfType<ChooseConnectionTypePopupPage>().Single();
             app.Answer(name);
-            var list = popup.FindByName<ListView>("ListView");
-            list.SelectedItem = ((ChooseConnectionTypeViewModel)popup.BindingContext).ConnectionTypeList.Single(item => item.Title == "Simulator");
+            BleDeviceJobTests.ChooseConnectionType(app, "Simulator");
             app.PumpUntil(() => app.Shown is MyDevicesPage page && page.ViewModel.GroupedDevices.Count > 0);
             return (MyDevicesViewModel)app.Router.GetCurrentViewModel();
         }
@@ -80,6 +76,8 @@ namespace QuabeTro.Tests.App
             list.SortOrderButtonClickedCommand.Execute(null);
             app.PumpUntil(() => Titles(list).Length == 3);
             Assert.Equal(new[] { "Fan A", "Pump", "Fan B" }, Titles(list));
+            list.SortOrderButtonClickedCommand.Execute(null);
+            app.PumpUntil(() => Titles(list)[0] == "Fan B");
 
             list.FilterToolBarButton_ClickedCommand.Execute(null);
             app.PumpUntil(() => list.FilterIsVisible);
@@ -97,11 +95,11 @@ namespace QuabeTro.Tests.App
             var users = (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
             Assert.Equal(new[] { "Fan A", "Fan B" }, users.GetDevices(0).Select(device => device.Title).OrderBy(title => title));
 
-            // The order chosen is the user's: the list opens in it again.
+            // The order chosen is the user's (by date, not the default by title): the list opens in it again.
             app.TapMenu("Home");
             app.TapMenu("My devices");
             app.PumpUntil(() => app.Shown is MyDevicesPage page && page.ViewModel.GroupedDevices.Count > 0);
-            Assert.Equal(new[] { "Fan A", "Fan B" }, Titles(((MyDevicesPage)app.Shown).ViewModel));
+            Assert.Equal(new[] { "Fan B", "Fan A" }, Titles(((MyDevicesPage)app.Shown).ViewModel));
         }
     }
 }

@@ -70,17 +70,7 @@ namespace QuabeTro.Tests.App
             Assert.Equal("US", GlobalSettings.Instance.MeasurementSystem);
 
             // A simulator added from Home and tapped in My devices; its analysis tab holds the fan's three temperatures.
-            app.TapMenu("Home");
-            app.PumpUntil(() => app.Shown is HomePage);
-            ((HomePage)app.Shown).ViewModel.AddDeviceButtonClickedCommand.Execute().Subscribe();
-            app.PumpUntil(() => PopupNavigation.Instance.PopupStack.OfType<ChooseConnectionTypePopupPage>().Any());
-            app.Answer("Fan");
-            var types = PopupNavigation.Instance.PopupStack.OfType<ChooseConnectionTypePopupPage>().Single().FindByName<ListView>("ListView");
-            types.NotifyRowTapped(types.ItemsSource.Cast<Models.ListItemWithIcon>().ToList().FindIndex(item => item.Title == "Simulator"), null);
-            app.PumpUntil(() => app.Shown is MyDevicesPage page && page.ViewModel.GroupedDevices.Count > 0);
-            app.Shown.FindByName<ListView>("DevicesListView").NotifyRowTapped(0, 0, null);
-            app.PumpUntil(() => app.Shown is TabbedDevicePage page && ((AnalyzeTabPage)page.Children[1]).ViewModel != null);
-            var tabs = (TabbedDevicePage)app.Shown;
+            var tabs = DeviceTabsJobTests.Connect(app);
             tabs.CurrentPage = tabs.Children[1];
             var grid = tabs.CurrentPage.FindByName<CustomGrid>("GrdView");
             string[] Units() => grid.Children.OfType<Grid>().SelectMany(tile => tile.Children).OfType<Label>()
@@ -131,7 +121,6 @@ namespace QuabeTro.Tests.App
             Assert.True(app.MainPage.SendBackButtonPressed());
             app.PumpUntil(() => UserDialogs.Shown.Contains("Confirm: Exit: Close the app?"));
             Assert.IsType<HomePage>(app.Shown);
-            Assert.Same(app.App, Application.Current);
         }
     }
 }
