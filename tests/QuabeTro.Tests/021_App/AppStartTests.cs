@@ -2,11 +2,9 @@ using System.IO;
 using System.Linq;
 using QuabeTro.Models;
 using QuabeTro.Pages;
-using QuabeTro.Services.Database;
 using QuabeTro.ViewModels;
 using ReactiveUI;
 using Rg.Plugins.Popup.Services;
-using Splat;
 using Xamarin.Forms;
 using Xunit;
 
@@ -27,7 +25,7 @@ namespace QuabeTro.Tests.App
             Assert.StartsWith(app.DataFolder, log);
             using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 Assert.Contains("| WARN |", reader.ReadToEnd());
-            var users = (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
+            var users = StartedApp.Users;
             Assert.Equal(0, users.GetUser(0).Id);
         }
 

@@ -14,11 +14,9 @@ using QuabeTro.Messages;
 using QuabeTro.Models;
 using QuabeTro.Pages;
 using QuabeTro.Services;
-using QuabeTro.Services.Database;
 using QuabeTro.ViewModels;
 using ReactiveUI;
 using Rg.Plugins.Popup.Services;
-using Splat;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Headless;
 using Xunit;
@@ -69,27 +67,20 @@ namespace QuabeTro.Tests.App
 
         public void Dispose()
         {
-            // A connected fan is let go of as the app does it, before the next test's app starts.
-            if (app.Router.NavigationStack.OfType<TabbedDeviceViewModel>().FirstOrDefault() is TabbedDeviceViewModel tabbed)
-            {
-                var disconnected = tabbed.DisconnectAsync();
-                app.PumpUntil(() => disconnected.IsCompleted);
-            }
+            // The app lets go of a connected fan before its radio goes.
+            app.Dispose();
             CrossBleAdapter.Simulated.StopScan();
             foreach (var device in radios)
             {
                 device.CancelConnection();
                 CrossBleAdapter.Simulated.Remove(device);
             }
-            app.Dispose();
         }
-
-        private static UserLiteDBService Users => (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
 
         /// <summary>The fan saved for user 0 as the app saves a BLE device.</summary>
         private void SaveFan(SimulatedDevice device, string serialNumber = null)
         {
-            Users.upsert(0, new CyleRo(device.Name, device.Uuid, new BelteMexLoadMenuManager().GetDeviceMainMenuItem(device.Name.Substring(6, 4))) { SerialNumber = serialNumber });
+            StartedApp.Users.upsert(0, new CyleRo(device.Name, device.Uuid, new BelteMexLoadMenuManager().GetDeviceMainMenuItem(device.Name.Substring(6, 4))) { SerialNumber = serialNumber });
         }
 
         /// <summary>
@@ -181,12 +172,12 @@ namespace QuabeTro.Tests.App
             verify.ViewModel.Pin = "1234";
             verify.ViewModel.pinEntryCompletedCommand.Execute().Subscribe();
             app.PumpUntil(() => LastDialog.Contains(AppResources.PINnotValid));
-            Assert.Empty(Users.GetDevices(0));
+            Assert.Empty(StartedApp.Users.GetDevices(0));
             verify.ViewModel.Pin = "4711";
             verify.ViewModel.pinEntryCompletedCommand.Execute().Subscribe();
             app.PumpUntil(() => app.Shown is MyDevicesPage page && page.ViewModel.GroupedDevices.Count > 0);
 
-            var saved = (CyleRo)Users.GetDevice(0, second.Uuid);
+            var saved = (CyleRo)StartedApp.Users.GetDevice(0, second.Uuid);
             Assert.Equal(("12345678/001", "0101"), (saved.SerialNumber, saved.ProductCode));
             Assert.Equal("4711", Plugin.SecureStorage.CrossSecureStorage.Current.GetValue(second.Uuid.ToString()));
         }
@@ -231,8 +222,8 @@ namespace QuabeTro.Tests.App
             app.Answer("Office fan");
             info.ListViewItemSelectedCommand.Execute(Group(info, DeviceSpecification.DeviceSpecificationType.General)
                 .Single(row => row.SpecificationType == DeviceSpecification.DeviceSpecificationType.Title)).Subscribe();
-            app.PumpUntil(() => Users.GetDevice(0, secondRadio.Uuid).Title == "Office fan");
-            Assert.Equal(2, Users.GetDevice(0, secondRadio.Uuid).DeviceSpecifications.Count);
+            app.PumpUntil(() => StartedApp.Users.GetDevice(0, secondRadio.Uuid).Title == "Office fan");
+            Assert.Equal(2, StartedApp.Users.GetDevice(0, secondRadio.Uuid).DeviceSpecifications.Count);
         }
 
         [Fact]
@@ -252,7 +243,7 @@ namespace QuabeTro.Tests.App
             Run(info.Update_ClickedCommand.Execute());
             Assert.Equal(image, second.Firmware);
             Assert.False(second.InBootloader);
-            var saved = (CyleRo)Users.GetDevice(0, secondRadio.Uuid);
+            var saved = (CyleRo)StartedApp.Users.GetDevice(0, secondRadio.Uuid);
             Assert.Equal(("13.50", "ZA1402010113500002"), (saved.Firmware, saved.AdvertisedTitle));
         }
 

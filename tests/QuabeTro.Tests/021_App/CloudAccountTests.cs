@@ -15,7 +15,6 @@ using QuabeTro.LanguageResources;
 using QuabeTro.Models;
 using QuabeTro.Pages;
 using QuabeTro.Services;
-using QuabeTro.Services.Database;
 using QuabeTro.ViewModels;
 using ReactiveUI;
 using Rg.Plugins.Popup.Services;
@@ -34,7 +33,7 @@ namespace QuabeTro.Tests.App
         public async Task SignInAdoptsProfileAndMovesLocalDevices()
         {
             await using var cloud = await CloudAccount.StartAsync();
-            var users = (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
+            var users = StartedApp.Users;
             var device = new ZASimulatorDevice { ID = Guid.NewGuid(), Title = "Fan", ProductCode = "0100" };
             users.AddDevice(0, device);
 
@@ -150,7 +149,7 @@ namespace QuabeTro.Tests.App
             ((HomeViewModel)cloud.App.Router.GetCurrentViewModel()).GatewayAlertButtonClickedCommand.Execute().Subscribe();
             cloud.App.PumpUntil(() => cloud.App.Shown is NotificationHistoryPage page && page.ViewModel.Notifications?.Count == 4);
             var history = ((NotificationHistoryPage)cloud.App.Shown).ViewModel;
-            var users = (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
+            var users = StartedApp.Users;
             Assert.Contains(users.GetNotifications(7), n => n.NotificationId == "n2");
 
             history.MarkAsReadCommand.Execute(history.Notifications.Single(cell => cell.Identifier == "n1"));

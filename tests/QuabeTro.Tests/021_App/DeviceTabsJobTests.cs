@@ -8,8 +8,6 @@ using QuabeTro.Models;
 using QuabeTro.Pages;
 using QuabeTro.ViewModels;
 using System.Reactive.Linq;
-using Splat;
-using QuabeTro.Services.Database;
 using ReactiveUI;
 using Xamarin.Forms;
 using Xunit;
@@ -100,11 +98,12 @@ namespace QuabeTro.Tests.App
             app.Shown.FindByName<Button>("AddParameterButton").SendClicked();
             app.PumpUntil(() => app.Shown is LoadedParameterMenuPage);
             var menus = ((LoadedParameterMenuPage)app.Shown).ViewModel;
-            menus.Item_SelectedCommand.Execute(menus.ParameterMenuList[0]).Subscribe();
+            // Chosen on the main thread, where the list fills after it awaits, as on a phone.
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => menus.Item_SelectedCommand.Execute(menus.ParameterMenuList[0]).Subscribe());
             app.PumpUntil(() => app.Shown is LoadedParameterSettingsPage page && page.ViewModel.ParameterAndSubmenus.Count > 0);
             var chosen = ((LoadedParameterSettingsPage)app.Shown).ViewModel.ParameterAndSubmenus.First(item => item.ListItemTemplate == "Parameter");
             ((LoadedParameterSettingsPage)app.Shown).ViewModel.SelectedParameterOrSubmenu = chosen;
-            var users = (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
+            var users = StartedApp.Users;
             app.PumpUntil(() => users.GetParameterItem(0, chosen.Parameter.ID) != null);
             Assert.IsType<LoadedParameterSettingsPage>(app.Shown);
             GraphViewModel.IsGraphViewActive = false;
@@ -127,7 +126,7 @@ namespace QuabeTro.Tests.App
                 System.Threading.Thread.Sleep(50);
             app.PumpUntil(() => !errors.ViewModel.ErrorListIsRefreshing);
             Assert.Equal("(#042)", Assert.Single(errors.ViewModel.DeviceErrorList).Number);
-            var users = (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
+            var users = StartedApp.Users;
             Assert.Equal("(#042)", Assert.Single(users.GetDevice(0, device.ID).ErrorLog).Number);
         }
 

@@ -3,11 +3,9 @@ using System.Linq;
 using System.Reactive.Linq;
 using QuabeTro.Models;
 using QuabeTro.Pages;
-using QuabeTro.Services.Database;
 using QuabeTro.ViewModels;
 using ReactiveUI;
 using Rg.Plugins.Popup.Services;
-using Splat;
 using Xamarin.Forms;
 using Xunit;
 
@@ -42,7 +40,7 @@ namespace QuabeTro.Tests.App
 
             list = AddSimulator(app, "A simulated fan in the hall");
             Assert.Contains("A simulated fan in t", Titles(list));
-            var users = (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
+            var users = StartedApp.Users;
             var stored = users.GetDevices(0).Single(device => device.Title == "A simulated fan in t");
             Assert.Equal(("0100", ConnectionTechnology.Simulator, (byte)247), (stored.ProductCode, stored.ConnectionType, stored.ModbusAddress));
         }
@@ -92,7 +90,7 @@ namespace QuabeTro.Tests.App
             app.Answer(true);
             list.OnDeleteCommand.Execute(list.GroupedDevices[0].Single(cell => cell.Title == "Pump"));
             app.PumpUntil(() => Titles(list).Length == 2);
-            var users = (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
+            var users = StartedApp.Users;
             Assert.Equal(new[] { "Fan A", "Fan B" }, users.GetDevices(0).Select(device => device.Title).OrderBy(title => title));
 
             // The order chosen is the user's (by date, not the default by title): the list opens in it again.

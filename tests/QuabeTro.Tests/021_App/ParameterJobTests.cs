@@ -125,7 +125,8 @@ namespace QuabeTro.Tests.App
             tab.ToolbarItems.Single(item => item.Text == AppResources.ParameterVisibilitySettings).Command.Execute(null);
             app.PumpUntil(() => app.Shown is LoadedParameterMenuPage);
             var menus = ((LoadedParameterMenuPage)app.Shown).ViewModel;
-            menus.Item_SelectedCommand.Execute(menus.ParameterMenuList[0]).Subscribe();
+            // Chosen on the main thread, where the list fills after it awaits, as on a phone.
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => menus.Item_SelectedCommand.Execute(menus.ParameterMenuList[0]).Subscribe());
             app.PumpUntil(() => app.Shown is LoadedParameterSettingsPage page && page.ViewModel.ParameterAndSubmenus.Count > 0);
             var settings = ((LoadedParameterSettingsPage)app.Shown).ViewModel;
             settings.SelectedParameterOrSubmenu = settings.ParameterAndSubmenus.Single(row => row.Name == "Mains voltage");

@@ -6,9 +6,12 @@ using System.Linq;
 using System.Threading;
 using Acr.UserDialogs;
 using QuabeTro.Host;
+using QuabeTro.Models;
 using QuabeTro.Pages;
+using QuabeTro.Services.Database;
 using QuabeTro.ViewModels;
 using ReactiveUI;
+using Splat;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Headless;
 using Xunit;
@@ -81,6 +84,18 @@ namespace QuabeTro.Tests.App
             Menu.NotifyRowTapped(MenuTitles.IndexOf(title), null);
         }
 
-        public void Dispose() => PhoneHost.Stop(App);
+        /// <summary>The app's database of users and their devices.</summary>
+        public static UserLiteDBService Users => (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
+
+        /// <summary>A connected device is let go of as the app does it, then the app stops.</summary>
+        public void Dispose()
+        {
+            if (Router.NavigationStack.OfType<TabbedDeviceViewModel>().FirstOrDefault() is TabbedDeviceViewModel tabbed)
+            {
+                var disconnected = tabbed.DisconnectAsync();
+                PumpUntil(() => disconnected.IsCompleted);
+            }
+            PhoneHost.Stop(App);
+        }
     }
 }

@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using QuabeTro.Models;
 using QuabeTro.Services;
-using QuabeTro.Services.Database;
 using QuabeTro.ViewModels;
-using Splat;
 using Xunit;
 
 namespace QuabeTro.Tests.App
@@ -16,7 +14,7 @@ namespace QuabeTro.Tests.App
         public void LocalUserStoresAndReadsItsDevices()
         {
             using var app = StartedApp.Start();
-            var db = (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
+            var db = StartedApp.Users;
 
             var userId = GlobalSettings.Instance.CurrentUser.Id;
             var device = new ZASimulatorDevice { ID = Guid.NewGuid(), Title = "Fan", ProductCode = "0100", ConnectionType = ConnectionTechnology.Simulator };

@@ -6,10 +6,8 @@ using QuabeTro.LanguageResources;
 using QuabeTro.Models;
 using QuabeTro.Pages;
 using QuabeTro.Services;
-using QuabeTro.Services.Database;
 using QuabeTro.ViewModels;
 using ReactiveUI;
-using Splat;
 using Xunit;
 
 namespace QuabeTro.Tests.App
@@ -24,15 +22,8 @@ namespace QuabeTro.Tests.App
 
         public void Dispose()
         {
-            if (app.Router.NavigationStack.OfType<TabbedDeviceViewModel>().FirstOrDefault() is TabbedDeviceViewModel tabbed)
-            {
-                var disconnected = tabbed.DisconnectAsync();
-                app.PumpUntil(() => disconnected.IsCompleted);
-            }
             app.Dispose();
         }
-
-        private static UserLiteDBService Users => (UserLiteDBService)Locator.Current.GetService<LiteDBService<User>>();
 
         /// <summary>The fan on 127.0.0.1 at a free port that the app's form accepts (at most 10000).</summary>
         private static int Listen(FanDevice fan)
@@ -105,7 +96,7 @@ namespace QuabeTro.Tests.App
             FanDevice first = new FanDevice(new FanSettings { UnitId = 1 }), second = new FanDevice(new FanSettings { UnitId = 2 });
             var gateway = new FanGateway(first, second);
             int port = gateway.Start("127.0.0.1");
-            Users.AddDevice(0, new ZAWiFiDevice(new BelteMexLoadMenuManager().GetDeviceMainMenuItem("Gateway"))
+            StartedApp.Users.AddDevice(0, new ZAWiFiDevice(new BelteMexLoadMenuManager().GetDeviceMainMenuItem("Gateway"))
                 { Title = "Gateway", ProductCode = "Gateway", IsMaster = true, IPv4Address = "127.0.0.1", Port = port });
             app.TapMenu("My devices");
             app.PumpUntil(() => app.Shown is MyDevicesPage);
