@@ -20,8 +20,9 @@ namespace DranoDor.Communication
     /// background: the lowest priority number first, in the order added within a priority. Each
     /// result goes back on its request's ModbusResponse and on ResultsDataChanged. A request other than
     /// TryConnect/TryDisconnect fails with DeviceNotConnectedException while the master is not connected.
-    /// Cancelling the token source, or Stop, ends the queue: requests still waiting and any added later
-    /// fail with OperationCanceledException.
+    /// Cancelling the token source ends the queue: requests still waiting and any added later fail with
+    /// OperationCanceledException. Stop fails only the requests still waiting, so the queue serves the
+    /// device again once it connects again.
     /// </summary>
     public class COMServer
     {
@@ -63,7 +64,13 @@ namespace DranoDor.Communication
             return false;
         }
 
-        public void Stop() => cts.Cancel();
+        public void Stop()
+        {
+            lock (queue)
+            {
+                Cancel();
+            }
+        }
 
         private async Task RunAsync()
         {
@@ -74,7 +81,13 @@ namespace DranoDor.Communication
                     await waiting.WaitAsync(cts.Token);
                     Request request;
                     lock (queue)
-                        request = queue.Dequeue();
+                    {
+                        // A request that Stop failed leaves its signal behind.
+                        if (!queue.TryDequeue(out request, out _))
+                        {
+                            continue;
+                        }
+                    }
                     Result result = Execute(request);
                     results.OnNext(result);
                     // The caller goes on off this loop, so it can wait for its next request.
@@ -85,8 +98,18 @@ namespace DranoDor.Communication
             {
             }
             lock (queue)
-                while (queue.TryDequeue(out Request request, out _))
-                    request.Answer(new Result(request) { Exception = new OperationCanceledException() });
+            {
+                Cancel();
+            }
+        }
+
+        /// <summary>Fails the requests still waiting; called under the queue's lock.</summary>
+        private void Cancel()
+        {
+            while (queue.TryDequeue(out Request request, out _))
+            {
+                request.Answer(new Result(request) { Exception = new OperationCanceledException() });
+            }
         }
 
         private Result Execute(Request request)
@@ -97,21 +120,29 @@ namespace DranoDor.Communication
                 if (request.Type == Request.RequestType.TryConnect || request.Type == Request.RequestType.TryDisconnect)
                 {
                     if (request.Type == Request.RequestType.TryConnect)
+                    {
                         master.connect();
+                    }
                     else
+                    {
                         master.disconnect();
+                    }
                     result.Success = master.Connected == (request.Type == Request.RequestType.TryConnect);
                     return result;
                 }
                 if (!master.Connected)
+                {
                     throw new DeviceNotConnectedException();
+                }
                 Perform(request, result);
                 result.Error = master.Error;
                 result.Success = result.Error == Errors.OK;
                 if (!result.Success)
+                {
                     result.Exception = master.Connected
                         ? new ModbusException(master) { RegisterAddress = request.StartOrAddress, RegisterValue = request.CountOrValue }
                         : new DeviceNotConnectedException();
+                }
             }
             catch (Exception e)
             {
@@ -173,19 +204,27 @@ namespace DranoDor.Communication
             byte unit = request.UnitId;
             string name = master.ftpReadFileNamesFirstCall(unit, request.Name);
             if (master.Error != Errors.OK)
+            {
                 return null;
+            }
             if (string.IsNullOrEmpty(name))
+            {
                 throw new FileNotFoundException("No file on the device matches " + request.Name);
+            }
             int.TryParse(master.ftpReadFileSize(unit, name), out int size);
             byte handle = master.ftpOpenData(unit, ZA_USER_CODES_FTP_Mode.READ, 0, name);
             if (master.Error != Errors.OK)
+            {
                 return null;
+            }
             var file = new List<byte>();
             while (size == 0 || file.Count < size)
             {
                 List<byte> chunk = master.ftpReadData(unit, handle, FileChunk);
                 if (chunk == null || chunk.Count == 0)
+                {
                     break;
+                }
                 file.AddRange(chunk);
                 request.Progress?.Invoke(name, size == 0 ? 0 : Math.Min(1, (double)file.Count / size));
             }
@@ -198,7 +237,9 @@ namespace DranoDor.Communication
             byte unit = request.UnitId;
             byte handle = master.ftpOpenData(unit, ZA_USER_CODES_FTP_Mode.WRITE, 0, request.Name);
             if (master.Error != Errors.OK)
+            {
                 return;
+            }
             for (int sent = 0; sent < request.Data.Length && master.Error == Errors.OK; sent += FileChunk)
             {
                 master.ftpWriteData(unit, handle, request.Data.Skip(sent).Take(FileChunk).ToArray());
@@ -213,7 +254,9 @@ namespace DranoDor.Communication
             Errors error = master.Error;
             master.ftpCloseData(unit, handle);
             if (error != Errors.OK)
+            {
                 master.Error = error;
+            }
         }
     }
 }

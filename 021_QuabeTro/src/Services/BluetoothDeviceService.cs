@@ -104,7 +104,10 @@ namespace QuabeTro.Services
                         {
                             // Disconnecting counts as down too, so the master is flagged as soon
                             // as teardown begins.
-                            if (_modbusMaster.Connected) _modbusMaster.OnDisconnected(EventArgs.Empty);
+                            if (_modbusMaster.Connected)
+                            {
+                                _modbusMaster.OnDisconnected(EventArgs.Empty);
+                            }
                         }
                     });
                     // True needs both a successful device connect and a setup that did not throw.

@@ -183,10 +183,21 @@ namespace QuabeTro.Tests.App
         }
 
         [Fact]
-        public void ASavedFanConnectsWithItsSavedPinAndItsDashboardReadsTheFan()
+        public void ASavedFanWhosePinChangedConnectsFromItsRowWithTheNewPinAfterAWrongOneAndItsDashboardReadsTheFan()
         {
-            var device = ConnectSaved(radio).CurrentDevice;
+            SaveFan(radio);
+            Plugin.SecureStorage.CrossSecureStorage.Current.SetValue(radio.Uuid.ToString(), "1234");
+            var list = OpenMyDevices();
+            var row = list.GroupedDevices.Single().Single();
+            app.Answer(true, "1234");
+            Run(list.Item_SelectedCommand.Execute(row));
+            Assert.Contains(AppResources.PINnotValid, LastDialog);
+            app.Answer(true, "4711");
+            list.Item_SelectedCommand.Execute(row).Subscribe();
+            app.PumpUntil(() => app.Shown is TabbedDevicePage);
+            var device = ((TabbedDevicePage)app.Shown).ViewModel.CurrentDevice;
             Assert.True(fan.Unlocked && device.Authenticated);
+            Assert.Equal("4711", Plugin.SecureStorage.CrossSecureStorage.Current.GetValue(radio.Uuid.ToString()));
             var fanRegisters = fan.Fan.Store;
             app.PumpUntil(() => new[] { 14, 27, 33 }.All(i => device.DataStore.InputRegisters.TryGetValue(i, out int value) && value == fanRegisters.InputRegisters[i])
                 && device.DataStore.HoldingRegisters.TryGetValue(2, out int speed) && speed == fanRegisters.HoldingRegisters[2]);

@@ -44,23 +44,26 @@ namespace QuabeTro.Tests.Communication
         }
 
         [Fact]
-        public async Task RequestsFailAsNotConnectedUntilTryConnectAndAfterStopNothingRuns()
+        public async Task RequestsFailAsNotConnectedUntilTryConnectRunAgainAfterStopAndNotAfterCancel()
         {
             var master = new FanDevice(new FanSettings()).InProcessMaster();
             master.disconnect();
-            var server = new COMServer(master, new CancellationTokenSource());
+            var cts = new CancellationTokenSource();
+            var server = new COMServer(master, cts);
             Request Read() => new Request(1, Request.RequestType.ModbusRead, Request.FunctionType.ReadHoldingRegisters, 2, 1);
 
             Result refused = await Answer(server, 2, Read());
             Result connect = await Answer(server, 1, new Request(1, Request.RequestType.TryConnect, COMServer.ConnectionTechnology.CableCommunication));
             Result read = await Answer(server, 2, Read());
             server.Stop();
+            Result again = await Answer(server, 2, Read());
+            cts.Cancel();
             var late = Read();
 
             Assert.False(refused.Success);
             Assert.IsType<DeviceNotConnectedException>(refused.Exception);
             Assert.True(connect.Success);
-            Assert.True(read.Success);
+            Assert.True(read.Success && again.Success);
             Assert.False(server.AddRequest(0, late));
             Assert.IsType<OperationCanceledException>((await late.ModbusResponse).Exception);
         }
