@@ -30,7 +30,7 @@ namespace QuabeTro.Tests.App
         public static string[] Titles(MyDevicesViewModel list) => list.GroupedDevices.SelectMany(group => group).Select(cell => cell.Title).ToArray();
 
         [Fact]
-        public void ASimulatorAddedFromHomeShowsInMyDevicesUnderItsShortenedOrDefaultName()
+        public void ASimulatorAddedFromHomeShowsInMyDevicesUnderItsShortenedDefaultOrBlankNameAndIsSearched()
         {
             using var app = StartedApp.Start();
 
@@ -43,6 +43,14 @@ namespace QuabeTro.Tests.App
             var users = StartedApp.Users;
             var stored = users.GetDevices(0).Single(device => device.Title == "A simulated fan in t");
             Assert.Equal(("0100", ConnectionTechnology.Simulator, (byte)247), (stored.ProductCode, stored.ConnectionType, stored.ModbusAddress));
+
+            // A name of blanks is kept as typed, and the search goes past it.
+            list = AddSimulator(app, "   ");
+            Assert.Contains("   ", Titles(list));
+            list.SearchToolBarButton_ClickedCommand.Execute(null);
+            app.PumpUntil(() => list.SearchbarIsVisible);
+            list.SearchedText = "fan";
+            app.PumpUntil(() => Titles(list).Length == 1);
         }
     
         [Fact]

@@ -57,6 +57,9 @@ namespace QuabeTro.Services.Database
             {
                 Upgrade = true
             };
+            // Strings are stored as given: not trimmed, and an empty one not turned into null.
+            BsonMapper.Global.TrimWhitespace = false;
+            BsonMapper.Global.EmptyStringToNull = false;
             try
             {
                 this._database = new LiteDatabase(connectionString);
