@@ -325,6 +325,7 @@ namespace QuabeTro.Tests.App
 
             statistics.RefreshStatisticListCommand.Execute(null);
             app.PumpUntil(() => statistics.ChartList.Count == 1);
+            Assert.Equal("Internal temperature", statistics.ChartList[0].UserDataGroupType);
             MessagingCenter.Unsubscribe<FtpTransferProgressMessage>(this, "FtpTransferProgressMessage");
             Assert.Equal(1, progress.Last());
 
