@@ -1,6 +1,6 @@
 // Stands in for the fan's firmware (not rebuilt): the 008 simulated fan, plus the answers to the
-// vendor requests that the firmware gives (authentication, user codes, bootloader download, device
-// identification, menu objects, file transfer), from its settings.
+// vendor requests that the firmware gives (authentication, user codes, auto-addressing, bootloader
+// download, device identification, menu objects, file transfer), from its settings.
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
@@ -12,8 +12,8 @@ using DranoDor.ModbusBase;
 namespace FanFirmware
 {
     /// <summary>
-    /// A fan device: in-process behind ModbusMasterSimulator (InProcessMaster), or on TCP behind
-    /// ModbusSlaveTCP (StartTcp, as a WiFi device).
+    /// A fan device: in-process behind ModbusMasterSimulator (InProcessMaster), on TCP behind
+    /// ModbusSlaveTCP (StartTcp, as a WiFi device), or on a line of its own (FrameAnswer: BLE, a gateway's bus).
     /// </summary>
     public partial class FanDevice
     {
@@ -30,6 +30,7 @@ namespace FanFirmware
         public FanDevice(FanSettings settings)
         {
             Settings = settings;
+            busAddress = settings.UnitId;
             Fan = new DeviceFan(settings.UnitId, 19200, Parity.Even, StopBits.One, 8);
             var written = Fan.Store.NewModBusValues;
             Fan.Store.NewModBusValues = (unit, table, address) =>
@@ -55,7 +56,6 @@ namespace FanFirmware
 
         public ushort ParameterSetId { get; private set; }
         public ushort ParameterSetIndex { get; private set; }
-        public ushort BootloaderCommand { get; private set; }
 
         /// <summary>The last firmware download whose CRC matched, or the file the bootloader last started.</summary>
         public byte[] Firmware { get; private set; }
@@ -64,6 +64,12 @@ namespace FanFirmware
         public bool InBootloader { get; private set; }
 
         private ushort productCode;
+
+        /// <summary>The unit id the fan answers at on its line: its own until auto-addressing gives it another.</summary>
+        private byte busAddress;
+
+        /// <summary>From auto-addressing's start broadcast to its end; taken once the fan took an address since the start.</summary>
+        private bool addressing, taken;
 
         /// <summary>A connected master that reaches this fan in-process.</summary>
         public ModbusMasterSimulator InProcessMaster()
@@ -85,18 +91,38 @@ namespace FanFirmware
         public void Stop() => slave?.StopListen();
 
         /// <summary>
-        /// Answers one Modbus TCP frame in-process and gives the reply frame, or null when none is sent:
-        /// a BLE fan's answer to a GATT write (Plugin.BluetoothLE's SimulatedDevice).
+        /// Answers one Modbus TCP frame on the fan's line in-process and gives the reply frame, or null when none
+        /// is sent: a BLE fan's answer to a GATT write (Plugin.BluetoothLE's SimulatedDevice), or a fan on a
+        /// gateway's bus. The fan hears a broadcast (unit 0, no reply) and a frame to its address; between
+        /// auto-addressing's start and end broadcasts (0x67 0x0040 phase 1 and 3), the first step (phase 2) it
+        /// hears gives it the step's unit as its address.
         /// </summary>
         public Func<byte[], byte[]> FrameAnswer()
         {
             var frameSlave = new ModbusSlaveTCP(new[] { Fan.Store }) { OtherRequests = Answer };
             return frame =>
             {
-                lock (frameSlave)
+                lock (this)
                 {
-                    frameSlave.IncomingMessagePolling(frame);
-                    return frameSlave.SimulatedSendBuffer;
+                    byte unit = frame[6];
+                    if (frame.Length >= 12 && frame[7] == 0x67 && Word(frame, 8) == 0x0040)
+                    {
+                        switch (Word(frame, 10))
+                        {
+                            case 1 when unit == 0: addressing = true; taken = false; break;
+                            case 2 when unit != 0 && addressing && !taken: busAddress = unit; taken = true; break;
+                            case 3 when unit == 0: addressing = false; break;
+                        }
+                    }
+                    if (unit != 0 && unit != busAddress)
+                        return null;
+                    byte[] own = (byte[])frame.Clone();
+                    own[6] = Settings.UnitId;
+                    frameSlave.IncomingMessagePolling(own);
+                    byte[] reply = unit == 0 ? null : frameSlave.SimulatedSendBuffer;
+                    if (reply != null)
+                        reply[6] = unit;
+                    return reply;
                 }
             };
         }
@@ -114,8 +140,8 @@ namespace FanFirmware
                     case (0x67, 0x14): return FileTransfer(pdu);
                     case (0x67, 0x0A): return Download(pdu);
                     case (0x67, 0x55): return ParameterSpace(pdu);
-                    case (0x67, 0x00) when pdu[2] == 0x40:
-                        // Auto-addressing: the fan takes the address asked for (status 4).
+                    case (0x67, 0x00) when pdu[2] == 0x40 && Word(pdu, 3) == 2 && addressing && taken:
+                        // Auto-addressing's step to the address the fan took: status 4.
                         return new byte[] { 0x67, 0x00, 0x40, 0x00, 0x04, pdu[5], pdu[6] };
                 }
                 return null;
@@ -163,8 +189,7 @@ namespace FanFirmware
                     ParameterSetIndex = Word(pdu, 5);
                     return pdu.Take(7).ToArray();
                 case 0xA0:
-                    BootloaderCommand = Word(pdu, 3);
-                    if (BootloaderCommand == BootloaderCommands.BL_CMD_START_BOOTLOADER && !InBootloader)
+                    if (Word(pdu, 3) == BootloaderCommands.BL_CMD_START_BOOTLOADER && !InBootloader)
                     {
                         // The bootloader runs instead of the application and reports no product code.
                         InBootloader = true;

@@ -1,8 +1,8 @@
-// Stands in for a Modbus TCP gateway to a bus of fans (not rebuilt): it hands each frame to the fan at the
-// frame's unit id, sends nothing back for a broadcast (unit 0, which every fan gets), and answers the
-// exception 0x0B (target device failed to respond) for a unit no fan has. Auto-addressing (0x67 0x0040)
-// readdresses the bus: after the start broadcast, each step to a unit gives that address to the next fan
-// in bus order that has none yet.
+// Stands in for a Modbus TCP gateway to a bus of fans (not rebuilt): it puts each frame on the bus, where every
+// fan hears a broadcast (unit 0, no reply) and the fan at the frame's unit id answers (FanDevice.FrameAnswer). The
+// fans hear a frame in bus order, so in auto-addressing (0x67 0x0040) each step goes to the first fan that has
+// taken no address since the start broadcast. A frame that no fan answers gets the exception 0x0B (target device
+// failed to respond).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,21 +14,14 @@ namespace FanFirmware
 {
     public sealed class FanGateway
     {
-        private readonly List<(FanDevice Fan, Func<byte[], byte[]> Answer)> fans;
-        private readonly Dictionary<byte, int> bus = new Dictionary<byte, int>();
-        private Queue<int> unaddressed;
+        private readonly List<Func<byte[], byte[]>> fans;
         private TcpListener listener;
 
-        /// <summary>The fans on the bus, in bus order, each at its own unit id.</summary>
+        /// <summary>The fans on the bus, in bus order.</summary>
         public FanGateway(params FanDevice[] busFans)
         {
-            fans = busFans.Select(fan => (fan, fan.FrameAnswer())).ToList();
-            for (int i = 0; i < fans.Count; i++)
-                bus[fans[i].Fan.Settings.UnitId] = i;
+            fans = busFans.Select(fan => fan.FrameAnswer()).ToList();
         }
-
-        /// <summary>The bus address of each fan.</summary>
-        public byte AddressOf(FanDevice fan) => bus.Single(entry => fans[entry.Value].Fan == fan).Key;
 
         /// <summary>Listens on address and port (0: a free one); returns the port.</summary>
         public int Start(string address, int port = 0)
@@ -93,40 +86,17 @@ namespace FanFirmware
 
         private byte[] Answer(byte[] frame)
         {
-            lock (bus)
+            lock (fans)
             {
-                byte unit = frame[6];
-                bool addressing = frame.Length >= 12 && frame[7] == 0x67 && frame[8] == 0x00 && frame[9] == 0x40;
-                if (unit == 0)
+                foreach (var fan in fans)
                 {
-                    if (addressing && frame[11] == 1)
-                    {
-                        unaddressed = new Queue<int>(Enumerable.Range(0, fans.Count));
-                        bus.Clear();
-                    }
-                    else if (addressing && frame[11] == 3)
-                        unaddressed = null;
-                    for (int i = 0; i < fans.Count; i++)
-                        Forward(frame, i);
-                    return null;
+                    byte[] reply = fan(frame);
+                    if (reply != null)
+                        return reply;
                 }
-                if (addressing && unaddressed?.Count > 0)
-                    bus[unit] = unaddressed.Dequeue();
-                if (!bus.TryGetValue(unit, out int index))
-                    return frame.Take(4).Concat(new byte[] { 0, 3, unit, (byte)(frame[7] | 0x80), 0x0B }).ToArray();
-                byte[] reply = Forward(frame, index);
-                if (reply != null)
-                    reply[6] = unit;
-                return reply;
+                byte unit = frame[6];
+                return unit == 0 ? null : frame.Take(4).Concat(new byte[] { 0, 3, unit, (byte)(frame[7] | 0x80), 0x0B }).ToArray();
             }
-        }
-
-        /// <summary>The frame as the fan gets it on its own unit id, and its reply.</summary>
-        private byte[] Forward(byte[] frame, int index)
-        {
-            byte[] own = (byte[])frame.Clone();
-            own[6] = fans[index].Fan.Settings.UnitId;
-            return fans[index].Answer(own);
         }
     }
 }

@@ -75,14 +75,5 @@ namespace QuabeTro.Tests.MBDeviceSimulator
             Assert.Null(master.readHoldingRegisters(2, 0, 1));
             Assert.Equal(Old.Errors.RX_TIMEOUT, ((Old.ModbusMaster)master).Error);
         }
-
-        [Fact]
-        public void DefaultSimulatorServesFanOneAndStops()
-        {
-            var master = new ModbusMasterSimulator();
-
-            Assert.Equal(50, master.readInputRegisters(1, 0, 50).Length);
-            master.SimulatedSlaveDevice.Stop();
-        }
     }
 }

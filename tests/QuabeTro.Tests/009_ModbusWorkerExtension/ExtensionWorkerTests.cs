@@ -8,6 +8,7 @@ using DranoDor.Modbus.Worker.Extension;
 using DranoDor.Modbus.Worker.Extension.Internal;
 using DranoDor.Modbus.Worker.Models;
 using DranoDor.ModbusBase;
+using DranoDor.ModbusWiFi;
 using FanFirmware;
 using Xunit;
 using Old = ElbeVex.ModbusConnection;
@@ -17,21 +18,23 @@ namespace QuabeTro.Tests.ModbusWorkerExtension
     public class ExtensionWorkerTests
     {
         [Fact]
-        public async Task AddressesFromTheStartAddressAndSavesTheParameterSet()
+        public async Task AddressesTheFansBehindAGatewayFromTheStartAddressAndSavesTheParameterSet()
         {
-            var fan = new FanDevice(new FanSettings { UnitId = 5 });
-            var master = fan.InProcessMaster();
-            master.RxTimeout = 100;
+            FanDevice first = new FanDevice(new FanSettings { UnitId = 1 }), second = new FanDevice(new FanSettings { UnitId = 2 });
+            var gateway = new FanGateway(first, second);
+            var master = new ModbusMasterWiFi("127.0.0.1", gateway.Start("127.0.0.1"), false);
+            master.connect();
             var worker = new ModbusMasterWorker(master);
             var addressed = new TaskCompletionSource<(Errors, ushort)>();
             var saved = new TaskCompletionSource<Errors>();
 
-            worker.zaAutoadressingStart(this, 5, WORKER_OPTIONS.NORMAL, (s, id, error, count) => addressed.SetResult((error, count)));
-            worker.zaSaveParameterSetIdAndIndex(this, 5, 0x0100, 3, WORKER_OPTIONS.NORMAL, (s, id, error) => saved.SetResult(error));
+            worker.zaAutoadressingStart(this, 10, WORKER_OPTIONS.NORMAL, (s, id, error, count) => addressed.SetResult((error, count)));
+            worker.zaSaveParameterSetIdAndIndex(this, 11, 0x0100, 3, WORKER_OPTIONS.NORMAL, (s, id, error) => saved.SetResult(error));
 
-            Assert.Equal(1, (await addressed.Task.WaitAsync(TimeSpan.FromSeconds(10))).Item2);
+            Assert.Equal(2, (await addressed.Task.WaitAsync(TimeSpan.FromSeconds(10))).Item2);
             Assert.Equal(Errors.OK, await saved.Task.WaitAsync(TimeSpan.FromSeconds(10)));
-            Assert.Equal((0x0100, 3), (fan.ParameterSetId, fan.ParameterSetIndex));
+            Assert.Equal((0x0100, 3), (second.ParameterSetId, second.ParameterSetIndex));
+            gateway.Stop();
         }
 
         [Fact]

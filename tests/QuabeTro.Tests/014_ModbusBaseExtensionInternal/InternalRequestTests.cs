@@ -24,12 +24,14 @@ namespace QuabeTro.Tests.ModbusBaseExtensionInternal
         }
 
         [Fact]
-        public void FirmwareDownloadIsTakenOnlyWithItsCrc()
+        public void TheBootloaderStartsAndTakesAFirmwareDownloadOnlyWithItsCrc()
         {
             var fan = new FanDevice(new FanSettings());
             var master = fan.InProcessMaster();
             byte[] image = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
 
+            Assert.Equal(BootloaderCommands.BL_CMD_START_BOOTLOADER, master.zaBootloaderCommand(1, BootloaderCommands.BL_CMD_START_BOOTLOADER));
+            Assert.True(fan.InBootloader);
             Assert.True(master.zaInitBootloaderFile(1, 248));
             Assert.True(master.zaWriteBootloaderFile(1, image.Take(248).ToArray()));
             Assert.True(master.zaWriteBootloaderFileFinishTransfer(1, image.Skip(248).ToArray(), 248));

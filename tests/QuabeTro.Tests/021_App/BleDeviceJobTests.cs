@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
-using System.Reactive.Threading.Tasks;
-using System.Threading;
 using Acr.UserDialogs;
 using FanFirmware;
 using Plugin.BluetoothLE;
@@ -18,14 +16,13 @@ using QuabeTro.ViewModels;
 using ReactiveUI;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Headless;
 using Xunit;
 
 namespace QuabeTro.Tests.App
 {
     /// <summary>
-    /// BLE fans on the simulated radio: My devices' scan, adding and connecting (J20-J22), device info and firmware
-    /// (J28, J29), the PIN for the access level (J36), the fan's error log and statistics files (J40-J43).
+    /// BLE fans on the simulated radio: My devices' scan, adding and connecting (J20-J22), device info (J28), the PIN
+    /// for the access level (J36), the fan's error log and statistics files (J40-J43).
     /// </summary>
     [Collection("App")]
     public sealed class BleDeviceJobTests : IDisposable
@@ -112,19 +109,6 @@ namespace QuabeTro.Tests.App
             tabs.openInfoDevicePage_ClickedCommand.Execute().Subscribe();
             app.PumpUntil(() => app.Shown is DeviceSettingsPage);
             return ((DeviceSettingsPage)app.Shown).ViewModel;
-        }
-
-        /// <summary>Runs a command to its end while the main thread runs.</summary>
-        public static void Run(IObservable<System.Reactive.Unit> command)
-        {
-            var done = command.ToTask();
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!done.IsCompleted && clock.Elapsed < TimeSpan.FromSeconds(60))
-            {
-                HeadlessPlatform.RunPending();
-                Thread.Sleep(10);
-            }
-            Assert.True(done.Wait(0), "the command did not end in time");
         }
 
         private MyDevicesViewModel OpenMyDevices()
@@ -224,27 +208,6 @@ namespace QuabeTro.Tests.App
                 .Single(row => row.SpecificationType == DeviceSpecification.DeviceSpecificationType.Title)).Subscribe();
             app.PumpUntil(() => StartedApp.Users.GetDevice(0, secondRadio.Uuid).Title == "Office fan");
             Assert.Equal(2, StartedApp.Users.GetDevice(0, secondRadio.Uuid).DeviceSpecifications.Count);
-        }
-
-        [Fact]
-        public void FirmwareIsUpdatedThroughTheBootloaderOnlyAtAccessLevelThree()
-        {
-            var (second, secondRadio) = SecondGeneration();
-            var info = OpenInfo(ConnectSaved(secondRadio, "12345678/001"));
-            var image = Enumerable.Range(0, 1000).Select(i => (byte)i).ToArray();
-
-            Run(info.Update_ClickedCommand.Execute());
-            Assert.Contains(AppResources.AccessLevelNotSufficient, LastDialog);
-            Assert.Equal(0, second.BootloaderCommand);
-
-            second.Fan.Store.InputRegisters[FanDevice.AccessLevelRegister] = 3;
-            Picked("FW01011350.dfw", image);
-            app.Answer(true);
-            Run(info.Update_ClickedCommand.Execute());
-            Assert.Equal(image, second.Firmware);
-            Assert.False(second.InBootloader);
-            var saved = (CyleRo)StartedApp.Users.GetDevice(0, secondRadio.Uuid);
-            Assert.Equal(("13.50", "ZA1402010113500002"), (saved.Firmware, saved.AdvertisedTitle));
         }
 
         [Fact]

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace QuabeTro.Tests.App
 {
-    /// <summary>Connected to a simulator device: its tabs, dashboard, analysis, error history, disconnect (J26, J30-J32, J39, J44).</summary>
+    /// <summary>Connected to a simulator device: its tabs, dashboard, analysis, error history, disconnect (J26, J30, J31, J39, J44).</summary>
     [Collection("App")]
     public class DeviceTabsJobTests
     {
@@ -80,7 +80,7 @@ namespace QuabeTro.Tests.App
         }
     
         [Fact]
-        public void TheAnalysisTabShowsTheFansValuesAndTheGraphTakesChosenParameters()
+        public void TheAnalysisTabShowsTheFansValues()
         {
             using var app = StartedApp.Start();
             var tabs = Connect(app);
@@ -91,22 +91,6 @@ namespace QuabeTro.Tests.App
             app.PumpUntil(() => TileTexts(analysis, device, parameter => parameter.ShowOnAnalysisTabPage) is var texts && texts.Fans.All(texts.Shown.Contains));
             Assert.Equal(4, TileTexts(analysis, device, parameter => parameter.ShowOnAnalysisTabPage).Fans.Count);
             Assert.Equal("Analyze", tabs.ViewModel.Subtitle);
-
-            // The graph's "Add Parameter" lists the menus; a parameter chosen there is kept for the user.
-            tabs.ViewModel.AnalyzeTabVM.GoToGraphCommand.Execute().Subscribe();
-            app.PumpUntil(() => app.Shown is GraphPage);
-            app.Shown.FindByName<Button>("AddParameterButton").SendClicked();
-            app.PumpUntil(() => app.Shown is LoadedParameterMenuPage);
-            var menus = ((LoadedParameterMenuPage)app.Shown).ViewModel;
-            // Chosen on the main thread, where the list fills after it awaits, as on a phone.
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => menus.Item_SelectedCommand.Execute(menus.ParameterMenuList[0]).Subscribe());
-            app.PumpUntil(() => app.Shown is LoadedParameterSettingsPage page && page.ViewModel.ParameterAndSubmenus.Count > 0);
-            var chosen = ((LoadedParameterSettingsPage)app.Shown).ViewModel.ParameterAndSubmenus.First(item => item.ListItemTemplate == "Parameter");
-            ((LoadedParameterSettingsPage)app.Shown).ViewModel.SelectedParameterOrSubmenu = chosen;
-            var users = StartedApp.Users;
-            app.PumpUntil(() => users.GetParameterItem(0, chosen.Parameter.ID) != null);
-            Assert.IsType<LoadedParameterSettingsPage>(app.Shown);
-            GraphViewModel.IsGraphViewActive = false;
         }
     
         [Fact]

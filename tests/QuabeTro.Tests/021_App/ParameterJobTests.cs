@@ -118,7 +118,6 @@ namespace QuabeTro.Tests.App
         [Fact]
         public void TheTabsAParameterShowsOnAreChosenAndKeptWithTheDevice()
         {
-            GraphViewModel.IsGraphViewActive = false;
             var app = StartedApp.Start();
             var tabs = DeviceTabsJobTests.Connect(app);
             var tab = ParameterTab(app, tabs);

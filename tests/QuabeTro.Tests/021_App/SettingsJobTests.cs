@@ -42,7 +42,7 @@ namespace QuabeTro.Tests.App
                 app.PumpUntil(() => !languages.ViewModel.init);
                 ((ListView)languages.Content).NotifyRowTapped(0, null);
                 app.PumpUntil(() => app.MenuTitles.Contains("Meine Geräte"));
-                Assert.Equal(("de-DE", "Sprache wählen"), (AppResources.Culture.Name, languages.Title));
+                Assert.Equal(("de-DE", "Sprache wählen", "Deutsch"), (AppResources.Culture.Name, languages.Title, languages.ViewModel.Resources["German"]));
                 Assert.Contains("Toast: " + AppResources.LanguageChanged + ": ", UserDialogs.Shown);
 
                 using var restarted = app.Restart();

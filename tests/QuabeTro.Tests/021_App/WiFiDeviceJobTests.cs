@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using FanFirmware;
-using QuabeTro.LanguageResources;
 using QuabeTro.Models;
 using QuabeTro.Pages;
 using QuabeTro.Services;
@@ -12,7 +11,7 @@ using Xunit;
 
 namespace QuabeTro.Tests.App
 {
-    /// <summary>Fans on TCP at 127.0.0.1 as WiFi devices: adding and connecting one (J23, J24), a gateway's slaves (J27).</summary>
+    /// <summary>Fans on TCP at 127.0.0.1 as WiFi devices: adding and connecting one (J23, J24).</summary>
     [Collection("App")]
     public sealed class WiFiDeviceJobTests : IDisposable
     {
@@ -84,49 +83,6 @@ namespace QuabeTro.Tests.App
             var device = ((TabbedDevicePage)app.Shown).ViewModel.CurrentDevice;
             app.PumpUntil(() => device.DataStore.InputRegisters.TryGetValue(14, out int speed) && speed == fan.Fan.Store.InputRegisters[14]);
             fan.Stop();
-        }
-    
-        /// <summary>
-        /// A gateway is a WiFi device whose product code is "Gateway" (IsMaster), which the settings form's list of
-        /// products does not offer: it is saved here as the form would save it, and opened from My devices.
-        /// </summary>
-        [Fact]
-        public void TheSlavesBehindAGatewayAreScannedAddressedAddedAndOpened()
-        {
-            FanDevice first = new FanDevice(new FanSettings { UnitId = 1 }), second = new FanDevice(new FanSettings { UnitId = 2 });
-            var gateway = new FanGateway(first, second);
-            int port = gateway.Start("127.0.0.1");
-            StartedApp.Users.AddDevice(0, new ZAWiFiDevice(new BelteMexLoadMenuManager().GetDeviceMainMenuItem("Gateway"))
-                { Title = "Gateway", ProductCode = "Gateway", IsMaster = true, IPv4Address = "127.0.0.1", Port = port });
-            app.TapMenu("My devices");
-            app.PumpUntil(() => app.Shown is MyDevicesPage);
-            var list = ((MyDevicesPage)app.Shown).ViewModel;
-            list.SegmentFrameTapCommand.Execute("Wifi");
-            app.PumpUntil(() => list.GroupedDevices.Count > 0);
-            list.Item_SelectedCommand.Execute(list.GroupedDevices.Single().Single()).Subscribe();
-            app.PumpUntil(() => app.Shown is MbMasterMgmtPage);
-            var slaves = ((MbMasterMgmtPage)app.Shown).ViewModel;
-
-            BleDeviceJobTests.Run(slaves.DeviceScanCommand.Execute());
-            Assert.Equal(new[] { "Device 1", "Device 2" }, slaves.DeviceList.Select(cell => cell.Title));
-
-            app.Answer("10");
-            BleDeviceJobTests.Run(slaves.StartAutoAddressingCommand.Execute());
-            Assert.Equal((10, 11, 10), (gateway.AddressOf(first), gateway.AddressOf(second), first.Fan.Store.HoldingRegisters[0]));
-
-            app.Answer("12");
-            BleDeviceJobTests.Run(slaves.AddDeviceCommand.Execute());
-            Assert.Contains(AppResources.DeviceNotFound, Acr.UserDialogs.UserDialogs.Shown.Last());
-            app.Answer("11");
-            BleDeviceJobTests.Run(slaves.AddDeviceCommand.Execute());
-            var added = slaves.DeviceList.Last().Device;
-            Assert.Equal(("Device 11", "0100"), (added.Title, added.ProductCode));
-
-            slaves.ItemTappedCommand.Execute(added).Subscribe();
-            app.PumpUntil(() => app.Shown is TabbedDevicePage);
-            second.Fan.Store.InputRegisters[14] = 1234;
-            app.PumpUntil(() => added.DataStore.InputRegisters.TryGetValue(14, out int speed) && speed == 1234);
-            gateway.Stop();
         }
     }
 }

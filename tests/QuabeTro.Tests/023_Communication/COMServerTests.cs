@@ -40,6 +40,8 @@ namespace QuabeTro.Tests.Communication
             Assert.True(read.Success);
             Assert.Equal(fan.Store.InputRegisters.Take(3), read.Data);
             Assert.True(write.Success);
+            // The speed setpoint a master wrote holds through the simulation's next step.
+            fan.RefreshSimulationData();
             Assert.Equal(1200, fan.Store.HoldingRegisters[2]);
         }
 
