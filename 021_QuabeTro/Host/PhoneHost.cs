@@ -57,8 +57,7 @@ namespace QuabeTro.Host
         }
 
         /// <summary>
-        /// The cloud stand-in's address (QUABETRO_BACKEND_URL, user and device management) and the notification
-        /// hub's (QUABETRO_NOTIFICATION_HUB, QUABETRO_NOTIFICATION_HUB_NAME) in place of the code's own.
+        /// The cloud stand-in's address (QUABETRO_BACKEND_URL, user and device management) in place of the code's own.
         /// </summary>
         public static void ApplySettings()
         {
@@ -66,8 +65,6 @@ namespace QuabeTro.Host
             var backend = Setting("QUABETRO_BACKEND_URL", "http://127.0.0.1:5080");
             settings.UserManagementURL = backend;
             settings.DeviceManagementURL = backend;
-            settings.NotificationHubConnectionString = Setting("QUABETRO_NOTIFICATION_HUB", "Endpoint=sb://127.0.0.1/");
-            settings.NotificationHubName = Setting("QUABETRO_NOTIFICATION_HUB_NAME", "quabetro");
         }
 
         /// <summary>The app goes to sleep (its settings are saved) and, as at the end of its process, lets go of

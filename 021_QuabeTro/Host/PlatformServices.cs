@@ -1,5 +1,6 @@
 // The app's platform code for this machine: the DependencyService implementations that the Android and iOS heads
-// hold for the shared code (folders, language, Bluetooth and settings, keyboard, background polling, push).
+// hold for the shared code (folders, language, Bluetooth and settings, keyboard, background polling, push
+// registration). No notification hub is reached: the push service keeps its registrations in memory.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -87,12 +88,12 @@ namespace QuabeTro.Host
     }
 
     /// <summary>
-    /// Push registration on a plain stand-in for the notification hub (not rebuilt): the hub keeps each registration
-    /// in memory and gives it an id, which the app sends on as its PNS handle.
+    /// Push registration with no notification hub behind it: each registration is kept in memory under a new id,
+    /// which the app sends on as its PNS handle.
     /// </summary>
     public class HostPushNotificationService : IPushNotificationService
     {
-        /// <summary>The stand-in hub's registrations: id -> hub name and connection string.</summary>
+        /// <summary>The registrations: id -> hub name and connection string.</summary>
         public static Dictionary<string, (string HubName, string ConnectionString)> Registrations { get; } =
             new Dictionary<string, (string, string)>();
 

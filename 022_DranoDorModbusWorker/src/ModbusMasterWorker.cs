@@ -33,9 +33,13 @@ namespace DranoDor.Modbus.Worker
             lock (items)
             {
                 if (option == WORKER_OPTIONS.PRIORITY)
+                {
                     items.AddFirst(item);
+                }
                 else
+                {
                     items.AddLast(item);
+                }
                 Monitor.Pulse(items);
             }
         }
@@ -48,7 +52,9 @@ namespace DranoDor.Modbus.Worker
                 lock (items)
                 {
                     while (items.Count == 0)
+                    {
                         Monitor.Wait(items);
+                    }
                     item = items.First.Value;
                     items.RemoveFirst();
                 }

@@ -52,9 +52,6 @@ namespace Acr.UserDialogs
     {
         string Title { get; set; }
         int PercentComplete { get; set; }
-        bool IsShowing { get; }
-        void Show();
-        void Hide();
     }
 
     public interface IUserDialogs

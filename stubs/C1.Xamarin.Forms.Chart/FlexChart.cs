@@ -23,9 +23,9 @@ namespace C1.Xamarin.Forms.Chart
     using C1.Xamarin.Forms.Core;
 
     public enum ChartType { Column, Point }
-    public enum ChartSelectionModeType { None, Series, Point }
+    public enum ChartSelectionModeType { Series, Point }
     public enum ChartPositionType { Right, Top }
-    public enum ChartLabelPosition { None, Bottom }
+    public enum ChartLabelPosition { Bottom }
     public enum AnimationMode { Series, Point }
 
     static class Bindables
@@ -158,7 +158,7 @@ namespace C1.Xamarin.Forms.Chart
 
 namespace C1.Xamarin.Forms.Chart.Interaction
 {
-    public enum GestureMode { None, Xy, Both }
+    public enum GestureMode { Xy, Both }
 
     public class ZoomBehavior : Behavior<FlexChart>
     {

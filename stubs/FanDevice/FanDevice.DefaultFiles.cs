@@ -1,6 +1,7 @@
 // Stands in for the fan's firmware (not rebuilt): the files a fan keeps of itself, in the 020 LorneNix
 // formats. Production data comes from the 020 writer; 020 only reads operation data and logs, so
-// those are laid out here (gaps/lornenix-menu.md §5), little-endian, each block closed by its CRC16.
+// those are laid out here as 020's clsOperationData and clsProtocolData read them, little-endian,
+// each block closed by its CRC16.
 using System;
 using DranoDor.LorneNix.Standard.FileData;
 using DranoDor.LorneNix.Standard.Functions;

@@ -22,40 +22,37 @@ namespace Microsoft.Identity.Client
 
     public class AuthenticationResult
     {
-        public AuthenticationResult(string accessToken, DateTimeOffset expiresOn, IAccount account)
+        public AuthenticationResult(string accessToken, DateTimeOffset expiresOn)
         {
             AccessToken = accessToken;
             ExpiresOn = expiresOn;
             ExtendedExpiresOn = expiresOn;
-            Account = account;
         }
 
         public string AccessToken { get; }
         public DateTimeOffset ExpiresOn { get; }
         public DateTimeOffset ExtendedExpiresOn { get; }
         public bool IsExtendedLifeTimeToken => false;
-        public IAccount Account { get; }
     }
 
     public class MsalException : Exception
     {
-        public MsalException(string errorCode, string message) : base(message) { ErrorCode = errorCode; }
-        public string ErrorCode { get; }
+        public MsalException(string message) : base(message) { }
     }
 
     public class MsalClientException : MsalException
     {
-        public MsalClientException(string errorCode, string message) : base(errorCode, message) { }
+        public MsalClientException(string message) : base(message) { }
     }
 
     public class MsalServiceException : MsalException
     {
-        public MsalServiceException(string errorCode, string message) : base(errorCode, message) { }
+        public MsalServiceException(string message) : base(message) { }
     }
 
     public class MsalUiRequiredException : MsalException
     {
-        public MsalUiRequiredException(string errorCode, string message) : base(errorCode, message) { }
+        public MsalUiRequiredException(string message) : base(message) { }
     }
 
     public interface IConfidentialClientApplication { }
@@ -101,8 +98,8 @@ namespace Microsoft.Identity.Client
                 lock (SignInStandIn.Accounts)
                     cached = account != null && SignInStandIn.Accounts.Exists(a => a.Username == account.Username);
                 if (!cached || !SignInStandIn.Users.TryGetValue(account.Username, out SignInUser user) || user.ExpiresOn <= DateTimeOffset.UtcNow)
-                    throw new MsalUiRequiredException("invalid_grant", "No valid token in the cache: the user has to sign in.");
-                return new AuthenticationResult(user.AccessToken, user.ExpiresOn, account);
+                    throw new MsalUiRequiredException("No valid token in the cache: the user has to sign in.");
+                return new AuthenticationResult(user.AccessToken, user.ExpiresOn);
             });
 
         public AcquireTokenInteractiveParameterBuilder AcquireTokenInteractive(IEnumerable<string> scopes) =>

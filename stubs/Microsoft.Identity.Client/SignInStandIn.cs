@@ -26,13 +26,13 @@ namespace Microsoft.Identity.Client
         internal static AuthenticationResult SignIn(string username, Func<SignInUser, bool> check)
         {
             if (username == null)
-                throw new MsalClientException("authentication_canceled", "The user canceled the sign-in.");
+                throw new MsalClientException("The user canceled the sign-in.");
             if (!Users.TryGetValue(username, out SignInUser user) || !check(user))
-                throw new MsalServiceException("invalid_grant", "The user or password is not known.");
+                throw new MsalServiceException("The user or password is not known.");
             lock (Accounts)
                 if (!Accounts.Exists(a => string.Equals(a.Username, username, StringComparison.OrdinalIgnoreCase)))
                     Accounts.Add(new Account(username));
-            return new AuthenticationResult(user.AccessToken, user.ExpiresOn, new Account(username));
+            return new AuthenticationResult(user.AccessToken, user.ExpiresOn);
         }
     }
 }

@@ -6,9 +6,9 @@ using System.Collections.Generic;
 
 namespace Plugin.BluetoothLE
 {
-    public enum AdapterStatus { Unknown, PoweredOff, PoweredOn }
+    public enum AdapterStatus { PoweredOn }
 
-    public enum ConnectionStatus { Disconnected, Disconnecting, Connected, Connecting }
+    public enum ConnectionStatus { Disconnected, Disconnecting, Connected }
 
     public enum BleScanType { Balanced }
 
@@ -63,7 +63,6 @@ namespace Plugin.BluetoothLE
 
     public interface IGattService
     {
-        Guid Uuid { get; }
         IDevice Device { get; }
         IObservable<IGattCharacteristic> DiscoverCharacteristics();
     }

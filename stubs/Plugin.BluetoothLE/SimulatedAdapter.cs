@@ -26,7 +26,7 @@ namespace Plugin.BluetoothLE
         private readonly Subject<Unit> stop = new Subject<Unit>();
         private int scans;
 
-        public TimeSpan AdvertisingInterval { get; set; } = TimeSpan.FromMilliseconds(250);
+        public TimeSpan AdvertisingInterval { get; } = TimeSpan.FromMilliseconds(250);
 
         public void Add(SimulatedDevice device)
         {
@@ -40,7 +40,7 @@ namespace Plugin.BluetoothLE
                 devices.Remove(device);
         }
 
-        /// <summary>Settable, so a host or test can switch the radio off and on.</summary>
+        /// <summary>Settable: the host switches the radio on when the app enables Bluetooth.</summary>
         public AdapterStatus Status
         {
             get => status.Value;

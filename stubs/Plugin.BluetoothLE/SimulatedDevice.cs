@@ -24,7 +24,7 @@ namespace Plugin.BluetoothLE
 
         public string Name { get; }
         public Guid Uuid { get; } = Guid.NewGuid();
-        public int Rssi { get; set; }
+        public int Rssi { get; }
         public Guid ServiceUuid => service.Uuid;
         public Func<byte[], byte[]> Answer { get; }
         public ConnectionStatus Status => status.Value;
@@ -35,7 +35,6 @@ namespace Plugin.BluetoothLE
         {
             return Observable.Defer(() =>
             {
-                status.OnNext(ConnectionStatus.Connecting);
                 status.OnNext(ConnectionStatus.Connected);
                 return Observable.Return<IDevice>(this);
             });

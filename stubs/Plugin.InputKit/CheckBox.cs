@@ -7,13 +7,13 @@ namespace Plugin.InputKit.Shared.Controls
 {
     public class CheckBox : ContentView
     {
-        public enum CheckType { Box, Material }
+        public enum CheckType { Material }
 
         public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(CheckBox), false,
             BindingMode.TwoWay, propertyChanged: (box, oldValue, newValue) => ((CheckBox)box).CheckChanged?.Invoke(box, EventArgs.Empty));
         public static readonly BindableProperty ColorProperty = BindableProperty.Create(nameof(Color), typeof(Color), typeof(CheckBox), Color.Default);
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(CheckBox), Color.Default);
-        public static readonly BindableProperty TypeProperty = BindableProperty.Create(nameof(Type), typeof(CheckType), typeof(CheckBox), CheckType.Box);
+        public static readonly BindableProperty TypeProperty = BindableProperty.Create(nameof(Type), typeof(CheckType), typeof(CheckBox), CheckType.Material);
 
         public event EventHandler CheckChanged;
 

@@ -7,20 +7,17 @@ using Plugin.Media.Abstractions;
 
 namespace Plugin.Media.Abstractions
 {
-    public enum PhotoSize { Full, Medium }
+    public enum PhotoSize { Medium }
 
     public class PickMediaOptions
     {
-        public PhotoSize PhotoSize { get; set; } = PhotoSize.Full;
-        public int CompressionQuality { get; set; } = 100;
+        public PhotoSize PhotoSize { get; set; }
+        public int CompressionQuality { get; set; }
     }
 
     public class StoreCameraMediaOptions : PickMediaOptions { }
 
-    public class MediaPermissionException : Exception
-    {
-        public MediaPermissionException(string message = null) : base(message) { }
-    }
+    public class MediaPermissionException : Exception { }
 
     public class MediaFile
     {

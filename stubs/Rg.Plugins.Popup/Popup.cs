@@ -53,13 +53,6 @@ namespace Rg.Plugins.Popup.Pages
         /// <summary>Returns whether a click on the background closes the popup.</summary>
         protected virtual bool OnBackgroundClicked() => CloseWhenBackgroundIsClicked;
 
-        /// <summary>A click on the background, as the host sends it.</summary>
-        public async Task SendBackgroundClickedAsync()
-        {
-            if (OnBackgroundClicked())
-                await Services.PopupNavigation.Instance.RemovePageAsync(this);
-        }
-
         internal async Task AppearAsync()
         {
             OnAppearingAnimationBegin();

@@ -1,5 +1,5 @@
 // Stand-in for SkiaSharp.Views.Forms' SKCanvasView: with no native view to draw on, InvalidateSurface paints into
-// an SkiaSharp raster surface of the view's size (in pixels) and keeps it as Snapshot.
+// an SkiaSharp raster surface of the view's size (in pixels), which nothing shows.
 using System;
 using Xamarin.Forms;
 
@@ -16,17 +16,12 @@ namespace SkiaSharp.Views.Forms
     {
         public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
 
-        /// <summary>The last painted picture.</summary>
-        public SKImage Snapshot { get; private set; }
-
         public void InvalidateSurface()
         {
             double scale = Device.Info?.ScalingFactor ?? 1;
             var info = new SKImageInfo(Math.Max(1, (int)(Width * scale)), Math.Max(1, (int)(Height * scale)));
             using var surface = SKSurface.Create(info);
             PaintSurface?.Invoke(this, new SKPaintSurfaceEventArgs(surface, info));
-            Snapshot?.Dispose();
-            Snapshot = surface.Snapshot();
         }
 
         protected override void OnSizeAllocated(double width, double height)

@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Essentials: the calls the app makes, working on this machine. Secure storage is a file
 // in the app's data folder, permissions are granted, app info comes from the app's assembly, connectivity is up,
-// the file system is the app's data folder, the main thread is the platform stand-in's queue.
+// the file system is the app's data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -63,7 +63,7 @@ namespace Xamarin.Essentials
         }
     }
 
-    public enum PermissionStatus { Unknown, Denied, Granted }
+    public enum PermissionStatus { Denied, Granted }
 
     public static class Permissions
     {
@@ -82,7 +82,7 @@ namespace Xamarin.Essentials
         public static Task<PermissionStatus> RequestAsync<T>() where T : BasePermission, new() => new T().RequestAsync();
     }
 
-    public enum NetworkAccess { Unknown, None, Internet }
+    public enum NetworkAccess { Internet }
 
     public static class Connectivity
     {
@@ -98,7 +98,6 @@ namespace Xamarin.Essentials
         public bool Equals(DevicePlatform other) => name == other.name;
         public override bool Equals(object obj) => obj is DevicePlatform other && Equals(other);
         public override int GetHashCode() => name?.GetHashCode() ?? 0;
-        public override string ToString() => name;
         public static bool operator ==(DevicePlatform a, DevicePlatform b) => a.Equals(b);
         public static bool operator !=(DevicePlatform a, DevicePlatform b) => !a.Equals(b);
     }
@@ -111,22 +110,11 @@ namespace Xamarin.Essentials
             Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS ? DevicePlatform.iOS : DevicePlatform.Android;
     }
 
-    public class Location
-    {
-        public Location(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; }
-        public double Latitude { get; set; }
-        public double Longitude { get; set; }
-    }
+    public class Location { }
 
     public static class Geolocation
     {
         /// <summary>This machine has no position fix: the answer is the one a phone gives without one.</summary>
         public static Task<Location> GetLocationAsync() => Task.FromResult<Location>(null);
-    }
-
-    public static class MainThread
-    {
-        public static bool IsMainThread => !Xamarin.Forms.Device.IsInvokeRequired;
-        public static void BeginInvokeOnMainThread(Action action) => Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
     }
 }

@@ -7,6 +7,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -36,7 +37,7 @@ namespace QuabeTro.ViewModels
 
             // The list is rebuilt on every activation, so titles and icons reflect the language
             // and theme current at that moment.
-            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable disposables) =>
+            this.WhenActivated((CompositeDisposable disposables) =>
             {
                 InfoCollection = getSettingsList();
                 Title = QuabeTro.LanguageResources.AppResources.Settings;

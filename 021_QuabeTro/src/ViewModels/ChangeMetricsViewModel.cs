@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Collections.ObjectModel;
 using ReactiveUI;
@@ -43,7 +44,7 @@ namespace QuabeTro.ViewModels
             _selectedMetricItem = Metrics.Where(item => item.Id == GlobalSettings.Instance.MeasurementSystem).First();
 
 
-            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable compDisp) =>
+            this.WhenActivated((CompositeDisposable compDisp) =>
             {
                 // Each activation re-arms init so the preselection below cannot raise a toast.
                 init = true;

@@ -53,7 +53,7 @@ namespace QuabeTro.ViewModels
             }
 
 
-            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable disposables) =>
+            this.WhenActivated((CompositeDisposable disposables) =>
             {
                 // This reads holding register 2, the same register that SetSpeed writes. The
                 // returned task is not awaited.

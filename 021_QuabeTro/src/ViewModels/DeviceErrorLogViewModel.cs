@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Reactive;
+using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Text;
@@ -158,7 +159,7 @@ namespace QuabeTro.ViewModels
                 selectedSegment_Clicked(sender);
             });
         }
-        public DeviceErrorLogViewModel(IDeviceService deviceService, System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+        public DeviceErrorLogViewModel(IDeviceService deviceService, IScheduler mainThreadScheduler = null, IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
             : base(AppResources.Error, mainThreadScheduler, taskPoolScheduler, hostScreen)
         {
             Title = AppResources.Error;
@@ -327,7 +328,7 @@ namespace QuabeTro.ViewModels
                         _ = clsProtocolFaultStateConverter.getEnumCultureString(protocolDataEvent.FaultState);
                         String faultState = clsProtocolFaultTypeConverter.getEnumCultureString(protocolDataEvent.FaultType);
                         String errorImage = String.Empty;
-                        // NOTAVAILABLE and unknown states keep an empty image name, so the row
+                        // SILENT and unknown states keep an empty image name, so the row
                         // shows no icon.
                         switch (protocolDataEvent.FaultState)
                         {
@@ -478,7 +479,7 @@ namespace QuabeTro.ViewModels
                     {
                         string faultState = string.Empty;
                         string errorImage = string.Empty;
-                        // ERROR and ERROR2 both count as errors. Every other entry type is shown
+                        // ERROR_COMING and ERROR_GOING both count as errors. Every other entry type is shown
                         // as a warning.
                         if (protocolData.Entries[i].Type == PROTOCOL_ENTRY_TYPE.ERROR_COMING || protocolData.Entries[i].Type == PROTOCOL_ENTRY_TYPE.ERROR_GOING)
                         {
@@ -487,7 +488,7 @@ namespace QuabeTro.ViewModels
                         }
                         else
                         {
-                            // PROTOCOL_ENTRY_TYPE_WARNING / PROTOCOL_ENTRY_TYPE_WARNING2
+                            // WARNING_COMING / WARNING_GOING
                             faultState = AppResources.Warning;
                             errorImage = "warning.png";
                         }
@@ -505,7 +506,7 @@ namespace QuabeTro.ViewModels
                         }
                             
 
-                        // ERROR and WARNING entries get the IN arrow. ERROR2 and WARNING2 get the
+                        // ERROR_COMING and WARNING_COMING entries get the IN arrow. ERROR_GOING and WARNING_GOING get the
                         // OUT arrow.
                         if (protocolData.Entries[i].Type == PROTOCOL_ENTRY_TYPE.ERROR_COMING || protocolData.Entries[i].Type == PROTOCOL_ENTRY_TYPE.WARNING_COMING)
                         {

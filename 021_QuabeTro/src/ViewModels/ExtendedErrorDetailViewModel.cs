@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Concurrency;
 using System.Text;
 using C1.Xamarin.Forms.Chart;
 using ReactiveUI;
@@ -39,7 +40,7 @@ namespace QuabeTro.ViewModels
         /// One point series per logged quantity of the entry, over the seconds of its samples;
         /// the page shows five series, so missing ones stay empty.
         /// </summary>
-        public ExtendedErrorDetailViewModel(clsProtocolDataEntry protocolDataEntry, System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+        public ExtendedErrorDetailViewModel(clsProtocolDataEntry protocolDataEntry, IScheduler mainThreadScheduler = null, IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
             : base("ExtendedErrorDetail", mainThreadScheduler, taskPoolScheduler, hostScreen)
         {
             _protocolDataEntry = protocolDataEntry;

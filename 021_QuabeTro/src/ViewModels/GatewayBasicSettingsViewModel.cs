@@ -41,7 +41,7 @@ namespace QuabeTro.ViewModels
 
             // Load data when page has been Activated.
             // The Disposables will only be recycled when the view gets Deactivated.
-            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable disposables) => {
+            this.WhenActivated((CompositeDisposable disposables) => {
 
                 // Assigned on every activation. Because the property is [Reactive], the bound list
                 // view is told to switch to the new collection.

@@ -45,7 +45,7 @@ namespace QuabeTro.ViewModels
 
             // Load data when page has been Activated.
             // The Disposables will only be recycled when the view gets Deactivated.
-            this.WhenActivated(async (System.Reactive.Disposables.CompositeDisposable disposables) =>
+            this.WhenActivated(async (CompositeDisposable disposables) =>
             {
 
                 // A new, empty collection on every activation. The [Reactive] setter notifies the

@@ -39,7 +39,7 @@ namespace QuabeTro.ViewModels
 
             // Runs on each activation, so every return to the screen replaces DeviceList with a
             // fresh list and resets the title.
-            this.WhenActivated(async (System.Reactive.Disposables.CompositeDisposable disposables) => {
+            this.WhenActivated(async (CompositeDisposable disposables) => {
                 DeviceList = getDeviceList();
                 Title = QuabeTro.LanguageResources.AppResources.Config;
             });

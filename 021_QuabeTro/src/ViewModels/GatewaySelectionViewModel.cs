@@ -8,6 +8,7 @@ using System.Linq;
 
 using System.Reactive;
 
+using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 
 using System.Reactive.Linq;
@@ -64,7 +65,7 @@ namespace QuabeTro.ViewModels
 
 
 
-        public GatewaySelectionViewModel(System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+        public GatewaySelectionViewModel(IScheduler mainThreadScheduler = null, IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
             : base(AppResources.Gateway, mainThreadScheduler, taskPoolScheduler, hostScreen)
         {
             Search = ReactiveCommand.CreateFromObservable<string, Unit>(searchExecuted);

@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 
 using System.Reactive;
 
+using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 
 using System.Reactive.Linq;
@@ -63,7 +64,7 @@ namespace QuabeTro.ViewModels
 
 
 
-        public GraphViewModel(IDeviceService deviceService = null, System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+        public GraphViewModel(IDeviceService deviceService = null, IScheduler mainThreadScheduler = null, IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
             : base("Graph", mainThreadScheduler, taskPoolScheduler, hostScreen)
         {
             _deviceService = deviceService;

@@ -7,6 +7,7 @@ using ReactiveUI;
 using Xamarin.Forms;
 using QuabeTro.LanguageResources;
 using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
 using QuabeTro.Messages;
 using QuabeTro.Models;
 using QuabeTro.Pages;
@@ -60,7 +61,7 @@ namespace QuabeTro.ViewModels
             _selectedLanguage = LanguagesToCulture.Where(item => item.Id == GlobalSettings.Instance.CurrentLanguage).First();
             // Re-selects the stored language on each activation with init raised, then lowers it
             // on the main thread so later picks by the user take effect.
-            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable compDisp) =>
+            this.WhenActivated((CompositeDisposable compDisp) =>
             {
                 init = true;
                 Device.BeginInvokeOnMainThread(() =>

@@ -15,6 +15,7 @@ namespace QuabeTro.ViewModels
     using System.Collections.ObjectModel;
     using System.Linq;
     using System.Reactive.Concurrency;
+    using System.Reactive.Disposables;
     using System.Threading.Tasks;
     using QuabeTro.BrateVik;
     using ReactiveUI;
@@ -44,7 +45,7 @@ namespace QuabeTro.ViewModels
             // opening; upsert keeps ids "1" and "2" from piling up.
             notificationsMockup();
             NotificationItemSelectedCommand = ReactiveCommand.Create<RemoteNotification>(async (remoteNotification) => await notificationItemSelectedAsync(remoteNotification));
-            this.WhenActivated(async (System.Reactive.Disposables.CompositeDisposable disposables) =>
+            this.WhenActivated(async (CompositeDisposable disposables) =>
             {
                 // Reloads from the database on each activation, so changes made elsewhere show on
                 // return.

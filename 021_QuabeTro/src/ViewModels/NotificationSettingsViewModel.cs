@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Reactive;
+using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
@@ -239,7 +240,7 @@ namespace QuabeTro.ViewModels
             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
         }
 
-        public NotificationSettingsViewModel(System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null) : base(AppResources.Notifications, mainThreadScheduler, taskPoolScheduler, hostScreen)
+        public NotificationSettingsViewModel(IScheduler mainThreadScheduler = null, IScheduler taskPoolScheduler = null, IScreen hostScreen = null) : base(AppResources.Notifications, mainThreadScheduler, taskPoolScheduler, hostScreen)
         {
             RegisterForRemoteNotificationsCommand = ReactiveCommand.CreateFromTask<Unit>(UnregisterRemoteNotificationsClicked);
             UnregisterRemoteNotificationsCommand = ReactiveCommand.CreateFromTask<Unit>(UnregisterRemoteNotificationsClicked);

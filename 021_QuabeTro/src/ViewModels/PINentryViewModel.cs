@@ -51,7 +51,7 @@ namespace QuabeTro.ViewModels
             AccessLevel = _deviceService.GetDevice().AccessLevel.ToString();
             CurrentDevice = _deviceService.GetDevice() as BelteMex;
 
-            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable disposable) =>
+            this.WhenActivated((CompositeDisposable disposable) =>
             {
                 // Focus is requested on every activation, so the PIN field takes input as soon as
                 // the screen shows.

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -112,7 +113,7 @@ namespace QuabeTro.ViewModels
         {
             this.parameterValueEntry_CompletedCommand = ReactiveCommand.Create<EventArgs>((entry) => this.parameterValueEntry_Completed());
 
-            this.WhenActivated(async (System.Reactive.Disposables.CompositeDisposable disposable) =>
+            this.WhenActivated(async (CompositeDisposable disposable) =>
             {
                 this.Log().Debug($"{nameof(ParameterChangeViewModel)} instatiatited");
 

@@ -13,6 +13,7 @@ using NLog;
 using Xamarin.Forms;
 using QuabeTro.Models;
 using System.Collections.ObjectModel;
+using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using QuabeTro.Helper;
 using QuabeTro.LanguageResources;
@@ -111,7 +112,7 @@ namespace QuabeTro.ViewModels
 
         #endregion
 
-        public ParameterSaveAndLoadViewModel(IDeviceService deviceService = null, System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+        public ParameterSaveAndLoadViewModel(IDeviceService deviceService = null, IScheduler mainThreadScheduler = null, IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
             : base(AppResources.LoadParameter, mainThreadScheduler, taskPoolScheduler, hostScreen)
         {
             Title = AppResources.LoadParameter;

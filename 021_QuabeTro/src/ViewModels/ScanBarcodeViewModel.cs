@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -295,7 +296,7 @@ namespace QuabeTro.ViewModels
             }
         }
 
-        public ScanBarcodeViewModel(IBelteMex belteMex = null, System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null) : base(AppResources.Scan, mainThreadScheduler, taskPoolScheduler, hostScreen)
+        public ScanBarcodeViewModel(IBelteMex belteMex = null, IScheduler mainThreadScheduler = null, IScheduler taskPoolScheduler = null, IScreen hostScreen = null) : base(AppResources.Scan, mainThreadScheduler, taskPoolScheduler, hostScreen)
         {
             this._currentBelteMex = belteMex as BelteMex;
             this.StartScanning_ClickedCommand = new Command(() => startScanning_Clicked());
@@ -303,7 +304,7 @@ namespace QuabeTro.ViewModels
             this.BarcodeEntry_CompletedCommand = new Command(async (object sender) => await barcodeEntry_CompletedAsync(sender));
             this.BarcodeEntry_TextChangedCommand = new Command((sender) => barcodeEntry_TextChanged(sender));
 
-            this.WhenActivated((System.Reactive.Disposables.CompositeDisposable disposable) =>
+            this.WhenActivated((CompositeDisposable disposable) =>
             {
                 ShouldScan = true;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Reactive.Concurrency;
 using System.Text;
 
 using ReactiveUI;
@@ -56,7 +57,7 @@ namespace QuabeTro.ViewModels
         /// <summary>
         /// Shows the entry's items as a chart when they hold value ranges, else as a list.
         /// </summary>
-        public StatisticTabDetailViewModel(clsOperationDataEntry entry, System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+        public StatisticTabDetailViewModel(clsOperationDataEntry entry, IScheduler mainThreadScheduler = null, IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
             : base(AppResources.StatisticDetails, mainThreadScheduler, taskPoolScheduler, hostScreen)
         {
             Entry = entry;

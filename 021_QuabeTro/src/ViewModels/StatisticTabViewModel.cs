@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Globalization;
+using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Resources;
@@ -124,7 +125,7 @@ namespace QuabeTro.ViewModels
         [ReactiveAttribute] public partial string ProgressBarText { get; set; }
         [ReactiveAttribute] public partial double CurrentProgress { get; set; }
 
-        public StatisticTabViewModel(IDeviceService deviceService, System.Reactive.Concurrency.IScheduler mainThreadScheduler = null, System.Reactive.Concurrency.IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
+        public StatisticTabViewModel(IDeviceService deviceService, IScheduler mainThreadScheduler = null, IScheduler taskPoolScheduler = null, IScreen hostScreen = null)
             : base(AppResources.Statistic, mainThreadScheduler, taskPoolScheduler, hostScreen)
         {
             Title = AppResources.Statistic;
