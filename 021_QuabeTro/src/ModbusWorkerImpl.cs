@@ -135,9 +135,8 @@ public class ModbusWorkerImpl : IModbusWorker, IEnableLogger
             // read holding registers
             requestData = _device.DataStore.HoldingRegisters;
 
-            // The bound is Count, not StartAdress + Count, so a start of 10 with count 5 returns
-            // no values. Missing registers read as 0.
-            for (int i = modbusData.StartAdress; i < modbusData.Count; i++)
+            // Missing registers read as 0.
+            for (int i = modbusData.StartAdress; i < modbusData.StartAdress + modbusData.Count; i++)
             {
                 requestData.TryGetValue(i, out int value);
                 // Stored ints are truncated to 16 bits.
@@ -151,7 +150,7 @@ public class ModbusWorkerImpl : IModbusWorker, IEnableLogger
             // read inputregisters
             requestData = _device.DataStore.InputRegisters;
 
-            for (int i = modbusData.StartAdress; i < modbusData.Count; i++)
+            for (int i = modbusData.StartAdress; i < modbusData.StartAdress + modbusData.Count; i++)
             {
                 requestData.TryGetValue(i, out int value);
                 values.Add((ushort)value);

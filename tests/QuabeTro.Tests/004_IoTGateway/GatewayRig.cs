@@ -15,6 +15,9 @@ using FanFirmware;
 using IoTHub;
 using Newtonsoft.Json;
 using NLog;
+using QuabeTro.Host;
+using QuabeTro.Models;
+using QuabeTro.Services;
 using QuabeTro.Tests.IoTAPI;
 using Xunit;
 
@@ -22,7 +25,9 @@ namespace QuabeTro.Tests.IoTGateway
 {
     /// <summary>
     /// A gateway "gw1" as the app sets it up, registered at the backend stand-in, which points it at
-    /// the hub stand-in and hands that its commands, with the simulated fan (unit 1) on its one port.
+    /// the hub stand-in and hands that its commands, with the simulated fan (unit 1) on its one port:
+    /// the app's worker on a WiFi device (product 0100's menu) connected to the fan on TCP, whose
+    /// register store the host's background polling fills.
     /// </summary>
     internal sealed class GatewayRig : IAsyncDisposable
     {
@@ -31,6 +36,8 @@ namespace QuabeTro.Tests.IoTGateway
         public FanDevice Fan { get; } = new FanDevice(new FanSettings());
         public string Folder { get; } = Directory.CreateTempSubdirectory().FullName;
         public BrateVikGateway Gateway { get; private set; }
+        private readonly HostBackgroundService polling = new HostBackgroundService();
+        public ZAWiFiDevice Device { get; private set; }
 
         public static async Task<GatewayRig> InitAsync(SettingPublish setting, string password = "secret", HandlerStatisticSave save = null)
         {
@@ -46,7 +53,10 @@ namespace QuabeTro.Tests.IoTGateway
                 File.WriteAllText(Path.Combine(rig.Folder, "Devices", "fan1.json"), JsonConvert.SerializeObject(save));
             }
             var azure = new GtwBaseSettingAzure { AuthMode = GtwBaseSettingAzure.AUTH_MODE.USER, AuthUrl = rig.Cloud.Backend.Url, DeviceId = "gw1", Password = password };
-            var workers = new Dictionary<string, IModbusWorker> { [setting.Ports[0].Identifier] = new WorkerAdapter(rig.Fan.InProcessMaster()) };
+            var device = rig.Device = new ZAWiFiDevice(new BelteMexLoadMenuManager().GetDeviceMainMenuItem("0100")) { ModbusAddress = 1, IPv4Address = "127.0.0.1", Port = rig.Fan.StartTcp("127.0.0.1") };
+            Assert.True(await device.getDeviceService().ConnectAsync());
+            rig.polling.Start(device.DeviceService);
+            var workers = new Dictionary<string, IModbusWorker> { [setting.Ports[0].Identifier] = new ModbusWorkerImpl(setting.Ports[0].Devices[0].Publish[0].PublishInterval, device) };
             rig.Gateway.init(setting, azure, workers);
             return rig;
         }
@@ -57,13 +67,13 @@ namespace QuabeTro.Tests.IoTGateway
         }
 
         /// <summary>
-        /// Fan "fan1" polled for input registers 0-29, its telemetry (Speed, MainsVoltage) published
+        /// Fan "fan1" polled for input registers 10-29, its telemetry (Speed, MainsVoltage) published
         /// every 200 ms and the given statistics, kept in the gateway, every 300 ms.
         /// </summary>
         public static SettingPublish Setting(params SettingPublishStatisticItem[] statistics)
         {
             var device = new SettingPublishDevice { Address = 1, DeviceId = "fan1", ProductVariant = "116144" };
-            device.Requests.Add(new SettingPublishDeviceRequest { Address = 1, FunctionCode = 4, StartAddress = 0, Count = 30 });
+            device.Requests.Add(new SettingPublishDeviceRequest { Address = 1, FunctionCode = 4, StartAddress = 10, Count = 20 });
             device.Publish.Add(new SettingPublishDevicePublish { Name = "telemetry", DoPublish = true, PublishInterval = 200 });
             device.Statistics.Add(new SettingPublishDevicePublish { Name = "statistic", DoPublish = true, PublishInterval = 300 });
             var port = new SettingPublishPort { TransportMode = SettingPort.TRANSPORT_MODE.TCP_IP, Host = "fan", Port = 502, Devices = { device } };
@@ -96,6 +106,9 @@ namespace QuabeTro.Tests.IoTGateway
         public async ValueTask DisposeAsync()
         {
             await Gateway.stopAsync();
+            polling.Stop();
+            await Device.DeviceService.DisconnectDeviceAsync();
+            Fan.Stop();
             await Hub.DisposeAsync();
             await Cloud.DisposeAsync();
             Directory.Delete(Folder, true);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using DranoDor.IoT.API.Controller;
 using DranoDor.IoT.API.ResponseMessages;
@@ -37,6 +38,8 @@ namespace QuabeTro.Tests.IoTGateway
             saved.Statistic.Add(new HandlerStatisticSaveItem { Name = "statistic", Items = { new HandlerStatisticSaveItemStatistic { Name = "StartCount", Sensors = { new HandlerSensorValue("StartCount") { Value = 5 } } } } });
             await using var rig = await GatewayRig.InitAsync(GatewayRig.Setting(starts, temperature), save: saved);
             rig.Fan.Fan.Store.InputRegisters[10] = 1;
+            // The device's polling has it in the store that the worker answers from.
+            Assert.True(SpinWait.SpinUntil(() => rig.Device.DataStore.InputRegisters.GetValueOrDefault(10) == 1, 10000));
 
             await rig.Gateway.startAsync();
             var telemetry = GatewayRig.Values(rig.Next("telemetry").Measurement.Sensors);
@@ -114,6 +117,10 @@ namespace QuabeTro.Tests.IoTGateway
             await master.publishBrokerMessageAsync("pump1", MESSAGE_FUNCTIONS.MB, new MqttBrokerMessage { Content = new() { ["pdu"] = "04000E0001" } });
             Assert.True(replies.TryTake(out var reply, 10000));
             Assert.Equal("04020098", reply.Content["pdu"]);
+            // Read input register 200, which the fan refuses (exception 02).
+            await master.publishBrokerMessageAsync("pump1", MESSAGE_FUNCTIONS.MB, new MqttBrokerMessage { Content = new() { ["pdu"] = "0400C80001" } });
+            Assert.True(replies.TryTake(out var refused, 10000));
+            Assert.Equal("8402", refused.Content["pdu"]);
             await master.publishBrokerMessageAsync("pump1", MESSAGE_FUNCTIONS.MB, new MqttBrokerMessage { Content = new() { ["pdu"] = "04000E0001", ["port"] = "other" } });
             Assert.True(replies.TryTake(out var error, 10000));
             Assert.Equal(ERROR_CODES.ERROR_NO_ACTIVE_MB_CONNECTION, error.getErrorCode());

@@ -62,7 +62,7 @@ namespace QuabeTro.Tests.MBDeviceSimulator
         {
             var master = Connect(new Datastore(1, 0, 0, 0, 10));
 
-            Assert.Null(master.writePDU(1, pdu));
+            Assert.Equal(pdu[0] | 0x80, master.writePDU(1, pdu)[0]);
             Assert.Equal(expected, ((Old.ModbusMaster)master).Error);
         }
 

@@ -51,13 +51,16 @@ namespace DranoDor.ModbusBase
         public Dictionary<byte, string> readDeviceIdentification(byte unit_id, ReadDeviceIdCode deviceIdCode, byte objectId)
             => ReadDeviceIdentification(unit_id, (E.ReadDeviceIdCode)deviceIdCode, objectId);
 
-        /// <summary>Sends the PDU as it is and returns the reply PDU, or null on error.</summary>
+        /// <summary>
+        /// Sends the PDU as it is and returns the reply PDU, also a device's exception reply
+        /// (function code | 0x80, exception code) with Error set; null on any other error.
+        /// </summary>
         public byte[] writePDU(byte unit_id, byte[] pdu)
         {
             InitTCPUDPMasterMessage();
             send_buffer.AddRange(pdu);
             Query(unit_id, (ushort)(pdu.Length + 1));
-            return error == E.Errors.NO_ERROR ? receive_buffer.ToArray() : null;
+            return error == E.Errors.NO_ERROR || error >= E.Errors.EXCEPTION_ILLEGAL_FUNCTION ? receive_buffer.ToArray() : null;
         }
     }
 }
