@@ -25,6 +25,8 @@ namespace QuabeTro
 
         private User currentUser;
 
+        private string gatewayId;
+
         private GlobalSettings()
         {
         }
@@ -38,7 +40,14 @@ namespace QuabeTro
         public string DeviceManagementURL { get; set; }
         public string NotificationHubName { get; set; }
         public string NotificationHubConnectionString { get; set; }
-        public string GatewayId { get; set; }
+        /// <summary>
+        /// The mobile gateway chosen: the one picked now, else the one stored with the current user.
+        /// </summary>
+        public string GatewayId
+        {
+            get => gatewayId ?? CurrentUser?.MobileGateway?.DeviceId;
+            set => gatewayId = value;
+        }
         public OSAppTheme CurrentTheme { get; set; }
         public AuthResponseMessage AuthResponseMsg { get; set; }
         public bool IsDataBeingTransferred { get; set; }

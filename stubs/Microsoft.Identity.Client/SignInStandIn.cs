@@ -1,6 +1,7 @@
 // Plain stand-in for Microsoft's sign-in service behind MSAL (not rebuilt): the host or a test names the
 // users that may sign in and the access token each gets (the token the cloud backend stand-in accepts).
-// An interactive sign-in signs in as NextInteractiveUser; an unknown user or a wrong password is refused.
+// An interactive sign-in signs in as NextInteractiveUser; an unknown user or a wrong password is refused; a
+// sign-in gives the token a new hour of life.
 using System;
 using System.Collections.Generic;
 
@@ -32,6 +33,7 @@ namespace Microsoft.Identity.Client
             lock (Accounts)
                 if (!Accounts.Exists(a => string.Equals(a.Username, username, StringComparison.OrdinalIgnoreCase)))
                     Accounts.Add(new Account(username));
+            user.ExpiresOn = DateTimeOffset.UtcNow.AddHours(1);
             return new AuthenticationResult(user.AccessToken, user.ExpiresOn);
         }
     }

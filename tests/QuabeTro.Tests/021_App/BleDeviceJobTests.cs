@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using Acr.UserDialogs;
 using FanFirmware;
 using Plugin.BluetoothLE;
@@ -174,7 +175,8 @@ namespace QuabeTro.Tests.App
             var list = OpenMyDevices();
             var row = list.GroupedDevices.Single().Single();
             app.Answer(true, "1234");
-            Run(list.Item_SelectedCommand.Execute(row));
+            var refused = list.Item_SelectedCommand.Execute(row).ToTask();
+            app.PumpUntil(() => refused.IsCompleted);
             Assert.Contains(AppResources.PINnotValid, LastDialog);
             app.Answer(true, "4711");
             list.Item_SelectedCommand.Execute(row).Subscribe();

@@ -64,6 +64,11 @@ namespace QuabeTro.Tests.App
             cloud.Restart();
             Assert.False(await Locator.Current.GetService<IIdentityService>().isValidToken());
             Assert.Equal(3, cloud.App.MenuTitles.Count);
+
+            // A new sign-in gives the token a new life, which the next start keeps.
+            cloud.SignIn(CloudAccount.Name, false, false);
+            cloud.Restart();
+            cloud.App.PumpUntil(() => cloud.App.MenuTitles.Count == 5);
         }
 
         [Fact]
@@ -143,22 +148,24 @@ namespace QuabeTro.Tests.App
             await cloud.RegisterAsync(new Device("fan1", true, 12, null) { DeviceName = "Fan", DeviceLocation = new DeviceLocation { Country = "DE" } });
             var data = new Dictionary<string, string> { ["alertType"] = "error", ["deviceId"] = "fan1" };
             cloud.App.MainPage.RemoteMessageRecieved(new RemoteNotification { NotificationId = "n1", Title = "Fan stopped", Data = data });
+            // The push that starts the app is stored before the start's sign-in check, so for the local user.
             cloud.Restart("n2");
+            var users = StartedApp.Users;
+            Assert.Contains(users.GetNotifications(0), n => n.NotificationId == "n2");
+            cloud.App.PumpUntil(() => cloud.App.MenuTitles.Count == 5);
 
             cloud.App.Answer(true);
             ((HomeViewModel)cloud.App.Router.GetCurrentViewModel()).GatewayAlertButtonClickedCommand.Execute().Subscribe();
-            cloud.App.PumpUntil(() => cloud.App.Shown is NotificationHistoryPage page && page.ViewModel.Notifications?.Count == 4);
+            cloud.App.PumpUntil(() => cloud.App.Shown is NotificationHistoryPage page && page.ViewModel.Notifications?.Count == 3);
             var history = ((NotificationHistoryPage)cloud.App.Shown).ViewModel;
-            var users = StartedApp.Users;
-            Assert.Contains(users.GetNotifications(7), n => n.NotificationId == "n2");
 
             history.MarkAsReadCommand.Execute(history.Notifications.Single(cell => cell.Identifier == "n1"));
             cloud.App.PumpUntil(() => history.Notifications.Single(cell => cell.Identifier == "n1").Read);
             Assert.True(users.GetNotifications(7).Single(n => n.NotificationId == "n1").Read);
             cloud.App.Answer(true);
-            history.OnDeleteCommand.Execute(history.Notifications.Single(cell => cell.Identifier == "n2"));
-            cloud.App.PumpUntil(() => history.Notifications.Count == 3);
-            Assert.DoesNotContain(users.GetNotifications(7), n => n.NotificationId == "n2");
+            history.OnDeleteCommand.Execute(history.Notifications.Single(cell => cell.Identifier == "2"));
+            cloud.App.PumpUntil(() => history.Notifications.Count == 2);
+            Assert.DoesNotContain(users.GetNotifications(7), n => n.NotificationId == "2");
 
             cloud.App.Answer(true);
             history.NotificationItemSelectedCommand.Execute(history.Notifications.Single(cell => cell.Identifier == "n1").Notification).Subscribe();
@@ -192,6 +199,13 @@ namespace QuabeTro.Tests.App
             cloud.App.PumpUntil(() => cloud.App.Shown is IoTDeviceGeneralSettingsPage page && page.ViewModel.Device?.DeviceName == "Gateway 1"
                 && !PopupNavigation.Instance.PopupStack.OfType<GatewaySelectionPage>().Any());
             Assert.Equal("gw1", GlobalSettings.Instance.GatewayId);
+            Assert.True(((IoTDeviceGeneralSettingsPage)cloud.App.Shown).ViewModel.IsEditing);
+
+            // After a restart Home's gateway configuration edits the gateway picked.
+            cloud.Restart();
+            cloud.App.PumpUntil(() => cloud.App.MenuTitles.Count == 5);
+            ((HomeViewModel)cloud.App.Router.GetCurrentViewModel()).QuabeTroAsGatewayConfigurationButtonClickedCommand.Execute().Subscribe();
+            cloud.App.PumpUntil(() => cloud.App.Shown is IoTDeviceGeneralSettingsPage page && page.ViewModel.Device?.DeviceName == "Gateway 1");
             Assert.True(((IoTDeviceGeneralSettingsPage)cloud.App.Shown).ViewModel.IsEditing);
         }
 

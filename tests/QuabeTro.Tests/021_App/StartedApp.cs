@@ -59,6 +59,10 @@ namespace QuabeTro.Tests.App
         public StartedApp Restart(string notificationId = null)
         {
             Dispose();
+            // A new process starts with nobody signed in and no gateway chosen in memory.
+            GlobalSettings.Instance.CurrentUser = null;
+            GlobalSettings.Instance.AuthResponseMsg = null;
+            GlobalSettings.Instance.GatewayId = null;
             return new StartedApp(DataFolder, notificationId);
         }
 
