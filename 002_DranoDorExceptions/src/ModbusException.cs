@@ -21,6 +21,8 @@ namespace DranoDor.Exceptions
         public int Count { get; set; }
         public bool Encrypted { get; set; }
 
+        private readonly Errors error;
+
         public ModbusException()
         {
 
@@ -33,6 +35,7 @@ namespace DranoDor.Exceptions
             // ToString reports the request that failed rather than a later one.
             Sendbuffer = modbusMaster.GetSendPDU;
             ModbusError = modbusMaster.Error.ToString();
+            error = modbusMaster.Error;
             TransactionId = modbusMaster.TransactionId;
             Encrypted = modbusMaster.Encrypted;
         }
@@ -72,7 +75,7 @@ namespace DranoDor.Exceptions
             errDetails += "Count or Value:           " + RegisterValue + "\n";
             // Only the ModbusMaster constructor sets the master, so exceptions built from a plain
             // message fall back to the stored ModbusError text.
-            errDetails += "Error Message: " + (ModbusMaster != null ? ModbusMaster.GetErrMsgString(ModbusMaster.Error) : ModbusError) + "\n";
+            errDetails += "Error Message: " + (ModbusMaster != null ? ModbusMaster.GetErrMsgString(error) : ModbusError) + "\n";
 
             return errDetails;
         }

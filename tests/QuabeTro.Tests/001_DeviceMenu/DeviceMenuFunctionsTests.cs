@@ -19,7 +19,7 @@ namespace QuabeTro.Tests.DeviceMenu
             };
         }
 
-        /// <summary>Holding 10, 11, 40 (level 2) and 30 (level 3), input 5; holding 12 in a sub-menu.</summary>
+        /// <summary>Holding 10, 11, 40 (level 2) and 30 (level 3), input 5; holding 12 in a sub-menu; holding read 30 at most.</summary>
         static DeviceMenuFunctions Functions()
         {
             DeviceMenuItem menu = new DeviceMenuItem(Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
@@ -30,6 +30,7 @@ namespace QuabeTro.Tests.DeviceMenu
             menu.SubMenus.Add(sub);
             DeviceMenuMainItem main = new DeviceMenuMainItem(Guid.NewGuid(), Guid.NewGuid(), "0100");
             main.Menus.Add(menu);
+            main.MaximumRegisterCount[REGISTER_TYPE.HOLDING] = 30;
             return new DeviceMenuFunctions { DeviceMenu = main };
         }
 
@@ -46,7 +47,7 @@ namespace QuabeTro.Tests.DeviceMenu
 
             DeviceMenuMainItem menu = f.getDeviceMenu();
 
-            Assert.Equal(new[] { ((byte)3, 10, 31), ((byte)4, 5, 1) }, Blocks(menu.ModbusFunctions));
+            Assert.Equal(new[] { ((byte)3, 10, 21), ((byte)3, 40, 1), ((byte)4, 5, 1) }, Blocks(menu.ModbusFunctions));
             Assert.Equal(new[] { ((byte)3, 10, 3), ((byte)3, 40, 1) }, Blocks(menu.UserDataSet));
         }
 

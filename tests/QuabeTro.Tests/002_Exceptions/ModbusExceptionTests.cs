@@ -16,7 +16,10 @@ namespace QuabeTro.Tests.Exceptions
             var master = new ModbusMasterSimulator(new Dictionary<byte, Datastore> { { 1, fan.Store } });
 
             Assert.Null(master.readHoldingRegisters(1, 100, 1));
-            string text = new ModbusException(master).ToString();
+            var exception = new ModbusException(master);
+            // The master goes on: the exception still tells of the request that failed.
+            Assert.NotNull(master.readHoldingRegisters(1, 2, 1));
+            string text = exception.ToString();
 
             Assert.Contains("FunctionType:             READ_HOLDING_REGISTERS\n", text);
             Assert.Contains("SubFunction:              100\n", text);
