@@ -68,7 +68,7 @@ namespace DranoDor.Communication
         {
             lock (queue)
             {
-                Cancel();
+                FailWaiting();
             }
         }
 
@@ -99,12 +99,12 @@ namespace DranoDor.Communication
             }
             lock (queue)
             {
-                Cancel();
+                FailWaiting();
             }
         }
 
         /// <summary>Fails the requests still waiting; called under the queue's lock.</summary>
-        private void Cancel()
+        private void FailWaiting()
         {
             while (queue.TryDequeue(out Request request, out _))
             {
