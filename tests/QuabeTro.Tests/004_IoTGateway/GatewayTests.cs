@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Channels;
 using System.Threading.Tasks;
 using DranoDor.IoT.API.Controller;
 using DranoDor.IoT.API.ResponseMessages;
@@ -107,23 +108,28 @@ namespace QuabeTro.Tests.IoTGateway
                 return JsonConvert.DeserializeObject<DirectMethodMqttBrokerResponse>(reply.Payload);
             }
 
+            // The gateway sets its method handler after startAsync returns: until then the method is not found (501),
+            // and a caller in the cloud tries again.
+            for (var end = DateTime.UtcNow + timeout; (await rig.Hub.InvokeMethodAsync("gw1", "getMqttBrokerConnectionStatus", "{}", timeout)).Status == 501 && DateTime.UtcNow < end;)
+            {
+                await Task.Delay(100);
+            }
             Assert.Equal((200, "pump1"), ((await invoke("connectMqttBroker")).Status, (await invoke("getMqttBrokerConnectionStatus")).Topic));
             var master = new MqttBrokerMaster(broker.Payload());
             await master.connectBrokerAsync();
             await master.connectDeviceAsync("pump1");
-            var replies = new BlockingCollection<MqttBrokerMessage>();
-            master.setReceiveMessageHandler((sender, setting, topic, message) => Task.Run(() => replies.Add(message)));
+            // Replies are awaited, so no pool thread that the gateway needs is held while one comes.
+            var replies = Channel.CreateUnbounded<MqttBrokerMessage>();
+            master.setReceiveMessageHandler((sender, setting, topic, message) => replies.Writer.WriteAsync(message).AsTask());
+            Task<MqttBrokerMessage> next() => replies.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(10));
             // Read input register 14 (speed 152).
             await master.publishBrokerMessageAsync("pump1", MESSAGE_FUNCTIONS.MB, new MqttBrokerMessage { Content = new() { ["pdu"] = "04000E0001" } });
-            Assert.True(replies.TryTake(out var reply, 10000));
-            Assert.Equal("04020098", reply.Content["pdu"]);
+            Assert.Equal("04020098", (await next()).Content["pdu"]);
             // Read input register 200, which the fan refuses (exception 02).
             await master.publishBrokerMessageAsync("pump1", MESSAGE_FUNCTIONS.MB, new MqttBrokerMessage { Content = new() { ["pdu"] = "0400C80001" } });
-            Assert.True(replies.TryTake(out var refused, 10000));
-            Assert.Equal("8402", refused.Content["pdu"]);
+            Assert.Equal("8402", (await next()).Content["pdu"]);
             await master.publishBrokerMessageAsync("pump1", MESSAGE_FUNCTIONS.MB, new MqttBrokerMessage { Content = new() { ["pdu"] = "04000E0001", ["port"] = "other" } });
-            Assert.True(replies.TryTake(out var error, 10000));
-            Assert.Equal(ERROR_CODES.ERROR_NO_ACTIVE_MB_CONNECTION, error.getErrorCode());
+            Assert.Equal(ERROR_CODES.ERROR_NO_ACTIVE_MB_CONNECTION, (await next()).getErrorCode());
 
             await invoke("disconnectMqttBroker");
             Assert.Null((await invoke("getMqttBrokerConnectionStatus")).Topic);

@@ -1,8 +1,8 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using System.Threading;
 using System.Threading.Tasks;
 using DranoDor.IoT.Models.DirectMethods;
 using MQTTnet.Protocol;
@@ -18,9 +18,11 @@ namespace QuabeTro.Tests.IoTMqttBroker
     internal sealed class TestBroker : IAsyncDisposable
     {
         /// <summary>
-        /// Brokers run one at a time, so that each trusted certificate is the only one.
+        /// Brokers run one at a time, also across test runs on this machine (a file held with FileShare.None), so that
+        /// each trusted certificate is the only one.
         /// </summary>
-        private static readonly SemaphoreSlim OneAtATime = new SemaphoreSlim(1, 1);
+        private static readonly string OneAtATime = Path.Combine(Path.GetTempPath(), "QuabeTro.Tests.TestBroker.lock");
+        private FileStream _held;
         private readonly X509Certificate2 _certificate;
         private readonly MqttServer _server;
         private readonly int _port = Cloud.FreePort();
@@ -56,16 +58,27 @@ namespace QuabeTro.Tests.IoTMqttBroker
 
         public static async Task<TestBroker> StartAsync()
         {
-            await OneAtATime.WaitAsync();
+            FileStream held = null;
+            while (held == null)
+            {
+                try
+                {
+                    held = new FileStream(OneAtATime, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                }
+                catch (IOException)
+                {
+                    await Task.Delay(100);
+                }
+            }
             try
             {
-                var broker = new TestBroker();
+                var broker = new TestBroker { _held = held };
                 await broker._server.StartAsync();
                 return broker;
             }
             catch
             {
-                OneAtATime.Release();
+                held.Dispose();
                 throw;
             }
         }
@@ -81,7 +94,7 @@ namespace QuabeTro.Tests.IoTMqttBroker
             using var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite);
             store.Remove(_certificate);
-            OneAtATime.Release();
+            _held.Dispose();
         }
     }
 }
