@@ -94,7 +94,8 @@ namespace DranoDor.DeviceMenu
         /// <summary>
         /// Splits the registers of one type, sorted by address, into read blocks. A new block
         /// starts when the next address is maxReadCount or more past the block start (a block
-        /// holds at most maxReadCount registers), or more than maxGap past the previous address. Example with maxReadCount 50 and maxGap 50:
+        /// holds at most maxReadCount registers), or more than maxGap past the previous address.
+        /// Example with maxReadCount 50 and maxGap 50:
         /// addresses 10, 12, 40 and 100 give (10, 31) and (100, 1), because 100 is 60 past 40.
         /// Duplicate addresses stay in one block. Returns an empty list when no item has this type.
         /// </summary>
