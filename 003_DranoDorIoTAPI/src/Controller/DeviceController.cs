@@ -307,12 +307,11 @@ namespace DranoDor.IoT.API.Controller
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", response.access_token);
                 using (var content = new MultipartFormDataContent())
                 {
-                    // Only a FileStream works here: any other stream type makes fs null and
-                    // fs.Name throws NullReferenceException. Disposing fs also closes the caller's
-                    // stream.
+                    // Any stream type other than FileStream makes fs null and is sent under the
+                    // name "file". Disposing fs also closes the caller's stream.
                     using (var fs = fileStream as System.IO.FileStream)
                     {
-                        var fileName = Path.GetFileName(fs.Name);
+                        var fileName = fs != null ? Path.GetFileName(fs.Name) : "file";
                         // Takes the last three characters as the extension, e.g. "cam.png" gives
                         // "png"; a name shorter than three characters throws. The result is not
                         // used for the header, which is always octet-stream.
