@@ -164,7 +164,7 @@ namespace DranoDor.IoT.Gateway
                         {
                             try
                             {
-                                CancellationTokenSource receiveCancelToken = new CancellationTokenSource();
+                                CancellationTokenSource receiveCancelToken = CancellationTokenSource.CreateLinkedTokenSource(token);
                                 CancellationTokenSource timeoutToken = new CancellationTokenSource();
 
                                 // A watchdog cancels the receive after the timeout; cancelling
@@ -212,6 +212,7 @@ namespace DranoDor.IoT.Gateway
                                     }
                                 }
                                 timeoutToken.Cancel();
+                                receiveCancelToken.Dispose();
                             }
                             catch (Exception ex)
                             {
