@@ -276,9 +276,9 @@ namespace DranoDor.IoT.Gateway
                     break;
             }
 
-            // Skipped if either the sensors list or the groups list is empty; both must be
-            // non-empty for the message to be sent.
-            if (statDevice.Measurement.Sensors.Count == 0 || statDevice.Measurement.SensorGroups.Count == 0)
+            // Skipped only if both the sensors list and the groups list are empty; either one
+            // being non-empty is enough for the message to be sent.
+            if (statDevice.Measurement.Sensors.Count == 0 && statDevice.Measurement.SensorGroups.Count == 0)
                 return;
 
             string json = messgeHandler.getJson();
@@ -381,9 +381,8 @@ namespace DranoDor.IoT.Gateway
                 }
                 
                 publishFillStatistic(handlerDevice, statDevice, item.Statistics, group);
-                // Nested groups are passed the same parent, not the new group, so they attach at
-                // the same level as item.
-                publishFillStatisticGroup(handlerDevice, statDevice, item.StatisticGroups,parent);
+                // Nested groups are passed the new group as parent, so they attach inside it.
+                publishFillStatisticGroup(handlerDevice, statDevice, item.StatisticGroups,group);
                 
             }
         }
