@@ -390,6 +390,7 @@ namespace DranoDor.IoT.Gateway {
 								await connectAzure();
 							}
 							catch (Exception) {
+								State = HANDLER_STATE.DISCONNECTED;
 								throw;
 							}
 							break;
@@ -781,7 +782,9 @@ namespace DranoDor.IoT.Gateway {
                                 try {
                                     // Waits up to 30 s; Task.Wait reports failures as
                                     // AggregateException, which the second catch reports as 401.
-                                    mqttBroker.startListeningAsync(MqttBrokerPayload).Wait(30000);
+                                    if (!mqttBroker.startListeningAsync(MqttBrokerPayload).Wait(30000)) {
+                                        throw new TimeoutException();
+                                    }
                                     response.Topic = MqttBrokerPayload.Topic;
                                 }
                                 catch (TimeoutException timeEx) {
