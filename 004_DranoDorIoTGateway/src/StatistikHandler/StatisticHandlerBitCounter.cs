@@ -52,7 +52,7 @@ namespace DranoDor.IoT.Gateway.StatistikHandler
         {
             if (device.Measurement == null) device.Measurement = new Measurement();
 
-            var value = Values[StatisticItem.Name];
+            var value = Values[StatisticItem.Sensor.Name];
             var sensor = new Sensor(value.Name, Math.Round(value.Value, 0), value.TimeStampUtc);
 
             if (parent == null)
