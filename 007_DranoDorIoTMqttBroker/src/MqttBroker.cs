@@ -172,6 +172,13 @@ namespace DranoDor.IoT.MqttBroker
                 // Waits 5 seconds before each attempt; a failed attempt raises this handler again,
                 // so attempts repeat every 5 seconds or more until one succeeds.
                 await Task.Delay(TimeSpan.FromSeconds(5.0)).ConfigureAwait(true);
+                if (!AutoReconnect || ClientState == CLIENT_STATE.DISCONNECTING)
+                {
+                    ClientState = CLIENT_STATE.DISCONNECTED;
+                    disconnectedInternal(e, Setting);
+                    BrokerDisconnected?.Invoke(this, Setting, e);
+                    return;
+                }
 
                 try
                 {
