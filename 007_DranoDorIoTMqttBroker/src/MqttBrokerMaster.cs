@@ -92,7 +92,7 @@ namespace DranoDor.IoT.MqttBroker
         }
         /// <summary>
         /// Handshake: subscribe to the reply topic, send CONNECT, then wait up to 10 seconds for
-        /// the first message that arrives on any subscribed topic.
+        /// an ACK or ERROR message on the reply topic.
         /// </summary>
         public async Task connectDeviceAsync(String topic, CancellationToken token)
         {
@@ -103,14 +103,19 @@ namespace DranoDor.IoT.MqttBroker
             {
                 String _topic;
                 MqttBrokerMessage result = null;
-                // Any incoming message completes the wait, whatever its topic or function; the
-                // last one to arrive before the loop checks wins.
+                // Only an ACK or ERROR on the reply topic completes the wait; the last one to
+                // arrive before the loop checks wins.
                 receiveBrokerMessageHandler_connection = (object sender, DirectMethodMqttBrokerPayload setting, string top, MqttBrokerMessage message) =>
                 {
                     return Task.Run(() =>
                     {
-                        _topic = top;
-                        result = message;
+                        if (top == topic
+                            && (message.Header.getFunction() == MESSAGE_FUNCTIONS.ACK
+                                || message.Header.getFunction() == MESSAGE_FUNCTIONS.ERROR))
+                        {
+                            _topic = top;
+                            result = message;
+                        }
                     });
                 };
                 await publishBrokerMessageInternalAsync(publisherId, getTopicPublish(topic), MESSAGE_FUNCTIONS.CONNECT, new MqttBrokerMessage(), token);
@@ -127,8 +132,6 @@ namespace DranoDor.IoT.MqttBroker
                     // is not checked here, so cancellation does not end the wait.
                     Task.Delay(100).Wait();
                 }
-                // A reply that is neither ACK nor ERROR ends the method without logging and
-                // without an exception.
                 if (result.Header.getFunction() == MESSAGE_FUNCTIONS.ACK)
                 {
                     _logger.Info("Device connected");
