@@ -377,6 +377,7 @@ namespace DranoDor.MBDeviceSimulator
 
             if (ExternControl)
             {
+                Enable = true;
                 switch (RefSelect)
                 {
                     case 1: //Adjustment in rpm
@@ -467,6 +468,10 @@ namespace DranoDor.MBDeviceSimulator
             }
 
             // try Modulation
+            if (SetPointModultation < min || (!Enable))
+            {
+                return;
+            }
 
 
             if (CurrentModultation > SetPointModultation)
