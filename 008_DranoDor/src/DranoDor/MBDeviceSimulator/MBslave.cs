@@ -46,6 +46,7 @@ namespace DranoDor.MBDeviceSimulator
             Slave.RxTimeout = 320000;
 
             threadSimulation = new Thread(DoWork);
+            threadSimulation.IsBackground = true;
             threadSimulation.Start();
         }
 
