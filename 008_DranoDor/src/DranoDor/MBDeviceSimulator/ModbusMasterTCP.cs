@@ -51,6 +51,8 @@ namespace DranoDor.MBDeviceSimulator
 
             if (!success)
             {
+                tcpc.Close();
+                tcpc = null;
                 throw new Exception("Failed to connect port:" + _port.ToString());
             }
 
