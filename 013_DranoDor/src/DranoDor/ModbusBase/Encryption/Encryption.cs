@@ -49,7 +49,10 @@ namespace DranoDor.ModbusBase.Encryption
                     using (CryptoStream crypto = new CryptoStream(stream2, aesAlg.CreateDecryptor(Key, IV), CryptoStreamMode.Read))
                     {
                         plain = new byte[encrypted.Length];
-                        count = crypto.Read(plain, 0, plain.Length);
+                        count = 0;
+                        int read;
+                        while (count < plain.Length && (read = crypto.Read(plain, count, plain.Length - count)) > 0)
+                            count += read;
                     }
                 }
             }
