@@ -2292,6 +2292,8 @@ namespace ElbeVex.ModbusConnection
         {
             clsResponseObject result = new clsResponseObject();
             result = GetObject(adress, ObjectId, language);
+            if (result == null)
+                return null;
             return ConvertFromResponseSubsToObjectIdList(result.ResponseSubs);
         }
         /// <summary>
@@ -2991,6 +2993,8 @@ namespace ElbeVex.ModbusConnection
         {
             clsResponseObject result = new clsResponseObject();
             result = GetObject(adress, ObjectId, language);
+            if (result == null)
+                return null;
             return ConvertFromResponseSubsToMenuProperties(result.ResponseSubs);
         }
 
