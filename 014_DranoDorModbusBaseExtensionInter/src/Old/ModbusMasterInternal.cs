@@ -33,7 +33,7 @@ namespace DranoDor.ModbusBase.Extension.Internal.Old {
                     return 0;
                 } else {
                     master.clearSendBuffer();
-                return master.getReceiveBuffer[master.getReceiveBufferLength];
+                return master.getReceiveBuffer[master.getReceiveBufferLength - 1];
                 }
             } else {
                 return 0;
