@@ -130,10 +130,10 @@ namespace DranoDor.ModbusBase.Ftp
             master.addSendBuffer(0x00);   // terminátor (string)
             master.addRangeSendBuffer(usbByteArrayNew);    // název výstupního souboru/adresáře
             master.addSendBuffer(0x00);   // terminátor (string)
-            // This length uses the string lengths, not the converted byte-array lengths. If
-            // conversion changes the byte count, this value no longer matches the bytes queued.
+            // This length uses the converted byte-array lengths, so it matches the bytes queued
+            // even when conversion changes the byte count.
             // Example: "a" to "bb" gives 5 + 2 + 3 = 10.
-            sendBufferLength = Convert.ToUInt16(sendBufferLength + (dataNameOld.Length + 1) + (dataNameNew.Length + 1));    // délka dat PDU včetně ID jednotky
+            sendBufferLength = Convert.ToUInt16(sendBufferLength + (usbByteArrayOld.Length + 1) + (usbByteArrayNew.Length + 1));    // délka dat PDU včetně ID jednotky
 
             master.query(unit_id, sendBufferLength);
 
