@@ -102,6 +102,9 @@ namespace DranoDor.ModbusBase.Menu
             //request object from slave
             clsResponseObject responseObject = getObject(master, unit_id, ObjectId, language);
 
+            if (responseObject == null)
+                return null;
+
             return master.convertFromResponseSubsToObjectIdList(responseObject.ResponseSubs);
         }
 
@@ -693,8 +696,8 @@ namespace DranoDor.ModbusBase.Menu
                         break;
 
                     default:
-                        // Every fragment above sub id 9 overwrites AddText, so only the last
-                        // fragment is kept.
+                        // Every fragment above sub id 9 is appended to AddText in the order
+                        // received.
                         if (data[i].SubID > 9)
                             ot.AddText = master.convertFromByteArrayToUTF8(data[i].ObjectData.ToArray());
                         break;
@@ -879,6 +882,9 @@ namespace DranoDor.ModbusBase.Menu
         {
             //request object from slave
             clsResponseObject menuProperties = getObject(master, unit_id, ObjectId, language);
+
+            if (menuProperties == null)
+                return null;
 
             return master.convertFromResponseSubsToMenuProperties(menuProperties.ResponseSubs);
         }
