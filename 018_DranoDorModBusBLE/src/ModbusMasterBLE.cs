@@ -202,7 +202,7 @@ namespace DranoDor.ModBusBLE
                 }
 
                 // The service lookup and characteristic discovery each get the same timeout; a
-                // timeout surfaces as an exception to the caller. Only the first two
+                // timeout surfaces as an exception to the caller. Only the first three
                 // characteristics reported are kept, and the write and notify ones are later
                 // looked up by Uuid from that set.
                 _characteristics = await (await NativeDevice.GetKnownService(SERVICE_ID)
@@ -210,7 +210,7 @@ namespace DranoDor.ModBusBLE
                     .Take(1)
                     .ToTask())
                     .DiscoverCharacteristics()
-                    .Take(2)
+                    .Take(3)
                     .Timeout(to)
                     .ToList().ToTask();
 
