@@ -122,6 +122,9 @@ namespace DranoDor.ModbusWiFi
 				}
 				else
 				{
+					_tcpClient.Close();
+					_tcpClient = new TcpClient();
+					_tcpClient.ReceiveTimeout = 100;
 					_tcpClient.Connect(IPv4Address, Port);
 					_netStream = _tcpClient.GetStream();
 					connected = true;
