@@ -28,10 +28,10 @@ namespace DranoDor.LorneNix.Standard.FileData
         public byte[] getVersionIdentificationByte()
         {
             // Always 10 bytes; a shorter identifier is padded with zeros. An identifier longer
-            // than 10 ASCII bytes makes Array.Copy throw.
+            // than 10 ASCII bytes is cut to its first 10 bytes.
             byte[] _bytes = new byte[10];
             System.Text.ASCIIEncoding ascii = new System.Text.ASCIIEncoding();
-            System.Array.Copy(ascii.GetBytes(VersionIdentification), _bytes, ascii.GetBytes(VersionIdentification).Length);
+            System.Array.Copy(ascii.GetBytes(VersionIdentification), _bytes, System.Math.Min(ascii.GetBytes(VersionIdentification).Length, _bytes.Length));
             return _bytes;
         }
 
