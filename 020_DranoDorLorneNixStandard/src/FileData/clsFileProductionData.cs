@@ -225,7 +225,7 @@ namespace DranoDor.LorneNix.Standard.FileData
             _data.AddRange(getBytesFromASCII(DataEntryNumber, true, 9));
             _data.AddRange(getBytesFromASCII(Description, true, 21));
             // The 19-character timestamp fills a 20-byte field.
-            _data.AddRange(getBytesFromASCII(ProductionTime.ToString("yyyy-MM-dd HH:mm:ss"), true, 20));
+            _data.AddRange(getBytesFromASCII(ProductionTime.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), true, 20));
 
 
 
@@ -264,7 +264,7 @@ namespace DranoDor.LorneNix.Standard.FileData
             _data.AddRange(getBytesFromASCII(SerialNumber, true, 21));
             _data.AddRange(getBytesFromASCII(DataEntryNumber, true, 21));
             _data.AddRange(getBytesFromASCII(Description, true, 31));
-            _data.AddRange(getBytesFromASCII(ProductionTime.ToString("yyyy-MM-dd HH:mm:ss"), true, 20));
+            _data.AddRange(getBytesFromASCII(ProductionTime.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), true, 20));
 
             return _data.ToArray();
         }
