@@ -85,8 +85,8 @@ namespace DranoDor.LorneNix.Standard.OperationData
 		}
 
 		/// <summary>
-		/// Rebuilds a 64-byte header and returns the CRC as four hex digits. Multi-byte fields are
-		/// written big-endian, but the CRC is appended with BitConverter, which is little-endian on
+		/// Rebuilds a 64-byte header and returns the CRC as four hex digits. The product code is
+		/// written big-endian and the references little-endian; the CRC is appended with BitConverter, which is little-endian on
 		/// common platforms, matching how the reader expects it at offset 62.
 		/// </summary>
 		public byte[] getHeaderWithCRC(ref string CRC)
@@ -104,16 +104,21 @@ namespace DranoDor.LorneNix.Standard.OperationData
 			// Each pair sharing one stored reference must hold equal values, or an exception is
 			// thrown instead of writing one of them.
 			Data.AddRange(getBytesForUserDataReferenceType((clsUserDataGroups.USER_DATA_GROUPS)(byte)6, (clsUserDataGroups.USER_DATA_GROUPS)(byte)7, TypeCode.UInt32));
-			Data.AddRange(getBytesForUserDataReferenceType((clsUserDataGroups.USER_DATA_GROUPS)(byte)10, (clsUserDataGroups.USER_DATA_GROUPS)(byte)11, TypeCode.UInt16));
+			Data.AddRange(HeaderVersion < 3 ? getBytesForUserDataReferenceType((clsUserDataGroups.USER_DATA_GROUPS)(byte)10, (clsUserDataGroups.USER_DATA_GROUPS)(byte)11, TypeCode.UInt16) : getBytesForUserDataReferenceType((clsUserDataGroups.USER_DATA_GROUPS)(byte)11, TypeCode.UInt16));
 			Data.AddRange(getBytesForUserDataReferenceType((clsUserDataGroups.USER_DATA_GROUPS)(byte)15, TypeCode.UInt16));
-			Data.AddRange(getBytesForUserDataReferenceType((clsUserDataGroups.USER_DATA_GROUPS)(byte)26, TypeCode.UInt16));
+			Data.AddRange(getBytes(Convert.ToUInt16(UserDataReferenceValueForType.ContainsKey((clsUserDataGroups.USER_DATA_GROUPS)(byte)26) ? UserDataReferenceValueForType[(clsUserDataGroups.USER_DATA_GROUPS)(byte)26] * 100 : 0), ENDIAN.LITTLE));
+			Data.AddRange(HeaderVersion < 3 ? new byte[2] : getBytesForUserDataReferenceType((clsUserDataGroups.USER_DATA_GROUPS)(byte)10, TypeCode.UInt16));
 
 
-			// These loops only add zero padding; the counter values are not written.
-			for (byte cnt = 0x14; cnt <= 0x17; cnt++)
+			// The two padding loops only add zeros; the counter values are not written.
+			for (byte cnt = 0x14; cnt <= 0x18; cnt++)
 				Data.Add(0x00);
 
-			for (int cnt = 0x36; cnt <= 0x3D; cnt++)
+			// Group type bytes at offsets 25 to 54, zero when unused.
+			for (int cnt = 0; cnt < 30; cnt++)
+				Data.Add(cnt < UserDataGroupTypes.Count ? (byte)UserDataGroupTypes[cnt] : (byte)0x00);
+
+			for (int cnt = 0x37; cnt <= 0x3D; cnt++)
 				Data.Add(0x00);
 
 			ushort crcValue = CRC16.Calc(Data.ToArray(), 0, Data.Count, 0xFFFF);
@@ -149,9 +154,9 @@ namespace DranoDor.LorneNix.Standard.OperationData
 			switch (type)
 			{
 				case TypeCode.UInt16:
-					return getBytes((UInt16)value, ENDIAN.BIG);
+					return getBytes((UInt16)value, ENDIAN.LITTLE);
 				case TypeCode.UInt32:
-					return getBytes((UInt32)value, ENDIAN.BIG);
+					return getBytes((UInt32)value, ENDIAN.LITTLE);
 				default:
 					throw new Exception("Unknown TypeCode");
 			}
