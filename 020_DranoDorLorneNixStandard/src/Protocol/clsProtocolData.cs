@@ -66,6 +66,7 @@ namespace DranoDor.LorneNix.Standard.Protocol
                 Entry.WarningCode = (UInt32)(getValue(value, offset + 1, 4)); //Warning pos 0x01
                 Entry.OperatingSeconds = (UInt32)(getValue(value, offset + 5, 4)); //Operating Seconds pos 0x05
                 Entry.LogCount = (int)(getValue(value, offset + 9, 1)); //Lognumber pos 0x09
+                int descriptorOffset = offset + 10;
                 // The descriptors are (type, sample count) byte pairs. Pairs with type 0 are
                 // skipped.
                 for (int j = offset + 10; j < offset + 10 + (Entry.LogCount * 2); j += 2) //suche nach opendentyps
@@ -79,12 +80,13 @@ namespace DranoDor.LorneNix.Standard.Protocol
                         Entry.Entrys.Add(entityItem);
                     }
                 }
-                for (int j = 0; j < Entry.LogCount; j++)
+                for (int j = 0, item = 0; j < Entry.LogCount; j++)
                 {
                     offset += 64; //Protokollenteres
-                    // Indexes by position, so this throws if any descriptor had type 0 and Entrys
-                    // is shorter than LogCount.
-                    clsProtocolEntryItem entityItem = Entry.Entrys[j];
+                    // Each descriptor pair has its own sample block; blocks of type 0 pairs are
+                    // passed over.
+                    if (getValue(value, descriptorOffset + (j * 2), 1) <= 0) continue;
+                    clsProtocolEntryItem entityItem = Entry.Entrys[item++];
                     for (int k = 0; k < entityItem.SampleCount; k += 1)
                     {
                         entityItem.Values.Add(clsProtocolItemTypeConverter.getFormatedValue(entityItem.Type, getValue(value, offset + (k * 2), 2)));
