@@ -201,9 +201,10 @@ namespace DranoDor.LorneNix.Standard.SrData
 
 
                 // Fixed-width ASCII fields: title 33, drawing number 9, index 9, product code 5,
-                // time 33. Longer text is not cut off and would shift every later field.
+                // time 33. The drawing number is cut to 8 characters. Other longer text is not cut
+                // off and would shift every later field.
                 Data.AddRange(getBytesFromASCII("SR dataset " + CRC16_Data, true, 33));
-                Data.AddRange(getBytesFromASCII(DrawingNumber, true, 9));
+                Data.AddRange(getBytesFromASCII(DrawingNumber.Length > 8 ? DrawingNumber.Substring(0, 8) : DrawingNumber, true, 9));
                 // The index is formatted as "main.sub" with two sub digits. For example, 3 and 7
                 // give "3.07".
                 Data.AddRange(getBytesFromASCII(DrawingIndex.ToString() + "." + SubDrawingIndex.ToString("00"), true, 9));
