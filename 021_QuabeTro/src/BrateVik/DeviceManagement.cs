@@ -193,10 +193,9 @@ namespace QuabeTro.BrateVik
 
         public async Task<bool> createEndDevice(Device endDevice)
         {
-            // The command built here is not what gets serialized below; the request body comes
-            // from endDevice.
+            // The command built here is what gets serialized below as the request body.
             var DeviceCreateCommand = new DeviceCreateCommand(endDevice);
-            string json = JsonConvert.SerializeObject(endDevice,
+            string json = JsonConvert.SerializeObject(DeviceCreateCommand,
                 Formatting.None,
                 new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
