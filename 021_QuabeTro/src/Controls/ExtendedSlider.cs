@@ -88,8 +88,16 @@ namespace QuabeTro.Controls
                 {
                     int _minSpeed = CurrentDevice.DataStore.HoldingRegisters[7];
                     int _maxSpeed = CurrentDevice.DataStore.HoldingRegisters[8];
-                    Minimum = Convert.ToDouble(_minSpeed);
-                    Maximum = Convert.ToDouble(_maxSpeed);
+                    if (_minSpeed >= Maximum)
+                    {
+                        Maximum = Convert.ToDouble(_maxSpeed);
+                        Minimum = Convert.ToDouble(_minSpeed);
+                    }
+                    else
+                    {
+                        Minimum = Convert.ToDouble(_minSpeed);
+                        Maximum = Convert.ToDouble(_maxSpeed);
+                    }
                 }
                 else if (_speedControlMode == 2)
                 {
