@@ -39,9 +39,9 @@ namespace QuabeTro.Converters
                     case unreadable.sec:
                         result = secondsToHumanReadable(val);
                         break;
-                    // Values with unit h are treated as seconds, the same as sec.
+                    // Values with unit h are hours and are converted to seconds first.
                     case unreadable.h:
-                        result = secondsToHumanReadable(val);
+                        result = secondsToHumanReadable(val * 3600);
                         break;
                     case unreadable.count:
                         result = val.ToString();
