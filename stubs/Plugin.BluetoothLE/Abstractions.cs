@@ -63,6 +63,7 @@ namespace Plugin.BluetoothLE
 
     public interface IGattService
     {
+        Guid Uuid { get; }
         IDevice Device { get; }
         IObservable<IGattCharacteristic> DiscoverCharacteristics();
     }

@@ -65,9 +65,8 @@ namespace DranoDor.BluetoothLE
         {
             var to = timeout ?? TimeSpan.FromSeconds(10);
 
-            // The service is cached after the first call and reused even if another device or
-            // serviceId is passed later.
-            if (service == null)
+            // The service is cached and reused only for the same device and serviceId.
+            if (service == null || service.Device != device || service.Uuid != serviceId)
                 try
                 {
                     // Take(1) turns the first matching service into one task result; no match
@@ -150,11 +149,12 @@ namespace DranoDor.BluetoothLE
                 serviceId
             };
 
-            // Throttle drops results arriving within 100 ms of each other, so bursts yield only
-            // the last one.
+            // Throttle is applied per device and drops results arriving within 100 ms of each
+            // other, so each device's bursts yield only its last one.
             return CrossBleAdapter.Current
                .Scan(new ScanConfig { ServiceUuids = serviceUuids })
-               .Throttle(TimeSpan.FromMilliseconds(100));
+               .GroupBy(x => x.Device.Uuid)
+               .SelectMany(g => g.Throttle(TimeSpan.FromMilliseconds(100)));
         }
 
         public IObservable<IScanResult> ScaniOS(Guid serviceId)
