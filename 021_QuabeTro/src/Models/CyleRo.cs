@@ -89,7 +89,7 @@ namespace QuabeTro.Models
         public CyleRo(IDevice nativeDevice, IAdvertisementData advertisementData, DeviceMenuMainItem deviceMenu) : base(deviceMenu)
         {
             NativeDevice = nativeDevice;
-            AdvertisedTitle = advertisementData.LocalName;
+            AdvertisedTitle = advertisementData?.LocalName;
             // Falls back to the native device name when no local name was advertised.
             if (advertisementData != null && advertisementData.LocalName != null)
             {
@@ -249,6 +249,7 @@ namespace QuabeTro.Models
                 if (NativeDevice != null)
                 {
                     NativeDevice.CancelConnection();
+                    await this.NativeDevice.WhenDisconnected().Take(1).Timeout(TimeSpan.FromSeconds(10)).ToTask();
                 }
                 else
                 {
@@ -273,7 +274,7 @@ namespace QuabeTro.Models
                 // Gives the link state 250 ms to update before it is checked again.
                 await Task.Delay(250);
                 _logger.Debug("Exception Disconnecting Device" + ex.ToString());
-                if (NativeDevice.IsConnected())
+                if (NativeDevice == null || NativeDevice.IsConnected())
                 {
                     return false;
                 }              
