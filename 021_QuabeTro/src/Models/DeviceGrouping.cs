@@ -34,7 +34,7 @@ namespace QuabeTro.Models
             get { return _ImageItem; }
             set
             {
-                OnPropertyChanged(new PropertyChangedEventArgs(nameof(ImageItem))); _ImageItem = value;
+                _ImageItem = value; OnPropertyChanged(new PropertyChangedEventArgs(nameof(ImageItem)));
             }
 
         }
