@@ -38,7 +38,7 @@ namespace QuabeTro.Models
                                 + AppResources.ProductCode + ": " + arr[1] + "\n"
                                 + AppResources.MajorMinorRevision + ": " + arr[2] + "\n";
                         }
-                        else if (objectGroupDict.First().Key.Equals(0x03))
+                        else if (objectGroupDict.First().Key.Equals(0x03) && arr.Length > 3)
                         {
                             this.Description = this.Description
                                 + AppResources.VendorURL + ": " + arr[0] + "\n"
