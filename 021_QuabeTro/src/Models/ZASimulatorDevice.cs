@@ -137,6 +137,10 @@ namespace QuabeTro.Models
             {
 
             }
+            finally
+            {
+                Started = false;
+            }
         }
 
         /// <summary>
