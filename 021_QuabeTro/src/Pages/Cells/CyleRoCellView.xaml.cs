@@ -27,18 +27,22 @@ namespace QuabeTro.Pages.Cells
             _guidConverter = new GuidToStringConverter();
             this.WhenActivated((disposables) =>
             {
-                this.OneWayBind(ViewModel, x => x.ActivityIndicatorIsRunning, x => x.ActivityIndicatorView.IsVisible);
+                this.OneWayBind(ViewModel, x => x.ActivityIndicatorIsRunning, x => x.ActivityIndicatorView.IsVisible).DisposeWith(disposables);
                 this.OneWayBind(ViewModel, x => x.Title, x => x.Alias.Text).DisposeWith(disposables);
                 this.OneWayBind(ViewModel, x => x.AdvertisedTitle, x => x.AdvertisedTitle.Text).DisposeWith(disposables);
                 // A null signal image becomes an empty source, so the image shows nothing.
                 this.OneWayBind(ViewModel, x => x.ImageSignalStrength, x => x.ImageSignalStrength.Source, imageSource => { return imageSource == null ? "" : imageSource; }).DisposeWith(disposables);
-                this.OneWayBind(ViewModel, x => x.ActivityIndicatorIsRunning, x => x.ActivityIndicator.IsRunning);
-                this.OneWayBind(ViewModel, x => x.ProductImage, x => x.DeviceImage.Source);
+                this.OneWayBind(ViewModel, x => x.ActivityIndicatorIsRunning, x => x.ActivityIndicator.IsRunning).DisposeWith(disposables);
+                this.OneWayBind(ViewModel, x => x.ProductImage, x => x.DeviceImage.Source).DisposeWith(disposables);
                 // Checked once per activation, so the alias is hidden when it equals the
                 // advertised name and the same name isn't shown twice.
                 if(ViewModel.Title == ViewModel.AdvertisedTitle)
                 {
                     Alias.IsVisible = false;
+                }
+                else
+                {
+                    Alias.IsVisible = true;
                 }
             });
             // Runs on every non-null ViewModel assignment, including when a reused cell gets a new
