@@ -44,11 +44,15 @@ namespace QuabeTro.Pages.Cells
             // File name is the menu's product image name plus ".png".
             DeviceImage.Source = viewModel.Device.DeviceMenu.ProductImage + ".png";
 
-            // A null status leaves the previous icon in place, so a recycled cell can show another
+            // A null status clears the icon, so a recycled cell does not show another
             // device's status.
             if(viewModel.Device.ListStatus != null)
             {
                 ImageListStatus.Source = getImageListStatus(viewModel.Device.ListStatus);
+            }
+            else
+            {
+                ImageListStatus.Source = null;
             }
         }
 
