@@ -38,7 +38,7 @@ namespace QuabeTro.Pages.Cells
                         ViewModel,
                         x => x.Name,
                         x => x.Name.Text)
-                    .DisposeWith(_subscriptionDisposables);
+                    .DisposeWith(disposables);
 
                     // If the value is null, concatenation yields just the prefix, for example
                     // "Error Code: ", and no exception is thrown.
@@ -46,25 +46,25 @@ namespace QuabeTro.Pages.Cells
                             ViewModel,
                             x => x.ErrorCode,
                             x => x.ErrorCode.Text, x => "Error Code: " + x)
-                        .DisposeWith(_subscriptionDisposables);
+                        .DisposeWith(disposables);
 
                     this.OneWayBind(
                             ViewModel,
                             x => x.OperatingSeconds,
                             x => x.OperatingSeconds.Text, x => "Operating Seconds: " + x)
-                        .DisposeWith(_subscriptionDisposables);
+                        .DisposeWith(disposables);
 
                     this.OneWayBind(
                             ViewModel,
                             x => x.WarningCode,
                             x => x.WarningCode.Text, x => "Warning Code: " + x)
-                        .DisposeWith(_subscriptionDisposables);
+                        .DisposeWith(disposables);
 
                 this.OneWayBind(
                            ViewModel,
                            x => x.Type,
                            x => x.Type.Text, x => "Type: " + x)
-                       .DisposeWith(_subscriptionDisposables);
+                       .DisposeWith(disposables);
             });
         }
     }
