@@ -328,16 +328,24 @@ namespace QuabeTro.Pages.Cells
                             });
                         });
 
-                        // The popup is pushed from a pool thread and awaited there; detail.Value
+                        // The popup is pushed on the UI thread when the button is tapped; detail.Value
                         // is handed over as the starting selection.
-                        _ = Task.Run(async () =>
+                        treeViewButton.Clicked += async (sender, args) =>
                           {
-                              await PopupNavigation.Instance.PushAsync(new TreeViewPopupPage(detail.Value, action), true);
-                          });
+                              try
+                              {
+                                  await PopupNavigation.Instance.PushAsync(new TreeViewPopupPage(detail.Value, action), true);
+                              }
+                              catch (Exception ex)
+                              {
+                                  this.Log().ErrorException("Tree view popup failed", ex);
+                              }
+                          };
 
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             detailStack.Children.Add(treeViewButton);
+                            this.ContentStack.Children.Add(detailStack);
                         });
 
 
