@@ -25,8 +25,8 @@ namespace QuabeTro.Pages
 
         d(this.Bind(ViewModel, vm => vm.Filter, v => v.filter.Text));
 
-        d(this.Bind(ViewModel, vm => vm.Filter,
-          v => v.FilterOn.On));
+        d(this.OneWayBind(ViewModel, vm => vm.Filter,
+          v => v.FilterOn.On, f => !string.IsNullOrEmpty(f)));
 
         // Execute returns a cold observable, so the command only runs once Subscribe is called.
         d(ViewModel.GetLogForIpAddress.Execute()
