@@ -414,7 +414,6 @@ namespace QuabeTro.Pages
                                                         }));
                                                 }
                                             });
-                                            treeViewStack.Children.Add(selectedBranchStack);
                                             var clearSelectedBranchStackLayout = new StackLayout
                                             {
                                                 HorizontalOptions = LayoutOptions.End,
