@@ -92,12 +92,15 @@ namespace QuabeTro.Pages
                     .Where(x => x != null)
                     .Subscribe(_ => {
                         this.MenuListView.SelectedItem = null;
-                        this.IsPresented = false;})
+                        if (this.CanChangeIsPresented)
+                            this.IsPresented = false;})
                     .DisposeWith(disposable);
 
 
-                // Two-way, so opening the menu by swipe or hamburger also updates the view model.
-                this.Bind(ViewModel, vm => vm.IsPresented, v => v.IsPresented);
+                // Two-way, so opening the menu by swipe or hamburger also updates the view model;
+                // in split mode the page keeps its value, as IsPresented can't change there.
+                this.Bind(ViewModel, vm => vm.IsPresented, v => v.IsPresented,
+                    isPresented => this.CanChangeIsPresented ? isPresented : this.IsPresented, isPresented => isPresented);
 
             });
 
