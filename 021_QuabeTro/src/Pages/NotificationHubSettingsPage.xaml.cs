@@ -20,9 +20,9 @@ namespace QuabeTro.Pages
             InitializeComponent();
             this.WhenActivated((Action<IDisposable> disposables) =>
             {
-                // One-way bindings: text typed into these fields never reaches the view model.
-                this.OneWayBind(ViewModel, vm => vm.NotificationHubName, v => v.EntryNotificationHubName.Text);
-                this.OneWayBind(ViewModel, vm => vm.ConnectionString, v => v.EditorConnectionString.Text);
+                // Two-way bindings: text typed into these fields reaches the view model.
+                this.Bind(ViewModel, vm => vm.NotificationHubName, v => v.EntryNotificationHubName.Text);
+                this.Bind(ViewModel, vm => vm.ConnectionString, v => v.EditorConnectionString.Text);
                 // Two-way bindings let the settings logic enable or lock the hub name and
                 // connection string fields.
                 this.Bind(ViewModel, vm => vm.IsEditorConnectionStringEnabled, v => v.EditorConnectionString.IsEnabled);
@@ -35,7 +35,7 @@ namespace QuabeTro.Pages
                 // The picker's SelectedIndexChanged event goes to SelectedIndexChangedCommand; it
                 // is subscribed inside activation, so ViewModel must be set before the page
                 // activates.
-                HubPicker.Events().SelectedIndexChanged.InvokeCommand(ViewModel.SelectedIndexChangedCommand);
+                disposables(HubPicker.Events().SelectedIndexChanged.InvokeCommand(ViewModel.SelectedIndexChangedCommand));
             });
         }
     }
