@@ -40,8 +40,8 @@ namespace QuabeTro.Pages
                 this.OneWayBind(ViewModel, vm => vm.ParameterValueEntryIsVisible, v => v.ParameterValueEntryStackLayout.IsVisible);
                 this.OneWayBind(ViewModel, vm => vm.ParameterVisibilityListIsVisible, v => v.parameterVisibilityListView.IsVisible);
 
-                ((Entry)this.parameterValueEntry).Events()
-                    .Completed.InvokeCommand(ViewModel.parameterValueEntry_CompletedCommand);
+                disposables.Add(((Entry)this.parameterValueEntry).Events()
+                    .Completed.InvokeCommand(ViewModel.parameterValueEntry_CompletedCommand));
             });
         }
 
