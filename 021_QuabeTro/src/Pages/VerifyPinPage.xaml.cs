@@ -20,10 +20,10 @@ namespace QuabeTro.Pages
             // Bindings made here are set up each time the page activates.
             this.WhenActivated(disposables =>
             {
-                this.OneWayBind(ViewModel, vm => vm.IsEncryptionSwitchVisible, v => v.EncryptionSwitchStackLayout.IsVisible);
-                this.BindCommand(ViewModel, vm => vm.pinEntryCompletedCommand, v => v.OkButton);
+                this.OneWayBind(ViewModel, vm => vm.IsEncryptionSwitchVisible, v => v.EncryptionSwitchStackLayout.IsVisible).DisposeWith(disposables);
+                this.BindCommand(ViewModel, vm => vm.pinEntryCompletedCommand, v => v.OkButton).DisposeWith(disposables);
                 // The keyboard's Completed event runs the same command as the OK button.
-                PinEntry.Events().Completed.InvokeCommand(ViewModel.pinEntryCompletedCommand);
+                PinEntry.Events().Completed.InvokeCommand(ViewModel.pinEntryCompletedCommand).DisposeWith(disposables);
             });
         }
 
