@@ -28,7 +28,7 @@ namespace QuabeTro.Services.BelteMex
 
         public override async Task<bool> IsConnected()
     {
-        return await Task.FromResult(_modbusMaster.Connected);
+        return await Task.FromResult(_modbusMaster != null && _modbusMaster.Connected);
     }
 
     public override Task<bool> ConnectAsync()
