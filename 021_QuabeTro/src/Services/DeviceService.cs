@@ -890,7 +890,7 @@ namespace QuabeTro.Services
                         // The same event number as the previous entry means the device has not
                         // switched entries yet, so the same index is retried. The fourth identical
                         // read in a row ends the readout. A failed write also repeats the same
-                        // index but does not count toward retryCount.
+                        // index and counts toward retryCount.
                         if (errorNumber.Equals(errorCheckNumber))
                         {
                             // same error as previous one - get again
@@ -928,6 +928,14 @@ namespace QuabeTro.Services
                             }
                         }
                     }
+                    else
+                    {
+                        if (retryCount >= 3)
+                        {
+                            break;
+                        }
+                        retryCount++;
+                    }
                 }
 
                 return deviceErrors;
@@ -946,9 +954,9 @@ namespace QuabeTro.Services
             var register = await this.GetSingleInputRegisterAsync((byte)registerAddress);
             if (register == null)
             {
-                if (InputRegister.ContainsKey(12))
+                if (InputRegister.ContainsKey(registerAddress))
                 {
-                    register = (ushort)InputRegister[12];
+                    register = (ushort)InputRegister[registerAddress];
                 }
                 else
                 {
