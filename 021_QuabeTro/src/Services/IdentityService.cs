@@ -128,12 +128,11 @@ namespace QuabeTro.Services
                 var resultOffset = result.ExpiresOn.Offset;
                 this.Log().Debug("expiresOn DateTime: " + resultOffset);
 
-                // expires_on gets the UTC offset of ExpiresOn in seconds, not an instant. For
-                // example, a +02:00 value gives 7200 and a UTC value gives 0.
+                // expires_on gets the expiry instant of ExpiresOn as Unix time in seconds.
                 var authResult = new AuthResponseMessage
                 {
                     access_token = result.AccessToken,
-                    expires_on = (int)result.ExpiresOn.Offset.TotalSeconds
+                    expires_on = (int)result.ExpiresOn.ToUnixTimeSeconds()
                 };
 
                 GlobalSettings.Instance.AuthResponseMsg = authResult;
@@ -192,7 +191,7 @@ namespace QuabeTro.Services
                 var authResult = new AuthResponseMessage
                 {
                     access_token = result.AccessToken,
-                    expires_on = (int)result.ExpiresOn.Offset.TotalSeconds
+                    expires_on = (int)result.ExpiresOn.ToUnixTimeSeconds()
                 };
                 GlobalSettings.Instance.AuthResponseMsg = authResult;
                 await SecureStorage.SetAsync("AccessToken", result?.AccessToken);
@@ -215,7 +214,7 @@ namespace QuabeTro.Services
                     var authResult = new AuthResponseMessage
                     {
                         access_token = result.AccessToken,
-                        expires_on = (int)result.ExpiresOn.Offset.TotalSeconds
+                        expires_on = (int)result.ExpiresOn.ToUnixTimeSeconds()
                     };
                     await SecureStorage.SetAsync("AccessToken", result?.AccessToken);
                     GlobalSettings.Instance.AuthResponseMsg = authResult;
@@ -275,7 +274,7 @@ namespace QuabeTro.Services
                 var authResult = new AuthResponseMessage
                 {
                     access_token = result.AccessToken,
-                    expires_on = (int)result.ExpiresOn.Offset.TotalSeconds
+                    expires_on = (int)result.ExpiresOn.ToUnixTimeSeconds()
                 };
 
                 GlobalSettings.Instance.AuthResponseMsg = authResult;
@@ -294,7 +293,7 @@ namespace QuabeTro.Services
                     var authResult = new AuthResponseMessage
                     {
                         access_token = result.AccessToken,
-                        expires_on = (int)result.ExpiresOn.Offset.TotalSeconds
+                        expires_on = (int)result.ExpiresOn.ToUnixTimeSeconds()
                     };
                     await SecureStorage.SetAsync("AccessToken", result?.AccessToken);
                     GlobalSettings.Instance.AuthResponseMsg = authResult;
