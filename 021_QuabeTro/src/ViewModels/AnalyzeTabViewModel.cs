@@ -95,18 +95,19 @@ namespace QuabeTro.ViewModels
                 }
             }
 
-            // The additions above are queued to the main thread and may not have run yet when this
-            // snapshot is taken, so the ordering can miss them. Each recursive call also builds
-            // its own ordered replacement.
-            ObservableCollection<DeviceParameterOrSubmenu> parameterAndSubMenusOrdered =
-                new ObservableCollection<DeviceParameterOrSubmenu>(this.DeviceParameterList.OrderBy(p => p.PositionIndex));
-
+            // The ordering is taken on the main thread, after the additions queued above have run.
+            // Each recursive call also reorders the shared list.
             Device.BeginInvokeOnMainThread(() =>
             {
+                ObservableCollection<DeviceParameterOrSubmenu> parameterAndSubMenusOrdered =
+                    new ObservableCollection<DeviceParameterOrSubmenu>(this.DeviceParameterList.OrderBy(p => p.PositionIndex));
+
                 this.DeviceParameterList.Clear();
-                // Replaces the collection instance rather than its contents, so a binding holding
-                // the old instance sees only the Clear.
-                this.DeviceParameterList = parameterAndSubMenusOrdered;
+                // Refills the same collection instance, so a binding holding it sees the ordered contents.
+                foreach (DeviceParameterOrSubmenu item in parameterAndSubMenusOrdered)
+                {
+                    this.DeviceParameterList.Add(item);
+                }
             });
         }
 
