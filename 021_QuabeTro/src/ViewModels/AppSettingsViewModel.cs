@@ -131,10 +131,13 @@ namespace QuabeTro.ViewModels
 
         internal async Task OnBackButtonPressedAsync()
         {
-            // An open popup is closed first, so the back press dismisses the popup as well as the
-            // page.
+            // An open popup is closed first, so the back press dismisses only the popup and not
+            // the page.
             if (PopupNavigation.Instance.PopupStack.Count != 0)
+            {
                 await PopupNavigation.Instance.PopAsync(true);
+                return;
+            }
 
             // Only navigates back when a page exists below the current one, so the root page is
             // never popped.
