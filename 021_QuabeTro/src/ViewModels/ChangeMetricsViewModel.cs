@@ -20,11 +20,10 @@ namespace QuabeTro.ViewModels
             get { return _selectedMetricItem; }
             set
             {
-                _selectedMetricItem = value;
+                this.RaiseAndSetIfChanged(ref _selectedMetricItem, value);
                 // Every assignment writes the chosen Id to the global settings, so a null value
                 // throws here.
                 GlobalSettings.Instance.MeasurementSystem = _selectedMetricItem.Id;
-                this.RaiseAndSetIfChanged(ref _selectedMetricItem, value);
                 // The toast is suppressed while init is true, so it only follows a user's change
                 // after activation has finished.
                 if(!init)
