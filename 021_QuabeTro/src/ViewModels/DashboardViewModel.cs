@@ -57,7 +57,7 @@ namespace QuabeTro.ViewModels
             {
                 // This reads holding register 2, the same register that SetSpeed writes. The
                 // returned task is not awaited.
-                _deviceService.GetSingleHoldingRegisterAsync(2);
+                _deviceService?.GetSingleHoldingRegisterAsync(2)?.ContinueWith((t) => logger.Error(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             });
         }
 
@@ -102,17 +102,15 @@ namespace QuabeTro.ViewModels
                 }
             }
 
-            // The snapshot is taken here, but the Add calls queued above may not have run on the
-            // main thread yet, so it can miss items. Nested calls also snapshot, so the same list
-            // is sorted more than once.
-            var parameterAndSubMenusOrdered = new ObservableCollection<DeviceParameterOrSubmenu>(DeviceParameterList.OrderBy((p) => p.PositionIndex));
-
+            // The snapshot is taken on the main thread after the Add calls queued above. Nested
+            // calls also snapshot, so the same list is sorted more than once.
             Device.BeginInvokeOnMainThread(() =>
             {
+                var parameterAndSubMenusOrdered = DeviceParameterList.OrderBy((p) => p.PositionIndex).ToList();
                 DeviceParameterList.Clear();
-                // This replaces the collection object without raising a property change, so
-                // bindings to the old instance keep showing the now-cleared list.
-                DeviceParameterList = parameterAndSubMenusOrdered;
+                // The same collection instance is refilled, so bindings see the sorted items.
+                foreach (var item in parameterAndSubMenusOrdered)
+                    DeviceParameterList.Add(item);
             });
         }
 
