@@ -289,9 +289,9 @@ namespace QuabeTro.ViewModels
 
                         this.Log().Debug("protocolData Data has arrived");
 
-                        // Only Entries is checked for emptiness, although the list below is built
-                        // from Events.
-                        if (protocolData.Entries.Count == 0)
+                        // Events are checked for emptiness, since the list below is built from
+                        // them.
+                        if (protocolData.Events.Count == 0)
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
@@ -862,7 +862,7 @@ namespace QuabeTro.ViewModels
                 List<BelteMexError> deviceErrorList = new List<BelteMexError>();
 
                 // try to get device errors
-                deviceErrorList = await _deviceService.GetDeviceErrorsAsync().ConfigureAwait(false);
+                deviceErrorList = await _deviceService.GetDeviceErrorsAsync().ConfigureAwait(true);
 
 
                 if (deviceErrorList != null && deviceErrorList.Count > 0)
@@ -953,7 +953,7 @@ namespace QuabeTro.ViewModels
                     });
 
                     // get Data
-                    data = await _deviceService.GetProtocolFile().ConfigureAwait(false);
+                    data = await _deviceService.GetProtocolFile().ConfigureAwait(true);
                 }
 
                 _protocolFile = data;
