@@ -460,6 +460,10 @@ namespace QuabeTro.ViewModels
                                             await Task.Delay(500);
                                         }
                                     }
+                                    else
+                                    {
+                                        await bleService.DisconnectDeviceAsync();
+                                    }
                                 }
                                 else
                                 {
@@ -574,9 +578,9 @@ namespace QuabeTro.ViewModels
             DeviceList.Clear();
             var mobileDeviceManager = Xamarin.Forms.DependencyService.Get<IMobileDeviceManager>();
 
-            // Permission and adapter checks only run when Bluetooth reports as off; with Bluetooth
-            // on, the scan starts without checking location permission.
-            if (!mobileDeviceManager.IsBluetoothEnabled())
+            // Adapter checks only run when Bluetooth reports as off; on Android the location
+            // permission is checked on every scan start.
+            if (!mobileDeviceManager.IsBluetoothEnabled() || Device.RuntimePlatform == "Android")
             {
                 if (Device.RuntimePlatform == "Android")
                 {
@@ -598,9 +602,9 @@ namespace QuabeTro.ViewModels
                             mobileDeviceManager.GoToAppSettings();
                         }
 
-                        // Each early return in this block leaves IsScanning true with no
-                        // subscription, so later calls return at the guard above until StopScan or
-                        // a finished scan resets it.
+                        // Each early return in this block resets IsScanning, since no
+                        // subscription exists whose Finally would reset it.
+                        IsScanning = false;
                         return;
                     }
                 }
@@ -627,6 +631,7 @@ namespace QuabeTro.ViewModels
                                 mobileDeviceManager.GoToSmartphoneSettings();
                             }
                         }
+                        IsScanning = false;
                         return;
                     }
                 }
@@ -658,6 +663,7 @@ namespace QuabeTro.ViewModels
                             }
                         }
 
+                        IsScanning = false;
                         return;
                     }
                 }
@@ -705,8 +711,10 @@ namespace QuabeTro.ViewModels
                         {
                             // Filtering reads the product code from characters 6 to 9 and the
                             // firmware from characters 10 to 13 of the local name; a null or
-                            // shorter name throws inside the scan callback and ends the scan
-                            // through onError.
+                            // shorter name cannot match the filter and is skipped.
+                            if ((scanResult.AdvertisementData.LocalName?.Length ?? 0) < 10)
+                                return;
+
                             var deviceProductCode = scanResult.AdvertisementData.LocalName.Substring(6, 4);
 
                             _menuManager.GetDeviceMainMenuItem(deviceProductCode);
@@ -716,6 +724,9 @@ namespace QuabeTro.ViewModels
                         }
                         else if (CurrentFilterOption == AppResources.Firmware)
                         {
+                            if ((scanResult.AdvertisementData.LocalName?.Length ?? 0) < 14)
+                                return;
+
                             var fw = scanResult.AdvertisementData.LocalName.Substring(10, 4);
 
                             // Filter values are written with a dot while the advertisement has
