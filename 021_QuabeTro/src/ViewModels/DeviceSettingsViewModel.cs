@@ -205,7 +205,7 @@ namespace QuabeTro.ViewModels
 
                     progressDialog.Title = LanguageResources.AppResources.CheckBootloader;
                     logger.Debug("ProductCode after starting Bootloader: " + productCode);
-                    if (productCode.ToString() == _deviceService.GetDevice().ProductCode)
+                    if (productCode?.ToString() == _deviceService.GetDevice().ProductCode)
                     {
                         // The progress subscription is removed on this early exit so later
                         // transfer messages are not delivered to this view model.
@@ -593,6 +593,7 @@ namespace QuabeTro.ViewModels
                     }
 
                     IsBusy = false;
+                    UserDialogs.Instance.HideLoading();
 
                     if (disconnect)
                     {
@@ -1306,7 +1307,7 @@ namespace QuabeTro.ViewModels
                                     // Choosing Gateway removes the Modbus address row from the
                                     // general group on the main thread, since gateways have no
                                     // such address.
-                                    var removeMBaddressItem = GroupedDeviceProperties.First().Where(y => y.SpecificationType == DeviceSpecification.DeviceSpecificationType.ModbusAddress).First();
+                                    var removeMBaddressItem = GroupedDeviceProperties.First().Where(y => y.SpecificationType == DeviceSpecification.DeviceSpecificationType.ModbusAddress).FirstOrDefault();
 
                                     Device.BeginInvokeOnMainThread(() => 
                                     {
