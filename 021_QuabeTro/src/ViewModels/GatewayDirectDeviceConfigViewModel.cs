@@ -19,7 +19,7 @@ namespace QuabeTro.ViewModels
         /// Replacing the whole collection raises a property change, so bound views pick up the new
         /// list instance, not only item changes.
         /// </summary>
-        [Reactive] public ObservableCollection<BelteMexCellViewModel> DeviceList { get => deviceList; set => this.RaiseAndSetIfChanged(ref deviceList, value); }
+        public ObservableCollection<BelteMexCellViewModel> DeviceList { get => deviceList; set => this.RaiseAndSetIfChanged(ref deviceList, value); }
         private ObservableCollection<BelteMexCellViewModel> deviceList;
 
         public ReactiveCommand<BelteMexCellViewModel, Unit> ListItemSelectedCommand { get; set; }
