@@ -372,8 +372,8 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
     public bool DeviceGroupsChanged { get; internal set; }
 
     /// <summary>
-    /// Read-only view used for end devices. Building, floor, room and additional info read
-    /// DeviceLocation without a null check, so it must be set.
+    /// Read-only view used for end devices. Location fields show null when DeviceLocation is not
+    /// set.
     /// </summary>
     private ObservableCollection<IoTDeviceDetailsCellViewModel> getDeviceDetailsCollection(DranoDor.IoT.Models.ProductVariants.Devices.Device device)
     {
@@ -492,25 +492,25 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
             new DeviceDetail
             {
                 Title = QuabeTro.LanguageResources.AppResources.Building,
-                Value = device.DeviceLocation.Building,
+                Value = device.DeviceLocation?.Building,
                 IsChangeable = false
             },
             new DeviceDetail
             {
                 Title = QuabeTro.LanguageResources.AppResources.Floor,
-                Value = device.DeviceLocation.Floor,
+                Value = device.DeviceLocation?.Floor,
                 IsChangeable = false
             },
             new DeviceDetail
             {
                 Title = QuabeTro.LanguageResources.AppResources.Room,
-                Value = device.DeviceLocation.Room,
+                Value = device.DeviceLocation?.Room,
                 IsChangeable = false
             },
             new DeviceDetail
             {
                 Title = QuabeTro.LanguageResources.AppResources.AdditionalInfo,
-                Value = device.DeviceLocation.AdditionalInfo,
+                Value = device.DeviceLocation?.AdditionalInfo,
                 IsChangeable = false
             }
         }, QuabeTro.LanguageResources.AppResources.Building, _deviceValueChangedSubject);
@@ -659,8 +659,9 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
         }, QuabeTro.LanguageResources.AppResources.Gateway, _deviceValueChangedSubject);
         asGateway.Add(item4);
         List<DeviceDetail> list3 = new List<DeviceDetail>();
-        IEnumerable<string> choices = from x in CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures | CultureTypes.SpecificCultures)
-            select x.TwoLetterISOLanguageName.ToUpper();
+        IEnumerable<string> choices = (from x in CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures | CultureTypes.SpecificCultures)
+            where !x.IsNeutralCulture && x.Name.Length > 0
+            select new RegionInfo(x.Name).TwoLetterISORegionName).Distinct();
         list3.Add(new DeviceDetail
         {
             Callback = delegate(string pickedCountry)
@@ -932,16 +933,16 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
 
     /// <summary>
     /// Setter as well as check: on failure it turns off the Save button as a side effect. Password
-    /// and country are the only required fields, and an empty country string still passes.
+    /// (gateways only) and country are the only required fields, and an empty country string still passes.
     /// </summary>
     public bool IsMandatorySet()
     {
-        if (string.IsNullOrEmpty(Device.GatewayPassword))
+        if (IsCommEndpoint && string.IsNullOrEmpty(Device.GatewayPassword))
         {
             IsSafeButtonEnabled = false;
             return false;
         }
-        if (Device.DeviceLocation.Country == null)
+        if (Device.DeviceLocation?.Country == null)
         {
             IsSafeButtonEnabled = false;
             return false;
@@ -1094,8 +1095,8 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
     }
 
     /// <summary>
-    /// async void: the rethrown exception cannot be awaited by the caller and surfaces on the
-    /// synchronization context. A new DeviceClient is created for each message.
+    /// async void: exceptions are logged here and not passed on to the caller. A new
+    /// DeviceClient is created for each message.
     /// </summary>
     public async void sendDeviceToCloudMessagesAsync(Message message)
     {
@@ -1112,10 +1113,9 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
                 await _userDialogs.AlertAsync(QuabeTro.LanguageResources.AppResources.NoInternetConnection, null, null, default(System.Nullable<System.Threading.CancellationToken>));
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            Splat.LogHost.Log<IoTDeviceGeneralSettingsViewModel>(this).Debug("Exception when sending Data to IoT Hub");
-            throw;
+            Splat.LogHost.Log<IoTDeviceGeneralSettingsViewModel>(this).Debug(ex, "Exception when sending Data to IoT Hub");
         }
     }
 
