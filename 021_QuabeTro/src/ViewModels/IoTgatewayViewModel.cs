@@ -268,18 +268,19 @@ namespace QuabeTro.ViewModels
                     CrossConnectivity.Current.ConnectionTypes.Contains(Plugin.Connectivity.Abstractions.ConnectionType.Cellular))
                 {
                     // A new DeviceClient is created for every message.
-                    var deviceClient = DeviceClient.CreateFromConnectionString(connectionString);
-                    await deviceClient.SendEventAsync(message);
+                    using (var deviceClient = DeviceClient.CreateFromConnectionString(connectionString))
+                    {
+                        await deviceClient.SendEventAsync(message);
+                    }
                 }
                 else
                 {
                     await UserDialogs.Instance.AlertAsync("No Internet Connection");
                 }
             }
-            catch (Exception)
+            catch (Exception er)
             {
-                logger.Debug("Exception when sending Data to IoT Hub");
-                throw;
+                logger.Debug(er, "Exception when sending Data to IoT Hub");
             }
 
 
