@@ -82,6 +82,8 @@ namespace QuabeTro.ViewModels
         public async override Task InitializeAsync(object navigationData)
         {
             Acr.UserDialogs.UserDialogs.Instance.ShowLoading();
+            try
+            {
             // navigationData must be an IDeviceService; anything else leaves _deviceService null
             // and the next line throws.
             _deviceService = navigationData as IDeviceService;
@@ -93,20 +95,25 @@ namespace QuabeTro.ViewModels
             Acr.UserDialogs.UserDialogs.Instance.ShowLoading();
 
             DeviceMenuMainItem i = _deviceService.GetDevice().DeviceMenu;
-            ParameterMenuList = new List<DeviceMenuItem>();
-            ParameterMenuList.Clear();
+            var menuList = new List<DeviceMenuItem>();
+            menuList.Clear();
             foreach (var subMenu in i.Menus)
             {
                 if (!MenuIsEmpty(subMenu))
                 {
-                    ParameterMenuList.Add(subMenu);
+                    menuList.Add(subMenu);
                     Splat.LogHost.Log(this).Debug("subMenu added: " + subMenu.Name.ToString());
                 }
             }
+            ParameterMenuList = menuList;
 
 
             await base.InitializeAsync(navigationData);
-            Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+            }
+            finally
+            {
+                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+            }
         }
 
         /// <summary>
