@@ -242,7 +242,16 @@ namespace QuabeTro.ViewModels
             ParameterAndSubmenus.Clear();
             // The access level is read from the device on each rebuild, so the visible parameters
             // follow the current connection.
-            ushort currentUserAccessLevel = await _deviceService.GetAccessLevelAsync();
+            ushort currentUserAccessLevel;
+            try
+            {
+                currentUserAccessLevel = await _deviceService.GetAccessLevelAsync();
+            }
+            catch (Exception)
+            {
+                UserDialogs.Instance.HideLoading();
+                return;
+            }
 
             if (isSubmenu)
             {
@@ -342,7 +351,7 @@ namespace QuabeTro.ViewModels
                     Breadcrumb = null;
                     createParameterListAsync(_currentMenuItem, false);
                 }
-                else
+                else if (_navigationDeviceMenus.Count > 1)
                 {
                     generateBreadcrumb();
                     createParameterListAsync(_navigationDeviceMenus[_navigationDeviceMenus.Count - 1], true);
