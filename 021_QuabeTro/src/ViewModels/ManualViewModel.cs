@@ -112,9 +112,13 @@ namespace QuabeTro.ViewModels
             {
                 logger.Error("Test crash will be send");
                 await generateTestCrashAsync();
-                // The prompt result is passed on even when the user cancels, so the mail is still
-                // sent with whatever text the result holds.
+                // The prompt result is passed on only when the user confirms; cancelling stops the
+                // send.
                 var promtResult = await UserDialogs.Instance.PromptAsync("please add some additional Info, where the bug or error happened", "add additional information", "OK", AppResources.Cancel);
+                if (!promtResult.Ok)
+                {
+                    return;
+                }
 
                 // The loading overlay is hidden in both the catch block and the finally block, so
                 // it never stays on screen after a failure.
