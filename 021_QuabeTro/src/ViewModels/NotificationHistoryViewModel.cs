@@ -155,14 +155,14 @@ namespace QuabeTro.ViewModels
 
         public Command MarkAsReadCommand { get => new Command<NotificationCellViewModel>((NotificationCellViewModel sender) => { MarkAsRead(sender); }); }
         /// <summary>
-        /// Toggles rather than sets, so calling it on a read alert marks it unread again.
+        /// Sets the alert as read; calling it on a read alert leaves it read.
         /// </summary>
         void MarkAsRead(NotificationCellViewModel sender)
         {
             var notification = sender.Notification;
             if (notification != null)
             {
-                notification.Read = !notification.Read;
+                notification.Read = true;
                 _userDBService.upsert(GlobalSettings.Instance.CurrentUser.Id, notification);
                 // Persists and reloads in full, replacing the collection instead of changing one
                 // row.
@@ -204,10 +204,10 @@ namespace QuabeTro.ViewModels
         async Task notificationItemSelectedAsync(RemoteNotification remoteNotification)
         {
             // Wraps the raw notification in a throwaway cell view model only to reuse MarkAsRead;
-            // selecting an already read alert therefore marks it unread.
+            // selecting an already read alert therefore leaves it read.
             MarkAsRead(new NotificationCellViewModel(remoteNotification));
 
-            // Offline, the alert is still toggled but no dialog appears.
+            // Offline, the alert is still marked read but no dialog appears.
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
                 var deleteResult = await _userDialogs.ConfirmAsync(remoteNotification.Body, remoteNotification.Title, "Show Device", LanguageResources.AppResources.Cancel);
