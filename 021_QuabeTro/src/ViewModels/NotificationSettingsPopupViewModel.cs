@@ -162,15 +162,15 @@ namespace QuabeTro.ViewModels
 
         {
             IPushNotificationService pushNotificationService = DependencyService.Get<IPushNotificationService>();
-            // Only "custom" is checked for empty values. "test" and "production" also start empty
-            // but are not checked here.
-            if (SelectedItem == "custom")
+            // Every selection with editable fields ("test", "production", "custom" and unknown
+            // ones) is checked for empty values.
+            if (IsEntryNotificationHubEnabled || IsEditorConnectionStringEnabled)
             {
                 if ((String.IsNullOrEmpty(ConnectionString)) || (String.IsNullOrEmpty(NotificationHubName)))
                 {
                     // On a validation failure the popup stays open so the user can fill in the
                     // fields.
-                    await UserDialogs.Instance.AlertAsync("NotificationHubName and ConnectionString can't be empty if custom is selected");
+                    await UserDialogs.Instance.AlertAsync("NotificationHubName and ConnectionString can't be empty");
                     return Unit.Default;
                 }
             }
