@@ -242,7 +242,7 @@ namespace QuabeTro.ViewModels
 
         public NotificationSettingsViewModel(IScheduler mainThreadScheduler = null, IScheduler taskPoolScheduler = null, IScreen hostScreen = null) : base(AppResources.Notifications, mainThreadScheduler, taskPoolScheduler, hostScreen)
         {
-            RegisterForRemoteNotificationsCommand = ReactiveCommand.CreateFromTask<Unit>(UnregisterRemoteNotificationsClicked);
+            RegisterForRemoteNotificationsCommand = ReactiveCommand.CreateFromTask<Unit>(async () => { await RegisterForRemoteNotifications(); return Unit.Default; });
             UnregisterRemoteNotificationsCommand = ReactiveCommand.CreateFromTask<Unit>(UnregisterRemoteNotificationsClicked);
             SelectedIndexChangedCommand = ReactiveCommand.Create<EventArgs>(args => SelectedIndexChanged());
 
