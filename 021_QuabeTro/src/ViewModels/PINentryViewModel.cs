@@ -118,7 +118,7 @@ namespace QuabeTro.ViewModels
                         UInt16? response = await _deviceService.GetAccessLevelAsync();
                         // Only a differing, non-null reading counts as a change; an equal reading
                         // falls through to the "PIN transmitted" branch.
-                        if ((response != null) && (response != UInt16.Parse(AccessLevel)))
+                        if ((response != null) && (!UInt16.TryParse(AccessLevel, out UInt16 currentLevel) || (response != currentLevel)))
                         {
                             Acr.UserDialogs.UserDialogs.Instance.Toast(QuabeTro.LanguageResources.AppResources.AccessLevelChanged);
                             AccessLevel = response.ToString();
