@@ -210,7 +210,7 @@ namespace QuabeTro.ViewModels
                                 else if (_parameterToChange.RangeMin.Length > 1 && _parameterToChange.RangeMin.Substring(1, 1).Equals("i"))
                                 {
                                     var v = _parameterToChange.RangeMin.Trim(new Char[] { 'i', '[', ']' });
-                                    minValue = CurrentDevice.DataStore.HoldingRegisters[ushort.Parse(v)].ToString();
+                                    minValue = CurrentDevice.DataStore.InputRegisters[ushort.Parse(v)].ToString();
                                 }
 
                                 // Both branches of this conditional give minValue, so MinValue is
@@ -297,7 +297,7 @@ namespace QuabeTro.ViewModels
                                 else if (_parameterToChange.RangeMax.Length > 1 && _parameterToChange.RangeMax.Substring(1, 1).Equals("i"))
                                 {
                                     var v = _parameterToChange.RangeMax.Trim(new Char[] { 'i', '[', ']' });
-                                    maxValue = CurrentDevice.DataStore.HoldingRegisters[ushort.Parse(v)].ToString();
+                                    maxValue = CurrentDevice.DataStore.InputRegisters[ushort.Parse(v)].ToString();
                                 }
                                 // Both branches give maxValue, so MaxValue is always the resolved
                                 // text.
