@@ -275,9 +275,10 @@ namespace QuabeTro.ViewModels
                     {
                         // Function code 3 holds the holding registers the user can edit. The
                         // cached DataStore values are used when every address of the range is
-                        // present. One missing address clears the collected values and stops the
-                        // scan, so the range is then read fresh from the device.
+                        // present. One missing address removes the values collected for this range
+                        // and stops the scan, so the range is then read fresh from the device.
                         case 3:
+                            var rangeCached = true;
                             for (var i = modbusFunction.StartAddress;
                                  i < modbusFunction.StartAddress + modbusFunction.RegisterCount;
                                  i++)
@@ -289,13 +290,16 @@ namespace QuabeTro.ViewModels
                                 }
                                 else
                                 {
-                                    parametersToSaveDict.Clear();
+                                    for (var k = modbusFunction.StartAddress; k < i; k++)
+                                    {
+                                        parametersToSaveDict.Remove((ushort) k);
+                                    }
+                                    rangeCached = false;
                                     break;
                                 }
                             }
 
-                            if (parametersToSaveDict.Count == 0 ||
-                                parametersToSaveDict.Count < modbusFunction.RegisterCount)
+                            if (!rangeCached)
                             {
                                 // The device must return exactly RegisterCount values. Otherwise
                                 // saving is aborted and no file is written.
@@ -328,10 +332,11 @@ namespace QuabeTro.ViewModels
                             break;
                     }
 
-                    // After each function, fewer collected entries than that function's
-                    // RegisterCount aborts the save, so a partial file is never written.
-                    if (parametersToSaveDict.Count == 0 ||
-                        parametersToSaveDict.Count < modbusFunction.RegisterCount)
+                    // After each holding-register function, fewer collected entries than that
+                    // function's RegisterCount aborts the save, so a partial file is never written.
+                    if (modbusFunction.FunctionCode == 3 &&
+                        (parametersToSaveDict.Count == 0 ||
+                         parametersToSaveDict.Count < modbusFunction.RegisterCount))
                     {
                         await _dialogs.AlertAsync(
                             LanguageResources.AppResources.CouldntSaveParameters);
@@ -457,9 +462,10 @@ namespace QuabeTro.ViewModels
                     var fileManager = DependencyService.Get<IDirectory>();
                     var paramsDir = fileManager.GetParamsDir();
 
-                    // Only the target path inside the params directory is stored here. The picked
-                    // file itself is not copied.
+                    // The picked file is copied into the params directory and its path is stored
+                    // here.
                     filePath = fileManager.CreatePathToFile(paramsDir, tempFileName);
+                    File.WriteAllBytes(filePath, file.DataArray);
                     tryingToLoadFile = true;
                     // On iOS the user is asked at once whether to load. On other platforms
                     // tryingToLoadFile stays true and filePath is kept for later handling.
