@@ -206,15 +206,15 @@ namespace QuabeTro.ViewModels
             // A tab is added only for a menu with at least one entry visible at the device's
             // access level, and only once per display name. Menus that resolve to the same name
             // are merged into the first one.
+            _frameWidth = 0;
             foreach (DeviceMenuItem menu in _menuMainItem.Menus)
             {
                 string menuNametext = (string)_guidConverter.Convert(menu.Name, typeof(Guid), null, null);
                 if (!parameterAndSubMenusEmpty(menu, _deviceService.GetDevice().AccessLevel)
                    && _segmentedStackChildren.FirstOrDefault(seg => seg.LabelText == menuNametext) == null)
                 {
-                    // _frameWidth is never reset, so it keeps growing across rebuilds. Each new
-                    // tab is sized by the count reached so far; with 3 tabs on a 380-wide screen,
-                    // the widths are 360, 180 and 120.
+                    // _frameWidth counts the tabs added in this build. Once all tabs are added,
+                    // each one gets an equal share of the screen width.
                     _frameWidth++;
                     QuabeTro.Models.SegementedStackItem stackItem = new QuabeTro.Models.SegementedStackItem()
                     {
@@ -230,10 +230,13 @@ namespace QuabeTro.ViewModels
                 }
             }
 
+            foreach (SegementedStackItem item in _segmentedStackChildren)
+                item.FrameWidth = (App.ScreenWidth - (20)) / _frameWidth;
+
             selectedSegment = App.currentParameterSegment;
 
             // A stored segment index beyond the tab count falls back to the first tab. When no tab
-            // is visible at all, indexing slot 0 throws.
+            // is visible at all, no tab is selected.
             if (selectedSegment < _segmentedStackChildren.Count)
             {
                 _segmentedStackChildren[selectedSegment].FrameBackgroundColor = 
@@ -241,7 +244,7 @@ namespace QuabeTro.ViewModels
                 _segmentedStackChildren[selectedSegment].LabelTextColor = Color.White;
                 setUpParamterList(_segmentedStackChildren[selectedSegment].LabelText);
             }
-            else
+            else if (_segmentedStackChildren.Count > 0)
             {
                 _segmentedStackChildren[0].FrameBackgroundColor = 
                      (Color)Application.Current.Resources["ZAblue"];
@@ -417,34 +420,35 @@ namespace QuabeTro.ViewModels
                     {
                         case 3: // read holding registers
                             // load from datastore
-                            for (int addr = function.StartAddress; addr < function.RegisterCount; addr++)
+                            int collected = 0;
+                            for (int addr = function.StartAddress; addr < function.StartAddress + function.RegisterCount; addr++)
                             {
                                 if (CurrentDevice.DataStore.HoldingRegisters.ContainsKey((int)(ushort)addr))
                                 {
                                     parametersToSaveDict.Add((ushort)addr, (ushort)CurrentDevice.DataStore.HoldingRegisters[(int)(ushort)addr]);
+                                    collected++;
                                 }
                                 else
                                 {
                                     // A single address missing from the data store discards
-                                    // everything collected so far, including entries from earlier
-                                    // functions, so the whole function is read again from the
-                                    // device below.
-                                    parametersToSaveDict.Clear();
+                                    // the entries collected for this function, so the whole
+                                    // function is read again from the device below.
+                                    for (int a = function.StartAddress; a < addr; a++)
+                                        parametersToSaveDict.Remove((ushort)a);
+                                    collected = 0;
                                     break;
                                 }
                             }
                             // device has not saved its data yet. get the parameters from the device.
-                            if (parametersToSaveDict.Count == 0 || parametersToSaveDict.Count < function.RegisterCount)
+                            if (collected == 0 || collected < function.RegisterCount)
                             {
                                 List<ushort> paramList = await _deviceService.GetDeviceParameter(function);
                                 if (paramList != null && paramList.Count == function.RegisterCount)
                                 {
                                     int i = 0;
                                     // The reply is indexed from 0 while the address starts at
-                                    // StartAddress. The loop runs only RegisterCount minus
-                                    // StartAddress times, so with a nonzero StartAddress the later
-                                    // values of the reply go unused.
-                                    for (int addr = function.StartAddress; addr < function.RegisterCount; addr++)
+                                    // StartAddress.
+                                    for (int addr = function.StartAddress; addr < function.StartAddress + function.RegisterCount; addr++)
                                     {
                                         // Dictionary.Add throws on a duplicate key. An address
                                         // already stored, for example by an overlapping earlier
