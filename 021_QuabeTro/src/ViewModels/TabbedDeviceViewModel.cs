@@ -220,6 +220,7 @@ namespace QuabeTro.ViewModels
                                     await _deviceService.stopBrateVikGatewayAsync().ConfigureAwait(false);
                                 }).Unwrap();
                             }
+                            GlobalSettings.Instance.IsDataBeingTransferred = false;
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 IsDataBeingTransferred = false;
@@ -551,8 +552,9 @@ namespace QuabeTro.ViewModels
                 _disconnectDisposable = null;
             }
 
-            // Stopping here goes through _brateVikGateway, which nothing in this class
-            // assigns. It stays null unless set elsewhere, and in that case this step is skipped.
+            // This step goes through _brateVikGateway, which nothing in this class assigns; the
+            // service stops the gateway further below. The field stays null unless set elsewhere,
+            // and in that case this step is skipped.
             if (_brateVikGateway != null)
             {
                 if (IsDataBeingTransferred == true)
@@ -563,6 +565,22 @@ namespace QuabeTro.ViewModels
 
             if (null != _deviceService)
             {
+                if (IsDataBeingTransferred == true)
+                {
+                    try
+                    {
+                        await _deviceService.stopBrateVikGatewayAsync();
+                        GlobalSettings.Instance.IsDataBeingTransferred = false;
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            IsDataBeingTransferred = false;
+                        });
+                    }
+                    catch (Exception exc)
+                    {
+                        this.Log().Debug(exc, "Exception when stopping Device Data transferring");
+                    }
+                }
                 _deviceService.StopBackgroundParameterPolling();
                 await _deviceService.DisconnectDeviceAsync().ConfigureAwait(false);
                 _deviceService = null;
