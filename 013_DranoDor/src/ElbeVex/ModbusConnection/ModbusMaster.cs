@@ -1981,8 +1981,8 @@ namespace ElbeVex.ModbusConnection
             send_buffer.AddRange(tempNew);
             send_buffer.Add(0x00);
 
-            // This length uses the string lengths, not the encoded byte counts.
-            basicMsgLen = Convert.ToUInt16(basicMsgLen + (dataNameOld.Length + 1) + (dataNameNew.Length + 1));
+            // The length comes from the encoded name bytes plus their NUL terminators.
+            basicMsgLen = Convert.ToUInt16(basicMsgLen + (tempOld.Length + 1) + (tempNew.Length + 1));
             Query(address, basicMsgLen, 256);
 
             if (error != Errors.NO_ERROR)
