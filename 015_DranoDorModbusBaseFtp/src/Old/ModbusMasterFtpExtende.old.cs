@@ -124,9 +124,9 @@ namespace DranoDor.ModbusBase.Ftp.Old
             master.addSendBuffer(0x00);   // terminátor (string)
             master.addRangeSendBuffer(usbByteArrayNew);    // název výstupního souboru/adresáře
             master.addSendBuffer(0x00);   // terminátor (string)
-            // The count is taken from string lengths rather than from the converted byte arrays
-            // that are actually queued. Example: "x" to "yy" gives 10.
-            sendBufferLength = Convert.ToUInt16(sendBufferLength + (dataNameOld.Length + 1) + (dataNameNew.Length + 1));    // délka dat PDU včetně ID jednotky
+            // The count is taken from the converted byte arrays that are actually queued.
+            // Example: "x" to "yy" gives 10.
+            sendBufferLength = Convert.ToUInt16(sendBufferLength + (usbByteArrayOld.Length + 1) + (usbByteArrayNew.Length + 1));    // délka dat PDU včetně ID jednotky
 
             master.query(unit_id, sendBufferLength);
 
