@@ -37,6 +37,19 @@ namespace QuabeTro.Tests.MBDeviceSimulator
         }
 
         [Fact]
+        public void AFanGivenASetpointBelowItsMinimumStandsStill()
+        {
+            var fan = new DeviceFan(247, 19200, Parity.Even, StopBits.One, 8);
+            var master = Connect(fan.Store);
+
+            master.writeSingleRegister(247, 2, 1000); // internal units, below the minimum of 1966
+            System.Threading.Thread.Sleep(100);
+            fan.RefreshSimulationData();
+
+            Assert.Equal(new ushort[] { 0 }, master.readInputRegisters(247, 27, 1));
+        }
+
+        [Fact]
         public void ReadsAndWritesCoils()
         {
             var store = new Datastore(3, 8, 16, 0, 0);
