@@ -23,6 +23,15 @@ namespace QuabeTro.Tests.ModbusBase
         }
 
         [Fact]
+        public void MenuPropertiesADeviceRefusesAreReportedAsAnError()
+        {
+            var master = Master();
+
+            Assert.Null(master.GetMenuProperties(1, 0x0100, 0));
+            Assert.NotEqual(Old.Errors.NO_ERROR, ((Old.ModbusMaster)master).Error);
+        }
+
+        [Fact]
         public void ErrorTextComesFromTheLanguageResources()
         {
             var master = Master();
