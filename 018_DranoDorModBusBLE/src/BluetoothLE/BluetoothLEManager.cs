@@ -171,7 +171,8 @@ namespace DranoDor.BluetoothLE
 
             return CrossBleAdapter.Current
                .ScanExtra(new ScanConfig { ServiceUuids = serviceUuids }, false)
-               .Throttle(TimeSpan.FromMilliseconds(100))
+               .GroupBy(x => x.Device.Uuid)
+               .SelectMany(g => g.Throttle(TimeSpan.FromMilliseconds(100)))
                .Finally(() =>
                {
                    logger.Debug("Stop Scan");
