@@ -81,7 +81,7 @@ namespace DranoDor.BluetoothLE
 
             // RX,TX GattCharacteristic
 
-            _characteristics = await TaskObservableExtensions.ToTask(service.DiscoverCharacteristics().Take(2).Timeout(to).ToList());
+            _characteristics = await TaskObservableExtensions.ToTask(service.DiscoverCharacteristics().Take(3).Timeout(to).ToList());
 
             return _characteristics;
         }
