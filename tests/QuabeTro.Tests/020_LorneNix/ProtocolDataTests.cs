@@ -70,6 +70,21 @@ namespace QuabeTro.Tests.LorneNix
         }
 
         [Fact]
+        public void LegacyVersion1EntryPassesOverTheSampleBlockOfAnUnusedSlot()
+        {
+            byte[] log = new byte[320];
+            log[0] = 0xAA; log[1] = 0xAA; log[2] = 1; log[12] = 1;    // legacy header, version 1, one entry
+            log[64] = 0x04; log[73] = 2; log[76] = 0x05; log[77] = 1; // warning coming, unused slot, then motor current x1
+            log[192] = 0xE2; log[193] = 0x04;                         // second slot's block: 1250 -> 12.5 A
+            log[256] = 9;                                             // error 9
+
+            clsProtocolDataEntry entry = Assert.Single(Parse(log).Entries);
+
+            Assert.Equal(12.5, Assert.Single(Assert.Single(entry.Entrys).Values));
+            Assert.Equal(9, entry.ErrorLog[0].ErrorCode);
+        }
+
+        [Fact]
         public void BadHeaderCrcThrows()
         {
             byte[] log = new byte[32];
