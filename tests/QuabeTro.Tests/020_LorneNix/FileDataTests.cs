@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using DranoDor.LorneNix.Standard.FileData;
@@ -29,6 +30,24 @@ namespace QuabeTro.Tests.LorneNix
             Assert.Equal(140, file.Length);
             Assert.Equal(("PD", 0x0100, "P-1", "S-2", "D-3", "Fan"), (read.Header.VersionIdentification, read.Header.ProductCodeDevice, read.PartNumber, read.SerialNumber, read.DataEntryNumber, read.Description));
             Assert.Equal(new DateTime(2024, 3, 5, 14, 7, 9), read.ProductionTime);
+        }
+
+        [Fact]
+        public void ProductionTimeWrittenUnderAnotherCalendarReadsBack()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");   // Thai Buddhist calendar: 2024 is 2567
+            try
+            {
+                clsFileProductionData read = new clsFileProductionData();
+                read.setDataFromBytes(Production().getDataWithHeader());
+
+                Assert.Equal(new DateTime(2024, 3, 5, 14, 7, 9), read.ProductionTime);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
