@@ -25,6 +25,19 @@ namespace QuabeTro.Tests.ModbusWiFi
         }
 
         [Fact]
+        public void ARequestAfterDisconnectConnectsAgain()
+        {
+            using var device = new FanOnTcp();
+            var master = new ModbusMasterWiFi("127.0.0.1", device.Slave.Port, false);
+            master.connect();
+            master.disconnect();
+
+            Assert.Equal(device.Fan.Store.InputRegisters.Take(2), master.readInputRegisters(1, 0, 2));
+            Assert.Equal(Errors.OK, master.Error);
+            master.disconnect();
+        }
+
+        [Fact]
         public void EncryptedRequestAndReplyRoundTrip()
         {
             using var device = new FanOnTcp();
