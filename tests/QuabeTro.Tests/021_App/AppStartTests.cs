@@ -64,5 +64,19 @@ namespace QuabeTro.Tests.App
             app.PumpUntil(() => app.Shown is HomePage);
             Assert.IsType<HomeViewModel>(Assert.Single(app.Router.NavigationStack));
         }
+
+        [Fact]
+        public void InPortraitSplitModeTheSideMenuStillOpensMyDevices()
+        {
+            using var app = StartedApp.Start();
+            app.PumpUntil(() => app.MenuTitles != null);
+            // A tablet in portrait split mode: the platform shows the menu beside the page and locks IsPresented.
+            app.MainPage.IsPresented = true;
+            app.MainPage.CanChangeIsPresented = false;
+
+            app.TapMenu("My devices");
+            app.PumpUntil(() => app.Shown is MyDevicesPage);
+            Assert.True(app.MainPage.IsPresented);
+        }
     }
 }
