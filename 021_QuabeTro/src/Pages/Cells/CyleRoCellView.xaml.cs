@@ -54,10 +54,14 @@ namespace QuabeTro.Pages.Cells
             // The product image name gets ".png" appended, e.g. "sensor" becomes "sensor.png".
             DeviceImage.Source = viewModel.Device.DeviceMenu.ProductImage + ".png";
 
-            // A null status leaves the image as it was.
+            // A null status clears the image, so a reused cell does not show another device's status.
             if (IsListStatusVisible && viewModel.Device.ListStatus != null)
             {
                 ImageListStatus.Source = getImageListStatus(viewModel.Device.ListStatus);
+            }
+            else
+            {
+                ImageListStatus.Source = null;
             }
             if (IsMacAddressVisible)
             {
