@@ -32,15 +32,15 @@ namespace QuabeTro.Pages.Cells
             // observing the ViewModel and disconnecting/reconnecting observers every time
             // a new ViewModel is set.
             this.WhenActivated(disposables => {
-                this.OneWayBind(ViewModel, x => x.ActivityIndicatorIsRunning, x => x.ActivityIndicatorView.IsVisible);
+                this.OneWayBind(ViewModel, x => x.ActivityIndicatorIsRunning, x => x.ActivityIndicatorView.IsVisible).DisposeWith(disposables);
                 this.OneWayBind(ViewModel, x => x.Title, x => x.Alias.Text).DisposeWith(disposables);
                 this.OneWayBind(ViewModel, x => x.ImageSignalStrength, x => x.ImageSignalStrength.Source, imageSource => {
                     // A null image source maps to an empty string so the image is cleared instead
                     // of the binding getting null.
                     return imageSource == null ? "" : imageSource;
                 }).DisposeWith(disposables);
-                this.OneWayBind(ViewModel, x => x.ActivityIndicatorIsRunning, x => x.ActivityIndicator.IsRunning);
-                this.OneWayBind(ViewModel, x => x.ProductImage, x => x.DeviceImage.Source);
+                this.OneWayBind(ViewModel, x => x.ActivityIndicatorIsRunning, x => x.ActivityIndicator.IsRunning).DisposeWith(disposables);
+                this.OneWayBind(ViewModel, x => x.ProductImage, x => x.DeviceImage.Source).DisposeWith(disposables);
             });
 
             // This allows us to create a binding anytime the ViewModel property is set. This is

@@ -1,5 +1,6 @@
 using System;
 using ReactiveUI;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -17,7 +18,7 @@ namespace QuabeTro.Pages.Cells
             this.WhenActivated(disposables =>
             {
                 // The title follows the view model only while the cell is active.
-                this.Bind(ViewModel, x => x.Title, x => x.TitleLabel.Text);
+                this.Bind(ViewModel, x => x.Title, x => x.TitleLabel.Text).DisposeWith(disposables);
             });
 
             // Runs outside activation, so the icon is set whenever a view model is attached; a
