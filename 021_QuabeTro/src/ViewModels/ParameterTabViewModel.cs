@@ -470,10 +470,10 @@ namespace QuabeTro.ViewModels
                         default:
                             break;
                     }
-                    // This runs for every function code, including input-register and unknown
-                    // codes that add no entries. Such a function still cancels the save when the
-                    // dictionary holds fewer entries than its RegisterCount.
-                    if (parametersToSaveDict.Count == 0 || parametersToSaveDict.Count < function.RegisterCount)
+                    // Only a holding-register function cancels the save when the dictionary holds
+                    // fewer entries than its RegisterCount. Input-register and unknown codes add no
+                    // entries and are skipped.
+                    if (function.FunctionCode == 3 && (parametersToSaveDict.Count == 0 || parametersToSaveDict.Count < function.RegisterCount))
                     {
                         //in keinem fall daten vorhanden
                         await UserDialogs.Instance.AlertAsync(LanguageResources.AppResources.CouldntSaveParameters);
