@@ -302,5 +302,33 @@ namespace QuabeTro.Tests.App
             cloud.App.PumpUntil(() => !tabs.IsDataBeingTransferred);
             fan.Stop();
         }
+
+        [Fact]
+        public async Task ARunningTransferIsStoppedWhenTheDeviceIsDisconnected()
+        {
+            await using var cloud = await CloudAccount.StartAsync();
+            await using var hub = new IoTHubServer();
+            await hub.StartAsync();
+            cloud.Backend.HubPort = hub.Port;
+            cloud.SignIn(CloudAccount.Name, false, false);
+            var gateway = new Device("gw1", true, 11, "secret") { DeviceName = "Phone" };
+            await cloud.RegisterAsync(gateway, gateway: true);
+            GlobalSettings.Instance.GatewayId = "gw1";
+            GlobalSettings.Instance.CurrentUser.MobileGateway = gateway;
+            var fan = new FanDevice(new FanSettings { UnitId = 247 });
+            var device = new ZAWiFiDevice(new BelteMexLoadMenuManager().GetDeviceMainMenuItem("0100"))
+                { Title = "Fan", IPv4Address = "127.0.0.1", Port = fan.StartTcp("127.0.0.1"), ProductCode = "0100", ModbusAddress = 247, ConnectionType = ConnectionTechnology.WiFi };
+            var service = device.getDeviceService();
+            Assert.True(await service.ConnectAsync());
+            var tabs = new TabbedDeviceViewModel(service);
+            cloud.App.Answer(true);
+            tabs.uploadDeviceData_ClickedCommand.Execute().Subscribe();
+            cloud.App.PumpUntil(() => tabs.IsDataBeingTransferred);
+
+            var disconnected = tabs.DisconnectAsync();
+            cloud.App.PumpUntil(() => disconnected.IsCompleted && !tabs.IsDataBeingTransferred);
+            Assert.False(GlobalSettings.Instance.IsDataBeingTransferred);
+            fan.Stop();
+        }
     }
 }
