@@ -175,5 +175,25 @@ namespace QuabeTro.Tests.App
             app.Shown.FindByName<ListView>("ListView").NotifyRowTapped(0, null);
             app.PumpUntil(() => fan.HoldingRegisters[7] == saved);
         }
+
+        [Fact]
+        public void EveryBlockOfTheUserDataSetIsSavedWhenOneStartsPastAddressZero()
+        {
+            using var app = StartedApp.Start();
+            var tabs = DeviceTabsJobTests.Connect(app);
+            var tab = ParameterTab(app, tabs);
+            app.PumpUntil(() => tabs.ViewModel.CurrentDevice.DataStore.HoldingRegisters.Count == 50);
+            // The 50 holding registers in two blocks, as a menu that reads 25 registers at a time lists them.
+            tabs.ViewModel.CurrentDevice.DeviceMenu.UserDataSet = new System.Collections.Generic.List<DranoDor.DeviceMenu.Models.ModbusFunction>
+            {
+                new DranoDor.DeviceMenu.Models.ModbusFunction { FunctionCode = 3, StartAddress = 0, RegisterCount = 25 },
+                new DranoDor.DeviceMenu.Models.ModbusFunction { FunctionCode = 3, StartAddress = 25, RegisterCount = 25 },
+            };
+
+            app.Answer(true, "fanset");
+            tab.ToolbarItems.Single(item => item.Text == AppResources.SaveParameter).Command.Execute(null);
+            var file = System.IO.Path.Combine(app.DataFolder, "params", "fanset.csv");
+            app.PumpUntil(() => System.IO.File.Exists(file) && System.IO.File.ReadAllLines(file).Length == 50);
+        }
     }
 }
