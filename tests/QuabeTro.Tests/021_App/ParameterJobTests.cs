@@ -195,5 +195,28 @@ namespace QuabeTro.Tests.App
             var file = System.IO.Path.Combine(app.DataFolder, "params", "fanset.csv");
             app.PumpUntil(() => System.IO.File.Exists(file) && System.IO.File.ReadAllLines(file).Length == 50);
         }
+
+        [Fact]
+        public void AParameterFilePickedFromOutsideTheParamsFolderIsLoadedIntoTheDevice()
+        {
+            using var app = StartedApp.Start();
+            var tabs = DeviceTabsJobTests.Connect(app);
+            var fan = ((ZASimulatorDevice)tabs.ViewModel.CurrentDevice).SimulatorDataStore;
+            var tab = ParameterTab(app, tabs);
+            int value = fan.HoldingRegisters[7] == 500 ? 600 : 500;
+            var picked = System.IO.Path.Combine(app.DataFolder, "received.csv");
+            System.IO.File.WriteAllText(picked, "7;" + value + Environment.NewLine);
+
+            tab.ToolbarItems.Single(item => item.Text == AppResources.LoadParameter).Command.Execute(null);
+            app.PumpUntil(() => app.Shown is ParameterSaveAndLoadPage);
+            var load = ((ParameterSaveAndLoadPage)app.Shown).ViewModel;
+            Plugin.FilePicker.CrossFilePicker.NextFile = picked;
+            load.LoadToolBarButton_ClickedCommand.Execute(null);
+            app.PumpUntil(() => load.tryingToLoadFile);
+            // Back from the picker the page appears again and asks whether to load the file now.
+            app.Answer(true);
+            var asked = load.askForUpdateFileList();
+            app.PumpUntil(() => asked.IsCompleted && fan.HoldingRegisters[7] == value);
+        }
     }
 }
