@@ -224,6 +224,19 @@ namespace QuabeTro.Tests.App
         }
 
         [Fact]
+        public void DeviceInfoShowsARegularIdentificationWithoutTheApplicationName()
+        {
+            var (second, secondRadio) = SecondGeneration();
+            foreach (var (id, text) in new[] { (0, "Fan maker"), (1, "0101"), (2, "13.40"), (3, "fan.example"), (4, "Fan"), (5, "FN-1") })
+                second.Settings.Identification[(byte)id] = text;
+            var info = OpenInfo(ConnectSaved(secondRadio, "12345678/001"));
+
+            info.RefreshCommand.Execute(DeviceSpecification.DeviceSpecificationType.DeviceIdentification);
+            app.PumpUntil(() => Group(info, DeviceSpecification.DeviceSpecificationType.DeviceIdentification).Count == 2);
+            Assert.Equal("fan.example", Group(info, DeviceSpecification.DeviceSpecificationType.DeviceIdentification)[1].Title);
+        }
+
+        [Fact]
         public void TheMasterPinEnteredOnTheParameterTabRaisesTheAccessLevel()
         {
             fan.Settings.MasterPin = 1234;
