@@ -54,9 +54,7 @@ namespace DranoDor.IoT.Gateway.StatistikHandler
                 device.Measurement = new Measurement();
             }
 
-            // Reads the entry under the item name, not the sensor name where time accumulates; the
-            // item name must be registered in Values or this throws.
-            var value = Values[StatisticItem.Name];
+            var value = Values[StatisticItem.Sensor.Name];
 
             Sensor sensor = new Sensor(value.Name, Math.Round(value.Value, 0), value.TimeStampUtc);
 
