@@ -49,6 +49,19 @@ namespace QuabeTro.Tests.IoTGateway
         }
 
         [Fact]
+        public void BitCounterNamedApartFromItsSensorPublishesItsCount()
+        {
+            var item = Item("StartCount", stopBit: 0);
+            item.Name = "Starts";
+            var counter = new StatisticHandlerBitCounter(fan, item, null);
+            counter.handle(Register(1));
+
+            var device = new Device("fan1");
+            counter.fillMeasurement(device, null);
+            Assert.Equal(("StartCount", 1.0), (device.Measurement.Sensors[0].Name, device.Measurement.Sensors[0].Value));
+        }
+
+        [Fact]
         public void TimersAddTheTimeSpentInTheCategoryOfTheValue()
         {
             var absolute = new StatisticHandlerTimerAbsolute(fan, Item("Speed", categories: new[] { Category("Slow", null, 1000), Category("Fast", 1000, null) }), null);
