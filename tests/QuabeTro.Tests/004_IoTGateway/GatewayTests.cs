@@ -54,6 +54,15 @@ namespace QuabeTro.Tests.IoTGateway
         }
 
         [Fact]
+        public async Task GatewayPublishesAStatisticWithoutGroups()
+        {
+            var starts = new SettingPublishStatisticItem { Name = "StartCount", Function = "bitCounter", Sensor = GatewayRig.Sensor("StartCount", 10, stopBit: 0) };
+            await using var rig = await GatewayRig.InitAsync(GatewayRig.Setting(starts));
+            await rig.Gateway.startAsync();
+            Assert.Contains("StartCount", GatewayRig.Values(rig.Next("statistic").Measurement.Sensors).Keys);
+        }
+
+        [Fact]
         public async Task WrongGatewayPasswordStopsTheStart()
         {
             await using var rig = await GatewayRig.InitAsync(GatewayRig.Setting(), password: "guess");
