@@ -7,6 +7,7 @@ using System.Threading.Channels;
 using System.Threading.Tasks;
 using DranoDor.IoT.API.Controller;
 using DranoDor.IoT.API.ResponseMessages;
+using DranoDor.IoT.Gateway;
 using DranoDor.IoT.Gateway.Models;
 using DranoDor.IoT.ModelHandlers.DeviceCommands;
 using DranoDor.IoT.Models.DeviceCommands;
@@ -17,7 +18,10 @@ using DranoDor.IoT.Models.Settings;
 using DranoDor.IoT.MqttBroker;
 using DranoDor.IoT.MqttBroker.Enums;
 using DranoDor.IoT.MqttBroker.Extensions;
+using IoTHub;
+using Microsoft.Azure.Devices.Client;
 using Newtonsoft.Json;
+using NLog;
 using QuabeTro.Tests.IoTAPI;
 using QuabeTro.Tests.IoTMqttBroker;
 using Xunit;
@@ -98,6 +102,19 @@ namespace QuabeTro.Tests.IoTGateway
             live.Value.DeviceCommand.Duration = 2;
             rig.Hub.CloudToDevice("gw1", live.getJson());
             Assert.NotNull(rig.Hub.WaitForEvent("gw1", b => GatewayRig.Parse(b).LiveTelemetryOptions?.Stopped == true, TimeSpan.FromSeconds(20)));
+        }
+
+        [Fact]
+        public async Task C2DHandlerStopsWhileAReceiveWaits()
+        {
+            await using var hub = new IoTHubServer();
+            await hub.StartAsync();
+            using var client = DeviceClient.CreateFromConnectionString($"HostName=127.0.0.1;Port={hub.Port};DeviceId=gw1;SharedAccessKey=key");
+            var c2d = new AzureC2DHandler(LogManager.GetLogger("c2d"));
+            await c2d.startAsync(client);
+            Assert.True(SpinWait.SpinUntil(() => c2d.IsConnteced, 10000));
+            await Task.Delay(1000);
+            await c2d.stopAsync().WaitAsync(TimeSpan.FromSeconds(15));
         }
     }
 
