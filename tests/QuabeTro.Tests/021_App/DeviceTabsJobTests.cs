@@ -115,6 +115,21 @@ namespace QuabeTro.Tests.App
         }
 
         [Fact]
+        public void TheErrorHistoryOfADisconnectedDeviceEndsWithNoErrorsLogged()
+        {
+            using var app = StartedApp.Start();
+            var tabs = Connect(app);
+            var errors = (DeviceErrorLogTabPage)tabs.Children[2];
+            tabs.CurrentPage = errors;
+            // The link is gone, so every event request the readout writes fails.
+            tabs.ViewModel.CurrentDevice.getDeviceService().DisconnectDeviceAsync().Wait();
+
+            ((IListViewController)errors.FindByName<ListView>("ErrorListView")).SendRefreshing();
+            app.PumpUntil(() => errors.ViewModel.AvailabilityErrorHistory == LanguageResources.AppResources.NoErrorsLogged);
+            Assert.Empty(errors.ViewModel.DeviceErrorList);
+        }
+
+        [Fact]
         public void DisconnectingStopsTheDeviceAndReturnsToMyDevices()
         {
             using var app = StartedApp.Start();
