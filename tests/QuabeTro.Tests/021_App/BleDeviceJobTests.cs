@@ -132,6 +132,25 @@ namespace QuabeTro.Tests.App
         }
 
         [Fact]
+        public void AScanFilteredByProductCodeGoesOnPastANearbyDeviceWithAShortName()
+        {
+            Advertise("ZA14", new FanDevice(new FanSettings { UnitId = 3 }));
+            ChooseConnectionType(app, "Bluetooth");
+            app.PumpUntil(() => app.Shown is DeviceListPage page && page.ViewModel.DeviceList.Any(cell => cell.ID == radio.Uuid));
+            var list = ((DeviceListPage)app.Shown).ViewModel;
+
+            list.CurrentFilterOption = AppResources.ProductCode;
+            list.CurrentFilterValue = "0100";
+            list.FilterValuesIndexChangedCommand.Execute(null);
+            app.PumpUntil(() => list.DeviceList.Any(cell => cell.ID == radio.Uuid));
+            // Both devices advertise again while the filter is on.
+            System.Threading.Thread.Sleep(600);
+            app.PumpUntil(() => true);
+            Assert.True(list.IsScanning);
+            list.StopScan();
+        }
+
+        [Fact]
         public void ANewFanIsAddedWithItsSerialNumberTypedInAndItsPin()
         {
             // A second-generation fan asks for its serial number.
