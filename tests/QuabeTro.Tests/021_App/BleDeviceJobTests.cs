@@ -313,6 +313,17 @@ namespace QuabeTro.Tests.App
         }
 
         [Fact]
+        public void AnEventLogFileOpenedIsShownUnderItsNameAndDate()
+        {
+            var (second, secondRadio) = SecondGeneration();
+            var errors = ConnectSaved(secondRadio, "12345678/001").DeviceErrorLogTabVM;
+            Picked("events.301", second.Settings.Files["EVENTS.301"]);
+            errors.LoadErrorFileListCommand.Execute(null);
+            app.PumpUntil(() => errors.ErrorFileList.Count == 2);
+            Assert.StartsWith("events.301 (", errors.ErrorFileRefreshDateTime);
+        }
+
+        [Fact]
         public void StatisticsAreReadFromTheFansStatisticsFileWithProgressSavedOpenedAndCharted()
         {
             var (second, secondRadio) = SecondGeneration();
