@@ -1106,7 +1106,10 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
             // alert.
             if (CrossConnectivity.Current.ConnectionTypes.Contains(ConnectionType.WiFi) || CrossConnectivity.Current.ConnectionTypes.Contains(ConnectionType.Cellular))
             {
-                await DeviceClient.CreateFromConnectionString(connectionString).SendEventAsync(message);
+                using (DeviceClient deviceClient = DeviceClient.CreateFromConnectionString(connectionString))
+                {
+                    await deviceClient.SendEventAsync(message);
+                }
             }
             else
             {
