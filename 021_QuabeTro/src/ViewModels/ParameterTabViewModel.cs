@@ -637,7 +637,7 @@ namespace QuabeTro.ViewModels
                         }
                     }
                 }
-                else
+                else if (NavigationDeviceMenus.Count > 1)
                 {
                     generateBreadcrumb();
                     createParameterListAsync(NavigationDeviceMenus[NavigationDeviceMenus.Count - 1]);
