@@ -457,8 +457,9 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
         IoTDeviceDetailsCellViewModel item2 = new IoTDeviceDetailsCellViewModel(list2, QuabeTro.LanguageResources.AppResources.ProductDetails, _deviceValueChangedSubject);
         result.Add(item2);
         List<DeviceDetail> list3 = new List<DeviceDetail>();
-        IEnumerable<string> choices = from x in CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures | CultureTypes.SpecificCultures)
-            select x.TwoLetterISOLanguageName;
+        IEnumerable<string> choices = (from x in CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures | CultureTypes.SpecificCultures)
+            where !x.IsNeutralCulture && x.Name.Length > 0
+            select new RegionInfo(x.Name).TwoLetterISORegionName).Distinct();
         list3.Add(new DeviceDetail
         {
             InputType = QuabeTro.Models.InputType.Picker,
