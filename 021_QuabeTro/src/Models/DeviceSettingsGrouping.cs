@@ -32,7 +32,6 @@ namespace QuabeTro.Models
         /// Setting the image raises Count, ImageItem, the indexer and a Reset collection change, so
         /// bound lists redraw the whole group.
         /// </summary>
-        [Reactive]
         public ImageSource ImageItem
         {
             get { return _ImageItem; }

@@ -20,7 +20,6 @@ namespace QuabeTro.ViewModels
     {
         ObservableCollection<ListItemWithIcon> apn;
         public ReactiveCommand<ListItemWithIcon, Unit> ListItemSelectedCommand { get; set; }
-        [Reactive()]
         public ObservableCollection<ListItemWithIcon> InfoCollection { get => apn; set => this.RaiseAndSetIfChanged(ref apn, value); }
 
         

@@ -27,7 +27,6 @@ namespace QuabeTro.ViewModels
 
         private string locationTurnOn;
 
-        [Reactive]
         public string LocationTurnOn
         {
             get { return locationTurnOn; }
@@ -36,7 +35,6 @@ namespace QuabeTro.ViewModels
 
         private ObservableCollection<LocationOption> deviceLocationListView;
 
-        [Reactive]
         public ObservableCollection<LocationOption> DeviceLocationListView
         {
             get { return deviceLocationListView; }

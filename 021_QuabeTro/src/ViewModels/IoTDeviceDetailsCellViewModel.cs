@@ -12,7 +12,7 @@ namespace QuabeTro.ViewModels
     public class IoTDeviceDetailsCellViewModel : BaseViewModel
     {
         private string bli;
-        [Reactive] public string Heading { get { return bli; } set { this.RaiseAndSetIfChanged(ref bli, value); } }
+        public string Heading { get { return bli; } set { this.RaiseAndSetIfChanged(ref bli, value); } }
         public Subject<DeviceValueChangedEventArgs> DeviceValueChangedSubject { get; }
         internal bool populated = false;
         public ObservableCollection<DeviceDetail> DeviceDetails { get; set; }

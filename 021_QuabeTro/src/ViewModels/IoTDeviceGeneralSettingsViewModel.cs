@@ -300,14 +300,12 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
         Xamarin.Forms.Device.BeginInvokeOnMainThread((System.Action)(() => IsSafeButtonEnabled = false));
     }
 
-    [ReactiveUI.SourceGenerators.Reactive]
     public DranoDor.IoT.Models.ProductVariants.Devices.Device Device
     {
         get => _device;
         private set => ReactiveUI.IReactiveObjectExtensions.RaiseAndSetIfChanged<IoTDeviceGeneralSettingsViewModel, DranoDor.IoT.Models.ProductVariants.Devices.Device>(this, ref this._device, value, nameof(Device));
     }
 
-    [ReactiveUI.SourceGenerators.Reactive]
     public System.Collections.ObjectModel.ObservableCollection<IoTDeviceDetailsCellViewModel> DeviceDetails
     {
         get => _deviceDetails;
@@ -316,14 +314,12 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
 
     public ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Threading.Tasks.Task> SaveCommand { get; set; }
 
-    [ReactiveUI.SourceGenerators.Reactive]
     public bool IsActivityIndicatorRunning
     {
         get => _isActivityIndicatorRunning;
         set => ReactiveUI.IReactiveObjectExtensions.RaiseAndSetIfChanged<IoTDeviceGeneralSettingsViewModel, bool>(this, ref this._isActivityIndicatorRunning, value, nameof(IsActivityIndicatorRunning));
     }
 
-    [ReactiveUI.SourceGenerators.Reactive]
     public bool IsSendTelemetryDataButtonEnabled
     {
         get => _isSendTelemetryDataButtonEnabled;
@@ -336,7 +332,6 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
 
     public bool IsCommEndpoint { get; set; }
 
-    [ReactiveUI.SourceGenerators.Reactive]
     public string CreateDeviceButtonText
     {
         get => _createDeviceButtonText;
@@ -345,14 +340,12 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
 
     public System.IObservable<DeviceValueChangedEventArgs> DeviceValueChanged => System.Reactive.Linq.Observable.AsObservable<DeviceValueChangedEventArgs>(_deviceValueChangedSubject);
 
-    [ReactiveUI.SourceGenerators.Reactive]
     public bool IsSafeButtonEnabled
     {
         get => _isSafeButtonEnabled;
         set => ReactiveUI.IReactiveObjectExtensions.RaiseAndSetIfChanged<IoTDeviceGeneralSettingsViewModel, bool>(this, ref this._isSafeButtonEnabled, value, nameof(IsSafeButtonEnabled));
     }
 
-    [ReactiveUI.SourceGenerators.Reactive]
     public bool DeviceOrgSelected
     {
         get => _deviceOrgSelected;

@@ -43,13 +43,13 @@ namespace QuabeTro.ViewModels
 
         #region Properties
 
-        [Reactive] public ObservableCollection<ParameterFile> ParameterFiles
+        public ObservableCollection<ParameterFile> ParameterFiles
         {
             get => _parameterFiles;
             set => this.RaiseAndSetIfChanged(ref _parameterFiles, value);
         }
 
-        [Reactive] public IBelteMex CurrentDevice
+        public IBelteMex CurrentDevice
         {
             get => _currentDevice;
             set => this.RaiseAndSetIfChanged(ref _currentDevice, value);
@@ -57,7 +57,7 @@ namespace QuabeTro.ViewModels
 
         private ParameterFile _selectedParameterFile;
 
-        [Reactive] public ParameterFile SelectedParameterFile
+        public ParameterFile SelectedParameterFile
         {
             get => _selectedParameterFile;
             set => this.RaiseAndSetIfChanged(ref _selectedParameterFile, value);
@@ -67,7 +67,7 @@ namespace QuabeTro.ViewModels
 
         private string _pathToParamsList;
 
-        [Reactive] public string PathToParamsList
+        public string PathToParamsList
         {
             get => _pathToParamsList;
             set => this.RaiseAndSetIfChanged(ref _pathToParamsList, value);
