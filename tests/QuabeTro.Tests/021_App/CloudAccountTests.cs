@@ -178,6 +178,24 @@ namespace QuabeTro.Tests.App
         }
 
         [Fact]
+        public async Task AnEndDeviceWithoutLocationOpensFromTheNotificationHistory()
+        {
+            await using var cloud = await CloudAccount.StartAsync();
+            cloud.SignIn(CloudAccount.Name, false, false);
+            await cloud.RegisterAsync(new Device("fan2", true, 12, null) { DeviceName = "Fan 2" });
+            cloud.App.MainPage.RemoteMessageRecieved(new RemoteNotification { NotificationId = "n3", Title = "Fan stopped", Data = new Dictionary<string, string> { ["deviceId"] = "fan2" } });
+
+            cloud.App.Answer(true);
+            ((HomeViewModel)cloud.App.Router.GetCurrentViewModel()).GatewayAlertButtonClickedCommand.Execute().Subscribe();
+            cloud.App.PumpUntil(() => cloud.App.Shown is NotificationHistoryPage page && page.ViewModel.Notifications?.Count == 3);
+            var history = ((NotificationHistoryPage)cloud.App.Shown).ViewModel;
+            cloud.App.Answer(true);
+            history.NotificationItemSelectedCommand.Execute(history.Notifications.Single(cell => cell.Identifier == "n3").Notification).Subscribe();
+            cloud.App.PumpUntil(() => cloud.App.Shown is IoTDeviceGeneralSettingsPage page && page.ViewModel.DeviceDetails?.Count == 5);
+            Assert.Equal("Fan 2", cloud.Input<Entry>(AppResources.Name).Text);
+        }
+
+        [Fact]
         public async Task AGatewayOfTheUserIsPickedWithItsPassword()
         {
             await using var cloud = await CloudAccount.StartAsync();
