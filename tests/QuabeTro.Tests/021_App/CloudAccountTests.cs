@@ -178,6 +178,24 @@ namespace QuabeTro.Tests.App
         }
 
         [Fact]
+        public async Task SelectingAReadAlertLeavesItRead()
+        {
+            await using var cloud = await CloudAccount.StartAsync();
+            cloud.SignIn(CloudAccount.Name, false, false);
+            cloud.App.Answer(true);
+            ((HomeViewModel)cloud.App.Router.GetCurrentViewModel()).GatewayAlertButtonClickedCommand.Execute().Subscribe();
+            cloud.App.PumpUntil(() => cloud.App.Shown is NotificationHistoryPage page && page.ViewModel.Notifications?.Count == 2);
+            var history = ((NotificationHistoryPage)cloud.App.Shown).ViewModel;
+            history.MarkAsReadCommand.Execute(history.Notifications.Single(cell => cell.Identifier == "1"));
+            cloud.App.PumpUntil(() => history.Notifications.Single(cell => cell.Identifier == "1").Read);
+
+            cloud.App.Answer(false);
+            history.NotificationItemSelectedCommand.Execute(history.Notifications.Single(cell => cell.Identifier == "1").Notification).Subscribe();
+            cloud.App.PumpUntil(() => cloud.Shown("Notification of status change to 'WARNING'"));
+            Assert.True(StartedApp.Users.GetNotifications(7).Single(n => n.NotificationId == "1").Read);
+        }
+
+        [Fact]
         public async Task AnEndDeviceWithoutLocationOpensFromTheNotificationHistory()
         {
             await using var cloud = await CloudAccount.StartAsync();
