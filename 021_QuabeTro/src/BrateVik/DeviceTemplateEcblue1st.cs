@@ -18,8 +18,7 @@ namespace QuabeTro.BrateVik
 
         /// <summary>
         /// The "new" modifier hides the base STATISTIC_MODE member, so code holding this object as
-        /// a DeviceTemplate reads the base value, not FILE_CSV set in the constructor; only
-        /// references typed as DeviceTemplateEcblue1st see FILE_CSV.
+        /// a DeviceTemplate reads the base value, which is its default, FILE_CSV, as well.
         /// </summary>
         public new STATISTIC_MODE STATISTIC_MODE { get; private set; }
 

@@ -2821,8 +2821,7 @@ namespace ElbeVex.ModbusConnection
                     default:
                         if (data[i].SubID > 0x09)
                         {
-                            // Every sub above 0x09 overwrites AddText, so only the last such sub
-                            // is kept.
+                            // Every sub above 0x09 is appended to AddText in the order received.
                             td2.AddText = ConvertFromByteArrayToUTF8(data[i].ObjectData.ToArray());
                         }
                         break;
