@@ -11,12 +11,6 @@ namespace QuabeTro.Pages.Cells
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ExtendedErrorLogCellView : ReactiveViewCell<ExtendedErrorLogCellViewModel>
     {
-        #region Private Fields
-
-        private readonly CompositeDisposable _subscriptionDisposables = new CompositeDisposable();
-
-        #endregion Private Fields
-
         #region Public Constructors
 
         /// <summary>
