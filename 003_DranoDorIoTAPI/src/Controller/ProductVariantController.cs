@@ -253,7 +253,7 @@ namespace DranoDor.IoT.API.Controller
 			{
 				// The second argument true makes the client dispose the proxy handler along with
 				// itself.
-				client = new HttpClient((HttpMessageHandler)_baseController.GetHttpClientHandler(), true);
+				client = new HttpClient(_baseController.GetHttpClientHandler(), true);
 			}
 			else
 			{
