@@ -130,10 +130,10 @@ namespace DranoDor.MBDeviceSimulator
             switch(type)
             {
                 case ElbeVex.ModbusConnection.ModbusDBTables.INPUT_REGISTERS:
-                    Store.InputRegisters[(int)add] = val;
+                    Store.InputRegisters[add] = val;
                     break;
                 case ElbeVex.ModbusConnection.ModbusDBTables.HOLDING_REGISTERS:
-                    Store.HoldingRegisters[(int)add] = val;
+                    Store.HoldingRegisters[add] = val;
                     break;
                 default:
                     break;
@@ -246,11 +246,11 @@ namespace DranoDor.MBDeviceSimulator
 
             // 8N1 adds nothing, so it has code 0.
             if (dataBits == 8 && parity == Parity.Odd && stopBits == StopBits.One)
-                tmp += (UInt16)1;
+                tmp += 1;
             if (dataBits == 8 && parity == Parity.Even && stopBits == StopBits.One)
-                tmp += (UInt16)2;
+                tmp += 2;
             if (dataBits == 8 && parity == Parity.None && stopBits == StopBits.Two)
-                tmp += (UInt16)3;
+                tmp += 3;
             this.Store.HoldingRegisters[3] = tmp;
         }
 
@@ -390,7 +390,7 @@ namespace DranoDor.MBDeviceSimulator
                     case 2: //Adjustment in internal units  
                         if (Store.HoldingRegisters[2] > 32767)
                         {
-                            Store.HoldingRegisters[2] = (ushort)32767;
+                            Store.HoldingRegisters[2] = 32767;
                         }
                         SetPointModultation = Store.HoldingRegisters[2];
                         break;

@@ -74,7 +74,7 @@ namespace DranoDor.MBDeviceSimulator
                 while (run)
                 {
                     IncomingMessagePolling(ns);
-                    Thread.Sleep((int)interframe_delay);
+                    Thread.Sleep(interframe_delay);
                     // Returning lets finally close this client so GestRequests can accept the
                     // waiting one.
                     if(li.Pending()) return;
