@@ -37,7 +37,7 @@ namespace DranoDor.ModbusBase
         private static ushort updateCRC16(ushort crc, byte bt)
         {
             ushort tmp;
-            ushort short_c = (ushort)(0x00ff & (ushort)bt);
+            ushort short_c = (ushort)(0x00ff & bt);
 
             initCRC16Tab();
 
@@ -53,7 +53,7 @@ namespace DranoDor.ModbusBase
 
             for (int i = 0; i < length; i++)
             {
-                crcReg = updateCRC16(crcReg, (byte)(buffer[offset + i]));
+                crcReg = updateCRC16(crcReg, buffer[offset + i]);
             }
 
             return crcReg;

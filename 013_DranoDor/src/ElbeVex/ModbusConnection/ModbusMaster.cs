@@ -500,7 +500,7 @@ namespace ElbeVex.ModbusConnection
                             ushort crcRx = DranoDor.ModbusBase.CRC16.calcCRC16(receive_buffer.ToArray(), 0, receive_buffer.Count - 2);
                             // The received CRC is read in host byte order, matching how it was
                             // appended on send.
-                            ushort crc_Value = (ushort)(BitConverter.ToUInt16(receive_buffer.ToArray(), receive_buffer.Count - 2));
+                            ushort crc_Value = BitConverter.ToUInt16(receive_buffer.ToArray(), receive_buffer.Count - 2);
 
                             if (crc_Value != crcRx)
                             {
@@ -960,7 +960,7 @@ namespace ElbeVex.ModbusConnection
                     }
 
                     //check value value
-                    if ((value_rx == (ushort)(0xff00)) && !value)
+                    if ((value_rx == 0xff00) && !value)
                     {
                         error = Errors.WRONG_RESPONSE_VALUE;
                         return;
