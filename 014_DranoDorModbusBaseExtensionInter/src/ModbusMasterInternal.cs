@@ -27,7 +27,7 @@ namespace DranoDor.ModbusBase.Extension.Internal {
             master.query(unit_id, qSize);
             //Read authentication state if no error occured
             if (unit_id != 0) {
-                if (master.Error != (Errors)0) {
+                if (master.Error != 0) {
                     return 0;
                 }
                 if (master.getReceiveBuffer[0] != (byte)FUNCTION_CODES.CUSTOM_FUNCTION_CODE_1) {
@@ -64,7 +64,7 @@ namespace DranoDor.ModbusBase.Extension.Internal {
             master.query(unit_id, qSize);
             // The reply echoes the id at offset 3 and the index at offset 5. A mismatch in either
             // one is reported as VALIDATION_USER_CODE_ID.
-            if (master.Error == (Errors)0) {
+            if (master.Error == 0) {
                 // is correct ID and Subindex
                 if (master.toUInt16(master.getReceiveBuffer, 3) != parameterSetId) {
                     master.Error = Errors.VALIDATION_USER_CODE_ID;
@@ -101,7 +101,7 @@ namespace DranoDor.ModbusBase.Extension.Internal {
             master.addRangeSendBuffer(master.getBytes(command));
 
             master.query(unit_id, qSize);
-            if (master.Error != (Errors)0) {
+            if (master.Error != 0) {
                 return 0;
             }
             // Reply bytes 1 and 2 must echo the two subfunction bytes that were sent.
@@ -128,12 +128,12 @@ namespace DranoDor.ModbusBase.Extension.Internal {
             master.addSendBuffer((byte)FUNCTION_CODES.CUSTOM_FUNCTION_CODE_3);
             master.addSendBuffer((byte)SUBFUNCTIONS_FILE_TRANSFER.BEGIN_DOWNLOAD);
             // Step byte 0 selects the init step.
-            master.addSendBuffer((byte)0);
-            master.addRangeSendBuffer(master.getBytes((ushort)0)); //SYSTEM ID
+            master.addSendBuffer(0);
+            master.addRangeSendBuffer(master.getBytes(0)); //SYSTEM ID
             master.addRangeSendBuffer(master.getBytes(blockSize)); //Block Size
 
             master.query(unit_id, qSize);
-            if (master.Error != (Errors)0) {
+            if (master.Error != 0) {
                 return false;
             }
             return true;
@@ -171,7 +171,7 @@ namespace DranoDor.ModbusBase.Extension.Internal {
             master.addRangeSendBuffer(data); //DATA
 
             master.query(unit_id, qSize);
-            if (master.Error != (Errors)0) {
+            if (master.Error != 0) {
                 return false;
             }
             return true;
@@ -211,7 +211,7 @@ namespace DranoDor.ModbusBase.Extension.Internal {
             master.addRangeSendBuffer(data); //DATA
 
             master.query(unit_id, qSize);
-            if (master.Error != (Errors)0) {
+            if (master.Error != 0) {
                 return false;
             }
             return true;
@@ -232,12 +232,12 @@ namespace DranoDor.ModbusBase.Extension.Internal {
             master.addSendBuffer((byte)FUNCTION_CODES.CUSTOM_FUNCTION_CODE_3);
             master.addSendBuffer((byte)SUBFUNCTIONS_FILE_TRANSFER.BEGIN_DOWNLOAD);
             master.addSendBuffer(3);
-            master.addRangeSendBuffer(master.getBytes((ushort)0)); //Write Protection Code
+            master.addRangeSendBuffer(master.getBytes(0)); //Write Protection Code
             // The CRC16 covers every byte of data, from offset 0 to its full length.
             master.addRangeSendBuffer(master.getBytes(CRC16.calcCRC16(data, 0, data.Length)));
 
             master.query(unit_id, qSize);
-            if (master.Error != (Errors)0) {
+            if (master.Error != 0) {
                 return false;
             }
             if (master.getReceiveBuffer[0] != (byte)FUNCTION_CODES.CUSTOM_FUNCTION_CODE_3) {
@@ -268,15 +268,15 @@ namespace DranoDor.ModbusBase.Extension.Internal {
 
             // Generate the query
             master.addSendBuffer((byte)FUNCTION_CODES.CUSTOM_FUNCTION_CODE_1);
-            master.addSendBuffer((byte)SUBFUNCTION_ACTION);
-            master.addSendBuffer((byte)SUBFUNCTION_UNLOCK_PIN);
+            master.addSendBuffer(SUBFUNCTION_ACTION);
+            master.addSendBuffer(SUBFUNCTION_UNLOCK_PIN);
             master.addRangeSendBuffer(master.getBytes(pin));
 
             master.query(unit_id, qSize);
-            if (master.Error != (Errors)0) {
+            if (master.Error != 0) {
                 return 0;
             }
-            if (master.Error == (Errors)0) {
+            if (master.Error == 0) {
                 if (master.getReceiveBuffer[0] != (byte)FUNCTION_CODES.CUSTOM_FUNCTION_CODE_1) {
                     master.Error = Errors.WRONG_RECV_FCT;
                     return 0;
@@ -321,15 +321,15 @@ namespace DranoDor.ModbusBase.Extension.Internal {
 
             // Generate the query
             master.addSendBuffer((byte)FUNCTION_CODES.CUSTOM_FUNCTION_CODE_1);
-            master.addSendBuffer((byte)SUBFUNCTION_ACTION);
-            master.addSendBuffer((byte)SUBFUNCTION_UNLOCK_MASTER_PIN);
+            master.addSendBuffer(SUBFUNCTION_ACTION);
+            master.addSendBuffer(SUBFUNCTION_UNLOCK_MASTER_PIN);
             master.addRangeSendBuffer(master.getBytes(pin));
 
             master.query(unit_id, qSize);
-            if (master.Error != (Errors)0) {
+            if (master.Error != 0) {
                 return 0;
             }
-            if (master.Error == (Errors)0) {
+            if (master.Error == 0) {
                 if (master.getReceiveBuffer[0] != (byte)FUNCTION_CODES.CUSTOM_FUNCTION_CODE_1) {
                     master.Error = Errors.WRONG_RECV_FCT;
                     return 0;
