@@ -61,7 +61,7 @@ namespace DranoDor.LorneNix.Standard.FileData
                 // from the file.
                 ushort _tmp = _RecordAttributes;
                 _tmp &= unchecked((ushort)~(0x0001));
-                _tmp |= (ushort)value.WriteProtection;
+                _tmp |= value.WriteProtection;
                 _tmp &= unchecked((ushort)~(0xFF00));
                 // For example, RecordType 0x0A with WriteProtection 1 gives 0x0A01.
                 _tmp |= (ushort)(value.RecordType * 0x0100);

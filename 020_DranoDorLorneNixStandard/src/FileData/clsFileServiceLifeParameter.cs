@@ -109,11 +109,11 @@ namespace DranoDor.LorneNix.Standard.FileData
 
             _diagData.AddRange(getBytes((float)BearingDesign));
             _diagData.AddRange(getBytes((float)MiddleBearingDiameter));
-            _diagData.AddRange(getBytes((ushort)SpecifiedBearingLife));
-            _diagData.AddRange(getBytes((ushort)SpecifiedCapacitorLife));
+            _diagData.AddRange(getBytes(SpecifiedBearingLife));
+            _diagData.AddRange(getBytes(SpecifiedCapacitorLife));
 
             _diagData.AddRange(getBytes((ushort)(ReferenceTemperatureCapacitor * 10)));
-            _diagData.AddRange(getBytes((ushort)MinimumLifespan));
+            _diagData.AddRange(getBytes(MinimumLifespan));
 
             // These two values are explicitly big-endian, unlike the surrounding fields.
             _diagData.AddRange(getBytes(LimitLifeTimeCapacitor, clsByteConverter.ENDIAN.BIG));

@@ -32,9 +32,9 @@ namespace DranoDor.LorneNix.Standard.FileData
 
         public int setDataFromBytes(byte[] value, int start)
         {
-            Order = (float)((float)getUShort(value, start) / 100.0f);
+            Order = (float)(getUShort(value, start) / 100.0f);
             Axis = (AXIS_TYPES)value[start + 0x0002];
-            LimitVibrationVelocity = (float)((float)getUShort(value, start + 0x0003) / 100.0f);
+            LimitVibrationVelocity = (float)(getUShort(value, start + 0x0003) / 100.0f);
             // Returns the start index unchanged. The caller advances by 5 on its own.
             return start;
 

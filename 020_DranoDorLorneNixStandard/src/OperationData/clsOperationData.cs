@@ -31,7 +31,7 @@ namespace DranoDor.LorneNix.Standard.OperationData
 
 				// Only group types 1 to 30 are decoded; 0 and values from 31 are reported as
 				// notifications, never as errors.
-				if ((byte)entry.UserDataGroupType != 0 && (byte)entry.UserDataGroupType < 31)
+				if (entry.UserDataGroupType != 0 && (byte)entry.UserDataGroupType < 31)
 				{
 					entry.CRC = getUShort(value, 62 + i, ENDIAN.LITTLE);
 
@@ -74,7 +74,7 @@ namespace DranoDor.LorneNix.Standard.OperationData
 					if ((byte)entry.UserDataGroupType >= 31)
 						notificationList.Add("Invalid type at Index " + i + ": User data group type = " + (byte)entry.UserDataGroupType);
 
-					if ((byte)entry.UserDataGroupType == 0)
+					if (entry.UserDataGroupType == 0)
 						notificationList.Add("Unavailable type at Index " + i);
 				}
 			}

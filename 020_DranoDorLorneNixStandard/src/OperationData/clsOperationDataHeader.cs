@@ -70,7 +70,7 @@ namespace DranoDor.LorneNix.Standard.OperationData
 				{
 					clsUserDataGroups.USER_DATA_GROUPS type = (clsUserDataGroups.USER_DATA_GROUPS)value[24 + (cnt)];
 
-					if ((byte)type < 31 && (byte)type != 0)
+					if ((byte)type < 31 && type != 0)
 						this.UserDataGroupTypes.Add(type);
 
 				}

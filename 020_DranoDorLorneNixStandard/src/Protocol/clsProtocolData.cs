@@ -183,10 +183,10 @@ namespace DranoDor.LorneNix.Standard.Protocol
         {
             if (index < data.Length)
             {
-                double result = (double)(data[index]);
+                double result = data[index];
                 for (int i = 1; i < objectLength; i++)
                 {
-                    result += data[index + i] * Math.Pow(256, (double)i);
+                    result += data[index + i] * Math.Pow(256, i);
                 }
                 return result;
             }

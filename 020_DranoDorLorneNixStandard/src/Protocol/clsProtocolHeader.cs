@@ -123,10 +123,10 @@ namespace DranoDor.LorneNix.Standard.Protocol
         /// </summary>
         private double getValue(byte[] data, int index, int objectLength, int decimals)
         {
-            double result = (double)(data[index]);
+            double result = data[index];
             for (int i = 1; i < objectLength; i++)
             {
-                result += data[index + i] * Math.Pow(256, (double)i);
+                result += data[index + i] * Math.Pow(256, i);
             }
             result /= Math.Pow(10, decimals);
             return result;

@@ -232,7 +232,7 @@ namespace DranoDor.LorneNix.Standard.SrData
                 // Writes only full 16-byte records. Bytes beyond the last multiple of 16 are not
                 // written, so the total length must stay a multiple of 16.
                 for (int i = 0; i <= Data.Count - 16; i += 16)
-                    st2.WriteLine(myHexFunctions.getHexLine((byte)0x10, (ushort)((ushort)0xD000 + i), DranoDor.LorneNix.Standard.Functions.clsHexFunctions.recordTypes.Data, Data.ToArray(), i));
+                    st2.WriteLine(myHexFunctions.getHexLine(0x10, (ushort)(0xD000 + i), DranoDor.LorneNix.Standard.Functions.clsHexFunctions.recordTypes.Data, Data.ToArray(), i));
                 st2.WriteLine(myHexFunctions.getHexLine(0x00, 0x0000, DranoDor.LorneNix.Standard.Functions.clsHexFunctions.recordTypes.EndLinearAddress, null, 0));
             }
             catch (Exception ex)
@@ -268,11 +268,11 @@ namespace DranoDor.LorneNix.Standard.SrData
         private int SR_OVERCURRENT1_1()
         {
             // The cast to int truncates the value rather than rounding it.
-            return (int)((uint)32767 * (NominalCurrent * this._I2tLockedRotorShutdownCurrent / ReferenceCurrent));
+            return (int)(32767 * (NominalCurrent * this._I2tLockedRotorShutdownCurrent / ReferenceCurrent));
         }
         private int SR_OVERCURRENT1_2()
         {
-            return (int)((uint)32767 * (NominalCurrent * this._I2tOperationShutdownCurrent / ReferenceCurrent));
+            return (int)(32767 * (NominalCurrent * this._I2tOperationShutdownCurrent / ReferenceCurrent));
         }
 
         private int SR_OVERCURRENT1_1_SQRT3()
@@ -303,7 +303,7 @@ namespace DranoDor.LorneNix.Standard.SrData
         private int SR_OVERCURRENT2()
         {
             // With the defaults, 32767 * 0.7 * 2.0 / 3.3 gives 13900.
-            return (int)((uint)32767 * (NominalCurrent * this._PeakShutdownCurrent / ReferenceCurrent));
+            return (int)(32767 * (NominalCurrent * this._PeakShutdownCurrent / ReferenceCurrent));
         }
         private int SR_OVERCURRENT2_SQRT3()
         {
@@ -350,7 +350,7 @@ namespace DranoDor.LorneNix.Standard.SrData
         private int SR_CURRENT_SUM_TOLERANZ()
         {
             // 32767 * 0.15 gives 4915, truncated.
-            return (int)((uint)32767 * this._ToleranceCurrentSum);
+            return (int)(32767 * this._ToleranceCurrentSum);
         }
         private int SR_DC_VOLTAGE_TEST_TOLERANCE()
         {

@@ -114,12 +114,12 @@ namespace DranoDor.LorneNix.Standard.FileData.Menu
             answ.AddRange(getBytes(this.ID_Parent, ENDIAN.LITTLE));
             // The enum is written as one byte, so only values 0-255 keep their meaning.
             answ.Add((byte)this.ItemType);
-            answ.Add((byte)this.PositionIndex);
+            answ.Add(PositionIndex);
             answ.Add((byte)this.RegisterType);
-            answ.Add((byte)this.RegisterLength);
+            answ.Add(RegisterLength);
             answ.AddRange(getBytes(this.RegisterAddress, ENDIAN.LITTLE));
-            answ.Add((byte)this.StartBit);
-            answ.Add((byte)this.StopBit);
+            answ.Add(StartBit);
+            answ.Add(StopBit);
             answ.Add((byte)this.LayoutType);
             // The flag list is ORed into one byte; duplicate flags have no effect, and an empty
             // list gives 0.
@@ -128,7 +128,7 @@ namespace DranoDor.LorneNix.Standard.FileData.Menu
             {
                 flgControl |= (byte)f;
             }
-            answ.Add((byte)flgControl);
+            answ.Add(flgControl);
             answ.AddRange(getBytes(this.AccessLevel, ENDIAN.LITTLE));
             answ.AddRange(getBytes(this.Offset, ENDIAN.LITTLE));
             // Multiplicator is a double, so its width depends on the double overload of getBytes

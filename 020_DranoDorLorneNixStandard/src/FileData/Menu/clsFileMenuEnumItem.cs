@@ -21,7 +21,7 @@ namespace DranoDor.LorneNix.Standard.FileData.Menu
             answ.AddRange(getBytes(this.ID_Text, ENDIAN.LITTLE));
             answ.AddRange(getBytes(this.Value, ENDIAN.LITTLE));
             // PositionIndex is widened to 2 bytes here, while menu items store it in 1 byte.
-            answ.AddRange(getBytes((UInt16)PositionIndex, ENDIAN.LITTLE));
+            answ.AddRange(getBytes(PositionIndex, ENDIAN.LITTLE));
             return answ.ToArray();
         }
     }
