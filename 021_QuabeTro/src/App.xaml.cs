@@ -213,7 +213,7 @@ namespace QuabeTro
                     });
 
                     MessagingCenter.Send<object, CultureChangedMessage>(this, "CultureChangedMessage",
-                    new CultureChangedMessage((string)GlobalSettings.Instance.CurrentLanguage));
+                    new CultureChangedMessage(GlobalSettings.Instance.CurrentLanguage));
                 }
 
                 // The cast assumes the app's main page is MainPage; any other page type throws and
@@ -428,7 +428,7 @@ namespace QuabeTro
                 });
 
                 MessagingCenter.Send<object, CultureChangedMessage>(this, "CultureChangedMessage",
-                new CultureChangedMessage((string)GlobalSettings.Instance.CurrentLanguage));
+                new CultureChangedMessage(GlobalSettings.Instance.CurrentLanguage));
             }
             catch (Exception ex)
             {

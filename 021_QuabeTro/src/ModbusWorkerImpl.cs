@@ -202,7 +202,7 @@ public class ModbusWorkerImpl : IModbusWorker, IEnableLogger
             request.Type = Request.RequestType.Write;
         }
         request.UnitId = modbusData.Address;
-        request.StartOrAddress = (ushort)modbusData.StartAdress;
+        request.StartOrAddress = modbusData.StartAdress;
         request.CountOrValue = modbusData.Count;
         if (modbusData.ReadDeviceIdCode != 0)
         {

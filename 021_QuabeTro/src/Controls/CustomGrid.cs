@@ -68,7 +68,7 @@ namespace QuabeTro.Controls
 
         public object CommandParameter
         {
-            get { return (object)GetValue(CommandParameterProperty); }
+            get { return GetValue(CommandParameterProperty); }
             set { base.SetValue(CommandParameterProperty, value); }
         }
         public ICommand Command
@@ -1688,19 +1688,19 @@ namespace QuabeTro.Controls
                                 // The indicator's position among the carousel's children is not
                                 // fixed, so it is searched for. Its index is updated together with
                                 // the carousel's.
-                                for (int i = 0; i < ((AbsoluteLayout)carousel).Children.Count; i++) {
-                                    if (((AbsoluteLayout)carousel).Children[i].GetType() == typeof(IndicatorsControl)){
+                                for (int i = 0; i < carousel.Children.Count; i++) {
+                                    if (carousel.Children[i].GetType() == typeof(IndicatorsControl)){
                                         indicatorIndex = i;
                                         break;
                                     }
                                 }
                                 if (carousel.SelectedIndex == carousel.ItemsCount - 1) {
                                     carousel.SelectedIndex = 0;
-                                    ((IndicatorsControl)((AbsoluteLayout)carousel).Children[indicatorIndex]).SelectedIndex = 0;
+                                    ((IndicatorsControl)carousel.Children[indicatorIndex]).SelectedIndex = 0;
                                 }
                                 else {
                                     carousel.SelectedIndex = carousel.SelectedIndex + 1;
-                                    ((IndicatorsControl)((AbsoluteLayout)carousel).Children[indicatorIndex]).SelectedIndex = carousel.SelectedIndex;
+                                    ((IndicatorsControl)carousel.Children[indicatorIndex]).SelectedIndex = carousel.SelectedIndex;
                                 }
 
                             });

@@ -49,7 +49,7 @@ namespace QuabeTro.Models
             Title = "Simulator";
             ConnectionType = ConnectionTechnology.Simulator;
             this.ExternControl = false;
-            ModbusAddress = (byte)247;
+            ModbusAddress = 247;
             Firmware = "13.37";
             ProductCode = "0100";
             ID = Guid.NewGuid();

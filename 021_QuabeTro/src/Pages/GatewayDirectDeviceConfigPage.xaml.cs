@@ -35,7 +35,7 @@ namespace QuabeTro.Pages
                 // subscription is disposed on deactivation and rebuilt on each activation.
                 _listViewItemTapped = ListView.Events().ItemTapped
                     .Select(args => args.Item as ListItemWithIcon)
-                    .InvokeCommand((ICommand)ViewModel.ListItemSelectedCommand)
+                    .InvokeCommand(ViewModel.ListItemSelectedCommand)
                     .DisposeWith(disposables);
             });
 

@@ -40,7 +40,7 @@ namespace QuabeTro.Pages
                 this.OneWayBind(ViewModel, vm => vm.ParameterValueEntryIsVisible, v => v.ParameterValueEntryStackLayout.IsVisible);
                 this.OneWayBind(ViewModel, vm => vm.ParameterVisibilityListIsVisible, v => v.parameterVisibilityListView.IsVisible);
 
-                disposables.Add(((Entry)this.parameterValueEntry).Events()
+                disposables.Add(parameterValueEntry.Events()
                     .Completed.InvokeCommand(ViewModel.parameterValueEntry_CompletedCommand));
             });
         }

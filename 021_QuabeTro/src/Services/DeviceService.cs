@@ -490,7 +490,7 @@ namespace QuabeTro.Services
                 var req = new Request(Convert.ToByte(CurrentDevice.ModbusAddress),
                     Request.RequestType.ModbusRead,
                     Request.FunctionType.ReadInputRegisters,
-                    (ushort) address,
+                    address,
                     1);
 
                 AddRequestToCOMServer(2, req);
@@ -592,7 +592,7 @@ namespace QuabeTro.Services
                 var req = new Request(Convert.ToByte(CurrentDevice.ModbusAddress),
                     Request.RequestType.ModbusRead,
                     Request.FunctionType.ReadHoldingRegisters,
-                    (ushort) address,
+                    address,
                     1);
                 AddRequestToCOMServer(1, req);
                 // await response
@@ -608,7 +608,7 @@ namespace QuabeTro.Services
                     {
                         var result = res.Data.First();
                         // A successful read also refreshes the cached holding register.
-                        CurrentDevice.DataStore.HoldingRegisters[(ushort) address] = result;
+                        CurrentDevice.DataStore.HoldingRegisters[address] = result;
                         return result;
                     }
                 }
@@ -758,7 +758,7 @@ namespace QuabeTro.Services
                 var req = new Request(Convert.ToByte(CurrentDevice.ModbusAddress),
                     Request.RequestType.ModbusWrite,
                     Request.FunctionType.WriteMultipleRegisters,
-                    (ushort) startAddress,
+                    startAddress,
                     values);
 
                 // add the request to the COM Server
@@ -786,7 +786,7 @@ namespace QuabeTro.Services
                 var req = new Request(Convert.ToByte(CurrentDevice.ModbusAddress),
                     Request.RequestType.ModbusWrite,
                     Request.FunctionType.WriteMultipleRegisters,
-                    (ushort) address,
+                    address,
                     value);
 
                 // add the request to the COM Server

@@ -771,7 +771,7 @@ namespace QuabeTro.ViewModels
                     }
                     else
                     {
-                        var dbdev = _userDBService.GetDevice(GlobalSettings.Instance.CurrentUser.Id, scanResult.Device.Uuid) as IBelteMex;
+                        var dbdev = _userDBService.GetDevice(GlobalSettings.Instance.CurrentUser.Id, scanResult.Device.Uuid);
 
                         if (dbdev != null)
                         {

@@ -94,20 +94,20 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
         // The save runs through Observable.Start, so saveLamda starts off the UI thread. UI work
         // inside it is therefore marshalled back with BeginInvokeOnMainThread.
         SaveCommand = ReactiveUI.ReactiveCommand.CreateFromObservable(saveImpl);
-        ListItemSelected = ReactiveUI.ReactiveCommand.CreateFromObservable<IoTDeviceDetailsCellViewModel, System.Threading.Tasks.Task>((System.Func<IoTDeviceDetailsCellViewModel, System.IObservable<System.Threading.Tasks.Task>>)((gatewayOption) => ListItemSelectedImpl(gatewayOption)));
+        ListItemSelected = ReactiveUI.ReactiveCommand.CreateFromObservable<IoTDeviceDetailsCellViewModel, System.Threading.Tasks.Task>((gatewayOption) => ListItemSelectedImpl(gatewayOption));
         CurrentUser = GlobalSettings.Instance.CurrentUser;
         _deviceManagement = new QuabeTro.BrateVik.DeviceManagement();
         ReactiveUI.ViewForMixins.WhenActivated(this, (System.Action<System.Reactive.Disposables.CompositeDisposable>)(async (disposables) =>
         {
             // Diagnostic only. It logs each section heading whenever a non-empty details
             // collection is assigned.
-            System.ObservableExtensions.Subscribe(System.Reactive.Linq.Observable.Where(ReactiveUI.WhenAnyMixin.WhenAnyValue<IoTDeviceGeneralSettingsViewModel, System.Collections.ObjectModel.ObservableCollection<IoTDeviceDetailsCellViewModel>>(this, (x) => x.DeviceDetails), (System.Func<System.Collections.ObjectModel.ObservableCollection<IoTDeviceDetailsCellViewModel>, bool>)((d) => d is not null && !Acr.Collections.EnumerableExtensions.IsEmpty<IoTDeviceDetailsCellViewModel>(d))), (System.Action<System.Collections.ObjectModel.ObservableCollection<IoTDeviceDetailsCellViewModel>>)((deviceDetails) =>
+            System.ObservableExtensions.Subscribe(System.Reactive.Linq.Observable.Where(ReactiveUI.WhenAnyMixin.WhenAnyValue<IoTDeviceGeneralSettingsViewModel, System.Collections.ObjectModel.ObservableCollection<IoTDeviceDetailsCellViewModel>>(this, (x) => x.DeviceDetails), (d) => d is not null && !Acr.Collections.EnumerableExtensions.IsEmpty<IoTDeviceDetailsCellViewModel>(d)), (deviceDetails) =>
             {
                 foreach (IoTDeviceDetailsCellViewModel deviceDetail in deviceDetails)
                 {
                     Splat.LogHost.Log<IoTDeviceGeneralSettingsViewModel>(this).Debug("Item Name: " + deviceDetail.Heading);
                 }
-            }));
+            });
             // When a Device is passed in, it is only displayed, and neither the gateway nor the
             // end-device setup runs. Value-change handling is not subscribed on this path either,
             // because of the early return.
@@ -132,8 +132,8 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
             }
             // Details are built after setup, so Device is already set. Running on the main thread
             // keeps the collection swap on the UI thread.
-            Xamarin.Forms.Device.BeginInvokeOnMainThread((System.Action)(async () => DeviceDetails = await getDeviceDetailsAsync()));
-            this.DeviceValueChanged.Subscribe<DeviceValueChangedEventArgs>((System.Action<DeviceValueChangedEventArgs>)(async (deviceValueChanged) =>
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => DeviceDetails = await getDeviceDetailsAsync());
+            this.DeviceValueChanged.Subscribe<DeviceValueChangedEventArgs>(async (deviceValueChanged) =>
             {
                 // Fields marked not changeable are ignored even if a cell emits a value for them.
                 if (!deviceValueChanged.Changeable)
@@ -168,7 +168,7 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
                                 // are present. IsMandatorySet itself turns the button off when
                                 // they are missing.
                                 if (IsMandatorySet())
-                                    Xamarin.Forms.Device.BeginInvokeOnMainThread((System.Action)(() => LocationHasChanged = IsSafeButtonEnabled = true));
+                                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() => LocationHasChanged = IsSafeButtonEnabled = true);
                             }
                         }
                     }
@@ -182,7 +182,7 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
                             {
                                 propertyInfo.SetValue(Device, deviceValueChanged.Value);
                                 if (IsMandatorySet())
-                                    Xamarin.Forms.Device.BeginInvokeOnMainThread((System.Action)(() => DeviceCoreHasChanged = IsSafeButtonEnabled = true));
+                                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() => DeviceCoreHasChanged = IsSafeButtonEnabled = true);
                             }
                         }
                     }
@@ -193,7 +193,7 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
                 }
                 Splat.LogHost.Log<IoTDeviceGeneralSettingsViewModel>(this).Debug("Device Property Changed: " + deviceValueChanged.DeviceProperty);
                 Splat.LogHost.Log<IoTDeviceGeneralSettingsViewModel>(this).Debug("Device Value: " + deviceValueChanged.Value);
-            }));
+            });
         }));
         #nullable restore
     }
@@ -209,7 +209,7 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
         {
 
             #nullable enable
-            Xamarin.Forms.Device.BeginInvokeOnMainThread((System.Action)(() => Xamarin.Forms.DependencyService.Get<QuabeTro.Services.IKeyboardHelper>().HideKeyboard()));
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Xamarin.Forms.DependencyService.Get<QuabeTro.Services.IKeyboardHelper>().HideKeyboard());
             if (IsEditing)
             {
                 await updateDeviceAsync();
@@ -297,7 +297,7 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
         }
 
         #nullable disable
-        Xamarin.Forms.Device.BeginInvokeOnMainThread((System.Action)(() => IsSafeButtonEnabled = false));
+        Xamarin.Forms.Device.BeginInvokeOnMainThread(() => IsSafeButtonEnabled = false);
     }
 
     public DranoDor.IoT.Models.ProductVariants.Devices.Device Device
@@ -591,7 +591,7 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
         if (deviceOrganizations != null && deviceOrganizations.Count() != 0)
         {
             DranoDor.IoT.Models.ProductVariants.Devices.DeviceOrganization[] array = deviceOrganizations;
-            orgs = ((IEnumerable<DranoDor.IoT.Models.ProductVariants.Devices.DeviceOrganization>)array).Select((Func<DranoDor.IoT.Models.ProductVariants.Devices.DeviceOrganization, string>)((DranoDor.IoT.Models.ProductVariants.Devices.DeviceOrganization devOrgUnits) => devOrgUnits.Name)).ToArray();
+            orgs = array.Select((DranoDor.IoT.Models.ProductVariants.Devices.DeviceOrganization devOrgUnits) => devOrgUnits.Name).ToArray();
         }
         DranoDor.IoT.Models.ProductVariants.Devices.DeviceGroupBase[] deviceGroups = await _deviceManagement.getDeviceGroups(GlobalSettings.Instance.CurrentUser.Id.ToString(), true);
         string[] value3 = deviceGroups?.Select((DranoDor.IoT.Models.ProductVariants.Devices.DeviceGroupBase x) => x.Name).ToArray();
@@ -1067,7 +1067,7 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
         #nullable disable
         // The Save button is disabled after every attempt, whatever the result. The next
         // qualifying edit re-enables it.
-        Xamarin.Forms.Device.BeginInvokeOnMainThread((System.Action)(() => IsSafeButtonEnabled = false));
+        Xamarin.Forms.Device.BeginInvokeOnMainThread(() => IsSafeButtonEnabled = false);
     }
 
     /// <summary>

@@ -556,7 +556,7 @@ namespace QuabeTro.ViewModels
 
                     // Wenn Decimals gesetzt sind, dann muss der String mit den Decimalangaben multipliziert werden und anschließend auf einen gerundeten integer Wert gecastest werden
                     if (_parameterToChange.Decimals > 0)
-                        numberToConvert *= Math.Pow((double)10, (double)_parameterToChange.Decimals);
+                        numberToConvert *= Math.Pow(10, _parameterToChange.Decimals);
 
                     // Math.Round rounds half to even, so with Decimals 0 an input of 2.5 is
                     // written as 2.

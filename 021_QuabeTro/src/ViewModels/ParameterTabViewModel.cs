@@ -423,9 +423,9 @@ namespace QuabeTro.ViewModels
                             int collected = 0;
                             for (int addr = function.StartAddress; addr < function.StartAddress + function.RegisterCount; addr++)
                             {
-                                if (CurrentDevice.DataStore.HoldingRegisters.ContainsKey((int)(ushort)addr))
+                                if (CurrentDevice.DataStore.HoldingRegisters.ContainsKey((ushort)addr))
                                 {
-                                    parametersToSaveDict.Add((ushort)addr, (ushort)CurrentDevice.DataStore.HoldingRegisters[(int)(ushort)addr]);
+                                    parametersToSaveDict.Add((ushort)addr, (ushort)CurrentDevice.DataStore.HoldingRegisters[(ushort)addr]);
                                     collected++;
                                 }
                                 else
