@@ -64,7 +64,7 @@ namespace DranoDor.IoT.API.Controller
 				}
 				else
 				{
-					var delegdateHandler = new DelegatingHandlerImpl(_baseController.GetWebProxy());
+					var delegatingHandler = new DelegatingHandlerImpl(_baseController.GetWebProxy());
 					bc = new CloudBlobClient(csa.BlobEndpoint, csa.Credentials);
 				}
 

@@ -11,8 +11,8 @@ namespace QuabeTro.ViewModels
 {
     public class IoTDeviceDetailsCellViewModel : BaseViewModel
     {
-        private string bli;
-        public string Heading { get { return bli; } set { this.RaiseAndSetIfChanged(ref bli, value); } }
+        private string heading;
+        public string Heading { get { return heading; } set { this.RaiseAndSetIfChanged(ref heading, value); } }
         public Subject<DeviceValueChangedEventArgs> DeviceValueChangedSubject { get; }
         internal bool populated = false;
         public ObservableCollection<DeviceDetail> DeviceDetails { get; set; }
