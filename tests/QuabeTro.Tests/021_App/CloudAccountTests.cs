@@ -309,11 +309,9 @@ namespace QuabeTro.Tests.App
             Assert.Equal(settings.Device.DevicePhotoUrl, (string)gateway["devicePhotoUrl"]);
         }
 
-        [Fact]
-        public async Task LiveDataOfAConnectedFanGoesToTheHubUntilStopped()
+        /// <summary>Signs in, registers the phone as gateway gw1 on the hub and connects a WiFi fan's device tabs.</summary>
+        private static async Task<(FanDevice, TabbedDeviceViewModel)> ConnectFanAsMobileGatewayAsync(CloudAccount cloud, IoTHubServer hub)
         {
-            await using var cloud = await CloudAccount.StartAsync();
-            await using var hub = new IoTHubServer();
             await hub.StartAsync();
             cloud.Backend.HubPort = hub.Port;
             cloud.SignIn(CloudAccount.Name, false, false);
@@ -326,7 +324,15 @@ namespace QuabeTro.Tests.App
                 { Title = "Fan", IPv4Address = "127.0.0.1", Port = fan.StartTcp("127.0.0.1"), ProductCode = "0100", ModbusAddress = 247, ConnectionType = ConnectionTechnology.WiFi };
             var service = device.getDeviceService();
             Assert.True(await service.ConnectAsync());
-            var tabs = new TabbedDeviceViewModel(service);
+            return (fan, new TabbedDeviceViewModel(service));
+        }
+
+        [Fact]
+        public async Task LiveDataOfAConnectedFanGoesToTheHubUntilStopped()
+        {
+            await using var cloud = await CloudAccount.StartAsync();
+            await using var hub = new IoTHubServer();
+            var (fan, tabs) = await ConnectFanAsMobileGatewayAsync(cloud, hub);
 
             cloud.App.Answer(true);
             tabs.uploadDeviceData_ClickedCommand.Execute().Subscribe();
@@ -344,19 +350,7 @@ namespace QuabeTro.Tests.App
         {
             await using var cloud = await CloudAccount.StartAsync();
             await using var hub = new IoTHubServer();
-            await hub.StartAsync();
-            cloud.Backend.HubPort = hub.Port;
-            cloud.SignIn(CloudAccount.Name, false, false);
-            var gateway = new Device("gw1", true, 11, "secret") { DeviceName = "Phone" };
-            await cloud.RegisterAsync(gateway, gateway: true);
-            GlobalSettings.Instance.GatewayId = "gw1";
-            GlobalSettings.Instance.CurrentUser.MobileGateway = gateway;
-            var fan = new FanDevice(new FanSettings { UnitId = 247 });
-            var device = new ZAWiFiDevice(new BelteMexLoadMenuManager().GetDeviceMainMenuItem("0100"))
-                { Title = "Fan", IPv4Address = "127.0.0.1", Port = fan.StartTcp("127.0.0.1"), ProductCode = "0100", ModbusAddress = 247, ConnectionType = ConnectionTechnology.WiFi };
-            var service = device.getDeviceService();
-            Assert.True(await service.ConnectAsync());
-            var tabs = new TabbedDeviceViewModel(service);
+            var (fan, tabs) = await ConnectFanAsMobileGatewayAsync(cloud, hub);
             cloud.App.Answer(true);
             tabs.uploadDeviceData_ClickedCommand.Execute().Subscribe();
             cloud.App.PumpUntil(() => tabs.IsDataBeingTransferred);

@@ -152,6 +152,16 @@ namespace QuabeTro.Tests.App
             }
         }
     
+        /// <summary>Saves the parameter set under the name "fanset" from the tab's toolbar and waits for its 50 lines.</summary>
+        private static string SaveFiftyParameters(StartedApp app, Page tab)
+        {
+            app.Answer(true, "fanset");
+            tab.ToolbarItems.Single(item => item.Text == AppResources.SaveParameter).Command.Execute(null);
+            var file = System.IO.Path.Combine(app.DataFolder, "params", "fanset.csv");
+            app.PumpUntil(() => System.IO.File.Exists(file) && System.IO.File.ReadAllLines(file).Length == 50);
+            return file;
+        }
+
         [Fact]
         public void TheParameterSetIsSavedToACsvFileAndLoadedBackIntoTheDevice()
         {
@@ -162,10 +172,7 @@ namespace QuabeTro.Tests.App
             int saved = fan.HoldingRegisters[7];
             app.PumpUntil(() => tabs.ViewModel.CurrentDevice.DataStore.HoldingRegisters.Count == 50);
 
-            app.Answer(true, "fanset");
-            tab.ToolbarItems.Single(item => item.Text == AppResources.SaveParameter).Command.Execute(null);
-            var file = System.IO.Path.Combine(app.DataFolder, "params", "fanset.csv");
-            app.PumpUntil(() => System.IO.File.Exists(file) && System.IO.File.ReadAllLines(file).Length == 50);
+            var file = SaveFiftyParameters(app, tab);
             Assert.Contains("7;" + saved, System.IO.File.ReadAllLines(file));
 
             fan.HoldingRegisters[7] = (ushort)(saved + 1);
@@ -190,10 +197,7 @@ namespace QuabeTro.Tests.App
                 new DranoDor.DeviceMenu.Models.ModbusFunction { FunctionCode = 3, StartAddress = 25, RegisterCount = 25 },
             };
 
-            app.Answer(true, "fanset");
-            tab.ToolbarItems.Single(item => item.Text == AppResources.SaveParameter).Command.Execute(null);
-            var file = System.IO.Path.Combine(app.DataFolder, "params", "fanset.csv");
-            app.PumpUntil(() => System.IO.File.Exists(file) && System.IO.File.ReadAllLines(file).Length == 50);
+            SaveFiftyParameters(app, tab);
         }
 
         [Fact]
