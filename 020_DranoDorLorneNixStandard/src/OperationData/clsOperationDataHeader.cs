@@ -86,8 +86,9 @@ namespace DranoDor.LorneNix.Standard.OperationData
 
 		/// <summary>
 		/// Rebuilds a 64-byte header and returns the CRC as four hex digits. The product code is
-		/// written big-endian and the references little-endian; the CRC is appended with BitConverter, which is little-endian on
-		/// common platforms, matching how the reader expects it at offset 62.
+		/// written big-endian and the references little-endian; the CRC is appended with
+		/// BitConverter, which is little-endian on common platforms, matching how the reader
+		/// expects it at offset 62.
 		/// </summary>
 		public byte[] getHeaderWithCRC(ref string CRC)
 		{
