@@ -24,10 +24,9 @@ public class ModbusWorkerImpl : IModbusWorker, IEnableLogger
     /// </summary>
     private int _publishInterval;
     /// <summary>
-    /// One flag shared by every polling loop this instance starts, so clearing stops all of them.
+    /// IDs of the polling loops still running; clear(sender) stops all of them, clear(sender, id) one.
     /// </summary>
-    private bool _polling;
-    private ModbusData _modbusData;
+    private readonly ConcurrentDictionary<Guid, bool> _polling = new ConcurrentDictionary<Guid, bool>();
 
     public ModbusWorkerImpl(int publishInterval, IBelteMex belteMex)
     {
@@ -40,7 +39,7 @@ public class ModbusWorkerImpl : IModbusWorker, IEnableLogger
     {
         this.Log().Debug("Clearing...");
 
-        _polling = false;
+        _polling.Clear();
 
     }
 
@@ -48,27 +47,22 @@ public class ModbusWorkerImpl : IModbusWorker, IEnableLogger
     {
         this.Log().Debug("Clearing...");
 
-        // Throws if no request has completed yet, because _modbusData is still null until then.
-        if (_modbusData.ID == id)
-        {
-            _polling = false;
-        }
+        _polling.TryRemove(id, out _);
     }
 
     public Guid execute(object sender, ModbusData data, ModbusRespone response)
     {
         if (data.Polling)
         {
-            // Set before the task starts, so an earlier clear call cannot stop this new loop.
-            _polling = true;
+            // Added before the task starts, so an earlier clear call cannot stop this new loop.
+            _polling[data.ID] = true;
             Task.Factory.StartNew(async () =>
             {
                 /*  Poll till stop or handshake */
-                while (_polling)
+                while (_polling.ContainsKey(data.ID))
                 {
-                    // Result is stored for clear(sender, id) to match against, but the loop
-                    // responds with the request object itself.
-                    _modbusData = await getModbusDataAsync(data);
+                    // The loop responds with the request object itself, which holds the result.
+                    await getModbusDataAsync(data);
                     await response(this, data.ID, Errors.OK, data);
                     // File downloads are polled every 300000 ms (5 minutes); register reads every
                     // 500 ms.
@@ -94,11 +88,11 @@ public class ModbusWorkerImpl : IModbusWorker, IEnableLogger
 
 
 
-                _modbusData = await getModbusDataAsync(data);
+                var modbusData = await getModbusDataAsync(data);
                 /* ..there is something */
-                if (_modbusData != null)
+                if (modbusData != null)
                 {
-                    await response(this, data.ID, Errors.OK, _modbusData);
+                    await response(this, data.ID, Errors.OK, modbusData);
                 }
                 else
                 {

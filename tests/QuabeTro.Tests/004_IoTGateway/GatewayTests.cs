@@ -18,10 +18,13 @@ using DranoDor.IoT.Models.Settings;
 using DranoDor.IoT.MqttBroker;
 using DranoDor.IoT.MqttBroker.Enums;
 using DranoDor.IoT.MqttBroker.Extensions;
+using DranoDor.ModbusBase.Universal;
 using IoTHub;
 using Microsoft.Azure.Devices.Client;
 using Newtonsoft.Json;
 using NLog;
+using QuabeTro.Models;
+using QuabeTro.Services;
 using QuabeTro.Tests.IoTAPI;
 using QuabeTro.Tests.IoTMqttBroker;
 using Xunit;
@@ -162,5 +165,42 @@ namespace QuabeTro.Tests.IoTGateway
             Assert.Equal(500, (await rig.Hub.InvokeMethodAsync("gw1", "startPump", "{}", timeout)).Status);
             await master.disconnectBrokerAsync();
         }
+    }
+
+    /// <summary>
+    /// The app's worker, which answers the gateway's requests for one device.
+    /// </summary>
+    public class AppModbusWorkerTests
+    {
+        private static ModbusWorkerImpl Worker()
+        {
+            return new ModbusWorkerImpl(0, new ZAWiFiDevice(new BelteMexLoadMenuManager().GetDeviceMainMenuItem("0100")) { ModbusAddress = 1, IPv4Address = "127.0.0.1", Port = 1 });
+        }
+
+        [Fact]
+        public async Task ClearingOnePollingRequestStopsOnlyThatOne()
+        {
+            var worker = Worker();
+            // Nothing has been answered yet.
+            worker.clear(this, Guid.NewGuid());
+            var counts = new ConcurrentDictionary<Guid, int>();
+            var requests = new[] { new ModbusData { FunctionCode = 4, Count = 1, Polling = true }, new ModbusData { FunctionCode = 4, Count = 1, Polling = true } };
+            foreach (var request in requests)
+            {
+                worker.execute(this, request, (sender, id, error, data) => { counts.AddOrUpdate(id, 1, (_, n) => n + 1); return Task.CompletedTask; });
+            }
+            while (counts.Count < 2)
+            {
+                await Task.Delay(50);
+            }
+            worker.clear(this, requests[0].ID);
+            await Task.Delay(600);
+            var before = new Dictionary<Guid, int>(counts);
+            await Task.Delay(1200);
+            worker.clear(this);
+            Assert.Equal(before[requests[0].ID], counts[requests[0].ID]);
+            Assert.True(counts[requests[1].ID] > before[requests[1].ID]);
+        }
+
     }
 }
