@@ -61,9 +61,12 @@ public class ModbusWorkerImpl : IModbusWorker, IEnableLogger
                 /*  Poll till stop or handshake */
                 while (_polling.ContainsKey(data.ID))
                 {
-                    // The loop responds with the request object itself, which holds the result.
-                    await getModbusDataAsync(data);
-                    await response(this, data.ID, Errors.OK, data);
+                    // The loop responds with the request object itself, which holds the result; a
+                    // tunnelled PDU with no reply is not answered, as with a single request.
+                    if (await getModbusDataAsync(data) != null)
+                    {
+                        await response(this, data.ID, Errors.OK, data);
+                    }
                     // File downloads are polled every 300000 ms (5 minutes); register reads every
                     // 500 ms.
                     if (data.FunctionCode == 5)

@@ -202,5 +202,16 @@ namespace QuabeTro.Tests.IoTGateway
             Assert.True(counts[requests[1].ID] > before[requests[1].ID]);
         }
 
+        [Fact]
+        public async Task ATunnelledPollThatGetsNoReplyIsNotAnswered()
+        {
+            // The device is not connected, so the PDU gets no reply.
+            var worker = Worker();
+            var answered = new TaskCompletionSource<DranoDor.ModbusBase.Errors>();
+            worker.execute(this, new ModbusData { PDU = new byte[] { 4, 0, 14, 0, 1 }, Polling = true }, (sender, id, error, data) => { answered.TrySetResult(error); return Task.CompletedTask; });
+            await Task.Delay(1000);
+            worker.clear(this);
+            Assert.False(answered.Task.IsCompleted);
+        }
     }
 }
