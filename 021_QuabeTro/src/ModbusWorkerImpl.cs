@@ -62,8 +62,19 @@ public class ModbusWorkerImpl : IModbusWorker, IEnableLogger
                 while (_polling.ContainsKey(data.ID))
                 {
                     // The loop responds with the request object itself, which holds the result; a
-                    // tunnelled PDU with no reply is not answered, as with a single request.
-                    if (await getModbusDataAsync(data) != null)
+                    // tunnelled PDU with no reply is not answered, as with a single request, and a
+                    // failed one is answered with an error while the loop goes on.
+                    ModbusData result = null;
+                    try
+                    {
+                        result = await getModbusDataAsync(data);
+                    }
+                    catch (Exception ex)
+                    {
+                        this.Log().Error(ex, "Polling request failed");
+                        await response(this, data.ID, (Errors)ElbeVex.ModbusConnection.Errors.EXCEPTION_GATEWAY_TARGET_DEVICE_FAILED_TO_RESPOND, data);
+                    }
+                    if (result != null)
                     {
                         await response(this, data.ID, Errors.OK, data);
                     }
@@ -83,15 +94,25 @@ public class ModbusWorkerImpl : IModbusWorker, IEnableLogger
         }
         else
         {
-            // Fire and forget: exceptions inside the task are not observed and the caller only
-            // gets the ID back.
+            // Fire and forget: the caller only gets the ID back, and a request that fails in the
+            // device service is answered with an error.
             Task.Run(async () =>
             {
                 /* Response when.. */
 
 
 
-                var modbusData = await getModbusDataAsync(data);
+                ModbusData modbusData;
+                try
+                {
+                    modbusData = await getModbusDataAsync(data);
+                }
+                catch (Exception ex)
+                {
+                    this.Log().Error(ex, "Request failed");
+                    await response(this, data.ID, (Errors)ElbeVex.ModbusConnection.Errors.EXCEPTION_GATEWAY_TARGET_DEVICE_FAILED_TO_RESPOND, data);
+                    return;
+                }
                 /* ..there is something */
                 if (modbusData != null)
                 {
