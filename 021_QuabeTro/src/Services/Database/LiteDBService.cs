@@ -244,14 +244,13 @@ namespace QuabeTro.Services.Database
                     }
                 };
 
-                // A stored Guid value makes AsString come back empty, so TryParse fails and the
-                // raw value is kept; a Guid value is only converted to text when it parses and is
-                // not empty.
+                // Unit is stored as text; text that parses as a non-empty Guid is kept as that
+                // Guid's text, any other text as it is.
                 if (Guid.TryParse(document["Unit"].AsString, out Guid g))
                 {
                     if(g != Guid.Empty)
                     {
-                        item.Unit = document["Unit"].AsGuid.ToString();
+                        item.Unit = g.ToString();
                     }
                     else
                     {
