@@ -760,7 +760,7 @@ namespace QuabeTro.Controls
                         _columnFree = columnUse + columnSpan;
                         row = _rowFree;
                         rowSpan = (int)design.TileHeight;
-                        _columnFree += (int)design.TileWidth;
+                        _columnFree = columnUse + (int)design.TileWidth;
                         for (int k = _columnFree; k < _columnCount; k++) {
                             int[,] newFreeSpot = new int[,]
                             {

@@ -78,6 +78,47 @@ namespace QuabeTro.Tests.App
            
             Assert.Equal(3, TileTexts(dashboard, device, parameter => parameter.ShowOnDashboardTabPage).Fans.Count);
         }
+
+        /// <summary>The dashboard's grid after its four tiles, in their order, get the given sizes and the tab is shown again.</summary>
+        public static CustomGrid DashboardWithTileSizes(StartedApp app, TabbedDevicePage tabs, params (int Width, int Height)[] sizes)
+        {
+            var dashboard = (DashboardTabPage)tabs.CurrentPage;
+            var grid = dashboard.FindByName<CustomGrid>("GrdView");
+            app.PumpUntil(() => grid.Children.Count > 0);
+            var tiles = tabs.ViewModel.CurrentDevice.DeviceMenu.Menus.SelectMany(menu => menu.Parameters)
+                .Where(parameter => parameter.ShowOnDashboardTabPage).OrderBy(parameter => parameter.PositionIndex).ToList();
+            for (int i = 0; i < sizes.Length; i++)
+                (tiles[i].Design.TileWidth, tiles[i].Design.TileHeight) = sizes[i];
+            var before = grid.Children.ToList();
+            tabs.CurrentPage = tabs.Children[1];
+            tabs.CurrentPage = dashboard;
+            app.PumpUntil(() => grid.Children.Count > 0 && !grid.Children.Intersect(before).Any());
+            return grid;
+        }
+
+        /// <summary>Each tile of the grid covers its cells once, and together they cover every cell of the grid.</summary>
+        public static void AssertEveryCellCoveredOnce(CustomGrid grid)
+        {
+            var covered = grid.Children.SelectMany(tile => from column in Enumerable.Range(Grid.GetColumn(tile), Grid.GetColumnSpan(tile))
+                                                           from row in Enumerable.Range(Grid.GetRow(tile), Grid.GetRowSpan(tile))
+                                                           select (column, row));
+            var cells = from row in Enumerable.Range(0, grid.RowDefinitions.Count)
+                        from column in Enumerable.Range(0, grid.ColumnDefinitions.Count)
+                        select (column, row);
+            Assert.Equal(cells, covered.OrderBy(cell => cell.row).ThenBy(cell => cell.column));
+        }
+
+        [Fact]
+        public void ATallTileBesideAWideOneLeavesNoCellOfItsFirstRowEmpty()
+        {
+            using var app = StartedApp.Start();
+            var tabs = Connect(app);
+
+            // Six columns: a 2 by 2 tile after a 2 by 1 one starts at column 2, and the two 2 by 1 tiles after it fill the rest.
+            var grid = DashboardWithTileSizes(app, tabs, (2, 1), (2, 2), (2, 1), (2, 1));
+            Assert.Equal(6, grid.ColumnDefinitions.Count);
+            AssertEveryCellCoveredOnce(grid);
+        }
     
         [Fact]
         public void TheAnalysisTabShowsTheFansValues()
