@@ -912,6 +912,9 @@ namespace QuabeTro.Controls
                                 addFreeSpot = trySpot.Rank == _freeSpots[i + j].Rank && Enumerable.Range(0, trySpot.Rank).All(dimension => trySpot.GetLength(dimension) == _freeSpots[i + j].GetLength(dimension)) && Enumerable.SequenceEqual(trySpot.Cast<int>(), _freeSpots[i + j].Cast<int>());
                                 fittingSpots.Add(_freeSpots[i + j]);
                             }
+                            else {
+                                addFreeSpot = false;
+                            }
 
                             if (addFreeSpot == false) {
                                 fittingSpots.Clear();

@@ -119,6 +119,17 @@ namespace QuabeTro.Tests.App
             Assert.Equal(6, grid.ColumnDefinitions.Count);
             AssertEveryCellCoveredOnce(grid);
         }
+
+        [Fact]
+        public void AWideTileDoesNotTakeTheTwoCellsLeftBesideATallOne()
+        {
+            using var app = StartedApp.Start();
+            var tabs = Connect(app);
+
+            // Six columns: the 4 by 2 tile leaves two cells on each of its rows; the 3 by 1 tiles go below it and the 2 by 2 tile beside it.
+            var grid = DashboardWithTileSizes(app, tabs, (4, 2), (3, 1), (3, 1), (2, 2));
+            AssertEveryCellCoveredOnce(grid);
+        }
     
         [Fact]
         public void TheAnalysisTabShowsTheFansValues()
