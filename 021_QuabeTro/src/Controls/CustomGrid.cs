@@ -403,6 +403,7 @@ namespace QuabeTro.Controls
                                     specialTile.Children.Add(new IndicatorsControl {
                                         SelectedIndex = 0
                                     });
+                                    var oldCarousel = (CarouselView)TilesWithGridParameterList[i].Tile;
                                     // Passing false starts a timer whose first tick returns false.
                                     // This call does not affect the timer already running on the
                                     // old carousel.
@@ -412,6 +413,10 @@ namespace QuabeTro.Controls
                                     // The lambda reads i when it runs. The break right after it
                                     // keeps i at this tile's position.
                                     Device.BeginInvokeOnMainThread(() => {
+                                        // The old carousel leaves the grid; disabled, its slide
+                                        // timer ends on its next tick.
+                                        oldCarousel.IsEnabled = false;
+                                        Children.Remove(oldCarousel);
                                         Children.Add(TilesWithGridParameterList[i].Tile, TilesWithGridParameterList[i].Column, TilesWithGridParameterList[i].ColumnSpan, TilesWithGridParameterList[i].Row, TilesWithGridParameterList[i].RowSpan);
                                     });
                                     // Only one list entry has Index j, so the search ends at the
@@ -429,10 +434,12 @@ namespace QuabeTro.Controls
                                             specialTile.Children.Add(new IndicatorsControl {
                                                 SelectedIndex = 0
                                             });
-                                            // This path does not start a slide timer for the new
-                                            // carousel.
+                                            var oldCarousel = (CarouselView)TilesWithGridParameterList[i].Tile;
+                                            carouselSliding(specialTile, true);
                                             TilesWithGridParameterList[i].Tile = specialTile;
                                             Device.BeginInvokeOnMainThread(() => {
+                                                oldCarousel.IsEnabled = false;
+                                                Children.Remove(oldCarousel);
                                                 Children.Add(TilesWithGridParameterList[i].Tile, TilesWithGridParameterList[i].Column, TilesWithGridParameterList[i].ColumnSpan, TilesWithGridParameterList[i].Row, TilesWithGridParameterList[i].RowSpan);
                                             });
                                             break;

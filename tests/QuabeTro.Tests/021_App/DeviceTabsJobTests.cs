@@ -130,6 +130,31 @@ namespace QuabeTro.Tests.App
             var grid = DashboardWithTileSizes(app, tabs, (4, 2), (3, 1), (3, 1), (2, 2));
             AssertEveryCellCoveredOnce(grid);
         }
+
+        [Fact]
+        public void AChangedValueOnASubmenuTileLeavesOneSlidingCarouselThere()
+        {
+            using var app = StartedApp.Start();
+            var tabs = Connect(app);
+            var device = (ZASimulatorDevice)tabs.ViewModel.CurrentDevice;
+            device.Stop();
+            // The speed's submenu shows on the dashboard as a carousel of its two parameters, both above their limits.
+            var submenu = device.DeviceMenu.Menus[1];
+            submenu.ShowOnDashboardTabPage = true;
+            foreach (var parameter in submenu.Parameters)
+                (parameter.ThresholdMin, parameter.ThresholdMax) = ("-2", "-1");
+            var grid = DashboardWithTileSizes(app, tabs);
+            IEnumerable<PanCardView.CarouselView> Carousels() => grid.Children.OfType<PanCardView.CarouselView>();
+            var first = Carousels().Single();
+
+            // The speed changes and stays above its limit.
+            string speed = (++device.SimulatorDataStore.HoldingRegisters[2]).ToString();
+            app.PumpUntil(() => Carousels().Any(carousel => ((SpecialTileDetails)carousel.ItemsSource[0]).RawValue == speed));
+            var replacement = Assert.Single(Carousels());
+            int shown = first.SelectedIndex;
+            app.PumpUntil(() => replacement.SelectedIndex == 1);
+            Assert.Equal(shown, first.SelectedIndex);
+        }
     
         [Fact]
         public void TheAnalysisTabShowsTheFansValues()
