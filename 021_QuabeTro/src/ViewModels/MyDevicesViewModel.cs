@@ -678,8 +678,11 @@ namespace QuabeTro.ViewModels
                                 title = title ?? scanResult?.Device?.Name ?? ((CyleRo)device).AdvertisedTitle;
 
                                 // The product code is the four characters at positions 6 to 9 of
-                                // the advertised title. A title shorter than 10 characters makes
-                                // Substring throw inside the scan callback.
+                                // the advertised title. A missing title or one shorter than 10
+                                // characters holds none, so it is not checked.
+                                if ((title?.Length ?? 0) < 10)
+                                    return;
+
                                 var productCode = title.Substring(6, 4);
 
                                 // If the advertised product code differs from the stored one, the

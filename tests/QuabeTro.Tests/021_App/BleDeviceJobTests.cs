@@ -132,6 +132,23 @@ namespace QuabeTro.Tests.App
         }
 
         [Fact]
+        public void MyDevicesScanGoesOnPastASavedFanThatAdvertisesAShortName()
+        {
+            var shortName = Advertise("ZA14", fan);
+            StartedApp.Users.upsert(0, new CyleRo(radio.Name, shortName.Uuid, new BelteMexLoadMenuManager().GetDeviceMainMenuItem("0100")));
+            CrossBleAdapter.Simulated.Remove(radio);
+            var list = OpenMyDevices();
+
+            var cell = list.GroupedDevices.Single().Single();
+            app.PumpUntil(() => cell.Rssi == -58);
+            // The fan advertises again.
+            System.Threading.Thread.Sleep(600);
+            app.PumpUntil(() => true);
+            Assert.True(list.IsScanning);
+            list.StopScan();
+        }
+
+        [Fact]
         public void AScanFilteredByProductCodeGoesOnPastANearbyDeviceWithAShortName()
         {
             Advertise("ZA14", new FanDevice(new FanSettings { UnitId = 3 }));
