@@ -738,9 +738,8 @@ namespace QuabeTro.ViewModels
                     })
                     .Subscribe(scanResult =>
                     {
-                        // FirstOrDefault().Items throws when no Bluetooth group exists; that
-                        // exception is raised inside the scan callback.
-                        var deviceList = GroupedDevices.Where(x => x.Key == ConnectionTechnology.Bluetooth).FirstOrDefault().Items;
+                        // With no Bluetooth group the list is null, and the result is not matched.
+                        var deviceList = GroupedDevices.Where(x => x.Key == ConnectionTechnology.Bluetooth).FirstOrDefault()?.Items;
 
                         if (deviceList != null && deviceList.Count > 0)
                         {
