@@ -389,9 +389,9 @@ namespace QuabeTro.ViewModels
                         {
                             if (_userDBService.GetDevices(GlobalSettings.Instance.CurrentUser.Id).Count() != 0)
                             {
-                                // On Android, scanning needs location permission; without it the
-                                // method returns before the saved segment and the list refresh.
-                                if (!await checkLocationPermissionAsync()) return;                                
+                                // On Android, scanning needs location permission; without it no
+                                // scan starts, but the segment is saved and the list refreshed.
+                                if (!await checkLocationPermissionAsync()) break;                                
                             }
                         }
                         await StartBackgroundScanAsync();
