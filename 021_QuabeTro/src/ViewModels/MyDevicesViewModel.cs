@@ -1563,12 +1563,12 @@ namespace QuabeTro.ViewModels
                     // If another Wi-Fi device in the list is connected, the user must confirm
                     // before a new connection is made. Cancelling hides the loading dialog and
                     // returns.
-                    if(devList.Where(deviceInList => deviceInList.Device.Connected && deviceInList.Device.ID != selectedDevice.ID).FirstOrDefault() != null)
+                    var connectedDevice = devList.Where(deviceInList => deviceInList.Device.Connected && deviceInList.Device.ID != selectedDevice.ID).FirstOrDefault();
+                    if(connectedDevice != null)
                     {
                         if(await UserDialogs.Instance.ConfirmAsync(AppResources.AlreadyConnectedDisconnectFirst, AppResources.AlreadyConnected, AppResources.DisconnectAndConnectWithSelected, AppResources.Cancel))
                         {
-                            deviceService = selectedDevice.getDeviceService();
-                            if(await deviceService.DisconnectDeviceAsync() == false)
+                            if(await connectedDevice.Device.getDeviceService().DisconnectDeviceAsync() == false)
                             {
                                 await UserDialogs.Instance.AlertAsync(AppResources.CouldNotDisconnect, AppResources.DisconnectFailed);
                                 return;

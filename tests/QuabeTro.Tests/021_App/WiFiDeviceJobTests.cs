@@ -84,5 +84,31 @@ namespace QuabeTro.Tests.App
             app.PumpUntil(() => device.DataStore.InputRegisters.TryGetValue(14, out int speed) && speed == fan.Fan.Store.InputRegisters[14]);
             fan.Stop();
         }
+
+        [Fact]
+        public void AWiFiDeviceChosenWhileAnotherIsConnectedDisconnectsTheOtherOneFirst()
+        {
+            var hallFan = new FanDevice(new FanSettings { UnitId = 5 });
+            var roofFan = new FanDevice(new FanSettings { UnitId = 6 });
+            foreach (var (title, fan, unit) in new[] { ("Hall fan", hallFan, 5), ("Roof fan", roofFan, 6) })
+                StartedApp.Users.upsert(0, new ZAWiFiDevice(new BelteMexLoadMenuManager().GetDeviceMainMenuItem("0100"))
+                    { Title = title, ProductCode = "0100", IPv4Address = "127.0.0.1", Port = Listen(fan), ModbusAddress = (byte)unit });
+            app.App.Properties["MyDevicesSelectedSegment"] = "1";
+            app.TapMenu("My devices");
+            app.PumpUntil(() => app.Shown is MyDevicesPage page && page.ViewModel.GroupedDevices.Count > 0);
+            var list = ((MyDevicesPage)app.Shown).ViewModel;
+            var hall = list.GroupedDevices.Single().Single(cell => cell.Title == "Hall fan");
+            var roof = list.GroupedDevices.Single().Single(cell => cell.Title == "Roof fan");
+            var connected = hall.Device.getDeviceService().ConnectAsync();
+            app.PumpUntil(() => connected.IsCompleted);
+            Assert.True(hall.Device.Connected);
+
+            app.Answer(true);
+            list.Item_SelectedCommand.Execute(roof).Subscribe();
+            app.PumpUntil(() => app.Shown is TabbedDevicePage);
+            Assert.Equal((false, true), (hall.Device.Connected, roof.Device.Connected));
+            hallFan.Stop();
+            roofFan.Stop();
+        }
     }
 }
