@@ -76,8 +76,8 @@ namespace QuabeTro.ViewModels
 
         private void SelectedIndexChanged()
         {
-            // "test" and "production" leave the current name, connection string and editability
-            // unchanged. There is no default branch, so any other value changes nothing either.
+            // "test" and "production", like "custom", clear and unlock both fields for input.
+            // There is no default branch, so any other value changes nothing.
             switch (SelectedItem)
             {
                 case "dev":
@@ -98,9 +98,17 @@ namespace QuabeTro.ViewModels
 
 
                 case "test":
+                    NotificationHubName = "";
+                    ConnectionString = "";
+                    IsEditorConnectionStringEnabled = true;
+                    IsEntryNotificationHubEnabled = true;
                     break;
 
                 case "production":
+                    NotificationHubName = "";
+                    ConnectionString = "";
+                    IsEditorConnectionStringEnabled = true;
+                    IsEntryNotificationHubEnabled = true;
                     break;
 
                 case "esdTest":
@@ -148,9 +156,9 @@ namespace QuabeTro.ViewModels
         {
             IPushNotificationService pushNotificationService = DependencyService.Get<IPushNotificationService>();
 
-            // The empty check applies only to "custom". Other selections are passed on as they
-            // stand.
-            if (SelectedItem == "custom")
+            // The empty check applies to the selections with fields to fill in ("test",
+            // "production" and "custom"). The others are passed on as they stand.
+            if (IsEntryNotificationHubEnabled || IsEditorConnectionStringEnabled)
             {
                 if ((String.IsNullOrEmpty(ConnectionString)) || (String.IsNullOrEmpty(NotificationHubName)))
                 {

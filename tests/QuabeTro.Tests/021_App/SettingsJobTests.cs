@@ -110,6 +110,29 @@ namespace QuabeTro.Tests.App
         }
 
         [Fact]
+        public void TheProductionHubPickedAfterAPresetIsTypedInAndRegistered()
+        {
+            using var app = StartedApp.Start();
+            app.PumpUntil(() => app.MenuTitles != null);
+            var page = new NotificationHubSettingsPage { ViewModel = new NotificationHubSettingsViewModel() };
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => app.MainPage.Detail.Navigation.PushAsync(page));
+            app.PumpUntil(() => app.Shown == page);
+            page.FindByName<Picker>("HubPicker").SelectedItem = "production";
+            app.PumpUntil(() => page.FindByName<Entry>("EntryNotificationHubName").IsEnabled);
+            Assert.Equal(("", ""), (page.ViewModel.NotificationHubName, page.ViewModel.ConnectionString));
+
+            // Register with the fields still empty is refused; filled in, the hub is registered.
+            UserDialogs.Shown.Clear();
+            page.FindByName<Button>("ButtonRegister").SendClicked();
+            app.PumpUntil(() => UserDialogs.Shown.Any(shown => shown.StartsWith("Alert: ")));
+            page.FindByName<Entry>("EntryNotificationHubName").Text = "production-hub";
+            page.FindByName<Editor>("EditorConnectionString").Text = "Endpoint=sb://production.example/";
+            page.FindByName<Button>("ButtonRegister").SendClicked();
+            app.PumpUntil(() => QuabeTro.Host.HostPushNotificationService.Registrations.ContainsValue(("production-hub", "Endpoint=sb://production.example/")));
+            Assert.DoesNotContain(("", ""), QuabeTro.Host.HostPushNotificationService.Registrations.Values);
+        }
+
+        [Fact]
         public void BackOnHomeAsksBeforeTheAppClosesAndCancelKeepsItOpen()
         {
             // The confirmed branch closes the process through System.Diagnostics.Process, not through the platform: only
