@@ -229,14 +229,13 @@ namespace DranoDor.IoT.Gateway.StatistikHandler
             else
             {
                 string sensorName = statisticItem.Sensor.Name;
-                // FirstOrDefault on the group is dereferenced directly, so a file without an
-                // UPTIME group throws here; the fallback to ERROR_COUNT
-                // happens only when the group exists but lacks the sensor.
-                clsOperationDataEntryItem dataEntry = operationData.Entries.Where(x => x.UserDataGroupType == clsUserDataGroups.USER_DATA_GROUPS.UPTIME).FirstOrDefault().UserData.Where(x => x.IoTSensorName == sensorName).FirstOrDefault();
+                // A file without an UPTIME group, or an UPTIME group without the sensor, falls
+                // back to ERROR_COUNT; without either group the value is left unset.
+                clsOperationDataEntryItem dataEntry = operationData.Entries.Where(x => x.UserDataGroupType == clsUserDataGroups.USER_DATA_GROUPS.UPTIME).FirstOrDefault()?.UserData.Where(x => x.IoTSensorName == sensorName).FirstOrDefault();
 
                 if (dataEntry == null)
                 {
-                    dataEntry = operationData.Entries.Where(x => x.UserDataGroupType == clsUserDataGroups.USER_DATA_GROUPS.ERROR_COUNT).FirstOrDefault().UserData.Where(x => x.IoTSensorName == sensorName).FirstOrDefault();
+                    dataEntry = operationData.Entries.Where(x => x.UserDataGroupType == clsUserDataGroups.USER_DATA_GROUPS.ERROR_COUNT).FirstOrDefault()?.UserData.Where(x => x.IoTSensorName == sensorName).FirstOrDefault();
                 }
 
                 if (dataEntry != null)

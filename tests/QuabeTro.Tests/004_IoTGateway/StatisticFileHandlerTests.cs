@@ -59,5 +59,19 @@ namespace QuabeTro.Tests.IoTGateway
             Assert.Equal(("TemperatureInside", "TempIn60_70", 42.0), (temperature.Name, Assert.Single(temperature.Sensors).Name, temperature.Sensors[0].Value));
             Assert.Equal(new Dictionary<string, double> { ["StartCount"] = 9, ["IgbtFault"] = 3 }, GatewayRig.Values(device.Measurement.Sensors));
         }
+
+        [Fact]
+        public void AFileWithoutAnUptimeGroupStillGivesTheErrorCounts()
+        {
+            var statistic = new SettingPublishStatistic { Name = "statistic", Mode = "file" };
+            statistic.Statistics.Add(Item("IgbtFault"));
+            var fan = new HandlerDevice { Address = 1, Statistic = new() { new HandlerStatistic { name = "statistic", statisticItem = statistic } } };
+            byte[] file = OperationData();
+            file[128] = 0; // the uptime record becomes an unavailable one
+
+            var handler = new StatisticFileHandler(fan, new ModbusData { Address = 1, FunctionCode = 5, SubFunctionCode = 100, Data = file });
+
+            Assert.Equal(3, handler.Values["IgbtFault"].Value);
+        }
     }
 }
