@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO.Ports;
+using System.Linq;
 using DranoDor.MBDeviceSimulator;
 using DranoDor.ModbusBase;
 using Xunit;
@@ -87,6 +88,22 @@ namespace QuabeTro.Tests.MBDeviceSimulator
 
             Assert.Null(master.readHoldingRegisters(2, 0, 1));
             Assert.Equal(Old.Errors.RX_TIMEOUT, ((Old.ModbusMaster)master).Error);
+        }
+
+        [Fact]
+        public void TheSlaveOfGivenStoresListensOnTheModbusPortAndStops()
+        {
+            var fan = new DeviceFan(1, 19200, Parity.Even, StopBits.One, 8);
+            var slave = new MBslave(new[] { fan.Store }).Slave;
+
+            slave.StartListen();
+            var master = new DranoDor.ModbusWiFi.ModbusMasterWiFi("127.0.0.1", 502, false);
+            master.connect();
+            Assert.Equal(fan.Store.InputRegisters.Take(2), master.readInputRegisters(1, 0, 2));
+            master.disconnect();
+            slave.StopListen();
+
+            Assert.False(((ModbusSlaveTCP)slave).IsListening());
         }
     }
 }

@@ -17,9 +17,11 @@ namespace DranoDor.MBDeviceSimulator
         private volatile Boolean _GestRequestsShouldStop;
         ManualResetEvent mre = new ManualResetEvent(false);
 
+        /// <summary>StartListen listens on every address at the Modbus TCP port 502.</summary>
         public ModbusSlaveTCP(DranoDor.ModbusBase.Datastore[] modbus_db) : base( modbus_db )
         {
             connection_type = ElbeVex.ModbusConnection.ConnectionType.TCP_IP;
+            tcpl = new TcpListener(IPAddress.Any, 502);
         }
 
         /// <summary>Listens on address and port; port 0 takes a free one, which Port tells after StartListen.</summary>
