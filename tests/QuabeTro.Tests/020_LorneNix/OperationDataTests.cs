@@ -70,5 +70,16 @@ namespace QuabeTro.Tests.LorneNix
             Assert.Equal((65, 10, 4), (group.getStartObjectId, group.getObjectCount, group.getObjectLength));
             Assert.Equal(("PowerInput10_20", 200.0, 400.0, "W"), (item.IoTSensorName, item.RangeOf, item.RangeUp, item.RangeUnit));
         }
+
+        [Fact]
+        public void TheLastItemOfTheSpeedRange70GroupHasItsNameAndBand()
+        {
+            clsUserDataGroups group = new clsUserDataGroups(clsUserDataGroups.USER_DATA_GROUPS.IGBT_TEMPERATURE_RANGE_70_80);
+            int last = group.getStartObjectId + group.getObjectCount - 1;
+
+            clsOperationDataEntryItem item = group.fillRange(new clsOperationDataEntryItem(), last, new clsOperationDataHeader());
+
+            Assert.Equal(("SpeedRange70TempIgbt110", 110.0, double.NaN), (item.IoTSensorName, item.RangeOf, item.RangeUp));
+        }
     }
 }
