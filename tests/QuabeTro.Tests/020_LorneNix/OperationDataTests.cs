@@ -77,9 +77,10 @@ namespace QuabeTro.Tests.LorneNix
             clsUserDataGroups group = new clsUserDataGroups(clsUserDataGroups.USER_DATA_GROUPS.IGBT_TEMPERATURE_RANGE_70_80);
             int last = group.getStartObjectId + group.getObjectCount - 1;
 
-            clsOperationDataEntryItem item = group.fillRange(new clsOperationDataEntryItem(), last, new clsOperationDataHeader());
+            clsOperationDataEntryItem item = group.fillRange(new clsOperationDataEntryItem { ObjectID = last }, last, new clsOperationDataHeader());
 
             Assert.Equal(("SpeedRange70TempIgbt110", 110.0, double.NaN), (item.IoTSensorName, item.RangeOf, item.RangeUp));
+            Assert.Equal("Speed Range 70Temp Igbt 110", item.Description);
         }
     }
 }
