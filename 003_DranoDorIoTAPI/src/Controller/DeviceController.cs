@@ -355,13 +355,12 @@ namespace DranoDor.IoT.API.Controller
             var query = HttpUtility.ParseQueryString(uriBuilder.Query);
             query["active"] = active ? "true" : "false";
 
-            // Exactly one filled field adds only that filter; note a name alone is sent as
-            // productVariantName. Both empty or both filled sends deviceName and deviceId
-            // together.
+            // Exactly one filled field adds only that filter. Both empty or both filled sends
+            // deviceName and deviceId together.
             if (name == "" && deviceId != "")
                 query["deviceId"] = deviceId;
             else if (deviceId == "" && name != "")
-                query["productVariantName"] = name;
+                query["deviceName"] = name;
             else
             {
                 query["deviceName"] = name;

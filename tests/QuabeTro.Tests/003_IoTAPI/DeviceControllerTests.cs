@@ -45,6 +45,16 @@ namespace QuabeTro.Tests.IoTAPI
         }
 
         [Fact]
+        public async Task FindsAGatewayByItsNameAlone()
+        {
+            await using var cloud = await Cloud.StartAsync();
+            await RegisterAsync(cloud);
+
+            var gateways = await Cloud.Read<PageWithTotalInfo<DeviceOverviewView>>(await cloud.Client.deviceController.Value.getGatewayDeviceOverviewAsync(true, "Gateway", ""));
+            Assert.Equal("gw1", Assert.Single(gateways.Content).DeviceId);
+        }
+
+        [Fact]
         public async Task RegistersGatewayAndDeviceAndHandsOutConnectionData()
         {
             await using var cloud = await Cloud.StartAsync();
