@@ -240,6 +240,8 @@ namespace QuabeTro
 
             try
             {
+                // The device the IoT test page sends as, the same in every environment.
+                GlobalSettings.Instance.IoTTestDeviceConnectionString = "HostName=iothub.example;DeviceId=QuabeTro;SharedAccessKey=<SHARED_ACCESS_KEY>";
                 // IotHub is set just before the switch, so the switch always takes the "prod"
                 // branch; the other cases run only if this value changes.
                 GlobalSettings.Instance.IotHub = "prod";

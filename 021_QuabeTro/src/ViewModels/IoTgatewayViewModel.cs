@@ -40,7 +40,6 @@ namespace QuabeTro.ViewModels
         private int _pointCount = 3;
 
         new static Logger logger = LogManager.GetCurrentClassLogger();
-        private static string connectionString = "HostName=iothub.example;DeviceId=QuabeTro;SharedAccessKey=<SHARED_ACCESS_KEY>";
         static Acr.UserDialogs.IUserDialogs _userDialogs = UserDialogs.Instance;
         #endregion Private variables
 
@@ -268,7 +267,7 @@ namespace QuabeTro.ViewModels
                     CrossConnectivity.Current.ConnectionTypes.Contains(Plugin.Connectivity.Abstractions.ConnectionType.Cellular))
                 {
                     // A new DeviceClient is created for every message.
-                    using (var deviceClient = DeviceClient.CreateFromConnectionString(connectionString))
+                    using (var deviceClient = DeviceClient.CreateFromConnectionString(GlobalSettings.Instance.IoTTestDeviceConnectionString))
                     {
                         await deviceClient.SendEventAsync(message);
                     }
