@@ -242,6 +242,8 @@ namespace QuabeTro
             {
                 // The device the IoT test page sends as, the same in every environment.
                 GlobalSettings.Instance.IoTTestDeviceConnectionString = "HostName=iothub.example;DeviceId=QuabeTro;SharedAccessKey=<SHARED_ACCESS_KEY>";
+                // The device IoTDeviceGeneralSettingsViewModel's send goes out as, the same in every environment.
+                GlobalSettings.Instance.IoTDeviceConnectionString = "HostName=iot-hub.example;DeviceId=<device-id>;SharedAccessKey=<shared-access-key>";
                 // IotHub is set just before the switch, so the switch always takes the "prod"
                 // branch; the other cases run only if this value changes.
                 GlobalSettings.Instance.IotHub = "prod";

@@ -41,6 +41,7 @@ namespace QuabeTro
         public string NotificationHubName { get; set; }
         public string NotificationHubConnectionString { get; set; }
         public string IoTTestDeviceConnectionString { get; set; }
+        public string IoTDeviceConnectionString { get; set; }
         /// <summary>
         /// The mobile gateway chosen: the one picked now, else the one stored with the current user.
         /// </summary>

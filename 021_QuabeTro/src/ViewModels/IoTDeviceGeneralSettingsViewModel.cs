@@ -59,8 +59,6 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
 
     private int _pointCount = 3;
 
-    private static string connectionString = "HostName=iot-hub.example;DeviceId=<device-id>;SharedAccessKey=<shared-access-key>";
-
     private DranoDor.IoT.API.Controller.ProductVariantController _productVariantController;
 
     private QuabeTro.Models.IBelteMex _belteMex;
@@ -1100,7 +1098,7 @@ public class IoTDeviceGeneralSettingsViewModel : BaseViewModel
             // alert.
             if (CrossConnectivity.Current.ConnectionTypes.Contains(ConnectionType.WiFi) || CrossConnectivity.Current.ConnectionTypes.Contains(ConnectionType.Cellular))
             {
-                using (DeviceClient deviceClient = DeviceClient.CreateFromConnectionString(connectionString))
+                using (DeviceClient deviceClient = DeviceClient.CreateFromConnectionString(GlobalSettings.Instance.IoTDeviceConnectionString))
                 {
                     await deviceClient.SendEventAsync(message);
                 }
