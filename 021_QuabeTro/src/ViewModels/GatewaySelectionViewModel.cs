@@ -20,6 +20,8 @@ using System.Windows.Input;
 
 using Acr.UserDialogs;
 
+using Newtonsoft.Json;
+
 using ReactiveUI;
 
 using ReactiveUI.SourceGenerators;
@@ -119,7 +121,9 @@ namespace QuabeTro.ViewModels
                     if (gateway != null)
 
                     {
-                        if (result.Text != null && result.Text == gateway.GatewayPassword)
+                        // The service checks the password: it hands out the gateway's connection
+                        // data only when the password (sent as a JSON string) matches.
+                        if (result.Text != null && await _deviceManagement.getIoTConnectionData(new Device { DeviceId = gateway.DeviceId, GatewayPassword = JsonConvert.ToString(result.Text) }) != null)
 
                         {
                             GlobalSettings.Instance.GatewayId = device.DeviceId.ToString();
