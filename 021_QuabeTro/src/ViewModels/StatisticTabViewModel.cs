@@ -473,7 +473,8 @@ namespace QuabeTro.ViewModels
                 {
                     // Background parameter polling is paused so it does not share the link with
                     // the file transfer, and the 500 ms delay lets a running poll settle before
-                    // the transfer starts. Polling is resumed after the data is shown.
+                    // the transfer starts. Polling is resumed after the data is shown, or when
+                    // the transfer fails.
                     _deviceService.StopBackgroundParameterPolling();
                     await Task.Delay(500);
 
@@ -520,6 +521,7 @@ namespace QuabeTro.ViewModels
             catch (Exception ex)
             {
                 this.Log().Debug(ex, "Exception Getting Operation Data from Bytes: ");
+                _deviceService.StartBackgroundParameterPolling();
                 UserDialogs.Instance.HideLoading();
                 await UserDialogs.Instance.AlertAsync(AppResources.ErrorGettingStatisticData);
             }
