@@ -861,8 +861,8 @@ namespace QuabeTro.ViewModels
                 // Update BelteMex DeviceErrorLog
                 List<BelteMexError> deviceErrorList = new List<BelteMexError>();
 
-                // try to get device errors
-                deviceErrorList = await _deviceService.GetDeviceErrorsAsync().ConfigureAwait(true);
+                // try to get device errors; null means the read failed, which the catch below shows
+                deviceErrorList = await _deviceService.GetDeviceErrorsAsync().ConfigureAwait(true) ?? throw new InvalidOperationException("Reading the device errors failed");
 
 
                 if (deviceErrorList != null && deviceErrorList.Count > 0)
@@ -907,6 +907,7 @@ namespace QuabeTro.ViewModels
                 UserDialogs.Instance.HideLoading();
 
                 this.Log().Debug($"Error when loading error data: " + ex.ToString());
+                await UserDialogs.Instance.AlertAsync(AppResources.Error, AppResources.ErrorHistory);
             }
 
             // Runs after both success and failure, so the refresh indicator is always cleared.
