@@ -98,12 +98,6 @@ namespace QuabeTro.ViewModels
 
 
                 case "test":
-                    NotificationHubName = "";
-                    ConnectionString = "";
-                    IsEditorConnectionStringEnabled = true;
-                    IsEntryNotificationHubEnabled = true;
-                    break;
-
                 case "production":
                     NotificationHubName = "";
                     ConnectionString = "";
