@@ -1499,6 +1499,7 @@ namespace QuabeTro.ViewModels
             {
                 this.Log().Debug(ex, "Exception when going to tabbed page");
                 UserDialogs.Instance.HideLoading();
+                UserDialogs.Instance.Alert(AppResources.ErrorConnectDevice);
             }
         }
 
@@ -1759,6 +1760,8 @@ namespace QuabeTro.ViewModels
             catch (Exception ex)
             {
                 logger.Error(ex, "Error when clicking on Bluetooth Button ");
+                UserDialogs.Instance.HideLoading();
+                UserDialogs.Instance.Alert(AppResources.ErrorConnectDevice);
             }
         }
 
